@@ -1,0 +1,518 @@
+using System;
+using System.Data;
+using MIROVIA.Services.YN.Model;
+using System.Collections.Generic;
+using Dapper;
+using System.Data.SqlClient;
+using System.Linq;
+using MIROVIA.Services.YN.Library;
+using Newtonsoft.Json;
+
+namespace MIROVIA.Services.YN.DAL
+{
+    /// <summary>
+    /// 货柜操作接口
+    /// </summary>
+    public partial class ContainerDALHelper
+    {
+        /// <summary>
+        /// 导出派送单，同唛头同地址
+        /// </summary>
+        /// <param name="userSession"></param>
+        /// <param name="containerModel"></param>
+        /// <returns></returns>
+        public static string ExportSendListToMarks_MF(UserSession userSession, ContainerModel containerModel)
+        {
+            // Shared by all three export variants: validate the container, build one header row
+            // per shipping mark and delivery address, attach the parcel rows to each header, then
+            // write the Excel file and return only its name, not the full path.
+            string fileName = "";
+            try
+            {
+                #region 验证
+                // A container with Id 0 counts as no selection, so the export is refused before
+                // any database work.
+                if (containerModel == null || containerModel.Id == 0)
+                {
+                    throw new Exception("柜号不允许为空，请选择柜子信息！");
+                }
+                // InsideNO is required even when waybill ids are supplied, because every parcel
+                // query below filters by the container inside numbers.
+                if (string.IsNullOrWhiteSpace(containerModel.InsideNO))
+                {
+                    throw new Exception("查询内部柜号不能为空！");
+                }
+                #endregion
+
+                #region 保存提交数据
+                // The filter starts as "1=1" so each later condition can simply be appended with a
+                // leading "and".
+                string filter = " 1=1 ";
+                string insideNos = "";
+                string[] insideNoList = new string[0];
+                List<long?> waybillIds = new List<long?>();
+                // Explicit waybill ids take priority; the Marks filter is used only when no
+                // waybill collection is supplied.
+                if (containerModel.WayBillCollection != null && containerModel.WayBillCollection.Count > 0)
+                {
+                    // Dapper expands the list parameter @Ids into one parameter per element, so
+                    // the id values are never concatenated into the SQL text.
+                    filter += string.Format("and t1.Id in @Ids");
+                    // Ids are nullable here, so a waybill with no Id is passed through as a null
+                    // list element.
+                    waybillIds = containerModel.WayBillCollection.Select(i => i.Id).ToList();
+                    // This check can only fail if the collection is empty, and the surrounding
+                    // condition already excludes that case.
+                    if (waybillIds.Count < 1)
+                    {
+                        throw new Exception("导出运单数据不能为空！");
+                    }
+                }
+                else if (!string.IsNullOrEmpty(containerModel.Marks))
+                {
+                    filter += "and t1.Marks =@Marks ";
+                }
+                // InsideNO may be a comma separated list such as ",A1,A2"; a leading comma is
+                // removed before splitting, which gives ["A1","A2"].
+                if (!string.IsNullOrEmpty(containerModel.InsideNO))
+                {
+                    insideNos = containerModel.InsideNO;
+                    if (containerModel.InsideNO.Substring(0, 1) == ",")
+                    {
+                        insideNos = insideNos.Substring(1);
+                    }
+                    // These split values are what the SQL actually uses, as the @InsideNos list
+                    // parameter.
+                    insideNoList = insideNos.Split(',');
+                    // This rewrites the caller's model in place into a quoted form, for example
+                    // "A1,A2" becomes "('A1','A2')". The queries below do not read it, but the
+                    // caller will see the changed value.
+                    containerModel.InsideNO = "(" + insideNos + ")";
+                    containerModel.InsideNO = containerModel.InsideNO.Replace("(", "('").Replace(")", "')").Replace(",", "','");
+                    filter += " and t3.InsideNO in @InsideNos   ";
+                }
+
+                var list = new List<ContainerSendWayBillModel>();
+
+                // One connection serves the header query and every per-address query. Dapper opens
+                // and closes it around each call.
+                using (SqlConnection cn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
+                {
+                    ///查询出所有派送单头数据
+                    string sql = $@" select Max(t1.Id) as Id,t1.CustomerId, Address as ShipAddress,Tel as ShipToTel,Postcode,Consignees as ShipToContact,
+                                                        t1.CustomerName,t1.Marks,sum(t1.QTY) as QTY ,max(t3.LoadingDate) as LoadingDate,t1.CompanyId,t3.InsideNO
+                                                        ,t4.CompanyName,t4.CompanyLogo,t4.ShipToAddr as CompanyAddr,t4.ShipToTel as CompanyTel,t3.ExternalNO
+                                                        from V_SAL_WayBill t1 left join V_SAL_ContrainerEntry t2 on t1.Id =t2.BillId  
+                                                        left join V_SAL_Container t3 on t2.ContainerId=t3.Id 
+                                                        left join V_BD_PeersInfo t4 on t4.CustomerId=t1.CustomerId 
+                                                       where  {filter}  group by Address,Tel,Postcode,Consignees,t1.CustomerName,t1.Marks,t1.CustomerId,t1.CompanyId,t3.InsideNO
+                                                            ,t4.CompanyLogo,t4.CompanyName,t4.ShipToAddr,t4.ShipToTel,t3.ExternalNO order by t1.Marks";
+                    // Each header row groups waybills by address, phone, postcode, consignee,
+                    // customer, mark, company, inside number, peer info and external number. QTY
+                    // is summed across the group, and Id is the largest waybill Id in the group.
+                    list = cn.Query<ContainerSendWayBillModel>(sql, new { InsideNos = insideNoList, Ids = waybillIds, Marks = containerModel.Marks }).ToList();
+                    // An empty result is treated as a user error, because there is nothing to
+                    // export for the chosen container.
+                    if (list != null && list.Count > 0)
+                    {
+                        string errMarks = "";
+                        for (int i = 0; i < list.Count; i++)
+                        {
+                            //查询地址下唛头件毛体数据
+                            sql = $@"select t5.FLENGTH as Length,t5.FWIDTH as Width,t5.FHEIGHT as Height,t2.FVOLUME as Volume,t3.UnitPrice 
+                                                ,t2.FWEIGHT as Weight,t2.FQTY as QTY,t5.FGOODSNAME as GoodsName,t3.Remarks ,t3.Id as WaybillId
+                                                ,t3.QTY as TQTY,t3.VOLUME as TVolume,t3.WEIGHT as TWeight,FBILLINGMETHOD BillingMethod,t3.ChargeVolume
+                                                from   V_SAL_Container t1 left join T_SAL_CONTAINER_W t2 on t1.Id =t2.FCONTAINERID 
+						                                        left join  V_SAL_WayBill t3 on t3.Id=t2.FWAYBILLID 
+						                                        left join T_SAL_WAYBILL_V t5 on t5.FWAYBILLID=t3.Id and t5.FID=t2.FVOLUMEID
+                                                left join T_BD_SHIPPINGCHANNEL t6 on t6.FId=t3.ShippingChannelId
+                                                where t1.InsideNO in @InsideNos and t3.Marks=@Marks and t3.Address=@Address ;";
+                            // Parcel rows are matched by mark, address and inside numbers, not by
+                            // the grouped waybill ids. They can therefore include parcels from
+                            // waybills with the same mark and address that the header query
+                            // filtered out by Id. A null address makes "Address=@Address" match
+                            // nothing, so that group ends up with no parcel rows.
+                            list[i].WayBillVolumeCollection = cn.Query<ContainerWayBillVolumeModel>(sql, new { Marks = list[i].Marks, InsideNos = insideNoList, Address = list[i].ShipAddress }).ToList();
+                            // Ids of groups without an address are collected here, but the list is
+                            // not used afterwards.
+                            if (list[i].ShipAddress == null || string.IsNullOrWhiteSpace(list[i].ShipAddress))
+                            {
+                                errMarks += list[i].Id + ",";
+                            }
+
+                            // When the peer info join gives no company name, sender details come
+                            // from the full peers list instead.
+                            if (list[i].CompanyName == null || string.IsNullOrWhiteSpace(list[i].CompanyName))
+                            {
+                                ///单独匹配公司信息
+                                PeersInfoModel peersInfo = new PeersInfoModel();
+                                // The whole peers list is loaded again for every group that lacks
+                                // a company name.
+                                List<PeersInfoModel> peersInfoModels = CommonDALHelper.QueryPeersInfo(peersInfo);
+                                // Without a positive CompanyId, peersInfo stays as the empty model
+                                // created above, so the group gets blank or default sender fields
+                                // and no exception is thrown.
+                                if (list[i].CompanyId != null && list[i].CompanyId > 0)
+                                {
+                                    V_CompanyInfoModel v_CompanyInfo = CommonCache.GetCompanyInfo(list[i].CompanyId.ToString());
+                                    // The company's ShortName is matched against the peer Remarks
+                                    // field. If nothing matches, the first peer record is used.
+                                    peersInfo = peersInfoModels.Where(x => x.Remarks == v_CompanyInfo.ShortName).FirstOrDefault();
+                                    if (peersInfo == null)
+                                    {
+                                        // This indexing throws if the peers list is empty.
+                                        peersInfo = peersInfoModels[0];
+                                    }
+                                }
+                                if (peersInfo != null)
+                                {
+                                    // CompanyId is overwritten with the peer record's Id, so after
+                                    // this point it no longer holds the original company id.
+                                    list[i].CompanyId = peersInfo.Id;
+                                    list[i].CompanyName = peersInfo.CompanyName;
+                                    list[i].CompanyLogo = peersInfo.CompanyLogo;
+                                    list[i].CompanyAddr = peersInfo.ShipToAddr;
+                                    list[i].CompanyTel = peersInfo.ShipToTel;
+                                }
+                                else
+                                {
+                                    // This branch is reached only when a ShortName match and the
+                                    // first-element fallback both yield null. That can happen when
+                                    // the first element of the list is itself null.
+                                    throw new Exception("没有找到公司信息！！！");
+                                }
+                            }
+
+                        }
+                    }
+                    else
+                    {
+                        throw new Exception("所选择的柜子还没有派送单信息！");
+                    }
+                }
+                #endregion
+
+                #region 生成Excel
+                List<string> tblSheetName = new List<string>();
+                string fileSource = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
+                // Exports and the template both sit under the configured root folder, in the
+                // subfolders named by ExportFilePath.
+                string exportFilePath = $@"{fileSource}\{ExportFilePath.ExportPath}";
+                string tempPath = $@"{fileSource}\{ExportFilePath.SendListTemplate}";
+
+
+                // This clears older files from the export folder before the new one is written.
+                // The argument 5 is passed through as DeleteSpecialDirectoryData expects it.
+                FileHelper.DeleteSpecialDirectoryData(exportFilePath, 5);
+
+                string mark = "";
+
+                // list[0] is safe here, because an empty list already threw above. Rows are
+                // ordered by Marks, so this is the first mark alphabetically.
+                if (!string.IsNullOrWhiteSpace(list[0].Marks))
+                {
+
+                    mark = ExcelHeper.RemoveSpecialCharacter(list[0].Marks);
+                }
+                // This checks only for null, unlike the earlier Count check. An empty collection
+                // therefore still names the file by mark, for example "A1A2_MARK.xlsx".
+                if (containerModel.WayBillCollection != null)
+                {
+                    fileName = ExcelHeper.RemoveSpecialCharacter(insideNos) + "_" + $"{mark}.xlsx";
+                }
+                else
+                {
+                    // For exports filtered by mark or container, the file is named after the
+                    // number of header groups, for example "A1A2_7.xlsx". Two runs with the same
+                    // values write to the same name.
+                    fileName = ExcelHeper.RemoveSpecialCharacter(insideNos) + "_" + $"{list.Count}.xlsx";
+                }
+
+                // The returned path is not used. Callers rebuild the location from the returned
+                // file name and the export folder.
+                string outputFile = ExcelHeper.ExportSendList_MF(userSession, tempPath, $@"{exportFilePath}\{fileName}", list);
+                #endregion
+
+            }
+            catch (Exception ex)
+            {
+                // Rethrowing with "throw ex" resets the stack trace to this method.
+                throw ex;
+            }
+
+            return fileName;
+        }
+
+        /// <summary>
+        /// 导出派送单，同唛头同地址 ShipAddress Marks
+        /// </summary>
+        /// <param name="userSession"></param>
+        /// <param name="containerModel"></param>
+        /// <returns></returns>
+        public static string ExportSendListToMarks_LK(UserSession userSession, ContainerModel containerModel)
+        {
+            // Same flow as ExportSendListToMarks_MF, but this layout adds the state, shipping
+            // method and goods nature, and skips the sender company lookup.
+            string fileName = "";
+            try
+            {
+                #region 验证
+                if (containerModel == null || containerModel.Id == 0)
+                {
+                    throw new Exception("柜号不允许为空，请选择柜子信息！");
+                }
+                if (string.IsNullOrWhiteSpace(containerModel.InsideNO))
+                {
+                    throw new Exception("查询内部柜号不能为空！");
+                }
+                #endregion
+
+                #region 保存提交数据
+                string filter = " 1=1 ";
+                string insideNos = "";
+                string[] insideNoList = new string[0];
+                List<long?> waybillIds = new List<long?>();
+                if (containerModel.WayBillCollection != null && containerModel.WayBillCollection.Count > 0)
+                {
+                    filter += string.Format("and t1.Id in @Ids");
+                    waybillIds = containerModel.WayBillCollection.Select(i => i.Id).ToList();
+                    if (waybillIds.Count < 1)
+                    {
+                        throw new Exception("导出运单数据不能为空！");
+                    }
+                }
+                else if (!string.IsNullOrEmpty(containerModel.Marks))
+                {
+                    filter += "and t1.Marks =@Marks ";
+                }
+                if (!string.IsNullOrEmpty(containerModel.InsideNO))
+                {
+                    insideNos = containerModel.InsideNO;
+                    // The leading comma is stripped so that Split does not produce an empty first
+                    // element, which would otherwise become an empty inside number in @InsideNos.
+                    if (containerModel.InsideNO.Substring(0, 1) == ",")//截取第一位
+                    {
+                        insideNos = insideNos.Substring(1);
+                    }
+                    insideNoList = insideNos.Split(',');
+                    containerModel.InsideNO = "(" + insideNos + ")";
+                    containerModel.InsideNO = containerModel.InsideNO.Replace("(", "('").Replace(")", "')").Replace(",", "','");
+                    filter += " and t3.InsideNO in @InsideNos   ";
+                }
+
+                var list = new List<ContainerSendWayBillModel>();
+
+                using (SqlConnection cn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
+                {
+                    ///查询出所有派送单头数据
+                    string sql = $@" select Max(t1.Id) as Id,t1.CustomerId, Address as ShipAddress,Tel as ShipToTel,Postcode,Consignees as ShipToContact,State as ShipToState
+                                                        ,t1.CustomerName,t1.Marks,sum(t1.QTY) as QTY ,max(t3.LoadingDate) as LoadingDate,t1.CompanyId,t3.InsideNO
+                                                        ,t3.ExternalNO ,t1.Marks,t1.ShippingMethodName,t1.GoodsNatureName
+                                                        from V_SAL_WayBill t1 left join V_SAL_ContrainerEntry t2 on t1.Id =t2.BillId  
+                                                        left join V_SAL_Container t3 on t2.ContainerId=t3.Id 
+                                                       where  {filter}  group by Address,Tel,Postcode,Consignees,t1.CustomerName,t1.Marks,t1.CustomerId,t1.CompanyId,t3.InsideNO,t1.State
+                                                        ,t3.ExternalNO,t1.ShippingMethodName,t1.GoodsNatureName  order by t1.Marks";
+                    list = cn.Query<ContainerSendWayBillModel>(sql, new { InsideNos = insideNoList, Ids = waybillIds, Marks = containerModel.Marks }).ToList();
+                    if (list != null && list.Count > 0)
+                    {
+                        string errMarks = "";
+                        for (int i = 0; i < list.Count; i++)
+                        {
+                            //查询地址下唛头件毛体数据
+                            sql = $@"select t5.FLENGTH as Length,t5.FWIDTH as Width,t5.FHEIGHT as Height,t5.FVOLUME as Volume,t3.UnitPrice 
+                                                ,t5.FWEIGHT as Weight,t5.FQTY as QTY,t5.FGOODSNAME as GoodsName,t3.Remarks ,t3.Id as WaybillId
+                                                from   V_SAL_Container t1 left join T_SAL_CONTAINER_W t2 on t1.Id =t2.FCONTAINERID 
+						                                        left join  V_SAL_WayBill t3 on t3.Id=t2.FWAYBILLID 
+						                                        left join T_SAL_WAYBILL_V t5 on t5.FWAYBILLID=t3.Id 
+                                                where t1.InsideNO in @InsideNos and t3.Marks=@Marks and t3.Address=@Address ;";
+                            // The null-conditional has no effect here, because Dapper's Query
+                            // returns a sequence rather than null.
+                            list[i].WayBillVolumeCollection = cn.Query<ContainerWayBillVolumeModel>(sql, new { Marks = list[i].Marks, InsideNos = insideNoList, Address = list[i].ShipAddress })?.ToList();
+                            if (list[i].ShipAddress == null || string.IsNullOrWhiteSpace(list[i].ShipAddress))
+                            {
+                                errMarks += list[i].Id + ",";
+                            }
+                        }
+                    }
+                    else
+                    {
+                        throw new Exception("所选择的柜子还没有派送单信息！");
+                    }
+                }
+                #endregion
+
+                #region 生成Excel
+                List<string> tblSheetName = new List<string>();
+                string fileSource = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
+                string exportFilePath = $@"{fileSource}\{ExportFilePath.ExportPath}";
+                string tempPath = $@"{fileSource}\{ExportFilePath.SendListTemplate}";
+
+                FileHelper.DeleteSpecialDirectoryData(exportFilePath, 5);
+
+                string mark = "";
+
+                if (!string.IsNullOrWhiteSpace(list[0].Marks))
+                {
+
+                    mark = ExcelHeper.RemoveSpecialCharacter(list[0].Marks);
+                }
+                if (containerModel.WayBillCollection != null)
+                {
+                    fileName = ExcelHeper.RemoveSpecialCharacter(insideNos) + "_" + $"{mark}.xlsx";
+                }
+                else
+                {
+                    fileName = ExcelHeper.RemoveSpecialCharacter(insideNos) + "_" + $"{list.Count}.xlsx";
+                }
+
+                // The LK workbook is written from the same SendListTemplate path as the other
+                // layouts. ExportSendList_LK decides how the rows are laid out.
+                string outputFile = ExcelHeper.ExportSendList_LK(userSession, tempPath, $@"{exportFilePath}\{fileName}", list);
+                #endregion
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+
+            return fileName;
+        }
+
+
+        /// <summary>
+        /// 导出货栈派送单，同唛头同地址 ShipAddress Marks
+        /// </summary>
+        /// <param name="userSession"></param>
+        /// <param name="containerModel"></param>
+        /// <returns></returns>
+        public static string ExportSendListToMarks_HS(UserSession userSession, ContainerModel containerModel)
+        {
+            // The warehouse variant uses the LK header query together with the MF-style parcel
+            // join on FVOLUMEID, plus the waybill totals and billing method.
+            string fileName = "";
+            try
+            {
+                #region 验证
+                if (containerModel == null || containerModel.Id == 0)
+                {
+                    throw new Exception("柜号不允许为空，请选择柜子信息！");
+                }
+                if (string.IsNullOrWhiteSpace(containerModel.InsideNO))
+                {
+                    throw new Exception("查询内部柜号不能为空！");
+                }
+                #endregion
+
+                #region 保存提交数据
+                string filter = " 1=1 ";
+                string insideNos = "";
+                string[] insideNoList = new string[0];
+                List<long?> waybillIds = new List<long?>();
+                if (containerModel.WayBillCollection != null && containerModel.WayBillCollection.Count > 0)
+                {
+                    filter += string.Format("and t1.Id in @Ids");
+                    waybillIds = containerModel.WayBillCollection.Select(i => i.Id).ToList();
+                    if (waybillIds.Count < 1)
+                    {
+                        throw new Exception("导出运单数据不能为空！");
+                    }
+                }
+                else if (!string.IsNullOrEmpty(containerModel.Marks))
+                {
+                    filter += "and t1.Marks =@Marks ";
+                }
+                if (!string.IsNullOrEmpty(containerModel.InsideNO))
+                {
+                    insideNos = containerModel.InsideNO;
+                    if (containerModel.InsideNO.Substring(0, 1) == ",")//截取第一位
+                    {
+                        insideNos = insideNos.Substring(1);
+                    }
+                    insideNoList = insideNos.Split(',');
+                    containerModel.InsideNO = "(" + insideNos + ")";
+                    containerModel.InsideNO = containerModel.InsideNO.Replace("(", "('").Replace(")", "')").Replace(",", "','");
+                    filter += " and t3.InsideNO in @InsideNos   ";
+                }
+
+                var list = new List<ContainerSendWayBillModel>();
+
+                using (SqlConnection cn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
+                {
+                    ///查询出所有派送单头数据
+                    string sql = $@" select Max(t1.Id) as Id,t1.CustomerId, Address as ShipAddress,Tel as ShipToTel,Postcode,Consignees as ShipToContact,State as ShipToState
+                                                        ,t1.CustomerName,t1.Marks,sum(t1.QTY) as QTY ,max(t3.LoadingDate) as LoadingDate,t1.CompanyId,t3.InsideNO
+                                                        ,t3.ExternalNO ,t1.Marks,t1.ShippingMethodName,t1.GoodsNatureName
+                                                        from V_SAL_WayBill t1 left join V_SAL_ContrainerEntry t2 on t1.Id =t2.BillId  
+                                                        left join V_SAL_Container t3 on t2.ContainerId=t3.Id 
+                                                       where  {filter}  group by Address,Tel,Postcode,Consignees,t1.CustomerName,t1.Marks,t1.CustomerId,t1.CompanyId,t3.InsideNO,t1.State
+                                                        ,t3.ExternalNO,t1.ShippingMethodName,t1.GoodsNatureName  order by t1.Marks";
+                    // The null check below applies only after the null-conditional ToList, and
+                    // Dapper's Query does not return null here.
+                    list = cn.Query<ContainerSendWayBillModel>(sql, new { InsideNos = insideNoList, Ids = waybillIds, Marks = containerModel.Marks })?.ToList();
+                    if (list != null && list.Count > 0)
+                    {
+                        string errMarks = "";
+                        for (int i = 0; i < list.Count; i++)
+                        {
+                            //查询地址下唛头件毛体数据
+                            sql = $@"select t5.FLENGTH as Length,t5.FWIDTH as Width,t5.FHEIGHT as Height,t5.FVOLUME as Volume,t3.UnitPrice 
+                                                ,t5.FWEIGHT as Weight,t5.FQTY as QTY,t5.FGOODSNAME as GoodsName,t3.Remarks ,t3.Id as WaybillId
+                                                ,t3.QTY as TQTY,t3.VOLUME as TVolume,t3.WEIGHT as TWeight,FBILLINGMETHOD BillingMethod,t3.ChargeVolume
+                                                from   V_SAL_Container t1 left join T_SAL_CONTAINER_W t2 on t1.Id =t2.FCONTAINERID 
+						                                        left join  V_SAL_WayBill t3 on t3.Id=t2.FWAYBILLID 
+						                                        left join T_SAL_WAYBILL_V t5 on t5.FWAYBILLID=t3.Id AND t2.FVOLUMEID=t5.FID
+                                                left join T_BD_SHIPPINGCHANNEL t6 on t6.FId=t3.ShippingChannelId
+                                                where t1.InsideNO in @InsideNos and t3.Marks=@Marks and t3.Address=@Address ;";
+                            list[i].WayBillVolumeCollection = cn.Query<ContainerWayBillVolumeModel>(sql, new { Marks = list[i].Marks, InsideNos = insideNoList, Address = list[i].ShipAddress }).ToList();
+                            if (list[i].ShipAddress == null || string.IsNullOrWhiteSpace(list[i].ShipAddress))
+                            {
+                                errMarks += list[i].Id + ",";
+                            }
+                        }
+                    }
+                    else
+                    {
+                        throw new Exception("所选择的柜子还没有派送单信息！");
+                    }
+                }
+                #endregion
+
+                #region 生成Excel
+                List<string> tblSheetName = new List<string>();
+                string fileSource = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
+                string exportFilePath = $@"{fileSource}\{ExportFilePath.ExportPath}";
+                string tempPath = $@"{fileSource}\{ExportFilePath.SendListTemplate}";
+
+                FileHelper.DeleteSpecialDirectoryData(exportFilePath, 5);
+
+                string mark = "";
+
+                if (!string.IsNullOrWhiteSpace(list[0].Marks))
+                {
+
+                    mark = ExcelHeper.RemoveSpecialCharacter(list[0].Marks);
+                }
+
+                if (containerModel.WayBillCollection != null)
+                {
+                    fileName = ExcelHeper.RemoveSpecialCharacter(insideNos) + "_" + $"{mark}.xlsx";
+                }
+                else
+                {
+                    fileName = ExcelHeper.RemoveSpecialCharacter(insideNos) + "_" + $"{list.Count}.xlsx";
+                }
+
+                // ExportSendList_HS receives header groups with no company fields filled, because
+                // this variant does no company lookup.
+                string outputFile = ExcelHeper.ExportSendList_HS(userSession, tempPath, $@"{exportFilePath}\{fileName}", list);
+                #endregion
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+
+            return fileName;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace MIROVIA.Services.YN.Library
+{
+    public partial class ExcelHeper
+    {
+    }
+}
