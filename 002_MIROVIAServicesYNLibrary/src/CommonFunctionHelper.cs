@@ -14,7 +14,7 @@ namespace MIROVIA.Services.YN.Library
     /// <summary>
     /// 公共函数
     /// </summary>
-    public class CommonFunctionHelper
+    public static class CommonFunctionHelper
     {
         /// <summary>
         /// 判断实体类的属性是否为主键
@@ -221,7 +221,7 @@ namespace MIROVIA.Services.YN.Library
         /// </summary>
         /// <param name="ex"></param>
         /// <returns></returns>
-        public static string GetExceptionMessage(Exception ex)
+        public static string GetExceptionMessage(this Exception ex)
         {
             string strErrorMessage = string.Empty;
             strErrorMessage = ex.Message;
@@ -259,9 +259,10 @@ namespace MIROVIA.Services.YN.Library
         /// </summary>
         /// <param name="Token"></param>
         /// <returns></returns>
-        public static bool ValidSession(string Token, ref UserSession userSession)
+        public static bool ValidSession(string Token, out UserSession userSession)
         {
             bool bValid = false;
+            userSession = null;
             try
             {
                 Token = ZQUrlDecode(Token, Encoding.UTF8);
@@ -287,9 +288,10 @@ namespace MIROVIA.Services.YN.Library
         /// </summary>
         /// <param name="Token"></param>
         /// <returns></returns>
-        public static bool ExternalValidSession(string Token, ref UserSession userSession)
+        public static bool ExternalValidSession(string Token, out UserSession userSession)
         {
             bool bValid = false;
+            userSession = null;
             try
             {
                 Token = ZQUrlDecode(Token, Encoding.UTF8);
