@@ -1,0 +1,6 @@
+namespace MIROVIA.Services.YN.Model
+{
+    public class ConsignmentTrack
+    {
+    }
+}

@@ -1,0 +1,18 @@
+#!/usr/bin/env bash
+# Stops what start.sh started, by process id: nginx, fastcgi-mono-server4, the SQL Server stand-in, PostgreSQL.
+ROOT="$(cd "$(dirname "$0")" && pwd)"
+RUN="$ROOT/run"
+for name in nginx fastcgi sqlserver; do
+  if [ -s "$RUN/$name.pid" ]; then
+    pid=$(cat "$RUN/$name.pid")
+    if [ "$name" = fastcgi ]; then kill -- -"$pid" 2>/dev/null || kill "$pid" 2>/dev/null; else kill "$pid" 2>/dev/null; fi
+    for _ in $(seq 20); do kill -0 "$pid" 2>/dev/null || break; sleep 0.25; done
+    kill -9 "$pid" 2>/dev/null
+    rm -f "$RUN/$name.pid"
+  fi
+done
+if [ -s "$RUN/pgdata/postmaster.pid" ]; then
+  PGBIN="$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -n 1)"
+  if [ "$(id -u)" = 0 ]; then runuser -u postgres -- "$PGBIN/pg_ctl" -D "$RUN/pgdata" -m fast stop; else "$PGBIN/pg_ctl" -D "$RUN/pgdata" -m fast stop; fi
+fi
+exit 0

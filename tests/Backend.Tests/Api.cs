@@ -1,0 +1,59 @@
+using System.Diagnostics;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using Xunit;
+
+namespace Backend.Tests;
+
+/// <summary>Starts the program once per run with the README's start script and talks HTTP to it.</summary>
+public sealed class Api : IDisposable
+{
+    public static readonly string Root = FindRoot();
+    readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromMinutes(5) };
+    public readonly string BaseUrl;
+
+    public Api()
+    {
+        BaseUrl = Run("bash", Path.Combine(Root, "start.sh")).Trim().Split('\n').Last();
+    }
+
+    public void Dispose() => Run("bash", Path.Combine(Root, "stop.sh"));
+
+    /// <summary>A staff token from the sign-in stand-in.</summary>
+    public static string Token(long userId, long companyId, string loginType = "staff") =>
+        Run("mono", Path.Combine(Root, "stubs/SignIn/bin/SignIn.exe"), userId.ToString(), companyId.ToString(), loginType).Trim();
+
+    /// <summary>POST api/{controller}/{action} with a JSON body, as the front end sends it.</summary>
+    public JsonNode Post(string route, object body)
+    {
+        var content = new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json");
+        var response = http.PostAsync(BaseUrl + "api/" + route, content).Result;
+        string text = response.Content.ReadAsStringAsync().Result;
+        Assert.True(response.IsSuccessStatusCode, $"{route}: {(int)response.StatusCode} {text}");
+        return JsonNode.Parse(text);
+    }
+
+    static string Run(string file, params string[] args)
+    {
+        var info = new ProcessStartInfo(file) { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Root };
+        foreach (var a in args) info.ArgumentList.Add(a);
+        using var p = Process.Start(info);
+        var err = p.StandardError.ReadToEndAsync();
+        string output = p.StandardOutput.ReadToEnd();
+        p.WaitForExit();
+        if (p.ExitCode != 0) throw new Exception($"{file} {string.Join(" ", args)} failed: {output}{err.Result}");
+        return output;
+    }
+
+    static string FindRoot()
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (dir != null && !File.Exists(Path.Combine(dir.FullName, "start.sh"))) dir = dir.Parent;
+        return dir?.FullName ?? throw new Exception("start.sh not found above " + AppContext.BaseDirectory);
+    }
+}
+
+[CollectionDefinition("api")]
+public class ApiCollection : ICollectionFixture<Api> { }
