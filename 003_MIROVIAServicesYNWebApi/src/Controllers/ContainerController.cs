@@ -34,9 +34,9 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                 string postBody = System.Web.HttpContext.Current.Server.UrlDecode(this.Request.Content.ReadAsStringAsync().Result);
                 Conditions condition = Transformation.ToObject<Conditions>(postBody);
                 condition.Token = condition.Token.Replace("+", "%2B").Replace(" ", "%2B");
-                if (!CommonFunctionHelper.ValidSession(condition.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(condition.Token, out us))
                 {
-                    if (!CommonFunctionHelper.ExternalValidSession(condition.Token, ref us))
+                    if (!CommonFunctionHelper.ExternalValidSession(condition.Token, out us))
                     {
                         hrm.msg = string.Format("Identity recognition error, please log in again!");
                         return Json(hrm);
@@ -160,9 +160,9 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
                 string postBody = System.Web.HttpContext.Current.Server.UrlDecode(this.Request.Content.ReadAsStringAsync().Result);
                 Conditions condition = Transformation.ToObject<Conditions>(postBody);
                 condition.Token = condition.Token.Replace("+", "%2B").Replace(" ", "%2B");
-                if (!CommonFunctionHelper.ValidSession(condition.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(condition.Token, out us))
                 {
-                    if (!CommonFunctionHelper.ExternalValidSession(condition.Token, ref us))
+                    if (!CommonFunctionHelper.ExternalValidSession(condition.Token, out us))
                     {
                         hrm.msg = string.Format("Identity recognition error, please log in again!");
                         return Json(hrm);
@@ -208,7 +208,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -245,7 +245,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -285,7 +285,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
 
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -321,7 +321,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -359,7 +359,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -397,7 +397,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(batchSearchById.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(batchSearchById.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -429,7 +429,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(forbiddenModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(forbiddenModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -469,13 +469,13 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(v_WayBillModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(v_WayBillModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
                 }
 
-                if (CommonFunctionHelper.ValidSession(v_WayBillModel.Token, ref us))
+                if (CommonFunctionHelper.ValidSession(v_WayBillModel.Token, out us))
                 {
                     StaffModel model = new StaffModel();
                     model.Id = us.UserId;
@@ -534,7 +534,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(batchSearchById.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(batchSearchById.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -566,7 +566,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -600,7 +600,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(batchSearchById.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(batchSearchById.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -645,7 +645,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -729,7 +729,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(insideNOCollectionModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(insideNOCollectionModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -850,7 +850,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if(!CommonFunctionHelper.ValidSession(waybillReceivableModel.Token, ref us) && !CommonFunctionHelper.ExternalValidSession(waybillReceivableModel.Token, ref us))
+                if(!CommonFunctionHelper.ValidSession(waybillReceivableModel.Token, out us) && !CommonFunctionHelper.ExternalValidSession(waybillReceivableModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -893,7 +893,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(insideNOCollectionModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(insideNOCollectionModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -955,7 +955,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(batchOperateById.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(batchOperateById.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1001,7 +1001,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(insideNOCollectionModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(insideNOCollectionModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1038,7 +1038,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(insideNOCollectionModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(insideNOCollectionModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1076,7 +1076,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(insideNOCollectionModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(insideNOCollectionModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1113,7 +1113,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(insideNOCollectionModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(insideNOCollectionModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1154,7 +1154,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1205,13 +1205,13 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(batchSearchById.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(batchSearchById.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
                 }
 
-                if (CommonFunctionHelper.ValidSession(batchSearchById.Token, ref us))
+                if (CommonFunctionHelper.ValidSession(batchSearchById.Token, out us))
                 {
                     StaffModel model = new StaffModel();
                     model.Id = us.UserId;
@@ -1274,7 +1274,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(importFilePath.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(importFilePath.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1306,7 +1306,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(importFilePath.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(importFilePath.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1338,7 +1338,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(importFilePath.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(importFilePath.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1374,7 +1374,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(passedModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(passedModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1415,7 +1415,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(passedModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(passedModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1456,7 +1456,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(passedModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(passedModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1498,7 +1498,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerCostCollection.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerCostCollection.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1535,7 +1535,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1574,7 +1574,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1613,7 +1613,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1649,7 +1649,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1687,7 +1687,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerExpense.Token, ref us)&& !CommonFunctionHelper.ExternalValidSession(containerExpense.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerExpense.Token, out us)&& !CommonFunctionHelper.ExternalValidSession(containerExpense.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1723,7 +1723,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerExpense.Token, ref us) && !CommonFunctionHelper.ExternalValidSession(containerExpense.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerExpense.Token, out us) && !CommonFunctionHelper.ExternalValidSession(containerExpense.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1759,7 +1759,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
 
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerExpense.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerExpense.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1796,7 +1796,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1832,7 +1832,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1868,7 +1868,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1906,14 +1906,14 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(v_WayBillModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(v_WayBillModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
                 }
                
 
-                if (CommonFunctionHelper.ValidSession(v_WayBillModel.Token, ref us))
+                if (CommonFunctionHelper.ValidSession(v_WayBillModel.Token, out us))
                 {
                     if (us.PostName == "销售员")
                     {
@@ -1954,7 +1954,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(batchSearchById.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(batchSearchById.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -1986,7 +1986,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerLoadingModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerLoadingModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -2019,7 +2019,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             string op = containerLoadingModel.IsLoading == "2" ? "柜子卸车" : "柜子装车";
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerLoadingModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerLoadingModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -2058,7 +2058,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerLoadingModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerLoadingModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -2100,7 +2100,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerStorage.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerStorage.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -2141,7 +2141,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
 
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -2178,7 +2178,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(cabinetWaybillModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(cabinetWaybillModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -2217,7 +2217,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
 
             try
             {
-                if (!CommonFunctionHelper.ValidSession(cabinetWaybillModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(cabinetWaybillModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -2253,7 +2253,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
 
             try
             {
-                if (!CommonFunctionHelper.ValidSession(onShelfModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(onShelfModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -2290,7 +2290,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
 
             try
             {
-                if (!CommonFunctionHelper.ValidSession(cabinetWaybillModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(cabinetWaybillModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -2328,7 +2328,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
 
             try
             {
-                if (!CommonFunctionHelper.ValidSession(waybillPhotoModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(waybillPhotoModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -2368,7 +2368,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(batchOperateById.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(batchOperateById.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -2408,7 +2408,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(importFilePath.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(importFilePath.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -2443,7 +2443,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(importFilePath.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(importFilePath.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -2477,7 +2477,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(cabinetPhotoModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(cabinetPhotoModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -2511,7 +2511,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(cabinetPhotoModel.Token, ref us) && !CommonFunctionHelper.ExternalValidSession(cabinetPhotoModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(cabinetPhotoModel.Token, out us) && !CommonFunctionHelper.ExternalValidSession(cabinetPhotoModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -2595,7 +2595,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(cabinetPhotoModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(cabinetPhotoModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -2631,7 +2631,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -2670,7 +2670,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(containerModel.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(containerModel.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -2709,7 +2709,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(batchSearchById.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(batchSearchById.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -2752,7 +2752,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(batchSearchById.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(batchSearchById.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -2799,7 +2799,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(batchContainer.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(batchContainer.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);
@@ -2837,7 +2837,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             UserSession us = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(wayBillModels.Token, ref us))
+                if (!CommonFunctionHelper.ValidSession(wayBillModels.Token, out us))
                 {
                     hrm.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(hrm);

@@ -74,7 +74,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             var session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(customerModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(customerModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -115,7 +115,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             var session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(customerModel.Token, ref session)&& !CommonFunctionHelper.ExternalValidSession(customerModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(customerModel.Token, out session)&& !CommonFunctionHelper.ExternalValidSession(customerModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -155,7 +155,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             var session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(customerModel.Token, ref session) && !CommonFunctionHelper.ExternalValidSession(customerModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(customerModel.Token, out session) && !CommonFunctionHelper.ExternalValidSession(customerModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -193,7 +193,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             var session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(customerModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(customerModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -227,7 +227,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             var session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(customerModel.Token, ref session)&& !CommonFunctionHelper.ExternalValidSession(customerModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(customerModel.Token, out session)&& !CommonFunctionHelper.ExternalValidSession(customerModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -267,7 +267,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             }
             try
             {
-                if (!CommonFunctionHelper.ValidSession(customerModel.Token, ref session)&& !CommonFunctionHelper.ExternalValidSession(customerModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(customerModel.Token, out session)&& !CommonFunctionHelper.ExternalValidSession(customerModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -315,7 +315,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             }
             try
             {
-                if (!CommonFunctionHelper.ValidSession(customerModel.Token, ref session) && !CommonFunctionHelper.ExternalValidSession(customerModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(customerModel.Token, out session) && !CommonFunctionHelper.ExternalValidSession(customerModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -358,19 +358,19 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
                     throw new Exception("目标货币参数不能为空");
                 }
                 var cusModel = new CustomerModel();
-                if (!CommonFunctionHelper.ValidSession(exchangeRateModel.Token, ref session) && !CommonFunctionHelper.ExternalValidSession(exchangeRateModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(exchangeRateModel.Token, out session) && !CommonFunctionHelper.ExternalValidSession(exchangeRateModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
                 }
                 
-                if(CommonFunctionHelper.ExternalValidSession(exchangeRateModel.Token, ref session))
+                if(CommonFunctionHelper.ExternalValidSession(exchangeRateModel.Token, out session))
                 {
                     cusModel.Id = session.UserId;
                 }
                 RateModel resultRate = null;
 
-                if (CommonFunctionHelper.ValidSession(exchangeRateModel.Token, ref session))
+                if (CommonFunctionHelper.ValidSession(exchangeRateModel.Token, out session))
                 {
                     if (exchangeRateModel.CustomerId == null|| exchangeRateModel.CustomerId <= 0)
                     {
@@ -414,7 +414,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             UserSession session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(v_CustomerBalanceModel.Token, ref session) && !CommonFunctionHelper.ExternalValidSession(v_CustomerBalanceModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(v_CustomerBalanceModel.Token, out session) && !CommonFunctionHelper.ExternalValidSession(v_CustomerBalanceModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -455,7 +455,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             UserSession session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(v_CustomerBalanceModel.Token, ref session) && !CommonFunctionHelper.ExternalValidSession(v_CustomerBalanceModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(v_CustomerBalanceModel.Token, out session) && !CommonFunctionHelper.ExternalValidSession(v_CustomerBalanceModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -470,7 +470,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
                 }
                 else
                 {
-                    if (!CommonFunctionHelper.ValidSession(v_CustomerBalanceModel.Token, ref session))
+                    if (!CommonFunctionHelper.ValidSession(v_CustomerBalanceModel.Token, out session))
                     {
                         if (string.IsNullOrEmpty(v_CustomerBalanceModel.Id))
                         {
@@ -505,7 +505,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             UserSession session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(customerModel.Token, ref session)&& !CommonFunctionHelper.ExternalValidSession(customerModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(customerModel.Token, out session)&& !CommonFunctionHelper.ExternalValidSession(customerModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -544,7 +544,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             UserSession session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(customerModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(customerModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -583,7 +583,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             UserSession session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ExternalValidSession(customerModel.Token, ref session))
+                if (!CommonFunctionHelper.ExternalValidSession(customerModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -622,7 +622,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             UserSession session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(forbiddenModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(forbiddenModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -658,7 +658,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             var session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(customerAddressModel.Token, ref session) && !CommonFunctionHelper.ExternalValidSession(customerAddressModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(customerAddressModel.Token, out session) && !CommonFunctionHelper.ExternalValidSession(customerAddressModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -699,7 +699,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             var session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(customerAddressModel.Token, ref session) && !CommonFunctionHelper.ExternalValidSession(customerAddressModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(customerAddressModel.Token, out session) && !CommonFunctionHelper.ExternalValidSession(customerAddressModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -741,7 +741,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             UserSession session = new UserSession();
             try
             {
-                if (customerAddressModel.Token==null || !CommonFunctionHelper.ValidSession(customerAddressModel.Token, ref session))
+                if (customerAddressModel.Token==null || !CommonFunctionHelper.ValidSession(customerAddressModel.Token, out session))
                 {
                     if (string.IsNullOrEmpty(customerAddressModel.CustomerId))
                     {
@@ -750,7 +750,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
                     }
                     
                 }
-                if (!CommonFunctionHelper.ValidSession(customerAddressModel.Token, ref session)&& !CommonFunctionHelper.ExternalValidSession(customerAddressModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(customerAddressModel.Token, out session)&& !CommonFunctionHelper.ExternalValidSession(customerAddressModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -784,7 +784,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             UserSession session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(_WayBillModelGroup.Token, ref session) && !CommonFunctionHelper.ExternalValidSession(_WayBillModelGroup.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(_WayBillModelGroup.Token, out session) && !CommonFunctionHelper.ExternalValidSession(_WayBillModelGroup.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -817,7 +817,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             UserSession session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(_WayBillModelGroup.Token, ref session) && !CommonFunctionHelper.ExternalValidSession(_WayBillModelGroup.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(_WayBillModelGroup.Token, out session) && !CommonFunctionHelper.ExternalValidSession(_WayBillModelGroup.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -845,7 +845,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             UserSession session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(_WayBillModelGroup.Token, ref session) && !CommonFunctionHelper.ExternalValidSession(_WayBillModelGroup.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(_WayBillModelGroup.Token, out session) && !CommonFunctionHelper.ExternalValidSession(_WayBillModelGroup.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -875,16 +875,16 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             UserSession session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(customerAddressModel.Token, ref session) && !CommonFunctionHelper.ExternalValidSession(customerAddressModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(customerAddressModel.Token, out session) && !CommonFunctionHelper.ExternalValidSession(customerAddressModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
                 }
-                if (CommonFunctionHelper.ExternalValidSession(customerAddressModel.Token, ref session))
+                if (CommonFunctionHelper.ExternalValidSession(customerAddressModel.Token, out session))
                 {
                     customerAddressModel.CustomerId = session.UserId;
                     customerAddressModel.ModifierId = session.UserId;
-                }else if (CommonFunctionHelper.ValidSession(customerAddressModel.Token, ref session))
+                }else if (CommonFunctionHelper.ValidSession(customerAddressModel.Token, out session))
                 {
                     customerAddressModel.ModifierId = session.UserId;
                 }
@@ -923,7 +923,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             UserSession session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(v_OperationLogModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(v_OperationLogModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -953,7 +953,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             UserSession session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(v_InvitedCustomersModel.Token, ref session)&&!CommonFunctionHelper.ExternalValidSession(v_InvitedCustomersModel.Token,ref session))
+                if (!CommonFunctionHelper.ValidSession(v_InvitedCustomersModel.Token, out session)&&!CommonFunctionHelper.ExternalValidSession(v_InvitedCustomersModel.Token,out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -983,7 +983,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             UserSession session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(returnCommissionWaybillModel.Token, ref session) && !CommonFunctionHelper.ExternalValidSession(returnCommissionWaybillModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(returnCommissionWaybillModel.Token, out session) && !CommonFunctionHelper.ExternalValidSession(returnCommissionWaybillModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -1014,7 +1014,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             var session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(oldCustomerModel.Token, ref session)&&!CommonFunctionHelper.ExternalValidSession(oldCustomerModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(oldCustomerModel.Token, out session)&&!CommonFunctionHelper.ExternalValidSession(oldCustomerModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -1172,7 +1172,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             UserSession session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(destinationModel.Token, ref session) && !CommonFunctionHelper.ExternalValidSession(destinationModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(destinationModel.Token, out session) && !CommonFunctionHelper.ExternalValidSession(destinationModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -1203,7 +1203,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             var session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(customerModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(customerModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -1231,7 +1231,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             var session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(customerModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(customerModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -1264,7 +1264,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             var session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(customerModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(customerModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -1292,7 +1292,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             var session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(customerModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(customerModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
@@ -1326,13 +1326,13 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             UserSession session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(customerModel.Token, ref session) && !CommonFunctionHelper.ExternalValidSession(customerModel.Token, ref session))
+                if (!CommonFunctionHelper.ValidSession(customerModel.Token, out session) && !CommonFunctionHelper.ExternalValidSession(customerModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
                 }
                 var sessionSystem = new UserSession();
-                if (CommonFunctionHelper.ValidSession(customerModel.Token, ref sessionSystem))
+                if (CommonFunctionHelper.ValidSession(customerModel.Token, out sessionSystem))
                 {
                     if (session.PostName == "销售员")
                     {

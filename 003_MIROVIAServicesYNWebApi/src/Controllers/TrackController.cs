@@ -47,7 +47,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                 #region MyRegion
 
                 // A failed session check returns Fail with a re-login message and touches no data.
-                if (!CommonFunctionHelper.ValidSession(supportTrackModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(supportTrackModel.Token, out userSession))
                 {
                     result.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(result);
@@ -96,7 +96,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             {
                 #region MyRegion
 
-                if (!CommonFunctionHelper.ValidSession(supportTrackModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(supportTrackModel.Token, out userSession))
                 {
                     result.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(result);
@@ -138,7 +138,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             {
                 #region MyRegion
 
-                if (!CommonFunctionHelper.ValidSession(supportTrackModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(supportTrackModel.Token, out userSession))
                 {
                     result.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(result);
@@ -180,7 +180,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             {
                 #region MyRegion
 
-                if (!CommonFunctionHelper.ValidSession(v_SupportTrackModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(v_SupportTrackModel.Token, out userSession))
                 {
                     result.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(result);
@@ -231,7 +231,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             {
                 #region MyRegion
 
-                if (!CommonFunctionHelper.ValidSession(supportTrackModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(supportTrackModel.Token, out userSession))
                 {
                     result.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(result);
@@ -273,7 +273,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             {
                 #region MyRegion
 
-                if (!CommonFunctionHelper.ValidSession(supportTrackModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(supportTrackModel.Token, out userSession))
                 {
                     result.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(result);
@@ -313,7 +313,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             {
                 #region MyRegion
 
-                if (!CommonFunctionHelper.ValidSession(v_SupportTrackModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(v_SupportTrackModel.Token, out userSession))
                 {
                     result.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(result);
@@ -395,7 +395,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
 
                 // External partners are checked with ExternalValidSession, not the internal
                 // ValidSession, so partner tokens are accepted on this endpoint only.
-                if (!CommonFunctionHelper.ExternalValidSession(v_SupportTrackModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ExternalValidSession(v_SupportTrackModel.Token, out userSession))
                 {
                     result.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(result);
@@ -467,7 +467,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             {
                 #region MyRegion
 
-                if (!CommonFunctionHelper.ValidSession(supportTrackModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(supportTrackModel.Token, out userSession))
                 {
                     result.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(result);
@@ -507,8 +507,8 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                 // The token is accepted if it passes either the internal or the external session
                 // check. The internal check runs first, and the external one is tried only when it
                 // fails.
-                if (!CommonFunctionHelper.ValidSession(appletMessageModel.Token, ref userSession)
-                    && !CommonFunctionHelper.ExternalValidSession(appletMessageModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(appletMessageModel.Token, out userSession)
+                    && !CommonFunctionHelper.ExternalValidSession(appletMessageModel.Token, out userSession))
                 {
                     result.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(result);

@@ -26,12 +26,12 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证Session
-                if (!CommonFunctionHelper.ValidSession(v_WayBillModelCost.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(v_WayBillModelCost.Token, out userSession))
                 {
                     responseModel.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(responseModel);
                 }
-                if (CommonFunctionHelper.ValidSession(v_WayBillModelCost.Token, ref userSession))
+                if (CommonFunctionHelper.ValidSession(v_WayBillModelCost.Token, out userSession))
                 {
                     StaffModel model = new StaffModel();
                     model.Id = userSession.UserId;
@@ -93,7 +93,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证Session
-                if (!CommonFunctionHelper.ValidSession(wayBillModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillModel.Token, out userSession))
                 {
                     responseModel.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(responseModel);
@@ -132,7 +132,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证Session
-                if (!CommonFunctionHelper.ValidSession(wayBillModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillModel.Token, out userSession))
                 {
                     responseModel.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(responseModel);
@@ -174,7 +174,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证Session
-                if (!CommonFunctionHelper.ValidSession(v_OperationLogModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(v_OperationLogModel.Token, out userSession))
                 {
                     responseModel.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(responseModel);
@@ -209,7 +209,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证Session
-                if (!CommonFunctionHelper.ValidSession(wayBillModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillModel.Token, out userSession))
                 {
                     if (userSession == null)
                     {
@@ -249,7 +249,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证Session
-                if (!CommonFunctionHelper.ValidSession(wayBillModels.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillModels.Token, out userSession))
                 {
                     responseModel.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(responseModel);
@@ -289,7 +289,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证Session
-                if (!CommonFunctionHelper.ValidSession(forbiddenModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(forbiddenModel.Token, out userSession))
                 {
                     responseModel.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(responseModel);
@@ -330,7 +330,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证Session
-                if (!CommonFunctionHelper.ValidSession(wayBillModels.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillModels.Token, out userSession))
                 {
                     responseModel.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(responseModel);
@@ -368,7 +368,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证Session
-                if (!CommonFunctionHelper.ValidSession(batchWaybillModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(batchWaybillModel.Token, out userSession))
                 {
                     responseModel.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(responseModel);
@@ -509,7 +509,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证Session
-                if (!CommonFunctionHelper.ValidSession(waybillPhotoModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(waybillPhotoModel.Token, out userSession))
                 {
                     responseModel.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(responseModel);
@@ -546,7 +546,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
 
             try
             {
-                 if (!CommonFunctionHelper.ValidSession(waybillPhotoModel.Token, ref userSession)&&!CommonFunctionHelper.ExternalValidSession(waybillPhotoModel.Token, ref userSession))
+                 if (!CommonFunctionHelper.ValidSession(waybillPhotoModel.Token, out userSession)&&!CommonFunctionHelper.ExternalValidSession(waybillPhotoModel.Token, out userSession))
                 {
                     responseModel.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(responseModel) ;
@@ -578,7 +578,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证Session
-                if (!CommonFunctionHelper.ValidSession(importWayBill.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(importWayBill.Token, out userSession))
                 {
                     responseModel.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(responseModel);
@@ -613,7 +613,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证Session
-                if (!CommonFunctionHelper.ValidSession(batchWaybillDeclare.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(batchWaybillDeclare.Token, out userSession))
                 {
                     responseModel.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(responseModel);
@@ -649,7 +649,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证Session
-                if (!CommonFunctionHelper.ValidSession(wayBillVolumeModel.Token, ref userSession)&& !CommonFunctionHelper.ExternalValidSession(wayBillVolumeModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillVolumeModel.Token, out userSession)&& !CommonFunctionHelper.ExternalValidSession(wayBillVolumeModel.Token, out userSession))
                 {
                     responseModel.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(responseModel);
@@ -686,7 +686,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证Session
-                if (!CommonFunctionHelper.ValidSession(wayBillVolumeModel.Token, ref userSession)&& !CommonFunctionHelper.ExternalValidSession(wayBillVolumeModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillVolumeModel.Token, out userSession)&& !CommonFunctionHelper.ExternalValidSession(wayBillVolumeModel.Token, out userSession))
                 {
                     responseModel.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(responseModel);
@@ -725,7 +725,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证Session
-                if (!CommonFunctionHelper.ValidSession(wayBillVolumeModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillVolumeModel.Token, out userSession))
                 {
                     responseModel.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(responseModel);

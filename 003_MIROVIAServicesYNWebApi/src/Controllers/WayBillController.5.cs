@@ -27,7 +27,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             UserSession userSession = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(wayBillVolumeModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillVolumeModel.Token, out userSession))
                 {
                     msg.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(msg);
@@ -66,7 +66,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             UserSession userSession = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(forbiddenModel.Token, ref userSession) && !CommonFunctionHelper.ExternalValidSession(forbiddenModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(forbiddenModel.Token, out userSession) && !CommonFunctionHelper.ExternalValidSession(forbiddenModel.Token, out userSession))
                 {
                     msg.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(msg);
@@ -105,13 +105,13 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             UserSession userSession = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(v_WayBillModel.Token, ref userSession) && !CommonFunctionHelper.ExternalValidSession(v_WayBillModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(v_WayBillModel.Token, out userSession) && !CommonFunctionHelper.ExternalValidSession(v_WayBillModel.Token, out userSession))
                 {
                     msg.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(msg);
                 }
 
-                if (CommonFunctionHelper.ValidSession(v_WayBillModel.Token, ref userSession))
+                if (CommonFunctionHelper.ValidSession(v_WayBillModel.Token, out userSession))
                 {
                     if (userSession.PostName == "销售员")
                     {
@@ -149,7 +149,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             UserSession userSession = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(wayBillVolumeModel.Token, ref userSession) && !CommonFunctionHelper.ExternalValidSession(wayBillVolumeModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillVolumeModel.Token, out userSession) && !CommonFunctionHelper.ExternalValidSession(wayBillVolumeModel.Token, out userSession))
                 {
                     msg.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(msg);
@@ -188,7 +188,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             UserSession userSession = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(wayBillVolumeModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillVolumeModel.Token, out userSession))
                 {
                     msg.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(msg);
@@ -227,13 +227,13 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             UserSession userSession = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(v_WayBillModel.Token, ref userSession) && !CommonFunctionHelper.ExternalValidSession(v_WayBillModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(v_WayBillModel.Token, out userSession) && !CommonFunctionHelper.ExternalValidSession(v_WayBillModel.Token, out userSession))
                 {
                     msg.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(msg);
                 }
 
-                if (CommonFunctionHelper.ValidSession(v_WayBillModel.Token, ref userSession))
+                if (CommonFunctionHelper.ValidSession(v_WayBillModel.Token, out userSession))
                 {
                     StaffModel staffModel = new StaffModel();
                     staffModel.Id = userSession.UserId;
@@ -292,7 +292,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             UserSession userSession = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(v_WayBillModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(v_WayBillModel.Token, out userSession))
                 {
                     msg.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(msg);
@@ -333,7 +333,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             UserSession userSession = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(batchWaybillAddress.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(batchWaybillAddress.Token, out userSession))
                 {
                     msg.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(msg);
@@ -376,7 +376,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             UserSession userSession = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(wayBillExpenseDetails.Token, ref userSession) && !CommonFunctionHelper.ExternalValidSession(wayBillExpenseDetails.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillExpenseDetails.Token, out userSession) && !CommonFunctionHelper.ExternalValidSession(wayBillExpenseDetails.Token, out userSession))
                 {
                     msg.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(msg);
@@ -413,7 +413,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             UserSession userSession = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(wayBillExpenseDetails.Token, ref userSession) && !CommonFunctionHelper.ExternalValidSession(wayBillExpenseDetails.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillExpenseDetails.Token, out userSession) && !CommonFunctionHelper.ExternalValidSession(wayBillExpenseDetails.Token, out userSession))
                 {
                     msg.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(msg);
@@ -450,7 +450,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             UserSession userSession = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(wayBillExpenseDetails.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillExpenseDetails.Token, out userSession))
                 {
                     msg.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(msg);
@@ -491,7 +491,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             UserSession userSession = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(wayBillDeclareModel.Token, ref userSession) && !CommonFunctionHelper.ExternalValidSession(wayBillDeclareModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillDeclareModel.Token, out userSession) && !CommonFunctionHelper.ExternalValidSession(wayBillDeclareModel.Token, out userSession))
                 {
                     msg.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(msg);
@@ -527,7 +527,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             UserSession userSession = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(wayBillDeclareModel.Token, ref userSession) && !CommonFunctionHelper.ExternalValidSession(wayBillDeclareModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillDeclareModel.Token, out userSession) && !CommonFunctionHelper.ExternalValidSession(wayBillDeclareModel.Token, out userSession))
                 {
                     msg.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(msg);
@@ -563,7 +563,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             UserSession userSession = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(wayBillDeclareModel.Token, ref userSession) && !CommonFunctionHelper.ExternalValidSession(wayBillDeclareModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillDeclareModel.Token, out userSession) && !CommonFunctionHelper.ExternalValidSession(wayBillDeclareModel.Token, out userSession))
                 {
                     msg.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(msg);
@@ -599,7 +599,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             UserSession userSession = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(wayBillDeclareModel.Token, ref userSession) && !CommonFunctionHelper.ExternalValidSession(wayBillDeclareModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillDeclareModel.Token, out userSession) && !CommonFunctionHelper.ExternalValidSession(wayBillDeclareModel.Token, out userSession))
                 {
                     msg.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(msg);

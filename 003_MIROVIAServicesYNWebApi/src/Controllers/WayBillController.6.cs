@@ -23,13 +23,13 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证登录的session 两种方式
-                if (!CommonFunctionHelper.ValidSession(v_WayBillModel.Token, ref userSession) && !CommonFunctionHelper.ExternalValidSession(v_WayBillModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(v_WayBillModel.Token, out userSession) && !CommonFunctionHelper.ExternalValidSession(v_WayBillModel.Token, out userSession))
                 {
                     httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(httpResponse);
                 }
 
-                if (CommonFunctionHelper.ValidSession(v_WayBillModel.Token, ref userSession))
+                if (CommonFunctionHelper.ValidSession(v_WayBillModel.Token, out userSession))
                 {
                     if (userSession.PostName == "销售员")
                     {
@@ -66,7 +66,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证登录的session
-                if (!CommonFunctionHelper.ValidSession(wayBillModels.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillModels.Token, out userSession))
                 {
                     httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(httpResponse);
@@ -103,7 +103,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证登录的session
-                if (!CommonFunctionHelper.ValidSession(wayBillModels.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillModels.Token, out userSession))
                 {
                     httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(httpResponse);
@@ -141,7 +141,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证登录的session
-                if (!CommonFunctionHelper.ValidSession(v_WayBillModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(v_WayBillModel.Token, out userSession))
                 {
                     httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(httpResponse);
@@ -183,7 +183,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证登录的session
-                if (!CommonFunctionHelper.ValidSession(wayBillModels.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillModels.Token, out userSession))
                 {
                     httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(httpResponse);
@@ -247,7 +247,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证登录的session 两种方式
-                if (!CommonFunctionHelper.ValidSession(batchWaybillModel.Token, ref userSession) && !CommonFunctionHelper.ExternalValidSession(batchWaybillModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(batchWaybillModel.Token, out userSession) && !CommonFunctionHelper.ExternalValidSession(batchWaybillModel.Token, out userSession))
                 {
                     httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(httpResponse);
@@ -279,7 +279,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证登录的session
-                if (!CommonFunctionHelper.ValidSession(batchWaybillDeclare.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(batchWaybillDeclare.Token, out userSession))
                 {
                     httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(httpResponse);
@@ -316,7 +316,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证登录的session
-                if (!CommonFunctionHelper.ValidSession(accountStatementModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(accountStatementModel.Token, out userSession))
                 {
                     httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(httpResponse);
@@ -353,7 +353,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证登录的session
-                if (!CommonFunctionHelper.ValidSession(v_WayBillModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(v_WayBillModel.Token, out userSession))
                 {
                     httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(httpResponse);
@@ -394,7 +394,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证登录的session
-                if (!CommonFunctionHelper.ValidSession(wayBillVolume.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillVolume.Token, out userSession))
                 {
                     httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(httpResponse);
@@ -431,7 +431,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证登录的session
-                if (!CommonFunctionHelper.ValidSession(batchWaybillModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(batchWaybillModel.Token, out userSession))
                 {
                     httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(httpResponse);
@@ -468,7 +468,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证登录的session
-                if (!CommonFunctionHelper.ValidSession(batchWaybillModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(batchWaybillModel.Token, out userSession))
                 {
                     httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(httpResponse);
@@ -507,7 +507,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证登录的session
-                if (!CommonFunctionHelper.ValidSession(waybillPhotoModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(waybillPhotoModel.Token, out userSession))
                 {
                     httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(httpResponse);
@@ -544,7 +544,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证登录的session
-                if (!CommonFunctionHelper.ValidSession(wayBillModels.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillModels.Token, out userSession))
                 {
                     httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(httpResponse);
@@ -584,7 +584,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证登录的session
-                if (!CommonFunctionHelper.ValidSession(wayBillModels.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(wayBillModels.Token, out userSession))
                 {
                     httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(httpResponse);
@@ -618,7 +618,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
 
             try
             {
-                if (!CommonFunctionHelper.ValidSession(shippingMarksModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(shippingMarksModel.Token, out userSession))
                 {
                     shippingMarksModel.CreaterId = 1 ;
                 } else
@@ -659,7 +659,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证登录的session
-                if (!CommonFunctionHelper.ValidSession(marksModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(marksModel.Token, out userSession))
                 {
                     httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(httpResponse);
@@ -694,7 +694,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //验证登录的session
-                if (!CommonFunctionHelper.ValidSession(batchWaybillVolumeModel.Token, ref userSession))
+                if (!CommonFunctionHelper.ValidSession(batchWaybillVolumeModel.Token, out userSession))
                 {
                     httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(httpResponse);

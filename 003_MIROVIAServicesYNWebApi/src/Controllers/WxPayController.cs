@@ -300,7 +300,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
 
             UserSession LoginSession = new UserSession();
             str1.Token = str1.Token.Replace("+", "%2B").Replace(" ", "%2B");
-            if (!CommonFunctionHelper.ValidSession(str1.Token, ref LoginSession) && !CommonFunctionHelper.ExternalValidSession(str1.Token, ref LoginSession))
+            if (!CommonFunctionHelper.ValidSession(str1.Token, out LoginSession) && !CommonFunctionHelper.ExternalValidSession(str1.Token, out LoginSession))
             {
                 httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                 return Json(httpResponse);
@@ -376,7 +376,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
     
             try
             {
-                if (!CommonFunctionHelper.ExternalValidSession(wxPayModel.Token, ref LoginSession))
+                if (!CommonFunctionHelper.ExternalValidSession(wxPayModel.Token, out LoginSession))
                 {
                     httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(httpResponse);
@@ -413,12 +413,12 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
 
             try
             {
-                if (!CommonFunctionHelper.ExternalValidSession(wxPayModel.Token, ref LoginSession) && !CommonFunctionHelper.ValidSession(wxPayModel.Token, ref LoginSession))
+                if (!CommonFunctionHelper.ExternalValidSession(wxPayModel.Token, out LoginSession) && !CommonFunctionHelper.ValidSession(wxPayModel.Token, out LoginSession))
                 {
                     httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(httpResponse);
                 }
-                if (CommonFunctionHelper.ExternalValidSession(wxPayModel.Token, ref LoginSession))
+                if (CommonFunctionHelper.ExternalValidSession(wxPayModel.Token, out LoginSession))
                 {
                     wxPayModel.CustomerId = LoginSession.UserId;
                 }
@@ -452,12 +452,12 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
 
             try
             {
-                if (!CommonFunctionHelper.ExternalValidSession(wxPayModel.Token, ref LoginSession) && !CommonFunctionHelper.ValidSession(wxPayModel.Token, ref LoginSession))
+                if (!CommonFunctionHelper.ExternalValidSession(wxPayModel.Token, out LoginSession) && !CommonFunctionHelper.ValidSession(wxPayModel.Token, out LoginSession))
                 {
                     httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(httpResponse);
                 }
-                if (CommonFunctionHelper.ExternalValidSession(wxPayModel.Token, ref LoginSession))
+                if (CommonFunctionHelper.ExternalValidSession(wxPayModel.Token, out LoginSession))
                 {
                     wxPayModel.CustomerId = LoginSession.UserId;
                 }
@@ -692,7 +692,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             HttpResponseModel httpResponse = new HttpResponseModel();
             httpResponse.code = HttpResponseCode.Fail;
             UserSession LoginSession = new UserSession();
-            if (!CommonFunctionHelper.ValidSession(weiXinAccessTokenModel.Token, ref LoginSession) && !CommonFunctionHelper.ExternalValidSession(weiXinAccessTokenModel.Token, ref LoginSession))
+            if (!CommonFunctionHelper.ValidSession(weiXinAccessTokenModel.Token, out LoginSession) && !CommonFunctionHelper.ExternalValidSession(weiXinAccessTokenModel.Token, out LoginSession))
             {
                 httpResponse.msg = string.Format("身份识别错误，请重新登录！");
                 return Json(httpResponse);
