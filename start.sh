@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts the back end on 127.0.0.1, in order: PostgreSQL (a private cluster), the SQL Server
-# stand-in, fastcgi-mono-server4 with the web folder, and nginx in front of it. Waits until each
+# stand-in, the HTTP stand-in (port 18080), fastcgi-mono-server4 with the web folder, and nginx in front of it. Waits until each
 # answers, then prints the base URL. ./stop.sh ends what this started, by process id.
 # Ports: HTTP_PORT (8080), FCGI_PORT (9081), PG_PORT (54329); the SQL Server stand-in listens on
 # 14333, the port in Web.config's ConnectString.
@@ -22,7 +22,9 @@ wait_for() { # wait_for SECONDS DESCRIPTION COMMAND...
 as_postgres() { if [ "$(id -u)" = 0 ]; then runuser -u postgres -- "$@"; else "$@"; fi; }
 
 "$ROOT/stop.sh" >/dev/null 2>&1 || true
-dotnet build "$ROOT/MIROVIAServicesYN.slnx" -nologo -v q >"$RUN/build.log" 2>&1 || { cat "$RUN/build.log"; exit 1; }
+{ dotnet build "$ROOT/MIROVIAServicesYN.slnx" -nologo -v q &&
+  dotnet build "$ROOT/stubs/SqlServer" -c Release -nologo -v q &&
+  dotnet build "$ROOT/stubs/HttpServices" -c Release -nologo -v q; } >"$RUN/build.log" 2>&1 || { cat "$RUN/build.log"; exit 1; }
 
 # PostgreSQL: a private cluster owned by the postgres user
 PGBIN="$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -n 1)"
@@ -36,13 +38,16 @@ as_postgres "$PGBIN/pg_ctl" -D "$RUN/pgdata" -l "$RUN/postgres.log" -w \
   -o "-p $PG_PORT -k $RUN -c listen_addresses=127.0.0.1" start >/dev/null
 
 # SQL Server stand-in: builds the database afresh from 001_MIROVIAServicesYNDAL/sql
-TDS_DLL="$ROOT/stubs/SqlServer/bin/Release/net10.0/SqlServerStandIn.dll"
-if [ -f "$TDS_DLL" ]; then
-  (cd "$ROOT" && exec dotnet "$TDS_DLL" --listen "127.0.0.1:$TDS_PORT" --pg "Host=127.0.0.1;Port=$PG_PORT;Username=postgres" \
-    --database mirovia --schema 001_MIROVIAServicesYNDAL/sql) >"$RUN/sqlserver.log" 2>&1 &
-  echo $! >"$RUN/sqlserver.pid"
-  wait_for 120 "the SQL Server stand-in" grep -qx ready "$RUN/sqlserver.log"
-fi
+(cd "$ROOT" && exec dotnet "$ROOT/stubs/SqlServer/bin/Release/net10.0/SqlServerStandIn.dll" --listen "127.0.0.1:$TDS_PORT" \
+  --pg "Host=127.0.0.1;Port=$PG_PORT;Username=postgres" --database mirovia --schema 001_MIROVIAServicesYNDAL/sql) >"$RUN/sqlserver.log" 2>&1 &
+echo $! >"$RUN/sqlserver.pid"
+wait_for 120 "the SQL Server stand-in" grep -qx ready "$RUN/sqlserver.log"
+
+# The local HTTP stand-in for the outside services the code calls (WeChat, pay, captcha, push, partners)
+(cd "$ROOT" && exec dotnet "$ROOT/stubs/HttpServices/bin/Release/net10.0/HttpServices.dll" --listen 127.0.0.1:18080 \
+  --files "$RUN/httpservices" --config "$WEB/Web.config") >"$RUN/httpservices.log" 2>&1 &
+echo $! >"$RUN/httpservices.pid"
+wait_for 60 "the HTTP stand-in" grep -qx ready "$RUN/httpservices.log"
 
 # The web folder under fastcgi-mono-server4
 mkdir -p "$WEB/App_Data/logs"

@@ -1,8 +1,8 @@
 #!/usr/bin/env bash
-# Stops what start.sh started, by process id: nginx, fastcgi-mono-server4, the SQL Server stand-in, PostgreSQL.
+# Stops what start.sh started, by process id: nginx, fastcgi-mono-server4, the HTTP and SQL Server stand-ins, PostgreSQL.
 ROOT="$(cd "$(dirname "$0")" && pwd)"
 RUN="$ROOT/run"
-for name in nginx fastcgi sqlserver; do
+for name in nginx fastcgi httpservices sqlserver; do
   if [ -s "$RUN/$name.pid" ]; then
     pid=$(cat "$RUN/$name.pid")
     if [ "$name" = fastcgi ]; then kill -- -"$pid" 2>/dev/null || kill "$pid" 2>/dev/null; else kill "$pid" 2>/dev/null; fi

@@ -9,9 +9,7 @@ using MIROVIA.Services.YN.Model;
 using System.Data.SqlClient;
 using Newtonsoft.Json;
 using System.Data;
-using static MIROVIA.Services.YN.DAL.CommonHelper;
 using Aliyun.Acs.Core.Http;
-using MIROVIA.Services.YN.Library.GLOG;
 
 namespace MIROVIA.Services.YN.DAL
 {

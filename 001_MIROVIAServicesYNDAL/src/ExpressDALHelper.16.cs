@@ -6,7 +6,6 @@ using System.Linq;
 using MIROVIA.Services.YN.Model;
 using MIROVIA.Services.YN.Library;
 using Newtonsoft.Json;
-using MIROVIA.Services.YN.Library.Common;
 using System.Transactions;
 using Dapper;
 using System.Security.Cryptography;

@@ -7,9 +7,7 @@ using MIROVIA.Services.YN.Model;
 using log4net;
 using System.Data;
 using Newtonsoft.Json;
-using MIROVIA.Services.YN.Library.SQL;
 using System.Data.SqlClient;
-using MIROVIA.Services.YN.Library.Express;
 
 namespace MIROVIA.Services.YN.DAL
 {

@@ -219,7 +219,7 @@ namespace MIROVIA.Services.YN.DAL
         /// </summary>
         public static string AcceptDataEnt(ExpressModel expressModel)
         {
-            string url = "https://ent.partner.example/api/Express/AcceptData";
+            string url = ConfigHelper.GetConfigValue("EntPartnerUrl") + "/api/Express/AcceptData";
             string contentType = "application/json";
 
             var obj = new
@@ -359,7 +359,7 @@ namespace MIROVIA.Services.YN.DAL
                         return res;
                     }
                 }
-                string url = "https://ent.partner.example/api/Express/AcceptImage";
+                string url = ConfigHelper.GetConfigValue("EntPartnerUrl") + "/api/Express/AcceptImage";
                 string contentType = "application/json";
 
                 var obj = new

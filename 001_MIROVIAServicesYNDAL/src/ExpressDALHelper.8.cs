@@ -10,7 +10,6 @@ using System.Linq;
 using MIROVIA.Services.YN.DAL.ToolClass;
 using MIROVIA.Services.YN.Library;
 using MIROVIA.Services.YN.Model;
-using static MIROVIA.Services.YN.DAL.ToolClass.Enum;
 namespace MIROVIA.Services.YN.DAL
 {
     public partial class ExpressDALHelper

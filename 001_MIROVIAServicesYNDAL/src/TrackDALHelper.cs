@@ -1149,7 +1149,7 @@ ids);
         #region 合作方轨迹
         public static string QueryYHWayBillTrack(string Marks)
         {
-            string url = "https://tracking-a.example/api/ExternalAPI/QueryWayBillTrackbyExternal";//正式地址
+            string url = ConfigHelper.GetConfigValue("YHTrackUrl") + "/api/ExternalAPI/QueryWayBillTrackbyExternal";//正式地址
 
             string contentType = "application/json";
 
@@ -1182,7 +1182,7 @@ ids);
         public static string QuerETAWayBillTrack(string Number)
         {
 
-            string url = "https://tracking-b.example/api/ExternalAPI/QueryWayBillTrackbyExternal";//ETA接口地址
+            string url = ConfigHelper.GetConfigValue("ETATrackUrl") + "/api/ExternalAPI/QueryWayBillTrackbyExternal";//ETA接口地址
 
             string contentType = "application/json";
             string postData = JsonConvert.SerializeObject(ETAWayBillTrackdata(Number));

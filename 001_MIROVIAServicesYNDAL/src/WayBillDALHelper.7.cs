@@ -6,7 +6,6 @@ using MIROVIA.Services.YN.Model;
 using System.Data.SqlClient;
 using Dapper;
 using MIROVIA.Services.YN.Library;
-using MIROVIA.Services.YN.Library.AsposeHelper;
 
 namespace MIROVIA.Services.YN.DAL
 {

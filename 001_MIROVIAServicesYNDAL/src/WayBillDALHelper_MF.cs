@@ -8,7 +8,6 @@ using System.Data;
 using MIROVIA.Services.YN.Library;
 using Newtonsoft.Json;
 using MIROVIA.Services.YN.Model.APIModel;
-using MIROVIA.Services.YN.Library.Log;
 using Aspose.Words;
 using Aspose.Words.Drawing;
 using Aspose.Words.Tables;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
+using MIROVIA.Services.YN.Model;
 
 namespace MIROVIA.Services.YN.Library
 {

@@ -16,7 +16,7 @@ public class LineClearWebServiceHelper
     /// <summary>
     /// web services不带有命名空间的URL路径，调用的方法名称。
     /// </summary>
-    static string sURL = "http://lineclear.southeastasia.cloudapp.azure.com/LineClear/services/Cust_WS_Ver2.asmx";
+    static string sURL = MIROVIA.Services.YN.Library.ConfigHelper.GetConfigValue("LineClearUrl") + "/LineClear/services/Cust_WS_Ver2.asmx";
     static string sMethodName = "ConsignmentTrackEvents_Details_New";
     private static Hashtable _xmlNamespaces = new Hashtable();//用于缓存Web服务的WSDL Namespace
 

@@ -8,9 +8,9 @@ using System.Web.Script.Serialization;
 namespace MIROVIA.Services.YN.Library
 {
     /// <summary>
-    /// 字符帮助类
+    /// 字符帮助类（HasText、FormatWith 也可作字符串的扩展方法使用）
     /// </summary>
-    public class StringUtils
+    public static class StringUtils
     {
         private static readonly ILog logger = LogManager.GetLogger("logger");
 
@@ -32,12 +32,23 @@ namespace MIROVIA.Services.YN.Library
         /// </summary>
         /// <param name="s"></param>
         /// <returns></returns>
-        public static bool HasText(String s)
+        public static bool HasText(this String s)
         {
             if (s != null && s.Length > 0)
                 return true;
             else
                 return false;
+        }
+
+        /// <summary>
+        /// 按参数格式化字符串，等同 string.Format(format, args)
+        /// </summary>
+        /// <param name="format"></param>
+        /// <param name="args"></param>
+        /// <returns></returns>
+        public static string FormatWith(this string format, params object[] args)
+        {
+            return string.Format(format, args);
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace MIROVIA.Services.YN.Library
 {
     public class getuiAPi
     {
-        private static string Url= "https://restapi.getui.com/v2/";
+        private static string Url= ConfigHelper.GetConfigValue("GeTuiUrl") + "/v2/";
         private static string AppId= "YOUR_APP_ID";
         private static string AppKey= "YOUR_APP_KEY";
         private static string AppSecret= "YOUR_APP_SECRET";

@@ -5,8 +5,8 @@ namespace MIROVIA.Services.YN.Model
     /// </summary>
     public class OperationLogModel
     {
-        public long UserId { get; set; }
-        public long BillId { get; set; }
+        public long? UserId { get; set; }
+        public long? BillId { get; set; }
         public string TableName { get; set; }
         public string OperateDate { get; set; }
         public string OperateType { get; set; }

@@ -12,7 +12,7 @@ namespace MIROVIA.Services.YN.Model
         public string LoginType { get; set; }
         public DateTime LoginDate { get; set; }
         public string LoginCompany { get; set; }
-        public long Company { get; set; }
+        public long? Company { get; set; }
         public string CompanyName { get; set; }
         public string AllCompany { get; set; }
         public string AllCountry { get; set; }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace MIROVIA.Services.YN.Model
@@ -25,6 +26,7 @@ namespace MIROVIA.Services.YN.Model
         public string Contacts { get; set; }
         public string Tel { get; set; }
         public string Address { get; set; }
+        public string Postcode { get; set; }
         public string Marks { get; set; }
         public string BatchMarks { get; set; }
         public string InsideNO { get; set; }
@@ -48,6 +50,7 @@ namespace MIROVIA.Services.YN.Model
         public long? ContainerId { get; set; }
         public long? ShippingChannelId { get; set; }
         public string ShippingChannelNumber { get; set; }
+        public string ShippingChannelName { get; set; }
         public string CargoStowageModeId { get; set; }
         public string CargoStowageModeName { get; set; }
         public string LoadingPosition { get; set; }
@@ -58,6 +61,7 @@ namespace MIROVIA.Services.YN.Model
         public string EndStockLocation { get; set; }
         public string CurrencyId { get; set; }
         public string CurrencyNumber { get; set; }
+        public string CurrencyName { get; set; }
         public int? QTY { get; set; }
         public int? PCS { get; set; }
         public int? TotalQTY { get; set; }
@@ -85,7 +89,10 @@ namespace MIROVIA.Services.YN.Model
         public decimal? CustomsClearanceFee { get; set; }
         public decimal? PackingCharge { get; set; }
         public decimal? ExtrasAmount { get; set; }
+        public decimal? PreferentialAmount { get; set; }
         public string StorageDate { get; set; }
+        public string CreateDate { get; set; }
+        public string StartDate { get; set; }
         public string UnpackingDate { get; set; }
         public string LoadingDate { get; set; }
         public string DeliveryDate { get; set; }
@@ -114,5 +121,129 @@ namespace MIROVIA.Services.YN.Model
         public string Token { get; set; }
         public int page { get; set; }
         public int limit { get; set; }
+        public string CombineNO { get; set; }
+        public long? FCURRENCYID { get; set; }
+        public string GoodsNatureName { get; set; }
+        public string CustRemarks { get; set; }
+        public string ShippingMethodNumber { get; set; }
+        public string ShippingMethodName { get; set; }
+        public long? ShippingMethodId { get; set; }
+        public long? GoodsNatureId { get; set; }
+        public int? IsCombine { get; set; }
+        public decimal? WriteOffAmount { get; set; }
+        public long? PrintFormatId { get; set; }
+        public string PrintFormatName { get; set; }
+        public string ChannelRemark { get; set; }
+        public string ChannelSupplierRemark { get; set; }
+        public decimal? CustomerVolume { get; set; }
+        public string TrackNo { get; set; }
+        public decimal? CostFreight { get; set; }
+        public long? ChannelSupplierId { get; set; }
+        public string Consignees { get; set; }
+        public long? PortId { get; set; }
+        public string SalerName { get; set; }
+        public decimal? Profit { get; set; }
+        public decimal? Arrears { get; set; }
+        public string ExternalNO { get; set; }
+        public string PackedDate { get; set; }
+        public decimal? TotalCost { get; set; }
+        public string CompanyName { get; set; }
+        public long? FeeId { get; set; }
+        public string PsRemarks { get; set; }
+        public int? TQTY { get; set; }
+        public decimal? TVolume { get; set; }
+        public decimal? TWeight { get; set; }
+        public string BillingMethod { get; set; }
+        public int? Seq { get; set; }
+        public decimal? TotalVolume { get; set; }
+        public long? VolumeId { get; set; }
+        public string OrderType { get; set; }
+        public string StockName { get; set; }
+        public string IsEstimated { get; set; }
+        public string GoodsName_V { get; set; }
+        public string IsScan { get; set; }
+        public string IsAppend { get; set; }
+        public string ShippingChannelEName { get; set; }
+        public string CartonSize { get; set; }
+        public long? CNGoodsNatureId { get; set; }
+        public string CNGoodsNatureName { get; set; }
+        public string CNGoodsNatureEName { get; set; }
+        public string IDNGoodsNatureName { get; set; }
+        public string IDNGoodsNatureEName { get; set; }
+        public long? LineId { get; set; }
+        public long? FCNGOODSNATUREID { get; set; }
+        public string Size { get; set; }
+        public string SignForDate { get; set; }
+        public string WaybillNewTrack { get; set; }
+        public string ISSHOWVLOUNM { get; set; }
+        public string IsSeparateCustomsClearance { get; set; }
+        public long? ShipmentId { get; set; }
+        public long? ShipmentPortId { get; set; }
+        public string ClearanceWay { get; set; }
+        public string CabinetType { get; set; }
+        public int? ExpressQTY { get; set; }
+        public int? IsUnpack { get; set; }
+        public int? ImageCount { get; set; }
+        public int? IsCopy { get; set; }
+        public int? IsFumigation { get; set; }
+        public int? IsInsurance { get; set; }
+        public long? DestinationPortId { get; set; }
+        public int? IsComplete { get; set; }
+        public decimal? ConfirmWeight { get; set; }
+        public decimal? ConfirmVolume { get; set; }
+        public decimal? ActualDeclaredValue { get; set; }
+        public string UEN { get; set; }
+        public string UCompanyName { get; set; }
+        public string PaymentMethod { get; set; }
+        public string ValueAddedServices { get; set; }
+        public string ExpressBag { get; set; }
+        public string WovenBags { get; set; }
+        public string Cartons { get; set; }
+        public string PaymentDate { get; set; }
+        public string State { get; set; }
+        public string City { get; set; }
+        public string Area { get; set; }
+        public string PostStationName { get; set; }
+        public string KOLName { get; set; }
+        public string LineFeature { get; set; }
+        public string TimeLiness { get; set; }
+        public long? GroupId { get; set; }
+        public decimal? Coupon { get; set; }
+        public string EndDeliveryName { get; set; }
+        public string EndDeliveryEnName { get; set; }
+        public string StockEnName { get; set; }
+        public int? ExpressBill { get; set; }
+        public string DestinationPortName { get; set; }
+        public string ShipmentName { get; set; }
+        public string ShipmentPortName { get; set; }
+        public string PickStatus { get; set; }
+        public long? FGoodsNatureId { get; set; }
+        public long? DeliveryCompanyId { get; set; }
+        public int? IsPayment_D { get; set; }
+        public string SysmBOL { get; set; }
+        public decimal? BalanceAmount { get; set; }
+        public string IsGroup { get; set; }
+        public string FeeCreateDate { get; set; }
+        public string PickerName { get; set; }
+        public decimal? PaidAmount { get; set; }
+        public long? CreaterId { get; set; }
+        public string DeductionStatus { get; set; }
+        public string IsExport { get; set; }
+        public long? PickerId { get; set; }
+        public string CustomerType { get; set; }
+        public long? FeeCompanyId { get; set; }
+        public string FeeCompanyName { get; set; }
+        public string FeeCustomerNumber { get; set; }
+        public string FeeCustomerName { get; set; }
+        public long? FeeCustomerId { get; set; }
+        public decimal? TotalDeclaredValue { get; set; }
+        public string ModifyName { get; set; }
+        public DateTime? WriteOffDate { get; set; }
+        public int? QTY_Z { get; set; }
+        public string ReceveCompany { get; set; }
+        public long? SplitWaybillId { get; set; }
+        public int? VolumeCount { get; set; }
+        public int? PrintCount { get; set; }
+        public string EndStockName { get; set; }
     }
 }

@@ -56,5 +56,19 @@ namespace MIROVIA.Services.YN.Model
         public List<WaybillPhotoModel> ReturnedPhotoCollection { get; set; }
         public string FormNO { get; set; }
         public string Token { get; set; }
+        public string JobNo { get; set; }
+        public string PsRemarks { get; set; }
+        public string Address { get; set; }
+        public string Tel { get; set; }
+        public string Postcode { get; set; }
+        public string Consignees { get; set; }
+        public string DeclareName { get; set; }
+        public decimal? ConfirmVolume { get; set; }
+        public decimal? SerialNumber { get; set; }
+        public long? CNGoodsNatureId { get; set; }
+        public long? IDNGoodsNatureId { get; set; }
+        public long? PackagingTypeId { get; set; }
+        public string Contacts { get; set; }
+        public long? LineId { get; set; }
     }
 }

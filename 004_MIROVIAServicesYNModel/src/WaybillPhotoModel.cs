@@ -13,5 +13,7 @@ namespace MIROVIA.Services.YN.Model
         public string Type { get; set; }
         public string Remarks { get; set; }
         public string Token { get; set; }
+        public long? Id { get; set; }
+        public long? WaybillId { get; set; }
     }
 }

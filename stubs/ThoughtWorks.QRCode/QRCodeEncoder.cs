@@ -30,7 +30,7 @@ namespace ThoughtWorks.QRCode.Codec
             var hints = new Dictionary<EncodeHintType, object>
             {
                 [EncodeHintType.CHARACTER_SET] = encoding.WebName,
-                [EncodeHintType.ERROR_CORRECTION] = ErrorCorrectionLevel.forBits(new[] { 1, 0, 3, 2 }[(int)QRCodeErrorCorrect]),
+                [EncodeHintType.ERROR_CORRECTION] = new[] { ErrorCorrectionLevel.L, ErrorCorrectionLevel.M, ErrorCorrectionLevel.Q, ErrorCorrectionLevel.H }[(int)QRCodeErrorCorrect],
                 [EncodeHintType.MARGIN] = 0,
             };
             if (QRCodeVersion > 0) hints[EncodeHintType.QR_VERSION] = QRCodeVersion;

@@ -6,7 +6,6 @@ using MIROVIA.Services.YN.DAL;
 using MIROVIA.Services.YN.Library;
 using MIROVIA.Services.YN.Model;
 using MIROVIA.Services.YN.Model.Customtomizedmodel;
-using static MIROVIA.Services.YN.Library.AUTTHElper;
 
 #pragma warning disable CS1591
 namespace MIROVIA.Services.YN.WebApi.Controllers

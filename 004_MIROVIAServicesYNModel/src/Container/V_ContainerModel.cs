@@ -35,5 +35,26 @@ namespace MIROVIA.Services.YN.Model.Container
         public List<CabinetPhotoModel> PhotoCollection { get; set; }
         public List<CabinetPhotoModel> UnloadingPhotoCollection { get; set; }
         public List<CabinetPhotoModel> FileCollection { get; set; }
+        public long? StockId { get; set; }
+        public string StockName { get; set; }
+        public string Remarks { get; set; }
+        public string Status { get; set; }
+        public int? ForbidStatus { get; set; }
+        public string ForbidderName { get; set; }
+        public string ForbidDate { get; set; }
+        public string ModiferName { get; set; }
+        public string ModifyDate { get; set; }
+        public string CreaterName { get; set; }
+        public string CreateDate { get; set; }
+        public long? FromPortId { get; set; }
+        public long? EndPortId { get; set; }
+        public long? CabinetTypeId { get; set; }
+        public long? EndStockId { get; set; }
+        public string EndStockName { get; set; }
+        public string CargoModeName { get; set; }
+        public string NewTrack { get; set; }
+        public string CargoStowageModeName { get; set; }
+        public long? ShippingCompanyId { get; set; }
+        public long? HandleCompanyId { get; set; }
     }
 }

@@ -1,6 +1,0 @@
-namespace MIROVIA.Services.YN.Model
-{
-    public class ThridPartySsoAppInfo
-    {
-    }
-}
