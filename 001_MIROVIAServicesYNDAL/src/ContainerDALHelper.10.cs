@@ -11,7 +11,7 @@ namespace MIROVIA.Services.YN.DAL
     /// <summary>
     /// 柜子打印辅助类
     /// </summary>
-    public class ContainerDALHelper
+    public partial class ContainerDALHelper
     {
         /// <summary>
         /// 打印分柜清单

@@ -162,7 +162,7 @@ namespace MIROVIA.Services.YN.DAL
                 }
 
                 System.Data.DataTable dt = new System.Data.DataTable();
-                ExcelHeper.ReadExcelFile(filePath, ref dt, sheetindex: 0);
+                ExcelHeper.ReadExcelFile(filePath, ref dt);
                 // An empty sheet is rejected, and the transaction is never opened.
                 if (dt == null || dt.Rows.Count == 0) throw new Exception("文件内容为空!");
 
@@ -255,7 +255,7 @@ namespace MIROVIA.Services.YN.DAL
                 }
 
                 System.Data.DataTable dt = new System.Data.DataTable();
-                ExcelHeper.ReadExcelFile(filePath, ref dt, sheetindex: 0);
+                ExcelHeper.ReadExcelFile(filePath, ref dt);
                 // An empty sheet is rejected, and the transaction is never opened.
                 if (dt == null || dt.Rows.Count == 0) throw new Exception("文件内容为空!");
 
@@ -348,7 +348,7 @@ namespace MIROVIA.Services.YN.DAL
                 }
 
                 System.Data.DataTable dt = new System.Data.DataTable();
-                ExcelHeper.ReadExcelFile(filePath, ref dt, sheetindex: 0);
+                ExcelHeper.ReadExcelFile(filePath, ref dt);
                 // An empty sheet is rejected, and the transaction is never opened.
                 if (dt == null || dt.Rows.Count == 0) throw new Exception("文件内容为空!");
 

@@ -13,35 +13,9 @@ namespace MIROVIA.Services.YN.DAL
     /// <summary>
     /// 货柜数据库帮助类
     /// </summary>
-    public class ContainerDALHelper
+    public partial class ContainerDALHelper
     {
         private static readonly ILog logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
-
-        /// <summary>
-        /// 取得导入文件的完整路径，不在导入目录内则返回null
-        /// </summary>
-        private static string GetImportFileFullPath(string filePath)
-        {
-            // The base directory comes from configuration. When it is empty, the current directory
-            // is used as the containment root.
-            string sBasePath = Convert.ToString(ConfigHelper.GetConfigValue(ConfigKey.ImportFilePath)) ?? "";
-            // The separator is trimmed and then re-added so the root always ends in exactly one
-            // separator. Without it, a sibling folder such as "imp2" would pass a prefix test
-            // against "imp".
-            string sBaseFull = System.IO.Path.GetFullPath(string.IsNullOrEmpty(sBasePath) ? "." : sBasePath)
-                .TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
-            // The base and the file path are joined with no separator. For example, base "D:\imp"
-            // with file "\a.xlsx" gives "D:\imp\a.xlsx". GetFullPath also resolves "..", so
-            // "\..\x.xlsx" becomes "D:\x.xlsx" and is then rejected.
-            string sFullPath = System.IO.Path.GetFullPath(string.Format("{0}{1}", sBasePath, filePath));
-            // The prefix test runs on normalized paths and ignores case, to match Windows file
-            // system behavior.
-            if (!sFullPath.StartsWith(sBaseFull, StringComparison.OrdinalIgnoreCase))
-            {
-                return null;
-            }
-            return sFullPath;
-        }
 
 
         /// <summary>

@@ -14,7 +14,6 @@ namespace MIROVIA.Services.YN.DAL
     public partial class ContainerDALHelper
     {
 
-        static ILog logger = LogManager.GetLogger("logger");
         /// <summary>
         /// 取消完成卸车
         /// </summary>

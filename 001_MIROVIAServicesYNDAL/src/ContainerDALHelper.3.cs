@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using Aspose.Words.Tables;
-using MIROVIA.Services.YN.Model.SearchModel;
 using System.Data;
 using System.Web;
 using Microsoft.Win32.SafeHandles;

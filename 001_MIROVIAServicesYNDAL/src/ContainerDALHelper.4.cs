@@ -388,7 +388,7 @@ namespace MIROVIA.Services.YN.DAL
                             fileName = ExcelHeper.RemoveSpecialCharacter(insideNoString) + "_" + $@"{dataList.Count.ToString() + loadbillfilename}.xlsx";
                         }
 
-                        idList1 = ExcelHeper.ExportSendList(userSession, templatePath, $@"{exportPath}\{fileName}", dataList);
+                        idList1.Add(ExcelHeper.ExportSendList(userSession, templatePath, $@"{exportPath}\{fileName}", dataList));
 
                     }
                     else

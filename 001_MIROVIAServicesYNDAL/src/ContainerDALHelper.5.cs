@@ -514,5 +514,293 @@ namespace MIROVIA.Services.YN.DAL
 
             return fileName;
         }
+
+        /// <summary>
+        /// 导出派送单（旭晨、铭盛），同柜同唛头同地址一张，带运费、清关费、税费及核销状态
+        /// </summary>
+        /// <param name="userSession"></param>
+        /// <param name="containerModel"></param>
+        /// <returns></returns>
+        public static string ExportSendListToMarks_XC(UserSession userSession, ContainerModel containerModel)
+        {
+            string fileName = "";
+            try
+            {
+                #region 验证
+                if (containerModel == null || containerModel.Id == 0)
+                {
+                    throw new Exception("柜号不允许为空，请选择柜子信息！");
+                }
+                if (string.IsNullOrWhiteSpace(containerModel.InsideNO))
+                {
+                    throw new Exception("查询内部柜号不能为空！");
+                }
+                #endregion
+
+                #region 保存提交数据
+                string filter = " 1=1 ";
+                string insideNos = "";
+                string[] insideNoList = new string[0];
+                List<long?> waybillIds = new List<long?>();
+                if (containerModel.WayBillCollection != null && containerModel.WayBillCollection.Count > 0)
+                {
+                    filter += "and t1.Id in @Ids";
+                    waybillIds = containerModel.WayBillCollection.Select(i => i.Id).ToList();
+                }
+                else if (!string.IsNullOrEmpty(containerModel.Marks))
+                {
+                    filter += "and t1.Marks =@Marks ";
+                }
+                insideNos = containerModel.InsideNO;
+                if (insideNos.Substring(0, 1) == ",")
+                {
+                    insideNos = insideNos.Substring(1);
+                }
+                insideNoList = insideNos.Split(',');
+                filter += " and t3.InsideNO in @InsideNos   ";
+
+                var list = new List<ContainerSendWayBillModel>();
+                using (SqlConnection cn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
+                {
+                    // One sheet per container, mark, address and receiver. The fees are the
+                    // waybills' own amounts summed over the group; the group counts as written
+                    // off only when every waybill in it is.
+                    string sql = $@" select Max(t1.Id) as Id,t1.CustomerId, Address as ShipAddress,Tel as ShipToTel,Postcode,Consignees as ShipToContact,max(t1.PsRemarks) as PsRemarks
+                                                        ,t1.CustomerName,t1.Marks,sum(t1.QTY) as QTY,sum(t1.Volume) as Volume,sum(t1.Weight) as Weight,t3.InsideNO
+                                                        ,max(t3.LoadingDate) as LoadingDate,t3.EstimatedArrivalDate,t1.CompanyId,t5.FNUMBER as PortNumber
+                                                        ,sum(isnull(t1.Freight,0)) as Freight,sum(isnull(t1.Tax,0)) as Tax,sum(isnull(t1.CustomsClearanceFee,0)) as CustomsClearanceFee
+                                                        ,sum(isnull(t1.ExtrasAmount,0)) as OtherTotalCost
+                                                        ,case when sum(case when t1.WriteOffStatus=@Complete then 0 else 1 end)=0 then @Complete else '' end as WriteOffStatus
+                                                        ,t4.CompanyName,t4.CompanyLogo,t4.ShipToAddr as CompanyAddr,t4.ShipToTel as CompanyTel
+                                                        from V_SAL_WayBill t1 left join V_SAL_ContrainerEntry t2 on t1.Id =t2.BillId  
+                                                        left join V_SAL_Container t3 on t2.ContainerId=t3.Id 
+                                                        left join T_BD_SUPPORTINFO t5 on t1.PortId=t5.FID 
+                                                        left join V_BD_PeersInfo t4 on t4.CustomerId=t1.CustomerId 
+                                                       where  {filter}  group by Address,Tel,Postcode,Consignees,t1.CustomerName,t1.Marks,t1.CustomerId,t1.CompanyId,t3.InsideNO,t3.EstimatedArrivalDate
+                                                            ,t5.FNUMBER,t4.CompanyLogo,t4.CompanyName,t4.ShipToAddr,t4.ShipToTel order by t3.InsideNO,t1.Marks";
+                    list = cn.Query<ContainerSendWayBillModel>(sql, new { InsideNos = insideNoList, Ids = waybillIds, Marks = containerModel.Marks, Complete = WriteOffStatus.Complete }).ToList();
+                    if (list == null || list.Count == 0)
+                    {
+                        throw new Exception("所选择的柜子还没有派送单信息！");
+                    }
+                    // A group without the sender company from its peer record takes the default one.
+                    PeersInfoModel peersInfo = new PeersInfoModel();
+                    peersInfo.Remarks = "默认地址";
+                    List<PeersInfoModel> peersInfoModels = CommonDALHelper.QueryPeersInfo(peersInfo);
+                    foreach (var item in list)
+                    {
+                        if (string.IsNullOrWhiteSpace(item.CompanyName) && peersInfoModels.Count > 0)
+                        {
+                            item.CompanyId = peersInfoModels[0].Id;
+                            item.CompanyName = peersInfoModels[0].CompanyName;
+                            item.CompanyLogo = peersInfoModels[0].CompanyLogo;
+                            item.CompanyAddr = peersInfoModels[0].ShipToAddr;
+                            item.CompanyTel = peersInfoModels[0].ShipToTel;
+                        }
+                    }
+                }
+                #endregion
+
+                #region 生成Excel
+                string fileSource = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
+                string exportFilePath = $@"{fileSource}\{ExportFilePath.ExportPath}";
+                string tempPath = $@"{fileSource}\{ExportFilePath.SendListTemplate}";
+                FileHelper.DeleteSpecialDirectoryData(exportFilePath, 5);
+
+                string mark = "";
+                if (!string.IsNullOrWhiteSpace(list[0].Marks))
+                {
+                    mark = ExcelHeper.RemoveSpecialCharacter(list[0].Marks);
+                }
+                if (containerModel.WayBillCollection != null)
+                {
+                    fileName = ExcelHeper.RemoveSpecialCharacter(insideNos) + "_" + $"{mark}.xlsx";
+                }
+                else
+                {
+                    fileName = ExcelHeper.RemoveSpecialCharacter(insideNos) + "_" + $"{list.Count}.xlsx";
+                }
+                string outputFile = ExcelHeper.ExportSendList_XC(userSession, tempPath, $@"{exportFilePath}\{fileName}", list);
+                #endregion
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+            return fileName;
+        }
+
+        /// <summary>
+        /// 导出派送单（ETA），同唛头同地址：运单号*件数、快递单号
+        /// </summary>
+        /// <param name="userSession"></param>
+        /// <param name="containerModel"></param>
+        /// <returns></returns>
+        public static string ExportSendListToMarks_ETA(UserSession userSession, ContainerModel containerModel)
+        {
+            string fileName = "";
+            try
+            {
+                string insideNos;
+                var list = QuerySendListByMarks(userSession, containerModel, out insideNos);
+                using (SqlConnection cn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
+                {
+                    foreach (var item in list)
+                    {
+                        // The express numbers that delivered the group's waybills into the
+                        // warehouse, comma-separated.
+                        var ids = item.WayBillCollection.Select(x => x.Id).ToList();
+                        if (ids.Count > 0)
+                        {
+                            string sql = @"select distinct b.FEXPRESSNO from T_SAL_WAYBILL_E a inner join T_SAL_DELIVERYEXPRESS b on a.FEXPRESSID=b.FID
+                                            where a.FWAYBILLID in @Ids and isnull(b.FEXPRESSNO,'')<>''";
+                            item.ExpressNo = string.Join(",", cn.Query<string>(sql, new { Ids = ids }));
+                        }
+                    }
+                }
+                fileName = SendListFileName(containerModel, insideNos, list);
+                string fileSource = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
+                string outputFile = ExcelHeper.ExportSendList_ETA(userSession, $@"{fileSource}\{ExportFilePath.SendListTemplate}", $@"{fileSource}\{ExportFilePath.ExportPath}\{fileName}", list);
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+            return fileName;
+        }
+
+        /// <summary>
+        /// 导出派送单（鑫宏），同唛头同地址：品名、派送备注
+        /// </summary>
+        /// <param name="userSession"></param>
+        /// <param name="containerModel"></param>
+        /// <returns></returns>
+        public static string ExportSendListToMarks_XH(UserSession userSession, ContainerModel containerModel)
+        {
+            string fileName = "";
+            try
+            {
+                string insideNos;
+                var list = QuerySendListByMarks(userSession, containerModel, out insideNos);
+                fileName = SendListFileName(containerModel, insideNos, list);
+                string fileSource = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
+                string outputFile = ExcelHeper.ExportSendList_XH(userSession, $@"{fileSource}\{ExportFilePath.SendListTemplate}", $@"{fileSource}\{ExportFilePath.ExportPath}\{fileName}", list);
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+            return fileName;
+        }
+
+        /// <summary>
+        /// 派送单数据：所选柜子里同唛头、同地址、同收件人的运单一组（同 ExportSendListToMarks），
+        /// 带组内运单明细、合计的件数体积重量、品名、派送备注、作业号及发件公司信息
+        /// </summary>
+        private static List<ContainerSendWayBillModel> QuerySendListByMarks(UserSession userSession, ContainerModel containerModel, out string insideNos)
+        {
+            if (containerModel == null || containerModel.Id == 0)
+            {
+                throw new Exception("柜号不允许为空，请选择柜子信息！");
+            }
+            if (string.IsNullOrWhiteSpace(containerModel.InsideNO))
+            {
+                throw new Exception("查询内部柜号不能为空！");
+            }
+            string filter = " 1=1 ";
+            List<long?> waybillIds = new List<long?>();
+            if (containerModel.WayBillCollection != null && containerModel.WayBillCollection.Count > 0)
+            {
+                filter += "and t1.Id in @Ids";
+                waybillIds = containerModel.WayBillCollection.Select(i => i.Id).ToList();
+            }
+            else if (!string.IsNullOrEmpty(containerModel.Marks))
+            {
+                filter += "and t1.Marks =@Marks ";
+            }
+            insideNos = containerModel.InsideNO;
+            if (insideNos.Substring(0, 1) == ",")
+            {
+                insideNos = insideNos.Substring(1);
+            }
+            string[] insideNoList = insideNos.Split(',');
+            filter += " and t3.InsideNO in @InsideNos   ";
+
+            List<ContainerSendWayBillModel> list;
+            using (SqlConnection cn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
+            {
+                string sql = $@" select Max(t1.Id) as Id,t1.CustomerId, Address as ShipAddress,Tel as ShipToTel,Postcode,Consignees as ShipToContact,
+                                                        t1.CustomerName,t1.Marks,max(t3.LoadingDate) as LoadingDate,t1.CompanyId,t4.IsShow
+                                                        ,t4.CompanyName,t4.CompanyLogo,t4.ShipToAddr as CompanyAddr,t4.ShipToTel as CompanyTel
+                                                        from V_SAL_WayBill t1 left join V_SAL_ContrainerEntry t2 on t1.Id =t2.BillId  
+                                                        left join V_SAL_Container t3 on t2.ContainerId=t3.Id 
+                                                        left join V_BD_PeersInfo t4 on t4.CustomerId=t1.CustomerId 
+                                                       where  {filter}  group by Address,Tel,Postcode,Consignees,t1.CustomerName,t1.Marks,t1.CustomerId,t1.CompanyId
+                                                            ,t4.CompanyLogo,t4.CompanyName,t4.ShipToAddr,t4.ShipToTel,t4.IsShow order by t1.Marks";
+                list = cn.Query<ContainerSendWayBillModel>(sql, new { InsideNos = insideNoList, Ids = waybillIds, Marks = containerModel.Marks }).ToList();
+                if (list == null || list.Count == 0)
+                {
+                    throw new Exception("所选择的柜子还没有派送单信息！");
+                }
+
+                PeersInfoModel peersInfo = new PeersInfoModel();
+                peersInfo.Remarks = "默认地址";
+                List<PeersInfoModel> peersInfoModels = CommonDALHelper.QueryPeersInfo(peersInfo);
+                foreach (var item in list)
+                {
+                    // The lines are what the selected containers hold of each waybill: pieces,
+                    // weight and volume summed from the loading records.
+                    sql = @"select isnull(b.JobNo,'') as JobNo,a.GoodsName, a.PsRemarks,a.Id,a.Number,a.Marks,Address,Tel,Postcode,Consignees,a.Remarks,d.Weight,d.QTY,a.CustomerId,d.Volume 
+                                                                from V_SAL_WayBill a left join V_SAL_ContrainerEntry c on a.Id =c.BillId  
+                                                             left join V_SAL_Container b on c.ContainerId=b.Id 
+                                                            left join (select FWAYBILLID,FContainerId,sum(FQTY) as QTY,sum(FWeight)as Weight,sum(FVOLUME) AS Volume
+                                                            from T_SAL_CONTAINER_W  group by FWAYBILLID,FContainerId) as d  on d.FWAYBILLID=a.Id AND FContainerId =c.ContainerId
+                                                             where b.InsideNO in @InsideNos and a.Marks=@Marks and a.Address=@Address order by c.SerialNumber,a.Number";
+                    item.WayBillCollection = cn.Query<WayBillModel>(sql, new { Marks = item.Marks, InsideNos = insideNoList, Address = item.ShipAddress }).ToList();
+                    if (waybillIds.Count > 0)
+                    {
+                        item.WayBillCollection = item.WayBillCollection.Where(x => waybillIds.Contains(x.Id)).ToList();
+                    }
+                    item.InsideNO = insideNos;
+                    item.QTY = item.WayBillCollection.Sum(x => x.QTY ?? 0);
+                    item.Weight = item.WayBillCollection.Sum(x => x.Weight ?? 0);
+                    item.Volume = item.WayBillCollection.Sum(x => x.Volume ?? 0);
+                    item.JobNo = string.Join(",", item.WayBillCollection.Select(x => x.JobNo).Where(x => !string.IsNullOrWhiteSpace(x)).Distinct());
+                    item.GoodsName = string.Join(",", item.WayBillCollection.Select(x => x.GoodsName).Where(x => !string.IsNullOrWhiteSpace(x)).Distinct());
+                    item.PsRemarks = string.Join(",", item.WayBillCollection.Select(x => x.PsRemarks).Where(x => !string.IsNullOrWhiteSpace(x)).Distinct());
+
+                    if (string.IsNullOrWhiteSpace(item.CompanyName) && peersInfoModels.Count > 0)
+                    {
+                        var data = peersInfoModels[0];
+                        item.CompanyId = data.Id;
+                        item.CompanyName = data.CompanyName;
+                        item.CompanyLogo = data.CompanyLogo;
+                        item.CompanyAddr = data.ShipToAddr;
+                        item.CompanyTel = data.ShipToTel;
+                        item.IsShow = data.IsShow;
+                    }
+                }
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// 派送单文件名：柜号_唛头（指定运单）或 柜号_组数，并清理导出目录
+        /// </summary>
+        private static string SendListFileName(ContainerModel containerModel, string insideNos, List<ContainerSendWayBillModel> list)
+        {
+            string fileSource = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
+            FileHelper.DeleteSpecialDirectoryData($@"{fileSource}\{ExportFilePath.ExportPath}", 5);
+            string mark = "";
+            if (!string.IsNullOrWhiteSpace(list[0].Marks))
+            {
+                mark = ExcelHeper.RemoveSpecialCharacter(list[0].Marks);
+            }
+            if (containerModel.WayBillCollection != null)
+            {
+                return ExcelHeper.RemoveSpecialCharacter(insideNos) + "_" + $"{mark}.xlsx";
+            }
+            return ExcelHeper.RemoveSpecialCharacter(insideNos) + "_" + $"{list.Count}.xlsx";
+        }
     }
 }

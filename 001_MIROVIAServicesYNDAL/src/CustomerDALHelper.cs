@@ -1450,7 +1450,7 @@ namespace MIROVIA.Services.YN.DAL
                                                 where FTAG='自提' and isnull(FSHIPTOSTATE,'')<>'' and FForbidStatus=0 group by FSHIPTOSTATE) b
                                                 on a.FSHIPTOSTATE=b.name where FTAG='自提' and isnull(FSHIPTOSTATE,'')<>'' and isnull(FSHIPTOCITY,'')<>'' 
                                                 and FForbidStatus=0 group by FSHIPTOCITY,b.value;");
-                    customers = conn.Query<DestinationModel>(strSql, null, null, true).ToList();
+                    customers = conn.Query<DestinationModel>(strSql, param: null, null, true).ToList();
                 }
             }
             catch (Exception ex)

@@ -22,67 +22,6 @@ namespace MIROVIA.Services.YN.DAL
     public partial class ExcelHeper
     {
         /// <summary>
-        /// 导出到doc
-        /// </summary>
-        /// <param name="userSession"></param>
-        /// <param name="TemplatePath"></param>
-        /// <param name="ExportPath"></param>
-        /// <param name="v_WayBillModel"></param>
-        /// <returns></returns>
-        public static bool ExportAccountStatementDetailsDoc(UserSession userSession, string TemplatePath, string ExportPath, V_WayBillModel v_WayBillModel)
-        {
-            bool Result = false;
-            try
-            {
-                Aspose.Words.Document aw = new Aspose.Words.Document(TemplatePath);
-                Aspose.Words.DocumentBuilder db = new Aspose.Words.DocumentBuilder(aw);
-                string InsideNO = v_WayBillModel.Number != null ? v_WayBillModel.Number.ToString() : "";
-                if (!string.IsNullOrWhiteSpace(v_WayBillModel.CustNumer))
-                {
-                    InsideNO += string.Format("({0})", v_WayBillModel.CustNumer);
-                }
-                
-                Dictionary<string,string> list = new Dictionary<string, string>();
-                list.Add("CustomerName", v_WayBillModel.CustomerName != null ? v_WayBillModel.CustomerName : "");
-                list.Add("Address", v_WayBillModel.Address != null ? v_WayBillModel.Address : "");
-                list.Add("InsideNO", v_WayBillModel.InsideNO != null ? v_WayBillModel.InsideNO : "");
-                list.Add("Tel", v_WayBillModel.Tel != null ? v_WayBillModel.Tel : "");
-                list.Add("PortName", v_WayBillModel.PortName != null ? v_WayBillModel.PortName : "");
-                list.Add("Marks", v_WayBillModel.Marks != null ? v_WayBillModel.Marks : "");
-                // The loading date takes priority over the delivery date, and only the text before
-                // the first space is kept, so "2021-05-03 10:00:00" is written as "2021-05-03".
-                list.Add("DeliveryDate", v_WayBillModel.LoadingDate != null ? v_WayBillModel.LoadingDate.Split(' ')[0] : (v_WayBillModel.DeliveryDate != null ? v_WayBillModel.DeliveryDate.Split(' ')[0] : ""));
-                list.Add("Volume", v_WayBillModel.ChargeVolume.ToString() != null ? v_WayBillModel.ChargeVolume.ToString() : "0.00");
-                list.Add("Weight", v_WayBillModel.Weight.ToString() != null ? v_WayBillModel.Weight.ToString() : "0.00");
-                list.Add("PayCharge", v_WayBillModel.PayCharge.HasValue ? v_WayBillModel.PayCharge.ToString() : "0.00");
-                list.Add("Freight", v_WayBillModel.Freight.HasValue ? v_WayBillModel.Freight.ToString() : "0.00");
-                list.Add("UnitPrice", v_WayBillModel.UnitPrice != null ? v_WayBillModel.UnitPrice.ToString() : "0.00");
-                list.Add("Tax", v_WayBillModel.Tax.HasValue ? v_WayBillModel.Tax.ToString() : "0.00");
-                list.Add("OtherTotalCost", v_WayBillModel.OtherTotalCost.HasValue ? v_WayBillModel.OtherTotalCost.ToString() : "0.00");
-                list.Add("TotalAmount", v_WayBillModel.TotalAmount.HasValue ? v_WayBillModel.TotalAmount.ToString() : "0.00");
-
-                // Every key must match a bookmark name in the Word template, because each value is
-                // written at the position of the bookmark with the same name.
-                foreach (string key in list.Keys)
-                {
-                    db.MoveToBookmark(key);
-                    db.Write(list[key]);
-                }
-
-                string excelName = Path.GetFileName(ExportPath);
-                string exType = Path.GetExtension(ExportPath);
-                string path1 = ExportPath.Replace(exType, ".doc");//导出的路径
-                aw.Save(path1);
-                Result = true;
-            }
-            catch (Exception ex)
-            {
-                throw ex;
-            }
-            return Result;
-        }
-
-        /// <summary>
         /// 导出单出账单明细
         /// </summary>
         /// <param name="userSession"></param>
@@ -565,31 +504,6 @@ namespace MIROVIA.Services.YN.DAL
         }
 
         /// <summary>
-        /// 从指定行读取
-        /// </summary>
-        /// <param name="FilePath"></param>
-        /// <param name="Table"></param>
-        public static void ReadExcelFileFromRow(string FilePath, ref DataTable Table, int FirstRow, int FirstColumn)
-        {
-            try
-            {
-                Workbook book = new Workbook(FilePath);
-                Worksheet ws = book.Worksheets[0];
-                Cells cells = ws.Cells;
-                ExportTableOptions op = new ExportTableOptions();
-                op.ExportColumnName = true;
-                op.ExportAsString = true;
-                // The row count is MaxDataRow + 1 no matter what FirstRow is, and the width is
-                // fixed at 31 columns.
-                Table = cells.ExportDataTable(FirstRow, FirstColumn, cells.MaxDataRow + 1, 31, op);
-            }
-            catch (Exception ex)
-            {
-                throw ex;
-            }
-        }
-
-        /// <summary>
         /// 导出出库拣货面单
         /// </summary>
         /// <param name="userSession"></param>
@@ -703,10 +617,10 @@ namespace MIROVIA.Services.YN.DAL
                                     weightd = waybillPickingModels[i].ExpressCollection[j].Weight.Value;
                                 }
                                 weight = weight + weightd;
-                                dr["Size"] = string.Format("{0:0}", length) + "*" + string.Format("{0:0}", width) + "*" + string.Format("{0:0}", height);
+                                if (dt.Columns.Contains("Size")) dr["Size"] = string.Format("{0:0}", length) + "*" + string.Format("{0:0}", width) + "*" + string.Format("{0:0}", height);
                                 // When all three dimensions are zero or negative, the size is
                                 // shown blank instead of "0*0*0".
-                                if (length <= 0 && width <= 0 && height <= 0)
+                                if (dt.Columns.Contains("Size") && length <= 0 && width <= 0 && height <= 0)
                                 {
                                     dr["Size"] = "";
                                 }

@@ -11,7 +11,7 @@ using MIROVIA.Services.YN.Model;
 
 namespace MIROVIA.Services.YN.DAL
 {
-  public partial class ExcelHeper
+  public partial class ExcelHeper : MIROVIA.Services.YN.Library.ExcelHeper
   {
     #region private method
 
@@ -122,90 +122,7 @@ namespace MIROVIA.Services.YN.DAL
     #endregion
     #region 生成条形码型码
 
-    /// <summary>
-    /// 生成条形码
-    /// </summary>
-    /// <param name="height"></param>
-    /// <param name="width"></param>
-    /// <param name="type"></param>
-    /// <param name="Value"></param>
-    /// <returns></returns>
-    public static byte[] GetBarcode(int height, int width, TYPE type, string Value)
-    {
-      Barcode barcoder = new Barcode
-      {
-        BackColor = Color.White,
-        ForeColor = Color.Black,
-        IncludeLabel = true,
-        Alignment = AlignmentPositions.CENTER,
-        LabelPosition = LabelPositions.BOTTOMCENTER,
-        ImageFormat = System.Drawing.Imaging.ImageFormat.Jpeg
-      };
-
-      Font font = new Font("verdana", 10);
-      barcoder.LabelFont = font;
-      barcoder.Height = height;
-      barcoder.Width = width;
-      // Encode must come before GetImageData, which reads the encoded image.
-      Image bar_image = barcoder.Encode(type, Value);
-      byte[] imageData = barcoder.GetImageData(SaveTypes.PNG);
-      return imageData;
-    }
-
-    /// <summary>
-    /// 生成纯条形码
-    /// </summary>
-    /// <param name="height"></param>
-    /// <param name="width"></param>
-    /// <param name="type"></param>
-    /// <param name="Value"></param>
-    /// <returns></returns>
-    public static byte[] GetPureBarcode(int height, int width, TYPE type, string Value)
-    {
-      Barcode barcoder = new Barcode
-      {
-        BackColor = Color.White,
-        ForeColor = Color.Black,
-        IncludeLabel = false,
-        Alignment = AlignmentPositions.CENTER,
-        LabelPosition = LabelPositions.BOTTOMCENTER,
-        ImageFormat = System.Drawing.Imaging.ImageFormat.Jpeg
-      };
-
-      Font font = new Font("verdana", 10);
-      barcoder.LabelFont = font;
-      barcoder.Height = height;
-      barcoder.Width = width;
-      Image bar_image = barcoder.Encode(type, Value);
-      byte[] imageData = barcoder.GetImageData(SaveTypes.PNG);
-      return imageData;
-    }
     #endregion
-    /// <summary>
-    /// 报表转换成PDF
-    /// </summary>
-    /// <param name="FilePath"></param>
-    public static string TranferExcelToPDF(string FilePath)
-    {
-      string newFilepath = string.Empty;
-      if (string.IsNullOrWhiteSpace(FilePath))
-      {
-        return newFilepath;
-      }
-      Workbook workbook = new Workbook(FilePath); //原始Excel表格
-
-      // The PDF goes next to the source with the same base name, for example "a.xlsx" becomes
-      // "a.pdf".
-      newFilepath = string.Format("{0}\\{1}.pdf", Path.GetDirectoryName(FilePath), Path.GetFileNameWithoutExtension(FilePath));
-      //可以转换为PDF格式
-
-      workbook.Settings.AutoCompressPictures = false;
-      PdfSaveOptions opt = new PdfSaveOptions();
-      opt.AllColumnsInOnePagePerSheet = true; //是否按列打印
-      workbook.Save(newFilepath, opt);
-      return newFilepath;
-    }
-
   }
 
 }

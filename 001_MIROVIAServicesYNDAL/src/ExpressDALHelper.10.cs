@@ -11,7 +11,7 @@ using Quartz;
 
 namespace MIROVIA.Services.YN.DAL
 {
-    public class ExpressDALHelper
+    public partial class ExpressDALHelper
     {
         public static bool RelateShippingMarks(UserSession userSession, RelExpressModel relExpressModel)
         {

@@ -9,11 +9,9 @@ using Dapper;
 
 using MIROVIA.Services.YN.Library;
 using MIROVIA.Services.YN.Model;
-using MIROVIA.Services.YN.Model.DbEntity;
 using Aspose.Cells;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using MIROVIA.Services.YN.Model.PoModel;
 using Aspose.Words.Lists;
 using System.Data.OleDb;
 

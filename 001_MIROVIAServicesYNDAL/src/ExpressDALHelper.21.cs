@@ -9,8 +9,6 @@ using System.IO;
 using System.Linq;
 using MIROVIA.Services.YN.Library;
 using MIROVIA.Services.YN.Model;
-using MIROVIA.Services.YN.Model.Aop;
-using MIROVIA.Services.YN.Model.WMS;
 
 namespace MIROVIA.Services.YN.DAL
 {

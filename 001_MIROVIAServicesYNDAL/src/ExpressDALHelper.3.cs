@@ -12,9 +12,8 @@ namespace MIROVIA.Services.YN.DAL
     /// <summary>
     /// 快递的DAL类
     /// </summary>
-    public class ExpressDALHelper
+    public partial class ExpressDALHelper
     {
-        private static readonly log4net.ILog logger = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
 
 

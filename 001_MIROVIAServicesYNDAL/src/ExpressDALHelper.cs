@@ -11,7 +11,7 @@ using System.Data;
 
 namespace MIROVIA.Services.YN.DAL
 {
-    public class ExpressDALHelper
+    public partial class ExpressDALHelper
     {
         public static string ExportExpress(string ids)
         {

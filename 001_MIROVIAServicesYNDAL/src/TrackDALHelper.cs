@@ -582,7 +582,7 @@ ids);
                 }
 
                 DataTable importDT = new DataTable();
-                ExcelHeper.ReadExcelFileFromRow(filePath, ref importDT, 0);
+                ExcelHeper.ReadExcelFileFromRow(filePath, ref importDT, 0, 0);
                 if (importDT == null || importDT.Rows.Count == 0)
                     throw new Exception("文件内容为空!");
                 List<string> titles = new List<string>();

@@ -330,7 +330,7 @@ namespace MIROVIA.Services.YN.DAL
                         v_WayBillModel.limit = 9999;
                         v_WayBillModel.page = 1;
                         int totalCount = 0;
-                        wayBillDetailsList = QueryWayBill(userSession, v_WayBillModel, out totalCount);
+                        wayBillDetailsList = QueryWayBill(userSession, v_WayBillModel, ref totalCount);
                         if (wayBillDetailsList == null)
                         {
                             throw new Exception(string.Format("未找到所选择收货单的信息！"));
@@ -435,7 +435,7 @@ namespace MIROVIA.Services.YN.DAL
                         v_WayBillModel.limit = 9999;
                         v_WayBillModel.page = 1;
                         int totalCount = 0;
-                        wayBillDetailsList = QueryExportMasterDetailsList(userSession, v_WayBillModel, out totalCount);
+                        wayBillDetailsList = QueryExportMasterDetailsList(userSession, v_WayBillModel, ref totalCount);
                         if (string.IsNullOrWhiteSpace(wayBillModels.ExportFileName))
                         {
                             wayBillModels.ExportFileName = "DL-ALL-ALL-ALL-(ALL)-";

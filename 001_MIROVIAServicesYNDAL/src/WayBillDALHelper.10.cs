@@ -8,7 +8,7 @@ using MIROVIA.Services.YN.Model;
 
 namespace MIROVIA.Services.YN.DAL
 {
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
         /// <summary>
         /// 查询主子表（新）

@@ -6,7 +6,6 @@ using System.Linq;
 using Dapper;
 using MIROVIA.Services.YN.Library;
 using MIROVIA.Services.YN.Model;
-using MIROVIA.Services.YN.Model.Page;
 
 namespace MIROVIA.Services.YN.DAL
 {

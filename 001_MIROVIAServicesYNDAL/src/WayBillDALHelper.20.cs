@@ -21,7 +21,7 @@ namespace MIROVIA.Services.YN.DAL
     /// 数据接口层(收货单)
     /// </summary>
 
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
         private static readonly log4net.ILog logger = log4net.LogManager.GetLogger(typeof(WayBillDALHelper));
 
@@ -313,7 +313,7 @@ namespace MIROVIA.Services.YN.DAL
             }
             catch (Exception ex)
             {
-                logger.Error(ex.JsonToString());
+                logger.Error(StringUtils.JsonToString(ex));
                 result = "错误";
             }
             return result;

@@ -14,9 +14,8 @@ using Aspose.Cells;
 using log4net;
 namespace MIROVIA.Services.YN.DAL
 {
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
-        private static readonly log4net.ILog logger = log4net.LogManager.GetLogger("FileLog");
 
         /// <summary>
         /// 增加箱规

@@ -16,9 +16,8 @@ namespace MIROVIA.Services.YN.DAL
     /// <summary>
     /// 收货列表
     /// </summary>
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
-        static readonly log4net.ILog logger = log4net.LogManager.GetLogger(System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType);
         /// <summary>
         /// 批量修改中国分类
         /// </summary>

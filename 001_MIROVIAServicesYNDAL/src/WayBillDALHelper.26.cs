@@ -481,5 +481,14 @@ namespace MIROVIA.Services.YN.DAL
 
             return tabList;
         }
+
+        /// <summary>
+        /// 查询运费待审核的运单明细：QueryWayBillFreight 的“待审核”（已生成应收、未审核、未出对账单）
+        /// </summary>
+        public static List<WaybillReceivableModel> QueryUnverifiedWayBillReceivable(UserSession userSession, WaybillReceivableModel waybillReceivable)
+        {
+            waybillReceivable.Status = "待审核";
+            return QueryWayBillFreight(userSession, waybillReceivable);
+        }
     }
 }

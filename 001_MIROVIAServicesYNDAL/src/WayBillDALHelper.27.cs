@@ -8,7 +8,7 @@ using MIROVIA.Services.YN.Library;
 
 namespace MIROVIA.Services.YN.DAL
 {
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
         public static List<WaybillReceivableModel> QueryWayBillFreightH5(UserSession userSession, WaybillReceivableModel waybillReceivable)
         {
@@ -321,6 +321,70 @@ namespace MIROVIA.Services.YN.DAL
                 throw ex;
             }
             return searchResults;
+        }
+
+        /// <summary>
+        /// 查询客户运单票数：每个客户的收货单数（不含作废），按票数从多到少。
+        /// 可按客户Id、客户代码、客户名称（模糊）、关键字（代码或名称）、销售员筛选，限登录员工的公司
+        /// </summary>
+        /// <param name="userSession"></param>
+        /// <param name="customerModel"></param>
+        /// <returns>CustomerId,CustomerNumber,CustomerName,SaleerId,SaleerName,WaybillCount</returns>
+        public static List<dynamic> QueryCustoemrFreightCount(UserSession userSession, CustomerModel customerModel)
+        {
+            List<dynamic> result = new List<dynamic>();
+            try
+            {
+                if (customerModel == null) customerModel = new CustomerModel();
+                string whereSql = " isnull(sw.FSTATUS,'')<>@Voided ";
+                DynamicParameters parameters = new DynamicParameters();
+                parameters.Add("Voided", WayBillStatus.Voided);
+                if (customerModel.Id != null && customerModel.Id > 0)
+                {
+                    whereSql += " and bc.FID=@Id";
+                    parameters.Add("Id", customerModel.Id);
+                }
+                if (!string.IsNullOrWhiteSpace(customerModel.Number))
+                {
+                    whereSql += " and bc.FNUMBER=@Number";
+                    parameters.Add("Number", customerModel.Number.Trim());
+                }
+                if (!string.IsNullOrWhiteSpace(customerModel.Name))
+                {
+                    whereSql += " and bc.FNAME like @Name";
+                    parameters.Add("Name", "%" + customerModel.Name.Trim() + "%");
+                }
+                if (!string.IsNullOrWhiteSpace(customerModel.Keywords))
+                {
+                    whereSql += " and (bc.FNUMBER like @Keywords or bc.FNAME like @Keywords)";
+                    parameters.Add("Keywords", "%" + customerModel.Keywords.Trim() + "%");
+                }
+                if (customerModel.SaleerId != null && customerModel.SaleerId > 0)
+                {
+                    whereSql += " and bc.FSALEERID=@SaleerId";
+                    parameters.Add("SaleerId", customerModel.SaleerId);
+                }
+                if (userSession != null && !string.IsNullOrWhiteSpace(userSession.AllCompany))
+                {
+                    whereSql += " and sw.FCOMPANYID in @AllCompanyIds";
+                    parameters.Add("AllCompanyIds", userSession.AllCompany.Split(',').Where(s => !string.IsNullOrWhiteSpace(s)).Select(s => Convert.ToInt64(s)).ToList());
+                }
+                using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
+                {
+                    string sql = string.Format(@"select bc.FID CustomerId,bc.FNUMBER CustomerNumber,bc.FNAME CustomerName,bc.FSALEERID SaleerId,bs.FNAME SaleerName,count(sw.FID) WaybillCount
+                                        from T_SAL_WAYBILL sw inner join T_BD_CUSTOMER bc on sw.FCUSTOMERID=bc.FID
+                                        left join T_BD_STAFF bs on bc.FSALEERID=bs.FID
+                                        where {0}
+                                        group by bc.FID,bc.FNUMBER,bc.FNAME,bc.FSALEERID,bs.FNAME
+                                        order by count(sw.FID) desc,bc.FNUMBER", whereSql);
+                    result = conn.Query<dynamic>(sql, parameters).ToList();
+                }
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+            return result;
         }
     }
 }

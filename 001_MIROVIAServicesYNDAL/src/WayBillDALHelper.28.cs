@@ -434,5 +434,133 @@ namespace MIROVIA.Services.YN.DAL
             }
             return result;
         }
+
+        /// <summary>
+        /// 批量保存应收单，同 BatchModifyReceivableInfo
+        /// </summary>
+        public static HttpResponseModel BatchSaveReceivableInfo(BatchReceivables batchReceivables, UserSession userSession) => BatchModifyReceivableInfo(batchReceivables, userSession);
+
+        /// <summary>
+        /// 生成分仓应收：所选收货单已确认分类（T_AR_RECEIVABLE_VOLUME）而还没有应收的每一行生成一笔运费应收，待审核。
+        /// 单价取客户报价方案里该计费渠道的海运价目表、收货单目的地、计费值所在区间的价格（不足起步量按起步量计），
+        /// 金额 = 单价 × 计费数量，本位币金额按价目表币别到客户币别的汇率换算
+        /// </summary>
+        /// <param name="batchWaybillModel">WaybillIds：收货单Id</param>
+        /// <param name="userSession"></param>
+        /// <returns></returns>
+        public static bool GenerateReceivableInfo(BatchWaybillModel batchWaybillModel, UserSession userSession)
+        {
+            bool result = false;
+            if (batchWaybillModel == null || batchWaybillModel.WaybillIds == null || batchWaybillModel.WaybillIds.Count < 1)
+            {
+                throw new Exception("请传入收货单Id");
+            }
+            List<long> waybillIds = batchWaybillModel.WaybillIds.Select(id => Convert.ToInt64(id)).ToList();
+            using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
+            {
+                if (conn.State == System.Data.ConnectionState.Closed)
+                    conn.Open();
+                string sql = @"select top 1 FID from T_BD_SUPPORTINFO where FNAME=@Name order by isnull(FFORBIDSTATUS,0),FID";
+                long? expenseTypeId = conn.QueryFirstOrDefault<long?>(sql, new { Name = "运费" });
+                if (expenseTypeId == null || expenseTypeId <= 0)
+                {
+                    throw new Exception("费用类型运费不存在，请核查！");
+                }
+                // One row per confirmed volume line that has no receivable yet. The container is
+                // the waybill's (last) loading container.
+                sql = @"select arv.FID VolumeId,arv.FPACKAGINGID PackagingId,arv.FWAYBILLID WaybillId,arv.FBILLINGVALUE BillingValue,arv.FSHIPPINGCHANNELID SalesChannelId
+                            ,sw.FNUMBER Number,sw.FCUSTOMERID CustomerId,bc.FNUMBER CustomerNumber,bc.FSCHEMEID SchemeId,bc.FCURRENCYID CustomerCurrencyId,sw.FPORTID PortId
+                            ,scw.FCONTAINERID ContainerId
+                        from T_AR_RECEIVABLE_VOLUME arv
+                        left join T_AR_RECEIVABLE ar on ar.FVOLUMEID=arv.FID
+                        left join T_SAL_WAYBILL sw on sw.FID=arv.FWAYBILLID
+                        left join T_BD_CUSTOMER bc on bc.FID=sw.FCUSTOMERID
+                        left join (select FWAYBILLID,max(FCONTAINERID) FCONTAINERID from T_SAL_CONTAINER_W group by FWAYBILLID) scw on scw.FWAYBILLID=sw.FID
+                        where arv.FWAYBILLID in @Ids and ar.FID is null order by arv.FWAYBILLID,arv.FID";
+                List<WaybillReceivableModel> volumes = conn.Query<WaybillReceivableModel>(sql, new { Ids = waybillIds }).ToList();
+                if (volumes.Count < 1)
+                {
+                    throw new Exception("所选收货单没有待生成运费的明细，请先确认分类");
+                }
+                var receivables = new List<object>();
+                foreach (var item in volumes)
+                {
+                    if (item.CustomerId == null || item.CustomerId <= 0)
+                    {
+                        throw new Exception(string.Format("收货单{0}没有客户，不能生成应收", item.Number));
+                    }
+                    decimal billingValue = item.BillingValue ?? 0;
+                    sql = @"select top 1 e.FPRICE Price,isnull(e.FSTARTVOLUME,0) StartVolume,p.FCURRENCYID CurrencyId
+                            from T_SAL_MARINEPRICELIST p inner join T_SAL_MARINEPRICELISTENTRY e on e.FMARINEPRICELISTID=p.FID
+                            where p.FSCHEMEID=@SchemeId and p.FSHIPPINGCHANNELID=@ShippingChannelId and e.FCOUNTRYID=@CountryId
+                            and isnull(e.FFROMVOLUME,0)<=@Value and (isnull(e.FENDVOLUME,0)=0 or e.FENDVOLUME>=@Value)
+                            order by e.FFROMVOLUME desc";
+                    var price = conn.QueryFirstOrDefault(sql, new { SchemeId = item.SchemeId, ShippingChannelId = item.SalesChannelId, CountryId = item.PortId, Value = billingValue });
+                    if (price == null || price.Price == null)
+                    {
+                        throw new Exception(string.Format("收货单{0}的客户报价方案没有该计费渠道和目的地的价格，不能生成运费", item.Number));
+                    }
+                    decimal unitPrice = Convert.ToDecimal(price.Price);
+                    decimal startVolume = Convert.ToDecimal(price.StartVolume);
+                    decimal chargeQuantity = Math.Max(billingValue, startVolume);
+                    decimal amount = Math.Round(unitPrice * chargeQuantity, 2);
+                    long? currencyId = item.CustomerCurrencyId;
+                    if (price.CurrencyId != null)
+                    {
+                        currencyId = Convert.ToInt64(price.CurrencyId);
+                    }
+                    decimal exchangeRate = 1;
+                    if (currencyId != null && item.CustomerCurrencyId != null && currencyId != item.CustomerCurrencyId)
+                    {
+                        sql = @"select top 1 FEXCHANGERATE from T_BD_EXCHANGERATE where FCURRENCYID=@CurrencyId and FEXCHANGECURRENCYID=@ExchangeCurrencyId
+                                and isnull(FFORBIDSTATUS,0)=0 order by FCREATEDATE desc,FID desc";
+                        decimal? rate = conn.QueryFirstOrDefault<decimal?>(sql, new { CurrencyId = currencyId, ExchangeCurrencyId = item.CustomerCurrencyId });
+                        if (rate == null || rate <= 0)
+                        {
+                            throw new Exception(string.Format("收货单{0}的价目表币别没有到客户币别的汇率，不能生成运费", item.Number));
+                        }
+                        exchangeRate = rate.Value;
+                    }
+                    receivables.Add(new
+                    {
+                        Number = string.Format("{0}-{1}", item.Number, item.VolumeId),
+                        WaybillId = item.WaybillId,
+                        VolumeId = item.VolumeId,
+                        PackagingId = item.PackagingId,
+                        ContainerId = item.ContainerId,
+                        CustomerId = item.CustomerId,
+                        ExpenseTypeId = expenseTypeId,
+                        CurrencyId = currencyId,
+                        UnitPrice = unitPrice,
+                        ChargeQuantity = chargeQuantity,
+                        Amount = amount,
+                        ExchangeRate = exchangeRate,
+                        BaseCurrencyAmount = Math.Round(amount * exchangeRate, 2),
+                        CreaterId = userSession.UserId
+                    });
+                }
+                System.Data.IDbTransaction tran = conn.BeginTransaction();
+                sql = @"insert T_AR_RECEIVABLE(FNUMBER,FWAYBILLID,FVOLUMEID,FPACKAGINGID,FCONTAINERID,FCUSTOMERID,FEXPENSETYPEID,FCURRENCYID,FUNITPRICE,FCHARGEQUANTITY
+                            ,FAMOUNT,FEXCHANGERATE,FBASECURRENCYAMOUNT,FAUDITSTATUS,FCREATERID,FCREATEDATE)
+                        values (@Number,@WaybillId,@VolumeId,@PackagingId,@ContainerId,@CustomerId,@ExpenseTypeId,@CurrencyId,@UnitPrice,@ChargeQuantity
+                            ,@Amount,@ExchangeRate,@BaseCurrencyAmount,'0',@CreaterId,getdate())";
+                int count = conn.Execute(sql, receivables, tran);
+                tran.Commit();
+                result = count > 0;
+                logger.Info(string.Format("生成应收{0}笔。操作人：{1}，参数：{2}", count, userSession.UserId, StringUtils.JsonToString(batchWaybillModel)));
+            }
+            CommonDALHelper.WriteOperateLog(new OperationLogModel()
+            {
+                UserId = userSession.UserId,
+                BillId = waybillIds[0],
+                TableName = DBTableName.RECEIVABLE,
+                OperateDate = DateTime.Now.ToString(),
+                OperateType = "生成应收",
+                Contents = string.Format("收货单{0}生成应收", string.Join(",", waybillIds)),
+                JsonData = result ? "成功" : "失败",
+                Remarks = ""
+            });
+            return result;
+        }
     }
 }

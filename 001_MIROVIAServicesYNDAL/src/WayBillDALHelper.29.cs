@@ -374,12 +374,12 @@ namespace MIROVIA.Services.YN.DAL
 				            --from  T_AR_RECEIVABLE_R a group by a.FRECEIVABLEID) t11 on t1.Fid=t11.FRECEIVABLEID 
                                                 where t7.FStatementId={0} order by t1.FExpenseTypeId "
                                                 , dt.StatementId);
-                        dt.ReceivableList = conn.Query<ReceivableInfoModel>(sql, null, null, true).ToList();
+                        dt.ReceivableList = conn.Query<ReceivableInfoModel>(sql, param: null, null, true).ToList();
                         dt.BankAccountList = new List<BankAccountModel>();
                         sql = string.Format(@"select Id,BankName,CreateDate,BankDescribe,BankImage,Seq,CustomerShow
                                                    ,CurrencyName,CurrencyId,Balance from V_BD_BankAccount a
                                                    left join T_AR_STATEMENT_BANK asb on asb.FACCOUNTID=a.Id where asb.FStatementId={0} ", dt.StatementId);
-                        dt.BankAccountList = conn.Query<BankAccountModel>(sql, null, null, true).ToList();
+                        dt.BankAccountList = conn.Query<BankAccountModel>(sql, param: null, null, true).ToList();
                     }
                     
                 }
@@ -467,6 +467,88 @@ namespace MIROVIA.Services.YN.DAL
             }
 
             return flag;
+        }
+
+        /// <summary>
+        /// 导出往来对账单：对账单（StatementId，或对账单号 StatementNumber）的应收明细和对账单所选的银行账户，
+        /// 写入对账单模板并另存PDF，返回导出目录下的文件名
+        /// </summary>
+        /// <param name="userSession"></param>
+        /// <param name="waybillReceivableModel"></param>
+        /// <returns></returns>
+        public static string ExportAccountStatement_ZY(UserSession userSession, WaybillReceivableModel waybillReceivableModel)
+        {
+            string fileName = "";
+            try
+            {
+                if (waybillReceivableModel == null || ((waybillReceivableModel.StatementId == null || waybillReceivableModel.StatementId <= 0) && string.IsNullOrWhiteSpace(waybillReceivableModel.StatementNumber)))
+                {
+                    throw new Exception("请选择需要导出的对账单");
+                }
+                using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
+                {
+                    string sql = waybillReceivableModel.StatementId > 0
+                        ? "select top 1 FID from T_AR_STATEMENT where FID=@StatementId"
+                        : "select top 1 FID from T_AR_STATEMENT where FNUMBER=@StatementNumber";
+                    long? statementId = conn.QueryFirstOrDefault<long?>(sql, new { StatementId = waybillReceivableModel.StatementId, StatementNumber = waybillReceivableModel.StatementNumber });
+                    if (statementId == null || statementId <= 0)
+                    {
+                        throw new Exception("对账单未找到");
+                    }
+                    // One row per receivable on the statement. Freight rows carry their volume
+                    // line (goods, pieces, volume, weight); other charges only the charge itself.
+                    sql = @"select sc.FID ContainerId,bc.FID CustomerId,bc.FNAME CustomerName,ast.FNUMBER StatementNumber,ar.FNUMBER Number_r,ar.FWAYBILLID WayBillId
+                            ,arv.FPACKAGINGID PackagingId_r,ar.FUNITPRICE UnitPrice,ar.FCHARGEQUANTITY ChargeQuantity,t20.FNAME ExpenseTypeName
+                            ,ar.FEXCHANGERATE ExchangeRate,ar.FBASECURRENCYAMOUNT BaseCurrencyAmount,FORMAT(ar.FAUDITDATE,'ddMMMyyyy','en-Us') AuditDate
+                            ,sw.FNUMBER Number_w,sw.FMARKS Marks,ar.FAMOUNT Freight,ar.FREMARKS Remarks
+                            ,Convert(nvarchar,ast.FCREATEDATE,20) CreateDate,isnull(bsa.FCODE,'0') AccountPeriod,Convert(nvarchar,ast.FACCOUNTPERIOD,23) AccountPeriodDate
+                            ,sw.FINVOICENO InvoiceNo,FORMAT(ast.FCREATEDATE,'ddMMMyyyy','en-Us') EnglishDate,bc.FCOMPANY CompanyId,bc.FPAYMENTMETHOD PaymentMethod
+                            ,bc.FStarLabel StarLabel,bp.CompanyName,bp.CompanyEnName,bp.CompanyLogo
+                            ,Convert(nvarchar,isnull(sw.FDELIVERYDATE,isnull(sw.FSTORAGEDATE,ast.FCREATEDATE)),23) DeliveryDate
+                            ,arv.FQTY PackagingIdCount,arv.FAMOUNT Amount,arv.FGOODSNAME GoodsNames,arv.FGOODSENNAME GoodsEnNames,t7.FNUMBER IdnGoodsNatureName
+                            ,arv.FVOLUME TotalVolume,arv.FWEIGHT TotalWeight,sc.FINSIDENO InsideNo,t6.FNAME ShippingChannelName
+                            ,ar.FCURRENCYID CurrencyId,bcr.FNUMBER CurrencyNumber,bc.FCURRENCYID CustomerCurrencyId,bcc.FNUMBER CustomerCurrencyNumber
+                        from T_AR_STATEMENT ast
+                        inner join T_AR_STATEMENTRECEIVABLE astr on astr.FSTATEMENTID=ast.FID
+                        inner join T_AR_RECEIVABLE ar on ar.FID=astr.FRECEIVABLEID
+                        left join T_SAL_WAYBILL sw on sw.FID=ar.FWAYBILLID
+                        left join T_AR_RECEIVABLE_VOLUME arv on arv.FID=ar.FVOLUMEID
+                        left join (select FWAYBILLID,max(FCONTAINERID) FCONTAINERID from T_SAL_CONTAINER_W group by FWAYBILLID) scw on scw.FWAYBILLID=sw.FID
+                        left join T_SAL_CONTAINER sc on sc.FID=isnull(ar.FCONTAINERID,scw.FCONTAINERID)
+                        left join T_BD_SUPPORTINFO t6 on sw.FSHIPPINGCHANNELID=t6.FID
+                        left join T_BD_SUPPORTINFO t7 on arv.FIDNGOODSNATUREID=t7.FID
+                        left join T_BD_SUPPORTINFO t20 on t20.FID=ar.FExpenseTypeId
+                        left join T_BD_CUSTOMER bc on bc.FID=ast.FCUSTOMERID
+                        left join T_BD_SUPPORTINFO bsa on bc.FAccountPeriodId=bsa.FID
+                        left join V_BD_PeersInfo bp on bc.FCOMPANY=bp.CompanyId
+                        left join T_BD_CURRENCY bcr on ar.FCURRENCYID=bcr.FID
+                        left join T_BD_CURRENCY bcc on bc.FCURRENCYID=bcc.FID
+                        where ast.FID=@StatementId
+                        order by sc.FINSIDENO,sw.FNUMBER,ar.FExpenseTypeId";
+                    ExportStatementModel exportStatement = new ExportStatementModel();
+                    exportStatement.statementItemItemModel = conn.Query<ExportStatementItemModel>(sql, new { StatementId = statementId }).ToList();
+                    if (exportStatement.statementItemItemModel.Count < 1)
+                    {
+                        throw new Exception("对账单没有应收明细");
+                    }
+                    sql = @"select Id,BankName,CreateDate,BankDescribe,BankImage,Seq,CustomerShow,CurrencyName,CurrencyId,Balance from V_BD_BankAccount a
+                            inner join T_AR_STATEMENT_BANK asb on asb.FACCOUNTID=a.Id where asb.FSTATEMENTID=@StatementId order by a.Seq,a.Id";
+                    List<BankAccountModel> bankAccounts = conn.Query<BankAccountModel>(sql, new { StatementId = statementId }).ToList();
+
+                    string exportFilePath = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
+                    string exportFolder = string.Format(@"{0}\{1}", exportFilePath, ExportFilePath.ExportPath);
+                    string templateFilePath = string.Format(@"{0}\{1}", exportFilePath, ExportFilePath.AccountStatementTemplate);
+                    FileHelper.DeleteSpecialDirectoryData(exportFolder, 5);
+                    fileName = string.Format("{0}.xlsx", ExcelHeper.RemoveSpecialCharacter(exportStatement.statementItemItemModel[0].StatementNumber ?? statementId.ToString()));
+                    ExcelHeper.ExportAccountStatement_ZY(userSession, templateFilePath, string.Format(@"{0}\{1}", exportFolder, fileName), exportStatement, bankAccounts);
+                    logger.Info(DateTime.Now.ToString() + " 导出对账单" + fileName + "，参数：" + StringUtils.JsonToString(waybillReceivableModel));
+                }
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+            return fileName;
         }
 
     }

@@ -84,7 +84,7 @@ namespace MIROVIA.Services.YN.DAL
                 // The channel rules apply only when a loading channel is chosen.
                 if (wayBillModel.CargoStowageModeId != null && wayBillModel.CargoStowageModeId > 0)
                 {
-                    List<LoadingChannelsModel> loadingList = LoadingChannelsDALHelper.QueryLoadingChannels(new LoadingChannelsModel { Id = wayBillModel.CargoStowageModeId,NCompany=userSession.AllCompany });
+                    List<LoadingChannelsModel> loadingList = LoadingChannelsDALHelper.QueryLoadingChannels(new LoadingChannelsModel { Id = wayBillModel.CargoStowageModeId,NCompany=userSession.AllCompany }, null);
 
                     // A company other than the channel's own is still allowed if it appears in the
                     // channel's comma-separated NCompany list of ids.

@@ -343,5 +343,47 @@ namespace MIROVIA.Services.YN.DAL
             return string.Join(",", ids.Select(id => long.Parse(id).ToString()).ToArray());
         }
 
+        /// <summary>
+        /// 计算收货单应收的计费：计费渠道取承运方式（收货单的出货渠道）下、能走该印尼分类的渠道（T_BD_SHIPPINGCHANNEL，
+        /// 没有按分类配置的取该承运方式的第一个渠道）；承载力 = 重量 / 体积（KG/m³）；
+        /// 计费方式取渠道的计费方式（1 按体积、0 按重量），渠道没有设置时承载力大于渠道的计算比例按重量、否则按体积；
+        /// 计费值为对应的体积或重量。没有渠道时返回 null
+        /// </summary>
+        /// <param name="item">QueryUnbilledWayBillFreight 的一行</param>
+        /// <returns></returns>
+        private static WaybillReceivableModel CalculateBilling(WaybillReceivableModel item)
+        {
+            if (item == null || item.ShippingChannelId == null || item.ShippingChannelId <= 0)
+            {
+                return null;
+            }
+            dynamic channel = null;
+            using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
+            {
+                string sql = @"select top 1 a.FID Id,a.FBILLINGMETHOD BillingMethod,a.FCALRADIO CalRadio from T_BD_SHIPPINGCHANNEL a
+                                where a.FSHIPPINGMETHODID=@ShippingMethodId and isnull(a.FFORBIDSTATUS,0)=0
+                                order by case when exists(select 1 from T_BD_SHIPPINGCHANNEL_G g where g.FSHIPPINGCHANNELID=a.FID and g.FGOODSNATUREID=@GoodsNatureId) then 0 else 1 end,a.FID";
+                channel = conn.QueryFirstOrDefault(sql, new { ShippingMethodId = item.ShippingChannelId, GoodsNatureId = item.IDNGoodsNatureId ?? 0 });
+            }
+            if (channel == null)
+            {
+                return null;
+            }
+            decimal volume = item.Volume ?? 0;
+            decimal weight = item.Weight ?? 0;
+            WaybillReceivableModel result = new WaybillReceivableModel();
+            result.ShippingChannelId = Convert.ToInt64(channel.Id);
+            result.CarryValue = volume > 0 ? Math.Round(weight / volume, 2) : 0;
+            string billingMethod = Convert.ToString(channel.BillingMethod);
+            decimal calRadio = channel.CalRadio == null ? 0 : Convert.ToDecimal(channel.CalRadio);
+            if (string.IsNullOrWhiteSpace(billingMethod))
+            {
+                billingMethod = calRadio > 0 && result.CarryValue > calRadio ? "0" : "1";
+            }
+            result.BillingMethod = billingMethod;
+            result.BillingValue = billingMethod == "0" ? weight : volume;
+            return result;
+        }
+
     }
 }

@@ -72,7 +72,6 @@ namespace MIROVIA.Services.YN.DAL
 
 
 
-        private static readonly ILog logger = LogManager.GetLogger("logger");
 
         public static List<CustomerInvoiceInfo> QueryCustomerInvoiceInfo(CustomerInvoiceInfo customerInvoice, UserSession userSession)
         {

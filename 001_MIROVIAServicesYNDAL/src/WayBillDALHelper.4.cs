@@ -405,5 +405,10 @@ namespace MIROVIA.Services.YN.DAL
             }
 
         }
+
+        /// <summary>
+        /// [导入收货单]，同 ImportWayBill_ML
+        /// </summary>
+        public static bool ImportWayBill(UserSession userSession, ImportWayBillModel importWayBill) => ImportWayBill_ML(userSession, importWayBill);
     }
 }

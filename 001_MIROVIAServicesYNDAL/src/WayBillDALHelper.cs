@@ -14,7 +14,7 @@ namespace MIROVIA.Services.YN.DAL
     /// Static data-access helpers for shipping marks and consignee shipping-mark records. Each
     /// method opens its own connection and rethrows any failure to the caller.
     /// </summary>
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
         /// <summary>
         /// 新增唛头

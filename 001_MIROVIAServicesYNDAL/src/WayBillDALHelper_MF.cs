@@ -7,7 +7,6 @@ using Dapper;
 using System.Data;
 using MIROVIA.Services.YN.Library;
 using Newtonsoft.Json;
-using MIROVIA.Services.YN.Model.APIModel;
 using Aspose.Words;
 using Aspose.Words.Drawing;
 using Aspose.Words.Tables;

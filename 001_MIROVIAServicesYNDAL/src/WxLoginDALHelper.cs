@@ -462,10 +462,10 @@ namespace MIROVIA.Services.YN.DAL
                     {
                         if (!string.IsNullOrWhiteSpace(wxAccessTokenModel.Company))
                         {
-                            V_CompanyInfoModel company = new V_CompanyInfoModel();
-                            company = CommonCache.GetCompanyInfo(wxAccessTokenModel.Company);
-                            wxAccessTokenModel.Appid = company.GzhAppid;
-                            wxAccessTokenModel.Secret = company.GzhAppKey;
+                            V_CompanyInfoModel oCompany = new V_CompanyInfoModel();
+                            oCompany = CommonCache.GetCompanyInfo(wxAccessTokenModel.Company);
+                            wxAccessTokenModel.Appid = oCompany.GzhAppid;
+                            wxAccessTokenModel.Secret = oCompany.GzhAppKey;
 
                             if (!string.IsNullOrWhiteSpace(wxAccessTokenModel.Code) && !string.IsNullOrWhiteSpace(wxAccessTokenModel.Appid) && !string.IsNullOrWhiteSpace(wxAccessTokenModel.Secret))
                             {

@@ -9,7 +9,7 @@ using MIROVIA.Services.YN.Library;
 
 namespace MIROVIA.Services.YN.Library
 {
-    public class ExcelHeper
+    public partial class ExcelHeper
     {       
 
         /// <summary>

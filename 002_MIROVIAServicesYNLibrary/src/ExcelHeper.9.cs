@@ -157,60 +157,6 @@ namespace MIROVIA.Services.YN.Library
         }
 
         /// <summary>
-        /// 修仓
-        /// </summary>
-        /// <param name="userSession"></param>
-        /// <param name="TemplatePath"></param>
-        /// <param name="ExportPath"></param>
-        /// <param name="v_WayBillModel"></param>
-        public static bool ExportAccountStatementDetails_XC(UserSession userSession, string TemplatePath, string ExportPath, V_WayBillModel v_WayBillModel)
-        {
-            // Writes one waybill into fixed cells of the template's first sheet and saves it as
-            // .xlsx. Returns true only when the save succeeds; any failure is thrown, so false is
-            // never returned.
-            bool isexcelFlag = false;
-            try
-            {
-                Workbook wk = new Workbook(TemplatePath);
-                Worksheet ws = wk.Worksheets[0];
-
-                string Number = v_WayBillModel.Number != null ? v_WayBillModel.Number.ToString() : "";
-                // Cell addresses are zero-based row and column indexes and must match the template
-                // layout. Null values are passed straight to PutValue.
-                ws.Cells[7, 1].PutValue(v_WayBillModel.CustomerName);
-                ws.Cells[9, 1].PutValue(v_WayBillModel.Tel);
-                ws.Cells[10, 1].PutValue(v_WayBillModel.Address);
-                ws.Cells[7, 5].PutValue(v_WayBillModel.InsideNO);
-                ws.Cells[8, 5].PutValue(v_WayBillModel.EstimatedArrivalDate);
-                ws.Cells[9, 5].PutValue(v_WayBillModel.Marks);
-                ws.Cells[10, 5].PutValue(v_WayBillModel.Weight);
-                ws.Cells[11, 5].PutValue(v_WayBillModel.Volume);
-                ws.Cells[12, 5].PutValue(v_WayBillModel.LoadingDate);
-                ws.Cells[13, 5].PutValue(v_WayBillModel.PortName);
-                ws.Cells[16, 2].PutValue(v_WayBillModel.UnitPrice);
-                ws.Cells[16, 3].PutValue(v_WayBillModel.QTY);
-                ws.Cells[16, 4].PutValue(v_WayBillModel.ChargeVolume);
-                ws.Cells[16, 5].PutValue(v_WayBillModel.Freight);
-                ws.Cells[17, 5].PutValue(v_WayBillModel.Tax);
-                ws.Cells[18, 5].PutValue(v_WayBillModel.PayCharge);
-                ws.Cells[19, 5].PutValue(v_WayBillModel.OtherTotalCost);
-                ws.Cells[22, 5].PutValue(v_WayBillModel.TotalAmount);
-                var filename = Path.GetFileName(ExportPath);
-                var exten = Path.GetExtension(ExportPath);
-                var path = ExportPath.Replace(exten, ".xlsx");
-                wk.Save(path);
-                isexcelFlag = true;
-
-            }
-            catch (Exception ex)
-            {
-
-                throw ex;
-            }
-
-            return isexcelFlag;
-        }
-        /// <summary>
         /// 客户下载普通对账单接口
         /// </summary>
         /// <param name="userSession"></param>

@@ -8,7 +8,7 @@ using System.Drawing;
 
 namespace MIROVIA.Services.YN.Library
 {
-    public class ExcelHeper
+    public partial class ExcelHeper
     {
         public static Byte[] GetBarcode(int height, int width, TYPE type, string Value)
         {

@@ -6,11 +6,11 @@ using System.Web.Http;
 using MIROVIA.Services.YN.DAL;
 using MIROVIA.Services.YN.DAL.DRANEVIK;
 using MIROVIA.Services.YN.Library;
+using ExcelHeper = MIROVIA.Services.YN.DAL.ExcelHeper;
 using MIROVIA.Services.YN.Model;
 using MIROVIA.Services.YN.Model.BD;
 using MIROVIA.Services.YN.Model.DRANEVIK;
 using System.IO;
-using MIROVIA.Services.YN.Model.DRANEVIK.View;
 
 namespace MIROVIA.Services.YN.WebApi
 {

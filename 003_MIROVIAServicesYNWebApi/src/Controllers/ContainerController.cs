@@ -9,11 +9,9 @@ using MIROVIA.Services.YN.DAL;
 using MIROVIA.Services.YN.DAL.DRANEVIK;
 using MIROVIA.Services.YN.DAL.ToolClass;
 using MIROVIA.Services.YN.Library;
+using ExcelHeper = MIROVIA.Services.YN.DAL.ExcelHeper;
 using MIROVIA.Services.YN.Model;
-using MIROVIA.Services.YN.Model.Cabinet_Line;
 using MIROVIA.Services.YN.Model.Container;
-using MIROVIA.Services.YN.Model.Strategy;
-using MIROVIA.Services.YN.Model.Supply;
 
 
 namespace MIROVIA.Services.YN.WebApi.Controllers

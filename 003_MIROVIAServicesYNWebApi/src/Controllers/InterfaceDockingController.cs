@@ -5,7 +5,6 @@ using System.Web.Http;
 using MIROVIA.Services.YN.DAL;
 using MIROVIA.Services.YN.Library;
 using MIROVIA.Services.YN.Model;
-using MIROVIA.Services.YN.Model.Customtomizedmodel;
 
 #pragma warning disable CS1591
 namespace MIROVIA.Services.YN.WebApi.Controllers

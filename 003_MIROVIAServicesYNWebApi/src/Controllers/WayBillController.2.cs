@@ -39,7 +39,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                     v_WayBillModel.SalerId = userSession.UserId;
                 }
                 int totalCount = 0;
-                List<V_WayBillModel> listChangJingVM = DAL.WayBillDALHelper.QueryWayBillDetailsList(userSession, v_WayBillModel, out totalCount);
+                List<V_WayBillModel> listChangJingVM = DAL.WayBillDALHelper.QueryWayBillDetailsList(userSession, v_WayBillModel, ref totalCount);
                 responseModel.count = totalCount;
                 responseModel.code = HttpResponseCode.Success;
                 responseModel.data = listChangJingVM;
@@ -188,7 +188,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                 }
 
                 int totalCount = 0;
-                List<V_WayBillModel> listChangJingVM = DAL.WayBillDALHelper.QueryWayBillbyH5New(v_WayBillModel, out totalCount);
+                List<V_WayBillModel> listChangJingVM = DAL.WayBillDALHelper.QueryWayBillbyH5New(v_WayBillModel, ref totalCount);
                 if (v_WayBillModel.page > 0 && v_WayBillModel.limit > 0)
                 {
                     responseModel.count = totalCount;

@@ -10,6 +10,7 @@ using System.Runtime.Remoting.Messaging;
 using System.Web.Http;
 using MIROVIA.Services.YN.DAL;
 using MIROVIA.Services.YN.Library;
+using ExcelHeper = MIROVIA.Services.YN.DAL.ExcelHeper;
 using MIROVIA.Services.YN.Model;
 
 namespace MIROVIA.Services.YN.WebApi.Controllers

@@ -556,7 +556,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                 }
 
                 int count = 0;
-                List<V_WayBillModel> v_WayBillModels = WayBillDALHelper.QueryWayBillSpeed(userSession, v_WayBillModel, out count);
+                List<V_WayBillModel> v_WayBillModels = WayBillDALHelper.QueryWayBillSpeed(userSession, v_WayBillModel, ref count);
 
                 model.count = count;
                 model.code = HttpResponseCode.Success;
@@ -595,7 +595,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                     v_WayBillModel.SalerId = userSession.UserId;
                 }
                 int count = 0;
-                List<V_WayBillModel> v_WayBillModels = WayBillDALHelper.QueryWayBill(userSession, v_WayBillModel, out count);
+                List<V_WayBillModel> v_WayBillModels = WayBillDALHelper.QueryWayBill(userSession, v_WayBillModel, ref count);
 
                 model.count = count;
                 model.code = HttpResponseCode.Success;
