@@ -49,8 +49,9 @@ wait_for 120 "the SQL Server stand-in" grep -qx ready "$RUN/sqlserver.log"
 echo $! >"$RUN/httpservices.pid"
 wait_for 60 "the HTTP stand-in" grep -qx ready "$RUN/httpservices.log"
 
-# The web folder under fastcgi-mono-server4
-mkdir -p "$WEB/App_Data/logs"
+# The web folder under fastcgi-mono-server4, run from the checkout (Web.config's file paths are relative to it)
+mkdir -p "$WEB/App_Data/logs" "$WEB/Image" "$RUN/files" "$RUN/oss/mirovia"
+cd "$ROOT"
 MONO_IOMAP=all setsid fastcgi-mono-server4 "/applications=/:$WEB/" "/socket=tcp:127.0.0.1:$FCGI_PORT" \
   "/logfile=$RUN/fastcgi.log" >"$RUN/fastcgi.out" 2>&1 </dev/null &
 echo $! >"$RUN/fastcgi.pid"
@@ -72,6 +73,8 @@ http {
   fastcgi_read_timeout 600s;
   server {
     listen 127.0.0.1:$HTTP_PORT;
+    location /oss/ { alias $RUN/oss/mirovia/; }
+    location /files/ { alias $RUN/files/; }
     location / {
       root $WEB;
       fastcgi_pass 127.0.0.1:$FCGI_PORT;
