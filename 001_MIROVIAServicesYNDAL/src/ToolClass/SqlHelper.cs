@@ -15,13 +15,14 @@ namespace MIROVIA.Services.YN.DAL.ToolClass
     public class SqlHelper
     {
         /// <summary>
-        /// 执行一段 SQL（可含多条语句，在一个事务中执行），返回所有语句影响的行数之和
+        /// 执行一段 SQL（可含多条语句，在一个事务中执行），返回所有语句影响的行数之和；空白 SQL 不执行，返回 0
         /// </summary>
         /// <param name="StrSql"></param>
         /// <returns></returns>
         public static int ExecuteSQL(string StrSql)
         {
             int Result = 0;
+            if (string.IsNullOrWhiteSpace(StrSql)) return Result;
             try
             {
                 using (SqlConnection sqlConnection = new SqlConnection(ConfigHelper.GetDBConnectionValue()))

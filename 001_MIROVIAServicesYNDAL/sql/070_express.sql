@@ -1,0 +1,137 @@
+-- 070_express.sql: express parcels (快递, T_SAL_DELIVERYEXPRESS; status strings of ExpressStatus), their
+-- volumes, products, images, and parcels (T_SAL_PARCEL_V).
+
+-- No FWAYBILLID: model properties (GetSearchFormate) that other statements name
+-- unqualified next to a table that has them (ExpressDALHelper.17.cs:295), so one table only.
+-- used by BaseDataDALHelper, ContainerDALHelper, CustomerDALHelper, ExpressDALHelper, WayBillDALHelper
+create table T_SAL_DELIVERYEXPRESS (
+    FID bigint identity(1,1) primary key,
+    FBATCHNUMBER nvarchar(200),
+    FCOMPANY bigint,
+    FCOMPANYID bigint,
+    FCOMPANYNAME nvarchar(200),
+    FCREATEDATE datetime default getdate(),
+    FCREATERID bigint,
+    FCUSTOMERID bigint,
+    FCUSTOMERNAME nvarchar(200),
+    FCUSTOMERNUMBER nvarchar(200),
+    FCUSTOMERVOLUME decimal(18,4),
+    FDELIVERYDATE datetime,
+    FEXPRESSCOMPANY nvarchar(200),
+    FEXPRESSIMAGE nvarchar(max),
+    FEXPRESSNO nvarchar(200),
+    FEXPRESSTYPE nvarchar(200),
+    FGOODSNAME nvarchar(200),
+    FGOODSNATUREID bigint,
+    FGOODSNATURENAME nvarchar(200),
+    FGOODSVALUE decimal(18,4),
+    FGROUPID bigint,
+    FGROUPNAME nvarchar(200),
+    FHEIGHT decimal(18,4),
+    FIMAGECOUNT int,
+    FIMAGEID bigint,
+    FIMAGEURI nvarchar(max),
+    FISDELAY int,
+    FISFORECAST int,
+    FISGROUP int,
+    FISOPEN int,
+    FISORDER nvarchar(50),
+    FISSHOWVLOUNM nvarchar(10),
+    FLENGTH decimal(18,4),
+    FMARKS nvarchar(200),
+    FMODIFIERID bigint,
+    FMODIFYDATE datetime,
+    FMODIFYNAME nvarchar(200),
+    FOMNIPOTENT nvarchar(200),
+    FORDERNUMBER nvarchar(200),
+    FORDERSTATUS nvarchar(50),
+    FORDERTYPE nvarchar(200),
+    FPACKINGDATE datetime,
+    FPACKINGUSERID bigint,
+    FPAIDAMOUNT decimal(18,4),
+    FPCS int,
+    FPOSTSTATIONNAME nvarchar(200),
+    FPRIMARYID bigint,
+    FPRINTCOUNT int,
+    FPUTAWAYDATE datetime,
+    FQTY int,
+    FREJECTDATE datetime,
+    FREJECTSTATUS int,
+    FRELMARKDATE datetime,
+    FRELMARKSUSERID bigint,
+    FRELMARKUSERID bigint,
+    FREMARKS nvarchar(max),
+    FSALEERID bigint,
+    FSHELFNO nvarchar(200),
+    FSHELFSTATUS nvarchar(50),
+    FSHIPPINGMARKSID bigint,
+    FSTATUS nvarchar(50),
+    FSTOCKID bigint,
+    FSTOCKNAME nvarchar(200),
+    FSTORAGEDATE datetime,
+    FSTUFFDATE datetime,
+    FSTUFFUSERID bigint,
+    FSUPPLIER nvarchar(200),
+    FVOLUME decimal(18,4),
+    FWEIGHT decimal(18,4),
+    FWIDTH decimal(18,4)
+);
+
+-- used by ExpressDALHelper, WayBillDALHelper
+create table T_SAL_DELIVERYEXPRESS_I (
+    FID bigint identity(1,1) primary key,
+    FCREATEDATE datetime default getdate(),
+    FCREATERID bigint,
+    FEXPRESSID bigint,
+    FEXPRESSNO nvarchar(200),
+    FIMAGEURI nvarchar(max)
+);
+
+-- used by ExpressDALHelper
+create table T_SAL_DELIVERYEXPRESS_P (
+    FID bigint identity(1,1) primary key,
+    FEXPRESSID bigint,
+    FPRODUCTNAME nvarchar(200),
+    FQTY int,
+    FUNITPRICE decimal(18,4)
+);
+
+-- No FGOODSNAME: model properties (GetSearchFormate) that other statements name
+-- unqualified next to a table that has them (ExpressDALHelper.cs:32), so one table only.
+-- used by BaseDataDALHelper, ExpressDALHelper, WayBillDALHelper
+create table T_SAL_DELIVERYEXPRESS_V (
+    FID bigint identity(1,1) primary key,
+    FEXPRESSID bigint,
+    FGOODSVALUE decimal(18,4),
+    FHEIGHT decimal(18,4),
+    FISFULLVOLUME int,
+    FLENGTH decimal(18,4),
+    FQTY int,
+    FSTORAGEDATE datetime,
+    FSUPPLIER nvarchar(200),
+    FVOLUME decimal(18,4),
+    FWEIGHT decimal(18,4),
+    FWIDTH decimal(18,4)
+);
+
+-- used by ExpressDALHelper
+create table T_SAL_PARCEL_V (
+    FID bigint identity(1,1) primary key,
+    FBULKWEIGHT decimal(18,4),
+    FCREATEDATE datetime default getdate(),
+    FCREATERID bigint,
+    FHEIGHT decimal(18,4),
+    FISFULLVOLUME int,
+    FLENGTH decimal(18,4),
+    FMODIFIERID bigint,
+    FPARCELNO nvarchar(200),
+    FQTY int,
+    FREMARKS nvarchar(max),
+    FSTAFFID bigint,
+    FTAG nvarchar(200),
+    FVOLUME decimal(18,4),
+    FVOLUMEFACTOR decimal(18,4),
+    FWEIGHT decimal(18,4),
+    FWIDTH decimal(18,4)
+);
+
