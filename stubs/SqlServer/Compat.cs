@@ -6,19 +6,21 @@ static class Compat
 {
     public static string[] Statements => [.. Fixed, .. Mixed()];
 
-    /// <summary>T-SQL converts a string compared with a number or a datetime. These operators take the
-    /// string on the left only, so literals ('5', '2024-01-01') keep PostgreSQL's own resolution.
+    /// <summary>T-SQL converts a string compared with a number or a datetime to that type ('' is 0 or
+    /// 1900-01-01), on either side. Literals ('5', '2024-01-01') keep PostgreSQL's own resolution (an
+    /// unknown literal takes the other side's type); the translator types blank ones as text.
     /// LIKE on a number compares its text.</summary>
     static IEnumerable<string> Mixed()
     {
         var ops = new[] { ("=", "eq"), ("<>", "ne"), ("<", "lt"), ("<=", "le"), (">", "gt"), (">=", "ge") };
-        foreach (var t in new[] { "smallint", "integer", "bigint", "numeric", "timestamp" })
+        foreach (var t in new[] { "smallint", "integer", "bigint", "numeric", "double precision", "timestamp" })
             foreach (var (op, name) in ops)
             {
-                var conv = t == "timestamp" ? "tsql_dt(a)" : "a::numeric";
-                var fn = $"tsql_{name}_text_{t}";
-                yield return $"CREATE FUNCTION {fn}(a text, b {t}) RETURNS boolean LANGUAGE sql IMMUTABLE AS $$ SELECT {conv} {op} b $$";
-                yield return $"CREATE OPERATOR {op} (LEFTARG = text, RIGHTARG = {t}, FUNCTION = {fn})";
+                var (conv, fn) = (t == "timestamp" ? "tsql_dt" : "tsql_num", $"tsql_{name}_{t.Replace(' ', '_')}");
+                yield return $"CREATE FUNCTION {fn}_l(a text, b {t}) RETURNS boolean LANGUAGE sql STABLE AS $$ SELECT {conv}(a) {op} b $$";
+                yield return $"CREATE OPERATOR {op} (LEFTARG = text, RIGHTARG = {t}, FUNCTION = {fn}_l)";
+                yield return $"CREATE FUNCTION {fn}_r(a {t}, b text) RETURNS boolean LANGUAGE sql STABLE AS $$ SELECT a {op} {conv}(b) $$";
+                yield return $"CREATE OPERATOR {op} (LEFTARG = {t}, RIGHTARG = text, FUNCTION = {fn}_r)";
             }
         foreach (var t in new[] { "integer", "bigint", "numeric" })
         {
@@ -63,6 +65,7 @@ static class Compat
         "CREATE FUNCTION tsql_dt(x timestamptz) RETURNS timestamp LANGUAGE sql STABLE AS $$ SELECT x::timestamp $$",
         "CREATE FUNCTION tsql_dt(x date) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$ SELECT x::timestamp $$",
         "CREATE FUNCTION tsql_dt(x text) RETURNS timestamp LANGUAGE sql STABLE AS $$ SELECT CASE WHEN btrim(x) = '' THEN timestamp '1900-01-01' ELSE x::timestamp END $$",
+        "CREATE FUNCTION tsql_num(x text) RETURNS numeric LANGUAGE sql IMMUTABLE AS $$ SELECT CASE WHEN btrim(x) = '' THEN 0 ELSE x::numeric END $$",
         "CREATE FUNCTION tsql_dt(x integer) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$ SELECT timestamp '1900-01-01' + x * interval '1 day' $$",
         "CREATE FUNCTION tsql_dt(x numeric) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$ SELECT timestamp '1900-01-01' + x * interval '1 day' $$",
 
@@ -112,6 +115,49 @@ static class Compat
         SELECT CASE WHEN u IN ('weekday','dw') THEN to_char(d, 'FMDay')
                     WHEN u IN ('month','mm','m') THEN to_char(d, 'FMMonth')
                     ELSE tsql_datepart(u, d)::text END $$
+        """,
+        // FORMAT(d, f[, culture]): .NET's custom date format specifiers (and the standard one-letter
+        // formats) in the en-US culture, whatever culture is asked for
+        """
+        CREATE FUNCTION tsql_format(x timestamp, f text, c text DEFAULT 'en-US') RETURNS text LANGUAGE plpgsql IMMUTABLE AS $$
+        DECLARE r text := ''; i integer := 1; ch text; n integer; q integer;
+        BEGIN
+          IF x IS NULL OR f IS NULL THEN RETURN NULL; END IF;
+          f := CASE f WHEN 'd' THEN 'M/d/yyyy' WHEN 'D' THEN 'dddd, MMMM d, yyyy' WHEN 'f' THEN 'dddd, MMMM d, yyyy h:mm tt'
+            WHEN 'F' THEN 'dddd, MMMM d, yyyy h:mm:ss tt' WHEN 'g' THEN 'M/d/yyyy h:mm tt' WHEN 'G' THEN 'M/d/yyyy h:mm:ss tt'
+            WHEN 'm' THEN 'MMMM d' WHEN 'M' THEN 'MMMM d' WHEN 'y' THEN 'MMMM yyyy' WHEN 'Y' THEN 'MMMM yyyy'
+            WHEN 's' THEN 'yyyy-MM-dd"T"HH:mm:ss' WHEN 'u' THEN 'yyyy-MM-dd HH:mm:ss"Z"' WHEN 'o' THEN 'yyyy-MM-dd"T"HH:mm:ss.fffffff'
+            WHEN 't' THEN 'h:mm tt' WHEN 'T' THEN 'h:mm:ss tt' ELSE f END;
+          WHILE i <= length(f) LOOP
+            ch := substr(f, i, 1);
+            IF ch IN ('''', '"') THEN
+              q := strpos(substr(f, i + 1), ch);
+              IF q = 0 THEN q := length(f) - i + 1; END IF;
+              r := r || substr(f, i + 1, q - 1); i := i + q + 1; CONTINUE;
+            ELSIF ch = '\' THEN r := r || substr(f, i + 1, 1); i := i + 2; CONTINUE;
+            ELSIF ch = '%' THEN i := i + 1; CONTINUE;
+            END IF;
+            n := 1;
+            WHILE substr(f, i + n, 1) = ch LOOP n := n + 1; END LOOP;
+            r := r || CASE ch
+              WHEN 'd' THEN to_char(x, CASE n WHEN 1 THEN 'FMDD' WHEN 2 THEN 'DD' WHEN 3 THEN 'Dy' ELSE 'FMDay' END)
+              WHEN 'M' THEN to_char(x, CASE n WHEN 1 THEN 'FMMM' WHEN 2 THEN 'MM' WHEN 3 THEN 'Mon' ELSE 'FMMonth' END)
+              WHEN 'y' THEN CASE n WHEN 1 THEN to_char(x, 'FMYY') WHEN 2 THEN to_char(x, 'YY') ELSE lpad(to_char(x, 'FMYYYY'), greatest(n, 4), '0') END
+              WHEN 'h' THEN to_char(x, CASE n WHEN 1 THEN 'FMHH12' ELSE 'HH12' END)
+              WHEN 'H' THEN to_char(x, CASE n WHEN 1 THEN 'FMHH24' ELSE 'HH24' END)
+              WHEN 'm' THEN to_char(x, CASE n WHEN 1 THEN 'FMMI' ELSE 'MI' END)
+              WHEN 's' THEN to_char(x, CASE n WHEN 1 THEN 'FMSS' ELSE 'SS' END)
+              WHEN 'f' THEN rpad(left(to_char(x, 'US'), n), n, '0')
+              WHEN 'F' THEN rtrim(left(to_char(x, 'US'), n), '0')
+              WHEN 't' THEN left(to_char(x, 'AM'), n)
+              WHEN 'g' THEN 'A.D.'
+              WHEN 'z' THEN CASE n WHEN 1 THEN '+0' WHEN 2 THEN '+00' ELSE '+00:00' END
+              WHEN 'K' THEN ''
+              ELSE repeat(ch, n) END;
+            i := i + n;
+          END LOOP;
+          RETURN r;
+        END $$
         """,
         "CREATE FUNCTION eomonth(d timestamp) RETURNS date LANGUAGE sql IMMUTABLE AS $$ SELECT (date_trunc('month', d) + interval '1 month - 1 day')::date $$",
 

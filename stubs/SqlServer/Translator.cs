@@ -351,6 +351,8 @@ sealed class Translator
             case "select":
                 if (prev.Is("union") || prev.Is("all") || prev.Is("except") || prev.Is("intersect") || prev.Is("as")) return false;
                 if (kind == "insert") return insertHasBody;
+                // WITH name AS (...) SELECT: the query after the last common table expression
+                if (kind == "with" && prev.Kind == K.Group && cur.Count >= 2 && cur[^2].Is("as")) return false;
                 if (kind is "create" or "alter") return false;
                 return true;
         }
@@ -523,6 +525,9 @@ sealed class Translator
                 if (i + 3 < q.Count && q[i + 1].IsOp(".") && q[i + 2].Is("value") && q[i + 3].Kind == K.Group) q.RemoveRange(i + 1, 3);
                 continue;
             }
+            // a blank string compared with something is typed text, so that the operators of Compat.cs
+            // convert it as T-SQL does: 0 next to a number, 1900-01-01 next to a datetime
+            if (n.Kind == K.Str && string.IsNullOrWhiteSpace(n.Text) && (Cmp(q, i - 1) || Cmp(q, i + 1))) { q[i] = Node.R($"'{n.Text}'::text"); continue; }
             if (n.Kind != K.Word) continue;
             var w = n.Text.ToLowerInvariant();
             // T-SQL compares strings without regard to case (the usual _CI_ collations): LIKE becomes ILIKE
@@ -579,6 +584,8 @@ sealed class Translator
                     rep = Call("tsql_datepart", L(Node.S(w)), Dt(a[0])); break;
                 case "eomonth":
                     rep = Call("eomonth", Dt(a[0])); break;
+                case "format":
+                    rep = Call("tsql_format", a.ToArray()); break;
                 case "iif":
                     rep = [Node.R("CASE WHEN"), .. a[0], Node.R("THEN"), .. a[1], Node.R("ELSE"), .. a[2], Node.R("END")]; break;
                 case "char": case "nchar": rep = Call("chr", a.ToArray()); break;
@@ -607,6 +614,8 @@ sealed class Translator
             i += rep.Count - 1;
         }
     }
+
+    static bool Cmp(List<Node> q, int i) => i >= 0 && i < q.Count && q[i].Kind == K.Op && q[i].Text is "=" or "<>" or "!=" or "<" or ">" or "<=" or ">=";
 
     static List<Node> Unit(List<Node> u) => L(Node.S(u.Count == 1 && NameText(u[0]) != null ? u[0].Text.ToLowerInvariant() : Render(u)));
 
