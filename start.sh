@@ -19,23 +19,25 @@ wait_for() { # wait_for SECONDS DESCRIPTION COMMAND...
   for ((i = 0; i < limit * 2; i++)); do "$@" >/dev/null 2>&1 && return 0; sleep 0.5; done
   echo "start.sh: $what did not answer in ${limit}s (logs in $RUN)" >&2; exit 1
 }
-as_postgres() { if [ "$(id -u)" = 0 ]; then runuser -u postgres -- "$@"; else "$@"; fi; }
+as_postgres() { if [ "$(id -u)" = 0 ]; then (cd / && runuser -u postgres -- "$@"); else "$@"; fi; }
 
 "$ROOT/stop.sh" >/dev/null 2>&1 || true
 { dotnet build "$ROOT/MIROVIAServicesYN.slnx" -nologo -v q &&
   dotnet build "$ROOT/stubs/SqlServer" -c Release -nologo -v q &&
   dotnet build "$ROOT/stubs/HttpServices" -c Release -nologo -v q; } >"$RUN/build.log" 2>&1 || { cat "$RUN/build.log"; exit 1; }
 
-# PostgreSQL: a private cluster owned by the postgres user
+# PostgreSQL: a private cluster owned by the postgres user, kept under /tmp so that the postgres
+# user can reach it wherever the checkout lies
 PGBIN="$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -n 1)"
-if [ ! -s "$RUN/pgdata/PG_VERSION" ]; then
-  rm -rf "$RUN/pgdata"; mkdir -p "$RUN/pgdata"
-  [ "$(id -u)" = 0 ] && chown postgres: "$RUN/pgdata" "$RUN"
-  as_postgres "$PGBIN/initdb" -D "$RUN/pgdata" -U postgres --auth=trust -E UTF8 >"$RUN/initdb.log"
+PGDIR="${TMPDIR:-/tmp}/mirovia-pg-$PG_PORT"
+echo "$PGDIR" >"$RUN/pgdir"
+if [ ! -s "$PGDIR/data/PG_VERSION" ]; then
+  rm -rf "$PGDIR"; mkdir -p "$PGDIR/data"
+  [ "$(id -u)" = 0 ] && chown -R postgres: "$PGDIR"
+  as_postgres "$PGBIN/initdb" -D "$PGDIR/data" -U postgres --auth=trust -E UTF8 >"$RUN/initdb.log"
 fi
-[ "$(id -u)" = 0 ] && chown postgres: "$RUN"
-as_postgres "$PGBIN/pg_ctl" -D "$RUN/pgdata" -l "$RUN/postgres.log" -w \
-  -o "-p $PG_PORT -k $RUN -c listen_addresses=127.0.0.1" start >/dev/null
+as_postgres "$PGBIN/pg_ctl" -D "$PGDIR/data" -l "$PGDIR/postgres.log" -w \
+  -o "-p $PG_PORT -k $PGDIR -c listen_addresses=127.0.0.1" start >/dev/null
 
 # SQL Server stand-in: builds the database afresh from 001_MIROVIAServicesYNDAL/sql
 (cd "$ROOT" && exec dotnet "$ROOT/stubs/SqlServer/bin/Release/net10.0/SqlServerStandIn.dll" --listen "127.0.0.1:$TDS_PORT" \
@@ -58,6 +60,7 @@ echo $! >"$RUN/fastcgi.pid"
 
 # nginx in front of it
 cat >"$RUN/nginx.conf" <<CONF
+$([ "$(id -u)" = 0 ] && echo "user root;")
 worker_processes 1;
 pid $RUN/nginx.pid;
 error_log $RUN/nginx-error.log;

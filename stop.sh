@@ -11,8 +11,9 @@ for name in nginx fastcgi httpservices sqlserver; do
     rm -f "$RUN/$name.pid"
   fi
 done
-if [ -s "$RUN/pgdata/postmaster.pid" ]; then
+PGDIR="$(cat "$RUN/pgdir" 2>/dev/null)"
+if [ -n "$PGDIR" ] && [ -s "$PGDIR/data/postmaster.pid" ]; then
   PGBIN="$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -n 1)"
-  if [ "$(id -u)" = 0 ]; then runuser -u postgres -- "$PGBIN/pg_ctl" -D "$RUN/pgdata" -m fast stop; else "$PGBIN/pg_ctl" -D "$RUN/pgdata" -m fast stop; fi
+  if [ "$(id -u)" = 0 ]; then (cd / && runuser -u postgres -- "$PGBIN/pg_ctl" -D "$PGDIR/data" -m fast stop); else "$PGBIN/pg_ctl" -D "$PGDIR/data" -m fast stop; fi
 fi
 exit 0
