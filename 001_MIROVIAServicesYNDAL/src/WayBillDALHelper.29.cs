@@ -537,7 +537,7 @@ namespace MIROVIA.Services.YN.DAL
 
                     string exportFilePath = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
                     string exportFolder = string.Format(@"{0}\{1}", exportFilePath, ExportFilePath.ExportPath);
-                    string templateFilePath = string.Format(@"{0}\{1}", exportFilePath, ExportFilePath.AccountStatementTemplate);
+                    string templateFilePath = string.Format(@"{0}\{1}", exportFilePath, ExportFilePath.AccountStatementTemplate_ZY);
                     FileHelper.DeleteSpecialDirectoryData(exportFolder, 5);
                     fileName = string.Format("{0}.xlsx", ExcelHeper.RemoveSpecialCharacter(exportStatement.statementItemItemModel[0].StatementNumber ?? statementId.ToString()));
                     ExcelHeper.ExportAccountStatement_ZY(userSession, templateFilePath, string.Format(@"{0}\{1}", exportFolder, fileName), exportStatement, bankAccounts);

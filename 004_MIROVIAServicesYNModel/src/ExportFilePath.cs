@@ -10,6 +10,7 @@ namespace MIROVIA.Services.YN.Model
         public const string ShippingLabelPath = "ShippingLabel";
         public const string AccountStatementTemplate = @"Template\AccountStatementTemplate.xlsx";
         public const string AccountStatementTemplate_fs = @"Template\AccountStatementTemplate_fs.xlsx";
+        public const string AccountStatementTemplate_ZY = @"Template\AccountStatementTemplate_ZY.xlsx";
         public const string CabinetListTemplate = @"Template\CabinetListTemplate.xlsx";
         public const string CommercialInvoiceListTemplate = @"Template\CommercialInvoiceListTemplate.xlsx";
         public const string ContainerMasterListExportTemplate = @"Template\ContainerMasterListExportTemplate.xlsx";
