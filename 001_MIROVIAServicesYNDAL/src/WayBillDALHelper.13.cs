@@ -244,6 +244,7 @@ namespace MIROVIA.Services.YN.DAL
                         wayBillModel.Remarks = assembleCustRemarkToWayBillProfit(wayBillModel);
                     }
 
+                    ExcelHeper.ExportAccountStatement(userSession, templatePath, $@"{path}\{exportFileName}", accountStatementModel);
                     // Rows are marked as exported in the same way as in the other statement
                     // exports.
                     var lstWayBillId = lstWayBillModel.Select(i => i.Id.GetValueOrDefault()).ToList();
