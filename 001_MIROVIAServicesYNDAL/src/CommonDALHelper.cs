@@ -71,7 +71,7 @@ namespace MIROVIA.Services.YN.DAL
         /// </summary>
         /// <param name="operationLogModels">日志集合</param>
         /// <param name="conn">已有连接（为空时新开连接）</param>
-        /// <param name="trans">事务（为空时不在事务中）</param>
+        /// <param name="trans">事务（为空时新开连接写入：调用方的连接上可能另有事务）</param>
         /// <returns></returns>
         public static bool WriteOperateLog_E(IEnumerable<OperationLogModel> operationLogModels, IDbConnection conn, IDbTransaction trans)
         {
@@ -95,7 +95,7 @@ namespace MIROVIA.Services.YN.DAL
                     Remarks = a.Remarks
                 }).ToList();
                 int count = 0;
-                if (conn == null)
+                if (conn == null || trans == null)
                 {
                     using (SqlConnection sqlConnection = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                     {

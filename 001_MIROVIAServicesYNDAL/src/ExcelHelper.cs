@@ -1,10 +1,8 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
+using Aspose.Cells;
 
 namespace MIROVIA.Services.YN.DAL.ToolClass
 {
@@ -47,8 +45,8 @@ namespace MIROVIA.Services.YN.DAL.ToolClass
 
         /// <summary>
         /// 读 .xlsx 的全部数据：第 rowIndex 行（从 0 起）为表头，从第 columIndex 列起读，去掉全空行；
-        /// 再给每行写固定值（setFixedValue：列名到值，JSON 对象、字典或 "列=值,列=值"），
-        /// 并复制列（copyField：新列名到来源列名，格式同上）。
+        /// 再按 setFixedValue（"新列,行,列&..."：每行写表中第 行、列 格（从 0 起）的值）加列，
+        /// 按 copyField（"来源列,新列&..."）复制列；新列依次加在末尾。
         /// </summary>
         /// <param name="filePath"></param>
         /// <param name="rowIndex"></param>
@@ -65,17 +63,19 @@ namespace MIROVIA.Services.YN.DAL.ToolClass
                 if (table == null) table = new DataTable();
                 table = RemoveEmpty(table);
 
-                foreach (KeyValuePair<string, string> pair in ToPairs(setFixedValue))
+                Cells cells = new Workbook(filePath).Worksheets[0].Cells;
+                foreach (string[] item in Items(setFixedValue).Where(a => a.Length >= 3))
                 {
-                    if (!table.Columns.Contains(pair.Key)) table.Columns.Add(pair.Key, typeof(string));
-                    foreach (DataRow row in table.Rows) row[pair.Key] = pair.Value;
+                    string value = Convert.ToString(cells[int.Parse(item[1]), int.Parse(item[2])].Value);
+                    if (!table.Columns.Contains(item[0])) table.Columns.Add(item[0], typeof(string));
+                    foreach (DataRow row in table.Rows) row[item[0]] = value;
                 }
-                foreach (KeyValuePair<string, string> pair in ToPairs(copyField))
+                foreach (string[] item in Items(copyField).Where(a => a.Length >= 2))
                 {
-                    if (!table.Columns.Contains(pair.Value))
-                        throw new Exception(string.Format("Excel中没有列：{0}", pair.Value));
-                    if (!table.Columns.Contains(pair.Key)) table.Columns.Add(pair.Key, typeof(string));
-                    foreach (DataRow row in table.Rows) row[pair.Key] = row[pair.Value];
+                    if (!table.Columns.Contains(item[0]))
+                        throw new Exception(string.Format("Excel中没有列：{0}", item[0]));
+                    if (!table.Columns.Contains(item[1])) table.Columns.Add(item[1], typeof(string));
+                    foreach (DataRow row in table.Rows) row[item[1]] = row[item[0]];
                 }
             }
             catch (Exception ex)
@@ -86,74 +86,12 @@ namespace MIROVIA.Services.YN.DAL.ToolClass
         }
 
         /// <summary>
-        /// 把 "列到值" 的描述转成键值对：null、空串为空；字典、JSON 对象（含 JSON 文本）按键值；
-        /// 其它文本按 "键=值" 或 "键:值" 逗号分隔
+        /// "a,b,c&d,e&" 拆成 [a,b,c]、[d,e]
         /// </summary>
-        private static List<KeyValuePair<string, string>> ToPairs(object value)
+        private static IEnumerable<string[]> Items(string value)
         {
-            List<KeyValuePair<string, string>> pairs = new List<KeyValuePair<string, string>>();
-            if (value == null) return pairs;
-
-            if (value is IDictionary dictionary)
-            {
-                foreach (DictionaryEntry entry in dictionary)
-                {
-                    string key = Convert.ToString(entry.Key);
-                    if (!string.IsNullOrWhiteSpace(key)) pairs.Add(new KeyValuePair<string, string>(key.Trim(), Convert.ToString(entry.Value)));
-                }
-                return pairs;
-            }
-
-            JToken token = value as JToken;
-            string text = value as string;
-            if (token == null && text == null)
-                token = JToken.FromObject(value);
-            if (token == null)
-            {
-                if (string.IsNullOrWhiteSpace(text)) return pairs;
-                text = text.Trim();
-                if (text.StartsWith("{") || text.StartsWith("["))
-                {
-                    token = JToken.Parse(text);
-                }
-                else
-                {
-                    foreach (string item in text.Split(','))
-                    {
-                        int split = item.IndexOfAny(new[] { '=', ':' });
-                        if (split <= 0) continue;
-                        pairs.Add(new KeyValuePair<string, string>(item.Substring(0, split).Trim(), item.Substring(split + 1).Trim()));
-                    }
-                    return pairs;
-                }
-            }
-
-            if (token is JObject obj)
-            {
-                foreach (JProperty property in obj.Properties())
-                    pairs.Add(new KeyValuePair<string, string>(property.Name, property.Value.Type == JTokenType.Null ? null : property.Value.ToString()));
-            }
-            else if (token is JArray array)
-            {
-                // [{"key":"值"}, ...], [["key","值"], ...] or ["key=值", ...]
-                foreach (JToken item in array)
-                {
-                    if (item is JObject itemObj)
-                    {
-                        foreach (JProperty property in itemObj.Properties())
-                            pairs.Add(new KeyValuePair<string, string>(property.Name, property.Value.ToString()));
-                    }
-                    else if (item is JArray itemArr && itemArr.Count >= 2)
-                    {
-                        pairs.Add(new KeyValuePair<string, string>(itemArr[0].ToString(), itemArr[1].ToString()));
-                    }
-                    else if (item is JValue itemValue && itemValue.Type == JTokenType.String)
-                    {
-                        pairs.AddRange(ToPairs(itemValue.ToString()));
-                    }
-                }
-            }
-            return pairs;
+            return (value ?? "").Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(a => a.Split(',').Select(b => b.Trim()).ToArray());
         }
     }
 }

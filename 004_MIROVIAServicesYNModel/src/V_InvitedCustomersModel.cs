@@ -7,6 +7,7 @@ namespace MIROVIA.Services.YN.Model
     {
         public string Keywords { get; set; }
         public string Token { get; set; }
+        [Field(PKField = true)]
         public long? Id { get; set; }
         public long? CustomerId { get; set; }
         public string CustomerName { get; set; }

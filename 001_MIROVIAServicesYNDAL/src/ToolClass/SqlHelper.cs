@@ -91,8 +91,8 @@ namespace MIROVIA.Services.YN.DAL.ToolClass
         }
 
         /// <summary>
-        /// 把表中的行转成保存语句（表名取 DataTable.TableName）：FID 有值的行更新，没有值的行新增；
-        /// 只处理以 F 开头的列，FID 不写入；Ids 返回被更新行的 FID（逗号分隔）。字符值以 N'' 写入
+        /// 把表中的行转成保存语句（表名取 DataTable.TableName）：FID 有值的行更新；没有值的行先在这里新增（取得 FID），
+        /// 再同其它行一样生成更新语句；只处理表中有的列，FID 不写入；Ids 返回各行的 FID（逗号分隔）。字符值以 N'' 写入
         /// </summary>
         /// <param name="dt"></param>
         /// <param name="Ids"></param>
@@ -100,12 +100,12 @@ namespace MIROVIA.Services.YN.DAL.ToolClass
         public static string TurnBatchInserOrUpdateSql(DataTable dt, out string Ids)
         {
             Ids = string.Empty;
-            return TurnBatchInserOrUpdateSql(dt, ref Ids, "N");
+            return TurnBatchInserOrUpdateSql(dt, ref Ids, "N", true);
         }
 
         /// <summary>
         /// 把表中的行转成保存语句（表名取 DataTable.TableName）：FID 有值的行更新，没有值的行新增；
-        /// 只处理以 F 开头的列，FID 不写入；Ids 返回被更新行的 FID（逗号分隔）
+        /// 只处理表中有的列，FID 不写入；Ids 返回被更新行的 FID（逗号分隔）
         /// </summary>
         /// <param name="dt"></param>
         /// <param name="Ids"></param>
@@ -113,14 +113,22 @@ namespace MIROVIA.Services.YN.DAL.ToolClass
         /// <returns></returns>
         public static string TurnBatchInserOrUpdateSql(DataTable dt, ref string Ids, string StrPrefix)
         {
+            return TurnBatchInserOrUpdateSql(dt, ref Ids, StrPrefix, false);
+        }
+
+        /// <param name="InsertNow">为 true 时新增的行当即写入并取回 FID，返回的语句里改为按 FID 更新</param>
+        private static string TurnBatchInserOrUpdateSql(DataTable dt, ref string Ids, string StrPrefix, bool InsertNow)
+        {
             StringBuilder StrSql = new StringBuilder();
             List<string> lstIds = new List<string>();
             try
             {
                 if (dt == null) throw new Exception("没有要保存的数据！");
+                dt.TableName = (dt.TableName ?? string.Empty).Trim();
                 CheckName(dt.TableName);
+                DataColumnCollection tableColumns = Query(string.Format("select top 0 * from {0}", dt.TableName)).Tables[0].Columns;
                 List<DataColumn> columns = dt.Columns.Cast<DataColumn>()
-                    .Where(c => c.ColumnName.StartsWith("F", StringComparison.OrdinalIgnoreCase)
+                    .Where(c => tableColumns.Contains(c.ColumnName)
                         && !string.Equals(c.ColumnName, "FID", StringComparison.OrdinalIgnoreCase))
                     .ToList();
                 columns.ForEach(c => CheckName(c.ColumnName));
@@ -129,22 +137,24 @@ namespace MIROVIA.Services.YN.DAL.ToolClass
                 foreach (DataRow dr in dt.Rows)
                 {
                     if (dr.RowState == DataRowState.Deleted) continue;
+                    if (columns.Count == 0) continue;
                     string id = idColumn == null ? string.Empty : Convert.ToString(dr[idColumn]).Trim();
-                    if (!string.IsNullOrWhiteSpace(id) && id != "0")
+                    if (string.IsNullOrWhiteSpace(id) || id == "0")
                     {
-                        if (!long.TryParse(id, out long lId)) throw new Exception(string.Format("FID:{0}不正确！", id));
-                        if (columns.Count == 0) continue;
-                        StrSql.AppendFormat("update {0} set {1} where FID={2};", dt.TableName,
-                            string.Join(",", columns.Select(c => string.Format("{0}={1}", c.ColumnName, SqlValue(dr[c], StrPrefix)))), lId);
-                        lstIds.Add(lId.ToString());
-                    }
-                    else
-                    {
-                        if (columns.Count == 0) continue;
-                        StrSql.AppendFormat("insert {0}({1}) values({2});", dt.TableName,
+                        string insert = string.Format("insert {0}({1}) values({2});", dt.TableName,
                             string.Join(",", columns.Select(c => c.ColumnName)),
                             string.Join(",", columns.Select(c => SqlValue(dr[c], StrPrefix))));
+                        if (!InsertNow)
+                        {
+                            StrSql.Append(insert);
+                            continue;
+                        }
+                        id = Convert.ToString(Query(insert + "select SCOPE_IDENTITY();").Tables[0].Rows[0][0]);
                     }
+                    if (!long.TryParse(id, out long lId)) throw new Exception(string.Format("FID:{0}不正确！", id));
+                    StrSql.AppendFormat("update {0} set {1} where FID={2};", dt.TableName,
+                        string.Join(",", columns.Select(c => string.Format("{0}={1}", c.ColumnName, SqlValue(dr[c], StrPrefix)))), lId);
+                    lstIds.Add(lId.ToString());
                 }
             }
             catch (Exception ex)

@@ -1,3 +1,4 @@
+using MIROVIA.Services.YN.Library;
 using Newtonsoft.Json.Linq;
 
 namespace MIROVIA.Services.YN.DAL
@@ -27,6 +28,9 @@ namespace MIROVIA.Services.YN.DAL
         /// <param name="accessToken">接口调用凭据（换取openid不需要）</param>
         public WeiXinAuthorize(string code, string state, string appId, string appSecret, string accessToken)
         {
+            // 未传AppID时为小程序（WxAppID、WxSecret）
+            if (string.IsNullOrWhiteSpace(appId)) appId = WxPayConfig.GetConfig().GetAppID_X();
+            if (string.IsNullOrWhiteSpace(appSecret) && appId == WxPayConfig.GetConfig().GetAppID_X()) appSecret = ConfigHelper.GetConfigValue("WxSecret");
             string url = appId == WxPayConfig.GetConfig().GetAppID_X()
                 ? WxHttp.Url("WxApiUrl", "/sns/jscode2session", "appid", appId, "secret", appSecret, "js_code", code, "grant_type", "authorization_code")
                 : WxHttp.Url("WxApiUrl", "/sns/oauth2/access_token", "appid", appId, "secret", appSecret, "code", code, "grant_type", "authorization_code");

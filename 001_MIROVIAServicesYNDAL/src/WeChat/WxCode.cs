@@ -183,7 +183,7 @@ namespace MIROVIA.Services.YN.DAL
             {
                 File.Delete(filePath);
             }
-            return OSSHelper.GetUrl().Trim() + fileName;
+            return ConfigHelper.GetConfigValue(ConfigKey.OSSSrvFileVisitUrl) + fileName;
         }
     }
 }
