@@ -52,7 +52,7 @@ echo $! >"$RUN/httpservices.pid"
 wait_for 60 "the HTTP stand-in" grep -qx ready "$RUN/httpservices.log"
 
 # The web folder under fastcgi-mono-server4, run from the checkout (Web.config's file paths are relative to it)
-mkdir -p "$WEB/App_Data/logs" "$WEB/Image" "$WEB/Files/Export" "$RUN/files" "$RUN/oss/mirovia"
+mkdir -p "$WEB/App_Data/logs" "$WEB/Image" "$WEB/Files/Export" "$RUN/oss/mirovia"
 cd "$ROOT"
 MONO_IOMAP=all setsid fastcgi-mono-server4 "/applications=/:$WEB/" "/socket=tcp:127.0.0.1:$FCGI_PORT" \
   "/logfile=$RUN/fastcgi.log" >"$RUN/fastcgi.out" 2>&1 </dev/null &

@@ -307,13 +307,14 @@ namespace MIROVIA.Services.YN.DAL
         }
 
         /// <summary>
-        /// 记一条收货单轨迹（轨迹类型是编号为 trackNumber 的辅助资料；没有该辅助资料时不记）
+        /// 记一条收货单轨迹并更新收货单的最新轨迹（轨迹类型是编号为 trackNumber 的辅助资料；没有该辅助资料时不记）
         /// </summary>
         private static void AddTrack(SqlConnection conn, IDbTransaction trans, long? wayBillId, string trackNumber, UserSession userSession)
         {
             long trackId = conn.QueryFirstOrDefault<long>("select top 1 FID from T_BD_SUPPORTINFO where FNUMBER=@Number;", new { Number = trackNumber }, trans);
             if (trackId <= 0) return;
-            conn.Execute(@"insert T_SAL_WAYBILL_T(FWAYBILLID,FTRACKID,FCREATERID,FCREATEDATE) values(@WaybillId,@TrackId,@UserId,getdate());",
+            conn.Execute(@"insert T_SAL_WAYBILL_T(FWAYBILLID,FTRACKID,FCREATERID,FCREATEDATE) values(@WaybillId,@TrackId,@UserId,getdate());
+                            update T_SAL_WAYBILL set FWAYBILLNEWTRACK=(select FNAME from T_BD_SUPPORTINFO where FID=@TrackId) + ',' + Convert(varchar(50), getdate(), 120) where FID=@WaybillId;",
                 new { WaybillId = wayBillId, TrackId = trackId, UserId = userSession != null ? userSession.UserId : 0 }, trans);
         }
 

@@ -180,8 +180,8 @@ namespace MIROVIA.Services.YN.DAL
                     //获取用户信息
                     WeiXinAccessTokenModel userInfo = WxCode.GetUserInfo(wxAccessTokenModel.access_token, wxAccessTokenModel.openid);
 
-                    wxAccessTokenModel.nickName = userInfo.nickName;
-                    wxAccessTokenModel.avatarUrl = userInfo.headimgurl;
+                    wxAccessTokenModel.nickName = userInfo.nickName ?? wxAccessTokenModel.nickName;
+                    wxAccessTokenModel.avatarUrl = userInfo.headimgurl ?? wxAccessTokenModel.avatarUrl;
 
                     if (wxAccessTokenModel.avatarUrl != null && wxAccessTokenModel.avatarUrl.EndsWith("132"))
                     {
