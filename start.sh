@@ -66,6 +66,7 @@ pid $RUN/nginx.pid;
 error_log $RUN/nginx-error.log;
 events { worker_connections 64; }
 http {
+  include /etc/nginx/mime.types;
   access_log $RUN/nginx-access.log;
   client_body_temp_path $RUN/nginx-body;
   fastcgi_temp_path $RUN/nginx-fastcgi;
