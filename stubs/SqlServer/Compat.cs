@@ -58,6 +58,20 @@ static class Compat
           RETURN v;
         END $$
         """,
+        // SET IDENTITY_INSERT t OFF: the identity of t continues after its highest value
+        """
+        CREATE PROCEDURE tsql_reseed_identity(t text) LANGUAGE plpgsql AS $$
+        DECLARE c text; s text; m numeric;
+        BEGIN
+          SELECT attname INTO c FROM pg_attribute WHERE attrelid = lower(t)::regclass AND attidentity <> '' LIMIT 1;
+          IF c IS NULL THEN RETURN; END IF;
+          s := pg_get_serial_sequence(lower(t), c);
+          EXECUTE format('SELECT max(%I) FROM %s', c, lower(t)) INTO m;
+          IF m IS NOT NULL THEN
+            EXECUTE format('SELECT setval(%L, greatest(%s, (SELECT last_value FROM %s)))', s, m, s);
+          END IF;
+        END $$
+        """,
         "CREATE FUNCTION tsql_rowcount() RETURNS integer LANGUAGE sql AS $$ SELECT NULL::integer $$",
 
         // tsql_dt(x): T-SQL's implicit conversion of a value to datetime (strings, dates, day numbers)

@@ -365,6 +365,9 @@ sealed class Translator
         var st = new Stmt { Source = Render(s) };
         switch (w)
         {
+            case "set" when s.Count == 4 && s[1].Is("identity_insert") && s[3].Is("off") && s[2].IsName:
+                // explicit ids went in: the identity continues after the highest, as SQL Server's does
+                st.Kind = "other"; st.Sql = $"CALL tsql_reseed_identity('{s[2].Text.Replace("'", "''")}')"; return st;
             case "set": case "use": case "print":
                 st.Kind = "noop"; return st;
             case "begin":
