@@ -1,7 +1,7 @@
 // Stand-in for the sign-in service, which is not part of this code: prints a staff token for a
 // user, company and login type, made the way CommonFunctionHelper.ValidSession reads it (the
 // session as JSON, DES-encrypted with LoginContextEncryKey.Key, URL-encoded).
-// Usage: mono stubs/SignIn/bin/SignIn.exe <userId> <companyId> <loginType> [allCompany] [stock]
+// Usage: mono stubs/SignIn/bin/SignIn.exe <userId> <companyId> <loginType> [allCompany] [stock] [postName]
 using System;
 using System.Web;
 using MIROVIA.Services.YN.Library;
@@ -16,7 +16,7 @@ namespace SignIn
         {
             if (args.Length < 3)
             {
-                Console.Error.WriteLine("usage: SignIn.exe <userId> <companyId> <loginType> [allCompany] [stock]");
+                Console.Error.WriteLine("usage: SignIn.exe <userId> <companyId> <loginType> [allCompany] [stock] [postName]");
                 return 2;
             }
             UserSession session = new UserSession
@@ -26,6 +26,7 @@ namespace SignIn
                 LoginType = args[2],
                 AllCompany = args.Length > 3 ? args[3] : args[1],
                 Stock = args.Length > 4 ? args[4] : null,
+                PostName = args.Length > 5 ? args[5] : null,
                 LoginDate = DateTime.Now,
             };
             string token = EncryDecryHelper.DESEncrypt(JsonConvert.SerializeObject(session), LoginContextEncryKey.Key);
