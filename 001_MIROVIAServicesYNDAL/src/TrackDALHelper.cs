@@ -893,7 +893,7 @@ ids);
                     if (supportTrackModel.WayBillId > 0)
                     {
                         string sql = string.Format(@"select b.FNUmber from T_SAL_WAYBILL a LEFT JOIN T_BD_SUPPORTINFO b 
-                                                    on b.FID=a.FPORTID where FNUMBER=@Number and b.FForbidStatus=0");
+                                                    on b.FID=a.FPORTID where a.FNUMBER=@Number and b.FForbidStatus=0");
                         YardNo = conn.QueryFirstOrDefault<string>(sql, supportTrackModel);
                         supportInfoModel.SupporInfoTypeNumber = "YDTYGj";
                     }
