@@ -161,7 +161,7 @@ create table T_SAL_CONTAINER_W (
     FID bigint identity(1,1) primary key,
     FBOXNO nvarchar(200),
     FCONTAINERID bigint,
-    FISAPPEND int,
+    FISAPPEND nvarchar(50),
     FISSCAN int,
     FLOADINGPOSITION nvarchar(200),
     FQTY int,
