@@ -1,0 +1,85 @@
+-- 950_seed.sql: the rows a fresh database needs that no action of this API creates (companies, staff, currencies,
+-- support info, search conditions are kept by other programs). Loaded after the schema at every start. Ids are
+-- given where the code refers to them; SET IDENTITY_INSERT ... OFF lets each identity continue after them.
+
+-- Support info types. The code reads countries as type 3 (WayBillDALHelper.ImportShippingMarks) and waybill
+-- track names as type 11 (TrackDALHelper.BatchAddTrack); ZCGJ, YDTYGj and GZTYGj are the type numbers it asks for.
+set identity_insert T_BD_SUPPORTINFOTYPE on;
+insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (1, N'GW', N'岗位');
+insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (2, N'FYLX', N'费用类型');
+insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (3, N'ZCGJ', N'国家');
+insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (4, N'GZTYGj', N'柜子轨迹');
+insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (5, N'BJFA', N'报价方案');
+insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (11, N'YDTYGj', N'运单轨迹');
+set identity_insert T_BD_SUPPORTINFOTYPE off;
+
+-- Support info. 4: the destination AddWayBill takes when none is given (WayBillDALHelper.AddWayBill), MY for
+-- ImportWayBill; 13: the salesman post RelateSaler checks (FPOSTID=13), numbered SALES for CustomerRelateSaler;
+-- 运费: the expense type GenerateReceivableInfo finds by name; VIP1: the price scheme WxPcLogin falls back to;
+-- YSH, YFH, YQS: waybill tracks (received on AddWayBill, shipped, signed for); YCY, YDK: container tracks
+-- (FinishContainer, BatchModifyContainerStock).
+set identity_insert T_BD_SUPPORTINFO on;
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (1, N'ADMIN', N'管理员', N'Administrator', 1, 1, 0);
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (2, N'YF', N'运费', N'Freight', 2, 1, 0);
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (3, N'VIP1', N'VIP1', N'VIP1', 5, 1, 0);
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (4, N'MY', N'马来西亚', N'Malaysia', 3, 1, 0);
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (5, N'YSH', N'已收货', N'Received', 11, 1, 0);
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (6, N'YFH', N'已发货', N'Shipped', 11, 2, 0);
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (7, N'YQS', N'已签收', N'Signed for', 11, 3, 0);
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (8, N'YCY', N'已出运', N'Departed', 4, 1, 0);
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (9, N'YDK', N'已到库', N'Arrived at warehouse', 4, 2, 0);
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (13, N'SALES', N'销售员', N'Salesman', 1, 2, 0);
+set identity_insert T_BD_SUPPORTINFO off;
+
+-- Currencies and the rate from the company's currency to the other (CommonDALHelper.QueryRate)
+set identity_insert T_BD_CURRENCY on;
+insert T_BD_CURRENCY (FID, FNUMBER, FNAME, FSYSMBOL) values (1, N'RMB', N'人民币', N'¥');
+insert T_BD_CURRENCY (FID, FNUMBER, FNAME, FSYSMBOL) values (2, N'MYR', N'马来西亚林吉特', N'RM');
+set identity_insert T_BD_CURRENCY off;
+insert T_BD_EXCHANGERATE (FCURRENCYID, FEXCHANGECURRENCYID, FEXCHANGERATE, FFORBIDSTATUS, FCREATERID, FCREATEDATE) values (1, 2, 0.65, 0, 1, getdate());
+
+-- Staff: 1 the administrator (the user a creator id of 0 falls back to), 2 the head company's salesman, whose
+-- number prefixes the customer numbers (CommonDALHelper.GetCustomerNumber) and who is the default salesman
+-- (WxLoginDALHelper.WxPcLogin)
+set identity_insert T_BD_STAFF on;
+insert T_BD_STAFF (FID, FNUMBER, FNAME, FCOMPANYNAME, FISDEFAULT, FFORBIDSTATUS) values (1, N'ADMIN', N'管理员', N'总公司', 0, 0);
+insert T_BD_STAFF (FID, FNUMBER, FNAME, FCOMPANYNAME, FISDEFAULT, FFORBIDSTATUS) values (2, N'XS', N'业务员', N'总公司', 1, 0);
+set identity_insert T_BD_STAFF off;
+insert T_BD_STAFFPOST (FSTAFFID, FPOSTID) values (1, 1);
+insert T_BD_STAFFPOST (FSTAFFID, FPOSTID) values (2, 13);
+insert T_BD_STAFFCOMPANY (FSTAFFID, FCOMPANYID) values (1, 1);
+insert T_BD_STAFFCOMPANY (FSTAFFID, FCOMPANYID) values (2, 1);
+
+-- The head company (CommonCache.GetHeadCompanyId: FCOMPANYTYPE '总公司'): its salesman, currency and price scheme
+-- go to new customers, its code starts the waybill numbers (WayBillDALHelper.GenerateWaybillNumber), and its
+-- official-account ids sign WeChat users in (WxLoginDALHelper, WxCode.CreateWxCode_GZH; the HTTP stand-in takes any)
+set identity_insert T_BD_COMPANY on;
+insert T_BD_COMPANY (FID, FCOMPANYNAME, FSHORTNAME, FCOMPANYTYPE, FCOMPANYCODE, FSALERID, FCURRENCYID, FSCHEMEID, FISSHOWVLOUNM,
+    FGZHAPPID, FGZHAPPKEY, FFORBIDSTATUS)
+values (1, N'总公司', N'总公司', N'总公司', N'HQ', 2, 1, 3, N'1', N'wxlocalgzh', N'localsecret', 0);
+set identity_insert T_BD_COMPANY off;
+
+-- The company's bank account, offered on statements (V_BD_BankAccount, T_BD_ACCOUNTCOMPANY)
+set identity_insert T_BD_BANKACCOUNT on;
+insert T_BD_BANKACCOUNT (FID, FBANKNAME, FBANKDESCRIBE, FCOMPANYID, FCURRENCYID, FCURRENCYNAME, FBALANCE, FSEQ, FCUSTOMERSHOW)
+values (1, N'中国银行', N'总公司 人民币账户', 1, 1, N'人民币', 0, 1, N'1');
+set identity_insert T_BD_BANKACCOUNT off;
+insert T_BD_ACCOUNTCOMPANY (FACCOUNTID, FCOMPANYID) values (1, 1);
+
+-- The sender company printed on delivery lists when a customer has none of its own (Container/ExportSendList)
+insert T_BD_PEERSINFO (FCOMPANYID, FCOMPANYNAME, FSHIPTOADDR, FSHIPTOTEL, FISSHOW, FREMARKS, FFORBIDSTATUS, FCREATERID, FCREATEDATE)
+values (1, N'总公司', N'广东省广州市白云区机场路1号', N'020-00000000', 1, N'默认地址', 0, 1, getdate());
+
+-- The official account's QR code shown to customers (WxLoginDALHelper.QueryCustomerbyId, WxPay/CheckIsFollow)
+insert T_BD_ACTIVITY (FTITLE, FBIZTYPE, FPICURL, FCOMPANYID, FCREATERID, FCREATEDATE)
+values (N'公众号二维码', N'首页公众号二维码', N'http://127.0.0.1:8080/oss/gzh_qrcode.png', 1, 1, getdate());
+
+-- The Keywords condition of each form number the code names (FormNumber), over the fields that form lists;
+-- the code has already wrapped @Keywords in % (CommonFunctionDALHelper.GetKeywordsSearchCondition)
+insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryCustomer', N'(Number like @Keywords or Name like @Keywords or Tel like @Keywords or Email like @Keywords)');
+insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryContainer', N'(t1.FINSIDENO like @Keywords or t1.FBLNO like @Keywords)');
+insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryWayBill', N'(a.Number like @Keywords or a.Marks like @Keywords or a.TrackNo like @Keywords or a.FeeCustomerName like @Keywords)');
+insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryDFK', N'(a.Number like @Keywords or a.Marks like @Keywords or a.TrackNo like @Keywords or a.CustomerName like @Keywords)');
+insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryShippingMarks', N'(bsm.FNUMBER like @Keywords or bc.FNUMBER like @Keywords or bc.FNAME like @Keywords or bsm.FSHIPTOCONTACT like @Keywords)');
+insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryExpress', N'(ExpressNO like @Keywords or Marks like @Keywords or CustomerNumber like @Keywords or CustomerName like @Keywords)');
+insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryPriceList', N'(Name like @Keywords)');
