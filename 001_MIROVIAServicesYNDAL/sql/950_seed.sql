@@ -10,6 +10,8 @@ insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (2, N'FYLX', N'费用�
 insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (3, N'ZCGJ', N'国家');
 insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (4, N'GZTYGj', N'柜子轨迹');
 insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (5, N'BJFA', N'报价方案');
+insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (6, N'CYFS', N'承运方式');
+insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (7, N'YNFL', N'印尼分类');
 insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (11, N'YDTYGj', N'运单轨迹');
 set identity_insert T_BD_SUPPORTINFOTYPE off;
 
@@ -17,7 +19,8 @@ set identity_insert T_BD_SUPPORTINFOTYPE off;
 -- ImportWayBill; 13: the salesman post RelateSaler checks (FPOSTID=13), numbered SALES for CustomerRelateSaler;
 -- 运费: the expense type GenerateReceivableInfo finds by name; VIP1: the price scheme WxPcLogin falls back to;
 -- YSH, YFH, YQS: waybill tracks (received on AddWayBill, shipped, signed for); YCY, YDK: container tracks
--- (FinishContainer, BatchModifyContainerStock).
+-- (FinishContainer, BatchModifyContainerStock); 海运: the carrying mode of waybills and containers, which the
+-- shipping channel below serves; 普货: the Indonesian class BatchConfirmIDNGoodsNature groups volume lines by.
 set identity_insert T_BD_SUPPORTINFO on;
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (1, N'ADMIN', N'管理员', N'Administrator', 1, 1, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (2, N'YF', N'运费', N'Freight', 2, 1, 0);
@@ -28,6 +31,8 @@ insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, 
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (7, N'YQS', N'已签收', N'Signed for', 11, 3, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (8, N'YCY', N'已出运', N'Departed', 4, 1, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (9, N'YDK', N'已到库', N'Arrived at warehouse', 4, 2, 0);
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (10, N'SEA', N'海运', N'Sea freight', 6, 1, 0);
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (11, N'PH', N'普货', N'General cargo', 7, 1, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (13, N'SALES', N'销售员', N'Salesman', 1, 2, 0);
 set identity_insert T_BD_SUPPORTINFO off;
 
@@ -58,6 +63,18 @@ insert T_BD_COMPANY (FID, FCOMPANYNAME, FSHORTNAME, FCOMPANYTYPE, FCOMPANYCODE, 
     FGZHAPPID, FGZHAPPKEY, FFORBIDSTATUS)
 values (1, N'总公司', N'总公司', N'总公司', N'HQ', 2, 1, 3, N'1', N'wxlocalgzh', N'localsecret', 0);
 set identity_insert T_BD_COMPANY off;
+
+-- The sea-freight channel to Malaysia and its VIP1 price per cubic metre (WayBillDALHelper.CalculateBilling finds the
+-- channel by carrying mode, GenerateReceivableInfo the price by scheme, channel and destination)
+set identity_insert T_BD_SHIPPINGCHANNEL on;
+insert T_BD_SHIPPINGCHANNEL (FID, FNUMBER, FNAME, FENAME, FSHIPPINGMETHODID, FFORBIDSTATUS) values (1, N'SEA-MY', N'海运马来西亚', N'Sea freight Malaysia', 10, 0);
+set identity_insert T_BD_SHIPPINGCHANNEL off;
+set identity_insert T_SAL_MARINEPRICELIST on;
+insert T_SAL_MARINEPRICELIST (FID, FNAME, FSCHEMEID, FSHIPPINGCHANNELID, FSHIPPINGMETHODID, FCURRENCYID, FFORBIDSTATUS, FCREATERID)
+values (1, N'海运马来西亚 VIP1', 3, 1, 10, 1, 0, 1);
+set identity_insert T_SAL_MARINEPRICELIST off;
+insert T_SAL_MARINEPRICELISTENTRY (FMARINEPRICELISTID, FCOUNTRYID, FFROMVOLUME, FENDVOLUME, FSTARTVOLUME, FPRICE, FFORBIDSTATUS, FCREATERID)
+values (1, 4, 0, 0, 0.5, 1200, 0, 1);
 
 -- The company's bank account, offered on statements (V_BD_BankAccount, T_BD_ACCOUNTCOMPANY)
 set identity_insert T_BD_BANKACCOUNT on;
