@@ -25,7 +25,7 @@ namespace SignIn
                 Company = long.Parse(args[1]),
                 LoginType = args[2],
                 AllCompany = args.Length > 3 ? args[3] : args[1],
-                Stock = args.Length > 4 ? args[4] : null,
+                Stock = args.Length > 4 && args[4] != "" ? args[4] : null,
                 PostName = args.Length > 5 ? args[5] : null,
                 LoginDate = DateTime.Now,
             };

@@ -21,9 +21,14 @@ public sealed class Api : IDisposable
 
     public void Dispose() => Run("bash", Path.Combine(Root, "stop.sh"));
 
-    /// <summary>A staff token from the sign-in stand-in.</summary>
-    public static string Token(long userId, long companyId, string loginType = "staff") =>
-        Run("mono", Path.Combine(Root, "stubs/SignIn/bin/SignIn.exe"), userId.ToString(), companyId.ToString(), loginType).Trim();
+    /// <summary>A staff token from the sign-in stand-in (stock: a warehouse id; post: a post name such as 管理员).</summary>
+    public static string Token(long userId, long companyId, string loginType = "staff", long? stock = null, string post = null)
+    {
+        var args = new List<string> { Path.Combine(Root, "stubs/SignIn/bin/SignIn.exe"), userId.ToString(), companyId.ToString(), loginType };
+        if (stock != null || post != null) args.AddRange(new[] { companyId.ToString(), stock?.ToString() ?? "" });
+        if (post != null) args.Add(post);
+        return Run("mono", args.ToArray()).Trim();
+    }
 
     /// <summary>POST api/{controller}/{action} with a JSON body, as the front end sends it.</summary>
     public JsonNode Post(string route, object body)
