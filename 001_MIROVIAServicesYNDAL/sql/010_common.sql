@@ -52,7 +52,8 @@ alter table T_BD_SUPPORTINFO add FENAME nvarchar(200);
 alter table T_BD_SUPPORTINFO add FCODE nvarchar(100);
 alter table T_BD_SUPPORTINFO add FSUPPORTINFOTYPEID bigint;
 alter table T_BD_SUPPORTINFO add FSEQ int;
-alter table T_BD_SUPPORTINFO add FREMARKS nvarchar(500);
+-- FREMARKS '': a track's location, joined into track names with + (TrackDALHelper.QueryWayBillTrack)
+alter table T_BD_SUPPORTINFO add FREMARKS nvarchar(500) default '';
 alter table T_BD_SUPPORTINFO add FISDEFAULT int;
 alter table T_BD_SUPPORTINFO add FCOMPANYID bigint;
 alter table T_BD_SUPPORTINFO add FFORBIDSTATUS int default 0;

@@ -355,7 +355,8 @@ create table T_SAL_WAYBILL_STATISTICS (
     FWAYBILLID bigint
 );
 
--- used by SigForDALHelpr, TrackDALHelper, WayBillDALHelper
+-- used by SigForDALHelpr, TrackDALHelper, WayBillDALHelper; FREMARKS '': TrackDALHelper.QueryWayBillTrack joins it into the
+-- track name with +, and the inserts that leave it out (SigForDALHelpr, BatchAddTrack, AddWayBillTrack) would make the name NULL
 create table T_SAL_WAYBILL_T (
     FID bigint identity(1,1) primary key,
     FCONTAINERID bigint,
@@ -365,7 +366,7 @@ create table T_SAL_WAYBILL_T (
     FINSIDENO nvarchar(200),
     FLOCATION nvarchar(200),
     FNUMBER nvarchar(200),
-    FREMARKS nvarchar(max),
+    FREMARKS nvarchar(max) default '',
     FSTAGE nvarchar(200),
     FTRACKID bigint,
     FTRACKNAME nvarchar(max),

@@ -138,7 +138,7 @@ create table T_SAL_CONTAINER_FEE (
     FFEETYPEID bigint
 );
 
--- used by Bill.WayBillDALHelper, ContainerDALHelper, TrackDALHelper
+-- used by Bill.WayBillDALHelper, ContainerDALHelper, TrackDALHelper; FREMARKS '' as in T_SAL_WAYBILL_T (QueryWayBillTrack)
 create table T_SAL_CONTAINER_T (
     FID bigint identity(1,1) primary key,
     FCONTAINERID bigint,
@@ -147,7 +147,7 @@ create table T_SAL_CONTAINER_T (
     FIDS nvarchar(max),
     FLOCATION nvarchar(200),
     FNUMBER nvarchar(200),
-    FREMARKS nvarchar(max),
+    FREMARKS nvarchar(max) default '',
     FSTAGE nvarchar(200),
     FTRACKID bigint,
     FTRACKNAME nvarchar(max),
