@@ -206,7 +206,7 @@ ids);
                                     )  as b on a.FCONTAINERID = b.FCONTAINERID and a.FCREATEDATE = b.FCREATEDATE
                                     inner join T_BD_SUPPORTINFO c on a.FTRACKID = c.FID
                                     where a.FCREATEDATE is not null
-                                    ) as t2 on t3.FCONTAINERID = t2.FCONTAINERID where t3.FCONTAINERID ={0} and t1.FSTATUS<>'{0}';", supportTrackModel.ContainerId,WayBillStatus.SignFor);
+                                    ) as t2 on t3.FCONTAINERID = t2.FCONTAINERID where t3.FCONTAINERID ={0} and t1.FSTATUS<>'{1}';", supportTrackModel.ContainerId,WayBillStatus.SignFor);
                     // Dapper binds the named parameters in InsertValue from the model's
                     // properties.
                     int count = conn.QueryFirstOrDefault<int>(sql, supportTrackModel);
@@ -257,7 +257,7 @@ ids);
                                     )  as b on a.FCONTAINERID = b.FCONTAINERID and a.FCREATEDATE = b.FCREATEDATE
                                     inner join T_BD_SUPPORTINFO c on a.FTRACKID = c.FID
                                     where a.FCREATEDATE is not null
-                                    ) as t2 on t3.FCONTAINERID = t2.FCONTAINERID where t3.FCONTAINERID ={0} and t1.FSTATUS<>'{0}';",
+                                    ) as t2 on t3.FCONTAINERID = t2.FCONTAINERID where t3.FCONTAINERID ={0} and t1.FSTATUS<>'{1}';",
                         supportTrackModel.ContainerId, WayBillStatus.SignFor);
                     // Execute returns the total rows affected across all three statements, and
                     // this total is what is written to BillId in the log.
