@@ -11,5 +11,6 @@ namespace MIROVIA.Services.YN.Model
         public decimal orderAmount { get; set; }
         public string createDate { get; set; }
         public string finishDate { get; set; }
+        public string serialNumber { get; set; }
     }
 }
