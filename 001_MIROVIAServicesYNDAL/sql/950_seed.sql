@@ -62,6 +62,9 @@ set identity_insert T_BD_COMPANY on;
 insert T_BD_COMPANY (FID, FCOMPANYNAME, FSHORTNAME, FCOMPANYTYPE, FCOMPANYCODE, FSALERID, FCURRENCYID, FSCHEMEID, FISSHOWVLOUNM,
     FGZHAPPID, FGZHAPPKEY, FFORBIDSTATUS)
 values (1, N'总公司', N'总公司', N'总公司', N'HQ', 2, 1, 3, N'1', N'wxlocalgzh', N'localsecret', 0);
+-- A branch with its own official account: WxPay/test makes the official-account QR code of company 21
+insert T_BD_COMPANY (FID, FCOMPANYNAME, FSHORTNAME, FCOMPANYTYPE, FCOMPANYCODE, FSALERID, FCURRENCYID, FSCHEMEID, FGZHAPPID, FGZHAPPKEY, FFORBIDSTATUS)
+values (21, N'分公司', N'分公司', N'分公司', N'FG', 2, 1, 3, N'wxlocalgzh21', N'localsecret21', 0);
 set identity_insert T_BD_COMPANY off;
 
 -- The sea-freight channel to Malaysia and its VIP1 price per cubic metre (WayBillDALHelper.CalculateBilling finds the
