@@ -66,7 +66,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
 ,case when a.FDONOTYPE='ENT' then e.FPOSTCODE else a.FPOSTCODE end [POSTCODE]
   ,case when a.FDONOTYPE='ENT' then e.FTel else a.FPHONE end [PHONE]
 from T_SAL_CABINETWAYBILL a left join T_SAL_CABINETLINE b on a.FCABINETLINEID=b.fid left join T_BD_SUPPORTINFO c on b.FLINEID=c.FID 
-left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on a.FDONO=e.FID where   a.FSTATUS in('已进仓','已安排线路','已出仓','已签收') {wherestr} order by a.FSTATUS;";
+left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on a.FDONO=e.FNUMBER where   a.FSTATUS in('已进仓','已安排线路','已出仓','已签收') {wherestr} order by a.FSTATUS;";
 
 
                 strSql += $@" select * from T_SAL_CABINETLINE where FNUMBER='{EscapeSql(number)}' and fid<>'{EscapeSql(FID)}'";
