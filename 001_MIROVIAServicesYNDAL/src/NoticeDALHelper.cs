@@ -150,7 +150,7 @@ namespace MIROVIA.Services.YN.DAL
         }
 
         /// <summary>
-        /// 查询全部公告（总览页面）：员工看到启用和禁用的，客户只看到启用的
+        /// 查询全部公告（总览页面）：启用和禁用的，带禁用状态
         /// </summary>
         /// <param name="userSession"></param>
         /// <returns></returns>
@@ -161,9 +161,6 @@ namespace MIROVIA.Services.YN.DAL
             {
                 DynamicParameters parameters = new DynamicParameters();
                 string wheresql = " 1=1 " + CompanyCondition(userSession, parameters);
-                // A session without a company list is a customer's: disabled notices stay hidden.
-                if (userSession == null || string.IsNullOrWhiteSpace(userSession.AllCompany))
-                    wheresql += " and isnull(a.FFORBIDSTATUS,0)=0 ";
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     string selectSQL = $@"select {SelectFields}
