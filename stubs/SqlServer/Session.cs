@@ -235,6 +235,16 @@ sealed class Session(TcpClient client, NpgsqlDataSource pg, string database)
             return;
         }
         bool error = false;
+        // SQL Server compiles the whole batch before it runs any of it: a statement that PostgreSQL
+        // cannot parse fails the batch before its first statement runs (a later run-time error
+        // still leaves the statements before it done)
+        if (stmts.Count(st => st.Kind is not ("noop" or "begin" or "commit" or "rollback")) > 1 && Unparsable(stmts) is (var bad, var syntax))
+        {
+            Console.Error.WriteLine($"-- stand-in error: {syntax.MessageText}\n-- T-SQL: {bad.Source}\n-- PostgreSQL: {bad.Sql}");
+            w.Message(true, ErrorNumber(syntax.SqlState), 16, syntax.MessageText);
+            Finish(w, rpc, true);
+            return;
+        }
         foreach (var st in stmts)
         {
             try
@@ -258,6 +268,29 @@ sealed class Session(TcpClient client, NpgsqlDataSource pg, string database)
             }
         }
         Finish(w, rpc, error);
+    }
+
+    /// <summary>The first statement of the batch with a syntax error, found by having PostgreSQL parse
+    /// each one without running it (other errors, such as a table that an earlier statement creates,
+    /// are left to run time).</summary>
+    (Stmt, PostgresException)? Unparsable(List<Stmt> stmts)
+    {
+        if (inTx) Exec("SAVEPOINT tds_parse");
+        try
+        {
+            foreach (var st in stmts)
+            {
+                if (st.Kind is "noop" or "begin" or "commit" or "rollback") continue;
+                try { using var cmd = new NpgsqlCommand(st.Sql, conn); using var rd = cmd.ExecuteReader(System.Data.CommandBehavior.SchemaOnly); }
+                catch (PostgresException e)
+                {
+                    if (inTx) Exec("ROLLBACK TO SAVEPOINT tds_parse");
+                    if (e.SqlState == "42601") return (st, e);
+                }
+            }
+            return null;
+        }
+        finally { if (inTx) Exec("RELEASE SAVEPOINT tds_parse"); }
     }
 
     void Finish(TokenWriter w, bool rpc, bool error)
