@@ -414,6 +414,7 @@ sealed class Translator
             else if ((q[i].Is("union") || q[i].Is("except") || q[i].Is("intersect")) && start >= 0) { cores.Add((start, i)); start = -1; }
         }
         if (start >= 0) cores.Add((start, q.Count));
+        if (cores.Count > 1) UnionBlanks(q, cores);
         List<string> names = null;
         for (int k = cores.Count - 1; k >= 0; k--)
         {
@@ -425,6 +426,47 @@ sealed class Translator
             q.InsertRange(s, core);
         }
         return top ? names : null;
+    }
+
+    /// <summary>A blank literal that one UNION branch selects where another branch selects a table column
+    /// of a number or datetime type takes that type as T-SQL converts it ('' is 0 or 1900-01-01);
+    /// PostgreSQL would refuse '' as a number.</summary>
+    static void UnionBlanks(List<Node> q, List<(int s, int e)> cores)
+    {
+        var branches = new List<(List<List<Node>> items, List<Node> from)>();
+        foreach (var (s, e) in cores)
+        {
+            int i = s + 1;
+            if (i < e && (q[i].Is("distinct") || q[i].Is("all"))) i++;
+            if (i + 1 < e && q[i].Is("top")) i += 2;
+            int le = i;
+            while (le < e && !(q[le].Kind == K.Word && ClauseWords.Contains(q[le].Text))) le++;
+            int fe = le + 1;
+            while (fe < e && !(q[fe].Is("where") || q[fe].Is("group") || q[fe].Is("order") || q[fe].Is("having") || q[fe].Is("option"))) fe++;
+            var from = le < e && q[le].Is("from") ? q.GetRange(le + 1, fe - le - 1) : [];
+            branches.Add((SplitCommas(q.GetRange(i, le - i)).Select(it => Item(it).expr).ToList(), from));
+        }
+        for (int k = 0; k < branches[0].items.Count; k++)
+        {
+            string type = null;
+            foreach (var (items, from) in branches)
+            {
+                if (k >= items.Count || type != null) continue;
+                var x = items[k];
+                string col = x.Count == 1 && x[0].IsName ? x[0].Text : x.Count == 3 && x[0].IsName && x[1].IsOp(".") && x[2].IsName ? x[2].Text : null;
+                if (col == null) continue;
+                var tables = x.Count == 3 ? [FindTarget(from, x[0].Text).table?[^1].Text] : from.Where(n => n.IsName).Select(n => n.Text);
+                foreach (var t in tables)
+                    if (t != null && type == null && ColumnTypes.TryGetValue(t.ToLowerInvariant() + "." + col.ToLowerInvariant(), out var ct)) type = ct;
+            }
+            if (type == null) continue;
+            foreach (var (items, _) in branches)
+                if (k < items.Count && items[k] is [{ Kind: K.Str } blank] && string.IsNullOrWhiteSpace(blank.Text))
+                {
+                    if (type.StartsWith("timestamp") || type == "date") blank.Text = "1900-01-01";
+                    else if (type is "integer" or "bigint" or "smallint" or "real" or "double precision" || type.StartsWith("numeric")) { blank.Kind = K.Num; blank.Text = "0"; }
+                }
+        }
     }
 
     /// <summary>One SELECT ... up to a set operator: TOP, the select list (aliases), FOR XML PATH,
