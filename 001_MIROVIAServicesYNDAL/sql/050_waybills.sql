@@ -81,7 +81,7 @@ create table T_SAL_WAYBILL (
     FGOODSENNAME nvarchar(200),
     FGOODSNAME nvarchar(200),
     FGOODSNATUREID bigint,
-    FGROUPID bigint,
+    FGROUPID bigint default 0,
     FIDNGOODSNATUREID bigint,
     FINSURANCECOST decimal(18,4),
     FINVOICENO nvarchar(200),
@@ -100,7 +100,7 @@ create table T_SAL_WAYBILL (
     FMODIFIERID bigint,
     FMODIFYDATE datetime,
     FNUMBER nvarchar(200),
-    FORDERTYPE nvarchar(200),
+    FORDERTYPE nvarchar(200) default N'传统运单',
     FPACKAGINGTYPEID bigint,
     FPACKEDDATE datetime,
     FPACKINGCHARGE decimal(18,4),
@@ -277,7 +277,7 @@ create table T_SAL_WAYBILL_FEE (
     FTOTALAMOUNT decimal(18,4),
     FUNITPRICE decimal(18,4),
     FWAYBILLID bigint,
-    FWRITEOFFAMOUNT decimal(18,4),
+    FWRITEOFFAMOUNT decimal(18,4) default 0,
     FWRITEOFFDATE datetime,
     FWRITEOFFSTATUS nvarchar(50)
 );
