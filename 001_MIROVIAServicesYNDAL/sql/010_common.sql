@@ -145,7 +145,7 @@ create table T_BD_EXCHANGERATE (
     FID bigint identity(1,1) primary key,
     FCURRENCYID bigint,
     FEXCHANGECURRENCYID bigint,
-    FEXCHANGERATE decimal(18,6),
+    FEXCHANGERATE decimal(18,8),
     FFORBIDSTATUS int default 0,
     FCREATERID bigint,
     FCREATEDATE datetime

@@ -135,7 +135,7 @@ create table T_BD_EXPENSE (
     FAMOUNT decimal(18,4),
     FCURRENCYID bigint,
     FCURRENCYNAME nvarchar(200),
-    FEXCHANGERATE decimal(18,4),
+    FEXCHANGERATE decimal(18,8),
     FFEETYPEID bigint,
     FFEETYPENAME nvarchar(200),
     FPAYMENTMETHOD nvarchar(200),

@@ -230,7 +230,7 @@ create table T_SAL_WAYBILL_D (
     FCURRENCYNAME nvarchar(200),
     FDECLAREENNAME nvarchar(200),
     FDECLARENAME nvarchar(200),
-    FEXCHANGERATE decimal(18,4),
+    FEXCHANGERATE decimal(18,8),
     FOUTQTY int,
     FPRICE decimal(18,4),
     FQTY int,
