@@ -1,5 +1,5 @@
 -- 070_express.sql: express parcels (快递, T_SAL_DELIVERYEXPRESS; status strings of ExpressStatus), their
--- volumes, products, images, and parcels (T_SAL_PARCEL_V).
+-- volumes, products, images, parcels (T_SAL_PARCEL_V) and purchase orders (代购: 商品信息, 购物车信息, 订单表).
 
 -- No FWAYBILLID: model properties (GetSearchFormate) that other statements name
 -- unqualified next to a table that has them (ExpressDALHelper.17.cs:295), so one table only.
@@ -74,7 +74,8 @@ create table T_SAL_DELIVERYEXPRESS (
     FSUPPLIER nvarchar(200),
     FVOLUME decimal(18,4),
     FWEIGHT decimal(18,4),
-    FWIDTH decimal(18,4)
+    FWIDTH decimal(18,4),
+    订单表GUID uniqueidentifier
 );
 
 -- used by ExpressDALHelper, WayBillDALHelper
@@ -135,3 +136,38 @@ create table T_SAL_PARCEL_V (
     FWIDTH decimal(18,4)
 );
 
+-- Purchase orders (代购), read and written through Currency's presets (SHOPPING, GetShopCat, ShopCat, Order,
+-- 详情页查订单信息): products, cart lines and orders; cart lines belong to an order by 订单表外键 = 订单表.FGUID,
+-- and an order's parcels by T_SAL_DELIVERYEXPRESS.订单表GUID
+create table 商品信息 (
+    FID bigint identity(1,1) primary key,
+    商品Id nvarchar(200),
+    商品名称 nvarchar(500),
+    商品链接 nvarchar(max),
+    商品图片链接 nvarchar(max),
+    店铺Id nvarchar(200),
+    商铺名称 nvarchar(200)
+);
+
+create table 购物车信息 (
+    FID bigint identity(1,1) primary key,
+    订单表外键 uniqueidentifier,
+    客户Id bigint,
+    商品Id nvarchar(200),
+    商品规格 nvarchar(500),
+    商品单价 decimal(18,4),
+    数量 int,
+    商品快递费 decimal(18,4)
+);
+
+create table 订单表 (
+    FID bigint identity(1,1) primary key,
+    FGUID uniqueidentifier default newid(),
+    订单号 nvarchar(200),
+    运单id bigint,
+    状态 nvarchar(50),
+    创建人 nvarchar(200),
+    下单时间 datetime default getdate(),
+    总费用 decimal(18,4),
+    补差价 decimal(18,4)
+);
