@@ -217,7 +217,31 @@ select
     (select c.FCOMPANYNAME from T_BD_CUSTOMER u join T_BD_COMPANY c on c.FID = u.FCOMPANY where u.FID = f.FCUSTOMERID) as feeCompanyName,
     a.FQTY as TQTY,
     a.FVOLUME as TVolume,
-    a.FWEIGHT as TWeight
+    a.FWEIGHT as TWeight,
+    j9.FNAME as PortName,
+    a.FGROUPID as GroupId,
+    a.FACTUALDECLAREDVALUE as ActualDeclaredValue,
+    a.FDELIVERYCOMPANYID as DeliveryCompanyId,
+    a.FISPAYMENT_D as IsPayment_D,
+    j10.FBILLINGMETHOD as BillingMethod,
+    a.FORDERTYPE as OrderType,
+    a.FSHIPMENTID as ShipmentId,
+    a.FISCOMPLETE as IsComplete,
+    j11.FNAME as PickerName,
+    j12.FNAME as DestinationPortName,
+    j13.FNAME as ShipmentName,
+    j14.FNAME as ShipmentPortName,
+    a.FCONFIRMWEIGHT as ConfirmWeight,
+    a.FCONFIRMVOLUME as ConfirmVolume,
+    a.FISUNPACK as IsUnpack,
+    a.FPAYMENTMETHOD as PaymentMethod,
+    a.FVALUEADDEDSERVICES as ValueAddedServices,
+    a.FEXPRESSBAG as ExpressBag,
+    a.FWOVENBAGS as WovenBags,
+    a.FCARTONS as Cartons,
+    a.FISINSURANCE as IsInsurance,
+    j15.FNAME as PostStationName,
+    f.FCREATEDATE as FeeCreateDate
 from T_SAL_WAYBILL a
     inner join T_SAL_WAYBILL_FEE f on f.FWAYBILLID = a.FID
     left join T_BD_CUSTOMER j1 on j1.FID = a.FCUSTOMERID
@@ -227,7 +251,14 @@ from T_SAL_WAYBILL a
     left join T_BD_SUPPORTINFO j5 on j5.FID = a.FSHIPPINGMETHODID
     left join T_BD_SUPPORTINFO j6 on j6.FID = a.FSHIPPINGCHANNELID
     left join T_BD_CHANNEL_SUPPLIER j7 on j7.FID = a.FCHANNELSUPPLIERID
-    left join T_BD_CUSTOMER j8 on j8.FID = f.FCUSTOMERID;
+    left join T_BD_CUSTOMER j8 on j8.FID = f.FCUSTOMERID
+    left join T_BD_SUPPORTINFO j9 on j9.FID = a.FPORTID
+    left join T_BD_SHIPPINGCHANNEL j10 on j10.FID = a.FSHIPPINGCHANNELID
+    left join T_BD_STAFF j11 on j11.FID = a.FPICKERID
+    left join T_BD_PORTINFO j12 on j12.FID = a.FDESTINATIONPORTID
+    left join T_BD_SUPPORTINFO j13 on j13.FID = a.FSHIPMENTID
+    left join T_BD_PORTINFO j14 on j14.FID = a.FSHIPMENTPORTID
+    left join T_SAL_GROUP j15 on j15.FID = a.FGROUPID;
 
 -- V_SAL_WayBill_FEE_A: one row per T_SAL_WAYBILL row; names through the keys (customer, staff, company, support info, ...)
 -- inner join T_SAL_WAYBILL_FEE_A f on f.FWAYBILLID = a.FID
