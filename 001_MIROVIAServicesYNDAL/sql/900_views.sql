@@ -644,7 +644,9 @@ select
     a.FRECHARGECURRENCYID as RechargeCurrencyId,
     a.FRECHARGEAMOUNT as RechargeAmount,
     a.FEXCHANGERATE as ExchangeRate,
-    j6.FNAME as RechargeCurrencyName
+    j6.FNAME as RechargeCurrencyName,
+    a.FSERIALNUMBER as SerialNumber,
+    a.FPAYTYPE as PayType
 from T_AR_RECEIPT a
     left join T_BD_CURRENCY j1 on j1.FID = a.FCURRENCYID
     left join T_BD_CUSTOMER j2 on j2.FID = a.FCUSTOMERID
