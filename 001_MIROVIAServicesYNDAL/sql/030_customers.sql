@@ -249,6 +249,7 @@ create table T_BD_POSTCODE (
 create table T_BD_SHIPPINGMARKS (
     FID bigint identity(1,1) primary key,
     FCOMPANYID bigint,
+    FCREATEDATE datetime default getdate(),
     FCREATERID bigint,
     FCUSTOMERID bigint,
     FCUSTOMERNAME nvarchar(200),

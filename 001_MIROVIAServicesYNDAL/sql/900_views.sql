@@ -940,7 +940,8 @@ from T_BD_CUSTOMER a
     left join T_BD_SUPPORTINFO j7 on j7.FID = a.FSCHEMEID
     left join T_BD_STAFF j8 on j8.FID = a.FRETURNID;
 
--- V_BD_CustomerAddress: one row per T_BD_CUSTOMERADDRESS row; names through the keys (customer, staff, company, support info, ...)
+-- V_BD_CustomerAddress: one row per T_BD_SHIPPINGMARKS row (AddCustomerAddress keeps customer addresses there);
+-- names through the keys (customer, country)
 create view V_BD_CustomerAddress as
 select
     a.FSHIPTOAREA as ShipToArea,
@@ -950,25 +951,25 @@ select
     a.FCUSTOMERID as CustomerId,
     j1.FNAME as CustomerName,
     j1.FNUMBER as CustomerNumber,
-    a.FCOUNTRYID as CountryId,
+    a.FSHIPTOCOUNTRY as CountryId,
     j2.FNAME as CountryName,
     j2.FNUMBER as CountryNumber,
-    a.FEMAIL as Email,
+    a.FSHIPTOEMAIL as Email,
     a.FISDEFAULT as IsDefault,
-    a.FSTATE as State,
-    a.FCITY as City,
-    a.FAREA as Area,
-    a.FPOSTCODE as PostCode,
-    a.FPHONE as Phone,
-    a.FCONTACT as Contact,
-    a.FADDRESS as Address,
+    a.FSHIPTOSTATE as State,
+    a.FSHIPTOCITY as City,
+    a.FSHIPTOAREA as Area,
+    a.FSHIPTOPOSTCODE as PostCode,
+    a.FSHIPTOTEL as Phone,
+    a.FSHIPTOCONTACT as Contact,
+    a.FSHIPTOADDR as Address,
     a.FCREATEDATE as CreateDate,
     j2.FENAME as CountryNameEn,
     a.FRECEVECOMPANY as ReceveCompany,
     a.FTAG as Tag
-from T_BD_CUSTOMERADDRESS a
+from T_BD_SHIPPINGMARKS a
     left join T_BD_CUSTOMER j1 on j1.FID = a.FCUSTOMERID
-    left join T_BD_SUPPORTINFO j2 on j2.FID = a.FCOUNTRYID;
+    left join T_BD_SUPPORTINFO j2 on j2.FID = a.FSHIPTOCOUNTRY;
 
 -- V_BD_ShippingMarks: one row per T_BD_SHIPPINGMARKS row; names through the keys (customer, staff, company, support info, ...)
 create view V_BD_ShippingMarks as
