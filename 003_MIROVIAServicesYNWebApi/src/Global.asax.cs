@@ -16,6 +16,7 @@ namespace MIROVIA.Services.YN.WebApi
         {
             //配置开启CORS,允许全部
             GlobalConfiguration.Configuration.EnableCors(new System.Web.Http.Cors.EnableCorsAttribute("*", "*", "*"));
+            GlobalConfiguration.Configuration.MessageHandlers.Add(new JsonBodyEscapeHandler());
             //配置
             GlobalConfiguration.Configuration.Routes.MapHttpRoute(
                 name: "default-api",
