@@ -1406,7 +1406,7 @@ namespace MIROVIA.Services.YN.DAL
                 string strQueryField = "  1=1 ";
                 if (!string.IsNullOrWhiteSpace(oSearchFormate.PKField))
                 {
-                    strQueryField += $" and FId=@Id";
+                    strQueryField += $" and Id=@Id";
                 }
                 else if (!string.IsNullOrWhiteSpace(oSearchFormate.QueryField)) strQueryField += " and " + oSearchFormate.QueryField;
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
