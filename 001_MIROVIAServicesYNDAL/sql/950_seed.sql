@@ -18,6 +18,7 @@ set identity_insert T_BD_SUPPORTINFOTYPE off;
 -- Support info. 4: the destination AddWayBill takes when none is given (WayBillDALHelper.AddWayBill), MY for
 -- ImportWayBill; 13: the salesman post RelateSaler checks (FPOSTID=13), numbered SALES for CustomerRelateSaler;
 -- 运费: the expense type GenerateReceivableInfo finds by name; VIP1: the price scheme WxPcLogin falls back to;
+-- VIP2: a second price scheme to move a customer to (Customer/ModifyCustomerPrice);
 -- YSH, YFH, YQS: waybill tracks (received on AddWayBill, shipped, signed for); YCY, YDK: container tracks
 -- (FinishContainer, BatchModifyContainerStock); 海运: the carrying mode of waybills and containers, which the
 -- shipping channel below serves; 普货: the Indonesian class BatchConfirmIDNGoodsNature groups volume lines by.
@@ -34,6 +35,7 @@ insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, 
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (10, N'SEA', N'海运', N'Sea freight', 6, 1, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (11, N'PH', N'普货', N'General cargo', 7, 1, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (13, N'SALES', N'销售员', N'Salesman', 1, 2, 0);
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (14, N'VIP2', N'VIP2', N'VIP2', 5, 2, 0);
 set identity_insert T_BD_SUPPORTINFO off;
 
 -- Currencies and the rate from the company's currency to the other (CommonDALHelper.QueryRate)
@@ -100,3 +102,9 @@ insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryDFK', N'(a.Num
 insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryShippingMarks', N'(bsm.FNUMBER like @Keywords or bc.FNUMBER like @Keywords or bc.FNAME like @Keywords or bsm.FSHIPTOCONTACT like @Keywords)');
 insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryExpress', N'(ExpressNO like @Keywords or Marks like @Keywords or CustomerNumber like @Keywords or CustomerName like @Keywords)');
 insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryPriceList', N'(Name like @Keywords)');
+
+-- A customer of the old system not yet taken over (Customer/QueryOldCustomer; UpdateOldCustomer gives a new customer its id
+-- and number). Old ids lie above the new customers' ids; its status is NULL until it is taken over.
+set identity_insert T_BD_OLDCUSTOMER on;
+insert T_BD_OLDCUSTOMER (FID, FNUMBER, FEMAIL, FBALANCE, FUSERTYPE) values (90001, N'OLD0001', N'old0001@toko.example', 0, N'老客户');
+set identity_insert T_BD_OLDCUSTOMER off;
