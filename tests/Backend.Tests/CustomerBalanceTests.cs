@@ -1,0 +1,56 @@
+using System.Text.Json.Nodes;
+using Xunit;
+
+namespace Backend.Tests;
+
+// J12 Balances and rates: Customer/QueryMyCurrencyRate QueryCustomerBalance_ALL QueryCustomerBalance (and J10's UpdateHistoryData)
+// Receipts come from payments, which the pay stand-ins never report paid; the test writes an audited and an unaudited
+// receipt through the generic writer Currency/MakeData.
+[Collection("api")]
+public class CustomerBalanceTests(Api api)
+{
+    JsonNode Call(string action, object body) => api.Post("Customer/" + action, body);
+
+    [Fact]
+    public void BalancesFollowAuditedReceiptsAndRatesTheCustomersCurrency()
+    {
+        string token = Api.Token(1, 1), tag = Guid.NewGuid().ToString("N")[..6].ToUpper(), number = "BL" + tag;
+        Assert.Equal(0, (int)Call("AddCustomer", new { Token = token, Number = number, Name = "Toko Saldo " + tag })["code"]);
+        long id = (long)Call("QueryCustomer", new { Token = token, Number = number })["data"][0]["Id"];
+        var receipts = api.Post("Currency/MakeData", new
+        {
+            Token = token, bm表名 = "T_AR_RECEIPT",
+            tjdsz提交的数组 = new[]
+            {
+                new { FCUSTOMERID = $"{id}", FCURRENCYID = "1", FAMOUNT = "500", FAUDITSTATUS = "1", FCANCELSTATUS = "0" },
+                new { FCUSTOMERID = $"{id}", FCURRENCYID = "1", FAMOUNT = "200", FAUDITSTATUS = "0", FCANCELSTATUS = "0" },
+            },
+        });
+        Assert.Equal(2, (int)receipts["count"]);
+        string customerToken = Uri.EscapeDataString((string)api.Post("WxPay/BindWxGzhLogin", new { Email = number, Pwd = "21218CCA77804D2BA1922C33E0151105" })["data"]["Token"]);
+
+        // The live balance counts the audited receipt only.
+        var balance = Assert.Single(Call("QueryCustomerBalance", new { Token = customerToken, Id = $"{id}" })["data"].AsArray());
+        Assert.Equal((500m, "RMB", number), ((decimal)balance["BalanceAmount"], (string)balance["CurrencyNumber"], (string)balance["CustomerNumber"]));
+
+        // The statement balance is written from the receipts by UpdateHistoryData.
+        Assert.Null(Assert.Single(Call("QueryCustomerBalance_ALL", new { Token = token, kws = tag })["data"].AsArray())["BalanceAmount"]);
+        Assert.True((int)Call("UpdateHistoryData", new { }) >= 1);
+        var all = Assert.Single(Call("QueryCustomerBalance_ALL", new { Token = token, kws = tag })["data"].AsArray());
+        Assert.Equal((500m, "人民币", "业务员"), ((decimal)all["BalanceAmount"], (string)all["CurrencyName"], (string)all["SaleerName"]));
+
+        // The customer's currency (the head company's RMB) against MYR, asked by the customer or by staff for it.
+        var mine = Call("QueryMyCurrencyRate", new { Token = customerToken, ExchangeCurrencyNumber = "MYR" })["data"];
+        Assert.Equal(("RMB", "MYR", 0.65m), ((string)mine["CurrencyNumber"], (string)mine["ExchangeCurrencyNumber"], (decimal)mine["ExchangeRate"]));
+        Assert.Equal(0.65m, (decimal)Call("QueryMyCurrencyRate", new { Token = token, ExchangeCurrencyNumber = "MYR", CustomerId = id })["data"]["ExchangeRate"]);
+    }
+
+    [Theory]
+    [InlineData("", 1L, "查询客户信息失败：目标货币参数不能为空！")]
+    [InlineData("MYR", null, "查询客户信息失败：目标客户参数不能为空！")]
+    public void ARateNeedsATargetCurrencyAndStaffNameTheCustomer(string currency, long? customerId, string message)
+    {
+        var refused = Call("QueryMyCurrencyRate", new { Token = Api.Token(1, 1), ExchangeCurrencyNumber = currency, CustomerId = customerId });
+        Assert.Equal((1, message), ((int)refused["code"], (string)refused["msg"]));
+    }
+}

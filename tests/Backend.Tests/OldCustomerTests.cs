@@ -1,0 +1,40 @@
+using System.Text.Json.Nodes;
+using Xunit;
+
+namespace Backend.Tests;
+
+// J11 Old customers: Customer/UpdateOldCustomer QueryOldCustomer
+// The old system's customers are not made by this API: the seed holds OLD0001 (id 90001, status NULL), which this test takes over.
+[Collection("api")]
+public class OldCustomerTests(Api api)
+{
+    JsonNode Call(string action, object body) => api.Post("Customer/" + action, body);
+
+    [Fact]
+    public void ANewCustomerTakesOverAnOldOne()
+    {
+        string token = Api.Token(1, 1), tag = Guid.NewGuid().ToString("N")[..6];
+        var old = Assert.Single(Call("QueryOldCustomer", new { Token = token, Number = "OLD0001" })["data"].AsArray());
+        Assert.Equal((90001L, "old0001@toko.example", (string)null), ((long)old["Id"], (string)old["Email"], (string)old["Status"]));
+        Assert.Equal("OLD0001", (string)Assert.Single(Call("QueryOldCustomer", new { Token = token, Id = 90001 })["data"].AsArray())["Number"]);
+
+        Assert.Equal(0, (int)Call("AddCustomer", new { Token = token, Name = "Toko Lama " + tag, Tel = "0815" })["code"]);
+        long id = (long)Call("QueryCustomer", new { Token = token, Name = "Toko Lama " + tag })["data"][0]["Id"];
+        var takeOver = Call("UpdateOldCustomer", new { Token = token, Id = id, Number = "OLD0001", Name = "Toko Lama " + tag });
+        Assert.Equal((0, "修改客户成功！"), ((int)takeOver["code"], (string)takeOver["msg"]));
+
+        // The customer now carries the old id and number, and the old record is no longer offered.
+        var customer = Assert.Single(Call("QueryCustomer", new { Token = token, Name = "Toko Lama " + tag })["data"].AsArray());
+        Assert.Equal((90001L, "OLD0001", "0815"), ((long)customer["Id"], (string)customer["Number"], (string)customer["Tel"]));
+        Assert.Empty(Call("QueryOldCustomer", new { Token = token, Number = "OLD0001" })["data"].AsArray());
+    }
+
+    [Theory]
+    [InlineData("", "修改客户失败：请输入老客户编码！")]
+    [InlineData("OLD9999", "修改客户失败：老客户编码不存在！")]
+    public void AnExistingOldNumberIsRequired(string number, string message)
+    {
+        var refused = Call("UpdateOldCustomer", new { Token = Api.Token(1, 1), Id = 1, Number = number });
+        Assert.Equal((1, message), ((int)refused["code"], (string)refused["msg"]));
+    }
+}
