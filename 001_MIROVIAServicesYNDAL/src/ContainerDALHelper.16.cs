@@ -392,10 +392,10 @@ namespace MIROVIA.Services.YN.DAL
 
                     // Clears every file row attached to this waybill in this table, whatever its
                     // Type, before the sign-off photos are inserted.
-                    sql = $"delete T_BD_FILE where TABLEDATAID=@TableDataId and FORTABLE='T_SAL_CABINETWAYBILL';";
+                    sql = $"delete T_BD_FILE where FTABLEDATAID=@TableDataId and FFORTABLE='T_SAL_CABINETWAYBILL';";
                     conn.Execute(sql, new { TableDataId = model.Id }, transaction: dbContextTransaction);
 
-                    sql = $"insert T_BD_FILE(TABLEDATAID,FORTABLE,FILEURL,TYPE) values(@TableDataId,@ForTable,@ImageUri,@Type);";
+                    sql = $"insert T_BD_FILE(FTABLEDATAID,FFORTABLE,FFILEURL,FTYPE) values(@TableDataId,@ForTable,@ImageUri,@Type);";
                     // Dapper runs the insert once per list element, giving one row per image.
                     var imgResult = conn.Execute(sql, imageModel, transaction: dbContextTransaction);
 
