@@ -9,6 +9,7 @@ namespace MIROVIA.Services.YN.Model
         public long? Id { get; set; }
         public long? ContainerId { get; set; }
         public long? WayBillId { get; set; }
+        public long? VolumeId { get; set; }
         public string Number { get; set; }
         public long? StockId { get; set; }
         public long? ShippingMethodId { get; set; }
