@@ -12,6 +12,7 @@ insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (4, N'GZTYGj', N'柜子
 insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (5, N'BJFA', N'报价方案');
 insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (6, N'CYFS', N'承运方式');
 insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (7, N'YNFL', N'印尼分类');
+insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (8, N'GX', N'柜型');
 insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (11, N'YDTYGj', N'运单轨迹');
 set identity_insert T_BD_SUPPORTINFOTYPE off;
 
@@ -21,7 +22,9 @@ set identity_insert T_BD_SUPPORTINFOTYPE off;
 -- VIP2: a second price scheme to move a customer to (Customer/ModifyCustomerPrice);
 -- YSH, YFH, YQS: waybill tracks (received on AddWayBill, shipped, signed for); YCY, YDK: container tracks
 -- (FinishContainer, BatchModifyContainerStock); 海运: the carrying mode of waybills and containers, which the
--- shipping channel below serves; 普货: the Indonesian class BatchConfirmIDNGoodsNature groups volume lines by.
+-- shipping channel below serves; 普货: the Indonesian class BatchConfirmIDNGoodsNature groups volume lines by;
+-- 报关费: a second expense type, for a container's costs (Container/AddContainerExpense takes one of each type);
+-- 40HQ: a cabinet type (type GX, which Container/ImportContainerInfo reads the 柜型 cell against).
 set identity_insert T_BD_SUPPORTINFO on;
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (1, N'ADMIN', N'管理员', N'Administrator', 1, 1, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (2, N'YF', N'运费', N'Freight', 2, 1, 0);
@@ -36,6 +39,8 @@ insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, 
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (11, N'PH', N'普货', N'General cargo', 7, 1, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (13, N'SALES', N'销售员', N'Salesman', 1, 2, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (14, N'VIP2', N'VIP2', N'VIP2', 5, 2, 0);
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (21, N'BGF', N'报关费', N'Customs declaration', 2, 3, 0);
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (22, N'40HQ', N'40尺高柜', N'40ft high cube', 8, 1, 0);
 set identity_insert T_BD_SUPPORTINFO off;
 
 -- Currencies and the rate from the company's currency to the other (CommonDALHelper.QueryRate)
