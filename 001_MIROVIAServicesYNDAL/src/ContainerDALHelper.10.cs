@@ -423,7 +423,7 @@ namespace MIROVIA.Services.YN.DAL
                     // come from their own join, and all remaining fee types are summed into
                     // OtherFee. More than one fee row of the same type on a waybill would
                     // duplicate that waybill's row.
-                    string sql = string.Format(@"select a.Number, a.CustomerName,a.Marks as ShippingMarksNumber, 
+                    string sql = string.Format(@"select a.Id,a.Number, a.CustomerName,a.Marks as ShippingMarksNumber, 
                         e.LoadingDate,e.InsideNO,
                         a.Consignees+','+a.Tel+','+a.Address as Address,
                         c.FUEN as UEN,a.IsSeparateCustomsClearance ,c.FCOMPANYNAME as UENCOMPANY,
@@ -459,10 +459,7 @@ namespace MIROVIA.Services.YN.DAL
                          sql = string.Format(@"select a.FID as Id,FDECLARENAME as DeclareName,FQTY as QTY,FPRICE as Price,FAMOUNT as Amount,FDECLAREENNAME as DeclareEnName,
                                     FOUTQTY as OutQTY,b.fname as CurrencyName from T_SAL_WAYBILL_D a left join T_BD_CURRENCY b on a.FCURRENCYID=b.fid  where FWAYBILLID=@Id;");
 
-                        // The declare lines are looked up by matching FWAYBILLID against the
-                        // waybill Number column, not its Id, so the two must hold comparable
-                        // values.
-                        waybillCollection[i].DeclareCollection= conn.Query<WayBillDeclareModel>(sql,new { Id = waybillCollection[i].Number }).ToList();
+                        waybillCollection[i].DeclareCollection= conn.Query<WayBillDeclareModel>(sql,new { Id = waybillCollection[i].Id }).ToList();
                         if (waybillCollection[i].DeclareCollection.Count > 0)
                         {
                             IsExistsData = true;

@@ -351,7 +351,7 @@ namespace MIROVIA.Services.YN.DAL
                     fileName = ExcelHeper.RemoveSpecialCharacter(containerModel.InsideNO) + "_柜报表_" + string.Format("{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
 
                     bool isListDataIncludeExpressNO = NotStandardRequirementHelper.isListDataIncludeExpressNO();
-
+                    strResult = ExcelHeper.ExportLoadingPosition(userSession, templatePath, string.Format(@"{0}\{1}", tempPath, fileName), v_Container, isListDataIncludeExpressNO);
 
                 }
             }

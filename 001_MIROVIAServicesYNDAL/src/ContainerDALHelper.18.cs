@@ -61,7 +61,7 @@ namespace MIROVIA.Services.YN.DAL
                 }
                 #endregion
                 #region 查询柜子拍照信息
-                SQLCMD.AppendFormat(@"select FTABLEDATAID as ContainerId,FFILEURL as ImageUri ,FTYPE AnnexTypeNumber
+                SQLCMD.Clear().AppendFormat(@"select FTABLEDATAID as ContainerId,FFILEURL as ImageUri ,FTYPE AnnexTypeNumber
                                     from T_BD_FILE where {0} and FTABLEDATAID=@Id and FFORTABLE='T_SAL_CONTAINER';"
                                             , whereSql);
                 lstFile = connection.Query<CabinetPhotoModel>(SQLCMD.ToString(), new { Id = exitsCno[0].Id, Types = cabinetPhotoModel.AnnexTypeNumber.Split(','), Type = cabinetPhotoModel.AnnexTypeNumber }).ToList();

@@ -47,7 +47,6 @@ namespace MIROVIA.Services.YN.DAL
                 // warehouse taken from the session therefore is not compared against the loading
                 // channel here.
                 CheckedContainerRepeatValue(containerModel, userSession);
-                SearchFormateModel searchModel = CommonFunctionHelper.GetSearchFormate(containerModel);
                 // With no warehouse given, the user's session must hold exactly one warehouse id.
                 // For example, "12" is used as 12, while "3,5" forces the caller to choose one,
                 // and a blank or non-positive value is rejected.
@@ -77,6 +76,7 @@ namespace MIROVIA.Services.YN.DAL
                     }
                     
                 }
+                SearchFormateModel searchModel = CommonFunctionHelper.GetSearchFormate(containerModel);
                 if (searchModel == null) throw new Exception("插入内容不能为空！");
                 string strSql = "";
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
@@ -128,7 +128,7 @@ namespace MIROVIA.Services.YN.DAL
                 {
                     // ModifyDate is read with style 20 (yyyy-MM-dd HH:mm:ss), so the client must
                     // send back exactly that text for the concurrency check to pass.
-                    var containerModels = conn.Query<ContainerModel>(@"select FId as Id,FINSIDENO AS InsideNO,FCargoModeId CargoModeId,FCOMPANYID CompanyId,FSTOCKID StockId
+                    var containerModels = conn.Query<ContainerModel>(@"select FId as Id,FINSIDENO AS InsideNO,FCargoModeId CargoModeId,FCARGOSTOWAGEMODEID CargoStowageModeId,FCOMPANYID CompanyId,FSTOCKID StockId
                                                                         ,FSTATUS Status,Convert(nvarchar, FMODIFYDATE,20) as ModifyDate from T_SAL_CONTAINER where FID=@Id "
                                                                         , new { Id = containerModel.Id ,Status= ContainerStatus.Finish}).ToList();
                     if (containerModels != null && containerModels.Count > 0)

@@ -7,6 +7,7 @@ namespace MIROVIA.Services.YN.Model
     /// </summary>
     public class SendWaybillModel
     {
+        public long? Id { get; set; }
         public string Number { get; set; }
         public string InsideNO { get; set; }
         public string LoadingDate { get; set; }
