@@ -442,7 +442,7 @@ namespace MIROVIA.Services.YN.DAL
                     // operateType and the transaction commits.
                     if (resModel.AuditStatus != null && resModel.AuditStatus == "1")
                     {
-                        throw new Exception(string.Format($@"收货单{resModel.Id}的成本费用已审核不可修改！请反审核后再修改！"));
+                        throw new Exception(string.Format($@"收货单{wayBillCost.WayBillId}的成本费用已审核不可修改！请反审核后再修改！"));
                     }
                     if (resModel.AuditStatus != null && resModel.AuditStatus == "0")
                     {

@@ -394,6 +394,7 @@ namespace MIROVIA.Services.YN.DAL
                         // container-number subquery below is added only after this replace, so its
                         // own alias "a" for T_SAL_CONTAINER_W is left untouched.
                         whereStr = whereStr.Replace("a.", "sw.F");
+                        whereStr = whereStr.Replace("sw.FWaybillId", "sw.FID");
                         whereStr = whereStr.Replace("t1.FCustomerName", "t4.FNAME");
 
                         // The container number is matched through the waybill-to-container link

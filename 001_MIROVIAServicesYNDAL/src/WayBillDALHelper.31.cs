@@ -44,8 +44,8 @@ namespace MIROVIA.Services.YN.DAL
                         throw new Exception(string.Format("收货单{0}已经有应收生成对账单，不可回退。", string.Join(",", statements.ToArray())));
                     }
                     List<long> waybillids = list.Select(s => s.WayBillId.GetValueOrDefault()).Distinct().ToList();
-                    strSql = string.Format(@"delete T_AR_RECEIVABLE where FWAYBILLID in ({0});", string.Join(",", waybillids.ToArray()));
-                    int count = conn.Execute(strSql, null, tran);
+                    strSql = @"delete T_AR_RECEIVABLE where FWAYBILLID in @WaybillIds;";
+                    int count = conn.Execute(strSql, new { WaybillIds = waybillids }, tran);
                     tran.Commit();
                     result = true;
                 }
@@ -139,7 +139,7 @@ namespace MIROVIA.Services.YN.DAL
                                     left join T_BD_CUSTOMER bc on bc.FID=sw.FCUSTOMERID
                                     left join T_BD_CONTAINER_EXPORT bce on bce.FCONTAINERId=sc.FID and bce.FCustomerId=sw.FCustomerId
                                     where {0} and sc.FSTATUS<>'{1}' 
-                                    group by sc.FID,sc.FINSIDENO,sc.FLoadingDate ,sw.FCustomerId,bc.FNUMBER,sw.FInvoiceNo,bce.FISEXPORTCONTAINER,bce.FISEXPORTINVOICE,FAUDITSTATUS
+                                    group by sc.FID,sc.FINSIDENO,sc.FLoadingDate ,sw.FCustomerId,bc.FNUMBER,sw.FInvoiceNo,bce.FISEXPORTCONTAINER,bce.FISEXPORTINVOICE,ar.FAUDITSTATUS
                                     order by sw.FCustomerId desc,sc.FLoadingDate desc;", whereSql, ContainerStatus.Containing);
                     list = conn.Query<CustomerInvoiceInfo>(sql, parameters).ToList();
 

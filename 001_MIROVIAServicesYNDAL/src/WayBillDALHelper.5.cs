@@ -236,8 +236,8 @@ namespace MIROVIA.Services.YN.DAL
                             connection.Execute(SQLSTR, null, transaction);
 
                             // The item's fields are recomputed here for the new line's row. A null
-                            // price makes this cast throw, which rolls the whole split back.
-                            item.Amount = Math.Round((decimal)(item.SplitQty * item.PCS * item.Price), 2);
+                            // price gives the new line an amount of 0.
+                            item.Amount = Math.Round(Convert.ToDecimal(item.SplitQty * item.PCS * item.Price), 2);
                             // Child volume = split pieces × L × W × H ÷ v. For example, 2 × 50 ×
                             // 40 × 30 ÷ 1000000 = 0.12.
                             item.Volume = ((decimal?)(item.SplitQty) * item.Length * item.Width * item.Height) / v;

@@ -171,7 +171,7 @@ namespace MIROVIA.Services.YN.DAL
                     queryWhere += $" and bsm.FId=@Id";
                 }
                 else if (!string.IsNullOrWhiteSpace(whereSearchFormate.QueryField))
-                    queryWhere += " and " + whereSearchFormate.QueryField;
+                    queryWhere += " and bsm.F" + whereSearchFormate.QueryField.Replace("and ", "and bsm.F");
 
                 using (SqlConnection connection = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {

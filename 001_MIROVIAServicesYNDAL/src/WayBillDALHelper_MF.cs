@@ -145,7 +145,7 @@ namespace MIROVIA.Services.YN.DAL
 
                 if (!string.IsNullOrWhiteSpace(insideNO))
                 {
-                    queryFilter += " and k.FINSIDENO like '%' + @FilterInsideNO + '%'";
+                    queryFilter += " and d.InsideNO like '%' + @FilterInsideNO + '%'";
                     filterParameters.Add("FilterInsideNO", insideNO);
                 }
 
@@ -268,7 +268,7 @@ namespace MIROVIA.Services.YN.DAL
                 }
                 else if (!string.IsNullOrWhiteSpace(searchFormateModel.QueryField))  //精确查询
                 {
-                    queryFilter += " and " + searchFormateModel.QueryField;
+                    queryFilter += " and a." + searchFormateModel.QueryField.Replace("and ", "and a.");
                 }
                 if (!string.IsNullOrWhiteSpace(v_WayBillModelCost.BegEndDate))
                 {
