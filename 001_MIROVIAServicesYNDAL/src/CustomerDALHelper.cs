@@ -451,7 +451,7 @@ namespace MIROVIA.Services.YN.DAL
                         select b.FID,b.FNUMBER,FNAME,FPWD,FREMARKS+FUSERTYPE as FREMARKS,FERRORCOUNT,FTEL,FADDRESS,FCURRENCYID,FSALEERID,FISLOCK,FWEIXINNO,FLASTLOGINDATE,FLOGINTYPE,FFORBIDDERID,
                         FFORBIDSTATUS,FFORBIDDATE,FCREATERID,b.FCREATEDATE,FMODIFIERID,FMODIFYDATE,FOPENID,FSESSIONKEY,FADDITIONCOEFFICIENT,FCONSIGNEES,FCUSTOMERID,FIMAGEURL,
                         b.FEMAIL,FCOUNTRY,FCOMPANY,FCUSTOMERTOKEN,FSCHEMEID,FWEIGHTREBATE,FVOLUMEREBATE,FUNIONID,FPCOPENID,FCLIENTID,1 from T_BD_CUSTOMER a
-                        left join T_BD_OLDCUSTOMER b on b.FNUMBER=@Number  where a.FID=@CustomerId and b.FSTATUS<>'已修改' and b.FNumber=@Number;
+                        left join T_BD_OLDCUSTOMER b on b.FNUMBER=@Number  where a.FID=@CustomerId and isnull(b.FSTATUS,'')<>'已修改' and b.FNumber=@Number;
                         delete T_BD_CUSTOMER  where FID=@CustomerId;
                         Update T_BD_OLDCUSTOMER set FSTATUS='已修改' where FId=@Id;SET IDENTITY_INSERT T_BD_CUSTOMER  OFF ;";
                         int iResult = conn.Execute(strSql, new { Id = oldCustomers[0].Id, Number = oldCustomers[0].Number, Email = oldCustomers[0].Email, CustomerId = customerModel.Id }, tran);

@@ -274,7 +274,7 @@ namespace MIROVIA.Services.YN.DAL
                 // other fields from QueryField are ignored.
                 if (!string.IsNullOrWhiteSpace(tmpFormate.PKField))
                 {
-                    subValue += string.Format(" and FId=@Id");
+                    subValue += string.Format(" and bmc.FId=@Id");
                 }
                 else
                 {

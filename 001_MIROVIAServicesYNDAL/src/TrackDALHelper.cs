@@ -881,7 +881,7 @@ ids);
                     string YardNo = "";
                     // The yard number found here adds a per-port type "{port}Gj" to the base type
                     // list.
-                    if (string.IsNullOrWhiteSpace(supportTrackModel.InsideNO))
+                    if (!string.IsNullOrWhiteSpace(supportTrackModel.InsideNO))
                     {
                         string sql = string.Format(@"select b.FNUmber from T_SAL_Container a LEFT JOIN T_BD_SUPPORTINFO b 
                                                     on b.FID=a.FENDPORTID where FInsideNO=@InsideNO and b.FForbidStatus=0");
@@ -893,7 +893,7 @@ ids);
                     if (supportTrackModel.WayBillId > 0)
                     {
                         string sql = string.Format(@"select b.FNUmber from T_SAL_WAYBILL a LEFT JOIN T_BD_SUPPORTINFO b 
-                                                    on b.FID=a.FPORTID where FNUMBER=@Number and b.FForbidStatus=0");
+                                                    on b.FID=a.FPORTID where a.FNUMBER=@Number and b.FForbidStatus=0");
                         YardNo = conn.QueryFirstOrDefault<string>(sql, supportTrackModel);
                         supportInfoModel.SupporInfoTypeNumber = "YDTYGj";
                     }
