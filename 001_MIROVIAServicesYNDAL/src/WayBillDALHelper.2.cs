@@ -147,6 +147,8 @@ namespace MIROVIA.Services.YN.DAL
                                             from T_SAL_WAYBILL t1 
                                             where isnull(FSALERID,0)<1 and isnull(FCUSTOMERID,0)>0 and t1.FID=@Id
                                                          ", new { Id = entityID }, oDbTransaction);
+                        wayBillModel.Id = entityID;
+                        AddWaybillFee(wayBillModel, oDbTransaction, oDapper, userSession);
 
                         #region 批量保存访问记录
                         // The commit must come before the statistics calls, because they open
