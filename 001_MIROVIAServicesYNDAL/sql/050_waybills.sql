@@ -111,7 +111,7 @@ create table T_SAL_WAYBILL (
     FPORTID bigint,
     FPOSTCODE nvarchar(200),
     FPREFERENTIALAMOUNT decimal(18,4),
-    FPRINTCOUNT int,
+    FPRINTCOUNT int default 0,
     FPSREMARKS nvarchar(max),
     FQTY int,
     FRECEVECOMPANY nvarchar(200),
@@ -152,7 +152,7 @@ create table T_SAL_WAYBILL (
 -- used by Bill.WayBillDALHelper, CommonFunctionDALHelper, WayBillDALHelper, WayBillDALHelper_MF
 create table T_SAL_WAYBILL_C (
     FID bigint identity(1,1) primary key,
-    FAUDITSTATUS nvarchar(50),
+    FAUDITSTATUS nvarchar(50) default N'0',
     FCHARGEVOLUME decimal(18,4),
     FCREATEDATE datetime default getdate(),
     FCREATERID bigint,
