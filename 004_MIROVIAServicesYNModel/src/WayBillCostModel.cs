@@ -10,6 +10,16 @@ namespace MIROVIA.Services.YN.Model
         public long? WayBillId { get; set; }
         public string AuditStatus { get; set; }
         public string SubmitStatus { get; set; }
+        public decimal? UnitPrice { get; set; }
+        public decimal? ChargeVolume { get; set; }
+        public decimal? TotalAmount { get; set; }
+        public decimal? Tax { get; set; }
+        public decimal? ExtrasAmount { get; set; }
+        public decimal? DeliveryCharge { get; set; }
+        public decimal? PackingCharge { get; set; }
+        public decimal? SpecialOperationFee { get; set; }
+        public decimal? PayCharge { get; set; }
+        public string Remarks { get; set; }
         public long? CreaterId { get; set; }
         public string CreateDate { get; set; }
         public long? ModifierId { get; set; }
