@@ -17,7 +17,8 @@ set identity_insert T_BD_SUPPORTINFOTYPE off;
 
 -- Support info. 4: the destination AddWayBill takes when none is given (WayBillDALHelper.AddWayBill), MY for
 -- ImportWayBill; 13: the salesman post RelateSaler checks (FPOSTID=13), numbered SALES for CustomerRelateSaler;
--- 运费: the expense type GenerateReceivableInfo finds by name; VIP1: the price scheme WxPcLogin falls back to;
+-- 运费: the expense type GenerateReceivableInfo finds by name; 清关费 (QGF): a second expense type, since a waybill
+-- holds one receivable of each type (BatchSaveReceivableInfo); VIP1: the price scheme WxPcLogin falls back to;
 -- YSH, YFH, YQS: waybill tracks (received on AddWayBill, shipped, signed for); YCY, YDK: container tracks
 -- (FinishContainer, BatchModifyContainerStock); 海运: the carrying mode of waybills and containers, which the
 -- shipping channel below serves; 普货: the Indonesian class BatchConfirmIDNGoodsNature groups volume lines by.
@@ -33,6 +34,7 @@ insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, 
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (9, N'YDK', N'已到库', N'Arrived at warehouse', 4, 2, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (10, N'SEA', N'海运', N'Sea freight', 6, 1, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (11, N'PH', N'普货', N'General cargo', 7, 1, 0);
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (12, N'QGF', N'清关费', N'Customs clearance', 2, 2, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (13, N'SALES', N'销售员', N'Salesman', 1, 2, 0);
 set identity_insert T_BD_SUPPORTINFO off;
 
