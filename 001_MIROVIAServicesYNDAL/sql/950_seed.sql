@@ -78,12 +78,15 @@ set identity_insert T_SAL_MARINEPRICELIST off;
 insert T_SAL_MARINEPRICELISTENTRY (FMARINEPRICELISTID, FCOUNTRYID, FFROMVOLUME, FENDVOLUME, FSTARTVOLUME, FPRICE, FFORBIDSTATUS, FCREATERID)
 values (1, 4, 0, 0, 0.5, 1200, 0, 1);
 
--- The company's bank account, offered on statements (V_BD_BankAccount, T_BD_ACCOUNTCOMPANY)
+-- The company's bank accounts (RMB and MYR), offered on statements (V_BD_BankAccount, T_BD_ACCOUNTCOMPANY)
 set identity_insert T_BD_BANKACCOUNT on;
 insert T_BD_BANKACCOUNT (FID, FBANKNAME, FBANKDESCRIBE, FCOMPANYID, FCURRENCYID, FCURRENCYNAME, FBALANCE, FSEQ, FCUSTOMERSHOW)
 values (1, N'中国银行', N'总公司 人民币账户', 1, 1, N'人民币', 0, 1, N'1');
+insert T_BD_BANKACCOUNT (FID, FBANKNAME, FBANKDESCRIBE, FCOMPANYID, FCURRENCYID, FCURRENCYNAME, FBALANCE, FSEQ, FCUSTOMERSHOW)
+values (2, N'Maybank', N'总公司 林吉特账户', 1, 2, N'马来西亚林吉特', 0, 2, N'1');
 set identity_insert T_BD_BANKACCOUNT off;
 insert T_BD_ACCOUNTCOMPANY (FACCOUNTID, FCOMPANYID) values (1, 1);
+insert T_BD_ACCOUNTCOMPANY (FACCOUNTID, FCOMPANYID) values (2, 1);
 
 -- The sender company printed on delivery lists when a customer has none of its own (Container/ExportSendList)
 insert T_BD_PEERSINFO (FCOMPANYID, FCOMPANYNAME, FSHIPTOADDR, FSHIPTOTEL, FISSHOW, FREMARKS, FFORBIDSTATUS, FCREATERID, FCREATEDATE)
