@@ -47,7 +47,7 @@ public class WayBillInvoiceTests(Api api)
         string token = kit.Token;
         long customer = kit.Customer(), first = kit.AddWayBill(1, customer), second = kit.AddWayBill(2, customer);
         Assert.Equal(0, (int)kit.Call("BatchModifyIDNGoodsNature", new { Token = token, Id = 11, IdList = new[] { kit.Receive(first, 50, 40, 30).ToString(), kit.Receive(second, 50, 40, 30).ToString() } })["code"]);
-        Assert.Equal(0, (int)api.Post("LoadingChannels/AddLoadingChannels", new { Token = token, Number = "SK" + kit.Tag, Name = "Sea KL " + kit.Tag, CompanyId = 1, ShippingChannelId = 10 })["code"]);
+        Assert.Equal(0, (int)api.Post("LoadingChannels/AddLoadingChannels", new { Token = token, Number = "SK" + kit.Tag, Name = "Sea KL " + kit.Tag, CompanyId = 1, StockId = kit.Stock, ShippingChannelId = 10 })["code"]);
         long channel = (long)api.Post("LoadingChannels/QueryLoadingChannels", new { Token = token })["data"].AsArray().Single(c => (string)c["Name"] == "Sea KL " + kit.Tag)["Id"];
         Assert.Equal(0, (int)kit.Call("BatchModifyCargoStowageMode", new { Token = token, ChannelId = channel, wayBills = new[] { new { Id = first }, new { Id = second } } })["code"]);
         Assert.Equal(0, (int)api.Post("Container/AddContainer", new { Token = token, InsideNO = "GZKL-" + kit.Tag, StockId = kit.Stock, EndPortId = 4, CargoModeId = 10, CargoStowageModeId = channel, CompanyId = 1, LoadingDate = "2026-12-01" })["code"]);
@@ -59,7 +59,7 @@ public class WayBillInvoiceTests(Api api)
         Assert.Empty(Customers());
         Assert.Equal(0, (int)api.Post("Container/FinishContainer", new { Token = token, Id = container.ToString() })["code"]);
         var row = Assert.Single(Customers());
-        Assert.Equal((container, "C" + kit.Tag, 0, 0), ((long)row["ContainerId"], (string)row["CustomerNumber"], (int)row["IsExportInvoice"], (int)row["AuditStatus"]));
+        Assert.Equal((container, "C" + kit.Tag, "0", 0), ((long)row["ContainerId"], (string)row["CustomerNumber"], (string)row["IsExportInvoice"], (int)row["AuditStatus"]));
     }
 
     /// <summary>A one-sheet .xlsx holding the rows as text cells.</summary>
