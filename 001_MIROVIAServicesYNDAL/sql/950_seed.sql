@@ -19,6 +19,7 @@ set identity_insert T_BD_SUPPORTINFOTYPE off;
 -- ImportWayBill; 13: the salesman post RelateSaler checks (FPOSTID=13), numbered SALES for CustomerRelateSaler;
 -- 运费: the expense type GenerateReceivableInfo finds by name; 清关费 (QGF): a second expense type, since a waybill
 -- holds one receivable of each type (BatchSaveReceivableInfo); VIP1: the price scheme WxPcLogin falls back to;
+-- VIP2: a second price scheme to move a customer to (Customer/ModifyCustomerPrice);
 -- YSH, YFH, YQS: waybill tracks (received on AddWayBill, shipped, signed for); YCY, YDK: container tracks
 -- (FinishContainer, BatchModifyContainerStock); 海运: the carrying mode of waybills and containers, which the
 -- shipping channel below serves; 普货: the Indonesian class BatchConfirmIDNGoodsNature groups volume lines by.
@@ -36,6 +37,7 @@ insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, 
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (11, N'PH', N'普货', N'General cargo', 7, 1, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (12, N'QGF', N'清关费', N'Customs clearance', 2, 2, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (13, N'SALES', N'销售员', N'Salesman', 1, 2, 0);
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (14, N'VIP2', N'VIP2', N'VIP2', 5, 2, 0);
 set identity_insert T_BD_SUPPORTINFO off;
 
 -- Currencies and the rate from the company's currency to the other (CommonDALHelper.QueryRate)
@@ -105,3 +107,9 @@ insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryDFK', N'(a.Num
 insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryShippingMarks', N'(bsm.FNUMBER like @Keywords or bc.FNUMBER like @Keywords or bc.FNAME like @Keywords or bsm.FSHIPTOCONTACT like @Keywords)');
 insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryExpress', N'(ExpressNO like @Keywords or Marks like @Keywords or CustomerNumber like @Keywords or CustomerName like @Keywords)');
 insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryPriceList', N'(Name like @Keywords)');
+
+-- A customer of the old system not yet taken over (Customer/QueryOldCustomer; UpdateOldCustomer gives a new customer its id
+-- and number). Old ids lie above the new customers' ids; its status is NULL until it is taken over.
+set identity_insert T_BD_OLDCUSTOMER on;
+insert T_BD_OLDCUSTOMER (FID, FNUMBER, FEMAIL, FBALANCE, FUSERTYPE) values (90001, N'OLD0001', N'old0001@toko.example', 0, N'老客户');
+set identity_insert T_BD_OLDCUSTOMER off;
