@@ -18,7 +18,8 @@ set identity_insert T_BD_SUPPORTINFOTYPE off;
 
 -- Support info. 4: the destination AddWayBill takes when none is given (WayBillDALHelper.AddWayBill), MY for
 -- ImportWayBill; 13: the salesman post RelateSaler checks (FPOSTID=13), numbered SALES for CustomerRelateSaler;
--- 运费: the expense type GenerateReceivableInfo finds by name; VIP1: the price scheme WxPcLogin falls back to;
+-- 运费: the expense type GenerateReceivableInfo finds by name; 清关费 (QGF): a second expense type, since a waybill
+-- holds one receivable of each type (BatchSaveReceivableInfo); VIP1: the price scheme WxPcLogin falls back to;
 -- VIP2: a second price scheme to move a customer to (Customer/ModifyCustomerPrice);
 -- YSH, YFH, YQS: waybill tracks (received on AddWayBill, shipped, signed for); YCY, YDK: container tracks
 -- (FinishContainer, BatchModifyContainerStock); 海运: the carrying mode of waybills and containers, which the
@@ -37,6 +38,7 @@ insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, 
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (9, N'YDK', N'已到库', N'Arrived at warehouse', 4, 2, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (10, N'SEA', N'海运', N'Sea freight', 6, 1, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (11, N'PH', N'普货', N'General cargo', 7, 1, 0);
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (12, N'QGF', N'清关费', N'Customs clearance', 2, 2, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (13, N'SALES', N'销售员', N'Salesman', 1, 2, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (14, N'VIP2', N'VIP2', N'VIP2', 5, 2, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (21, N'BGF', N'报关费', N'Customs declaration', 2, 3, 0);
@@ -83,12 +85,15 @@ set identity_insert T_SAL_MARINEPRICELIST off;
 insert T_SAL_MARINEPRICELISTENTRY (FMARINEPRICELISTID, FCOUNTRYID, FFROMVOLUME, FENDVOLUME, FSTARTVOLUME, FPRICE, FFORBIDSTATUS, FCREATERID)
 values (1, 4, 0, 0, 0.5, 1200, 0, 1);
 
--- The company's bank account, offered on statements (V_BD_BankAccount, T_BD_ACCOUNTCOMPANY)
+-- The company's bank accounts (RMB and MYR), offered on statements (V_BD_BankAccount, T_BD_ACCOUNTCOMPANY)
 set identity_insert T_BD_BANKACCOUNT on;
 insert T_BD_BANKACCOUNT (FID, FBANKNAME, FBANKDESCRIBE, FCOMPANYID, FCURRENCYID, FCURRENCYNAME, FBALANCE, FSEQ, FCUSTOMERSHOW)
 values (1, N'中国银行', N'总公司 人民币账户', 1, 1, N'人民币', 0, 1, N'1');
+insert T_BD_BANKACCOUNT (FID, FBANKNAME, FBANKDESCRIBE, FCOMPANYID, FCURRENCYID, FCURRENCYNAME, FBALANCE, FSEQ, FCUSTOMERSHOW)
+values (2, N'Maybank', N'总公司 林吉特账户', 1, 2, N'马来西亚林吉特', 0, 2, N'1');
 set identity_insert T_BD_BANKACCOUNT off;
 insert T_BD_ACCOUNTCOMPANY (FACCOUNTID, FCOMPANYID) values (1, 1);
+insert T_BD_ACCOUNTCOMPANY (FACCOUNTID, FCOMPANYID) values (2, 1);
 
 -- The sender company printed on delivery lists when a customer has none of its own (Container/ExportSendList)
 insert T_BD_PEERSINFO (FCOMPANYID, FCOMPANYNAME, FSHIPTOADDR, FSHIPTOTEL, FISSHOW, FREMARKS, FFORBIDSTATUS, FCREATERID, FCREATEDATE)
