@@ -1,0 +1,114 @@
+using System.Text;
+using System.Text.Json.Nodes;
+using Xunit;
+
+namespace Backend.Tests;
+
+// J39 Waybill documents: WayBill/DownloadHYPackageLabel BatchDownloadHYPackageLabel ExportWaybillDetails ExportAccountStatement ExportAccountStatementByContainer_MF ExportAccountStatementDetails ExportReachWayBill PrintPickingLabel ExportCustomerVolumeStatistics BatchGetGroupPrintDataCOMONE ExportMasterList ExportMasterDetailsList CustomerExportMasterList CustomerExportMasterDetailsList ExportAccountStatement_ZY
+[Collection("api")]
+public class WayBillDocumentTests(Api api)
+{
+    [Fact]
+    public void EachDocumentOfShippedWaybillsHoldsThem()
+    {
+        string tag = Guid.NewGuid().ToString("N")[..6].ToUpper(), n1 = "HQ1" + tag, n2 = "HQ2" + tag, mark = "TAN" + tag, ins = "HF" + tag, customer = "Tan Trading " + tag;
+        Assert.Equal(0, (int)api.Post("Warehouse/AddWarehouse", new { Token = Api.Token(1, 1), Name = "Guangzhou " + tag, CompanyId = 1 })["code"]);
+        long stock = (long)api.Post("Warehouse/QueryWarehouse", new { Token = Api.Token(1, 1), Name = "Guangzhou " + tag })["data"][0]["Id"];
+        string token = Api.Token(1, 1, "staff", stock, "管理员");
+        JsonNode Call(string route, object body)
+        {
+            var answer = api.Post(route, body);
+            Assert.True((int)answer["code"] == 0, $"{route}: {answer["msg"]}");
+            return answer;
+        }
+        string Export(string action, object body) => (string)Call("WayBill/" + action, body)["msg"];
+        Xlsx Open(string action, object body) => Xlsx.Export(api, Export(action, body));
+
+        // A sea-freight loading channel of the warehouse; the waybills and the container go by it.
+        Call("LoadingChannels/AddLoadingChannels", new { Token = token, Number = "KUL" + tag, Name = "KUL sea " + tag, CompanyId = 1, ShippingChannelId = 10, StockId = stock });
+        long channel = (long)Call("LoadingChannels/QueryLoadingChannels", new { Token = token })["data"].AsArray().Single(c => (string)c["Name"] == "KUL sea " + tag)["Id"];
+        Call("Customer/AddCustomer", new { Token = token, Name = customer, Tel = "0123456789", Address = "12 Jalan Ampang, Kuala Lumpur" });
+        var found = Call("Customer/QueryCustomer", new { Token = token, Keywords = customer })["data"][0];
+        long customerId = (long)found["Id"];
+        var bills = new[] { (Number: n1, Goods: "不锈钢餐具", Box: "C1", Qty: 8, Weight: 30.5, Remarks: "易碎"), (Number: n2, Goods: "LED灯具", Box: "D1", Qty: 4, Weight: 15.0, Remarks: "") };
+        var ids = new List<long>();
+        foreach (var (number, goods, box, qty, weight, remarks) in bills)
+        {
+            Call("WayBill/AddWayBill", new { Token = token, Number = number, CustomerId = customerId, Status = "已入库", Marks = mark, GoodsName = goods, QTY = qty, Weight = weight * qty, Volume = 0.12 * qty, Remarks = remarks, ShippingChannelId = 10, CargoStowageModeId = channel, Consignees = "Tan Ah Kow", Tel = "0123456789", Address = "12 Jalan Ampang, Kuala Lumpur", Postcode = "50450" });
+            long id = (long)Call("WayBill/QueryWayBill", new { Token = token, Number = number, page = 1, limit = 10 })["data"][0]["Id"];
+            ids.Add(id);
+            Call("WayBill/WayBillReceiving", new { Token = token, WayBillId = id, GoodsName = goods, GoodsEnName = "Goods " + box, BoxNo = box, QTY = qty, Length = 60, Width = 50, Height = 40, Weight = weight, PCS = 20, Price = 12.5, Amount = 250 * qty, Brands = "Tanco", IDNGoodsNatureId = 11 });
+        }
+        Call("Container/AddContainer", new { Token = token, InsideNO = ins, ExternalNO = "MSKU" + tag, TitleNO = "SEAL" + tag, BLNO = "BL" + tag, LoadingDate = $"{DateTime.Today:yyyy-MM-dd}", ETDDate = $"{DateTime.Today.AddDays(2):yyyy-MM-dd}", EstimatedArrivalDate = $"{DateTime.Today.AddDays(10):yyyy-MM-dd}", StockId = stock, CompanyId = 1, EndPortId = 4, CargoModeId = 10, CargoStowageModeId = channel });
+        long container = (long)Call("Container/QueryContainer", new { Token = token, Keywords = ins, FormNO = "PCGL" })["data"][0]["Id"];
+        foreach (var bill in bills) Call("Container/ContainerLoadingScan", new { Token = token, Id = container, WayBillNumber = bill.Number });
+        Call("Container/FinishContainer", new { Token = token, Id = container });
+        // Freight receivables of both waybills, gathered into the customer's statement.
+        foreach (var (id, (volume, amount)) in ids.Zip(new[] { (0.96, 652.8), (0.48, 326.4) }))
+        {
+            long line = (long)Call("WayBill/QueryWayBillDetailById", new { Token = token, Id = id })["data"]["VolumeCollection"][0]["PackagingId"];
+            Call("WayBill/SaveReceivableInfo", new { Token = token, WayBillId = id, PackagingId = line, ExpenseTypeId = 2, CustomerId = customerId, CurrencyId = 1, UnitPrice = 680, ChargeQuantity = volume, Amount = amount, ExchangeRate = 1, BaseCurrencyAmount = amount });
+        }
+        string receivables = string.Join(",", ids.Select(id => (long)Call("WayBill/QueryWayBillReceivableById", new { Token = token, Id = id })["data"]["ReceivableList"][0]["Id"]));
+        Call("WayBill/GenerateStatementInfo", new { Token = token, ReceivableIds = receivables, AccountPeriod = "2027-01-15", BankAccount = "1", CustomerStatementInfo = new[] { new { CustomerId = customerId, CustomerNumber = (string)found["Number"], CurrencyId = 1, Amount = 979.2, ReceivableIds = receivables } } });
+        long statement = (long)Call("WayBill/QueryWayBillFreight", new { Token = token, FormNO = "DZD", CustomerId = customerId })["data"][0]["StatementId"];
+
+        // Labels are answered as data.
+        var label = Call("WayBill/DownloadHYPackageLabel", new { Token = token, Number = n1 })["data"];
+        Assert.Equal((n1, mark, 8, "马来西亚"), ((string)label["WayBillNumber"], (string)label["Marks"], (int)label["Qty"], (string)label["PortName"]));
+        var labels = Call("WayBill/BatchDownloadHYPackageLabel", new { Token = token, WaybillIds = ids })["data"].AsArray();
+        Assert.Equal(new[] { (n1, "不锈钢餐具", "Tan Ah Kow"), (n2, "LED灯具", "Tan Ah Kow") }, labels.Select(l => ((string)l["WayBillNumber"], (string)l["GoodsName"], (string)l["ShipToContact"])).OrderBy(l => l.Item1));
+        // Group labels read group-buying orders (T_SAL_GROUP), which no action of this API creates.
+        Assert.Empty(Call("WayBill/BatchGetGroupPrintDataCOMONE", new { Token = token, WaybillIds = ids })["data"].AsArray());
+        // Lists the small parcels combined under a waybill (FCOMBINENO), which no action of this API combines.
+        Assert.Equal("选择的收货单不包含海运小包收货单！！", (string)api.Post("WayBill/ExportWaybillDetails", new { Token = token, Id = ids[0], Number = n1 })["msg"]);
+
+        // Statements of the customer's waybills loaded and shipped today.
+        string today = $"{DateTime.Today.AddDays(-1):yyyy-MM-dd} - {DateTime.Today.AddDays(1):yyyy-MM-dd}";
+        var accounts = Open("ExportAccountStatement", new { Token = token, CustomerId = customerId.ToString(), BegEndDate = today });
+        Assert.Equal(customer, accounts["B5"][0]);
+        Assert.Equal(new[] { $"{n1}|{mark}|易碎", $"{n2}|{mark}|" }, accounts.Rows("B C N", 7, 8));
+        var byContainer = Open("ExportAccountStatementByContainer_MF", new { Token = token, CustomerId = customerId.ToString(), BegEndDate = today });
+        Assert.Equal(customer, byContainer["B5"][0]);
+        Assert.Equal(new[] { $"{ins}/{n1}", $"{ins}/{n2}" }, byContainer.Rows("B", 7, 8));
+        var volumes = Open("ExportCustomerVolumeStatistics", new { Token = token, CustomerId = customerId.ToString(), BegEndDate = today });
+        Assert.Equal("货量", volumes.Sheets[0].Name);
+        Assert.Equal(new[] { $"{n1}|不锈钢餐具|8", $"{n2}|LED灯具|4" }, volumes.Rows("E F G", 2, 3));
+        var details = Open("ExportAccountStatementDetails", new { Token = token, Id = ids[0], Number = n1, CustomerId = customerId.ToString(), CustomerName = customer, InsideNO = ins, Marks = mark, EstimatedArrivalDate = "2026-12-20", LoadingDate = "2026-12-10", PortName = "马来西亚", Weight = 244, Volume = 0.96, QTY = 8, UnitPrice = 680, ChargeVolume = 0.96, Freight = 652.8, Tax = 50, PayCharge = 20, OtherTotalCost = 30, Remarks = "易碎" });
+        Assert.Equal(new[] { customer, "0123456789", ins, mark, "652.8", "752.8" }, details["B8", "B10", "F8", "F10", "F17", "F23"]);
+        var statementOfAccount = Open("ExportAccountStatement_ZY", new { Token = token, StatementId = statement });
+        Assert.Equal(new[] { customer, "RMB 979.2", "中国银行" }, statementOfAccount["F2", "O13", "E18"]);
+        Assert.Equal(new[] { $"{ins}|{n1}|RMB 652.8", $"{ins}|{n2}|RMB 326.4" }, statementOfAccount.Rows("A C M", 11, 12));
+
+        // One arrival note per waybill, under its container.
+        var reach = Export("ExportReachWayBill", new { Token = token, Ids = ids }).Split(',');
+        Assert.Equal(new[] { (ins, n1, "8"), (ins, n2, "4") }, reach.Select(name => Xlsx.Export(api, name)["B1", "A4", "C4"]).Select(c => (c[0], c[1], c[2])));
+        // Picking labels answer a PDF; the workbook it was made from lies beside it, one sheet per waybill.
+        string picking = Export("PrintPickingLabel", new { Token = token, WaybillIds = ids });
+        Assert.Equal("%PDF", Encoding.ASCII.GetString(Xlsx.Download(api, "files/Export/" + picking)[..4]));
+        var pickingSheets = Xlsx.Export(api, Path.ChangeExtension(picking, ".xlsx"));
+        Assert.Equal(new[] { $"订单ID:{n1}   唛头：{mark}", $"订单ID:{n2}   唛头：{mark}" }, pickingSheets.Sheets.Select(s => s.Cells["A3"]).Order());
+
+        // Master and detail lists, of the chosen waybills or of the container; a customer's own lists add the invoice number column.
+        var waybills = new[] { new { Id = ids[0] }, new { Id = ids[1] } };
+        var detail = Call("Container/QueryContainerDetail", new { Token = token, Id = container })["data"];
+        var master = Open("ExportMasterList", new { Token = token, wayBills = waybills, ExportFileName = "DL-" + tag + "-" });
+        Assert.Equal(new[] { $"{n1}|{mark}|{ins}|不锈钢餐具|8", $"{n2}|{mark}|{ins}|LED灯具|4" }, master.Rows("A B C D F", 10, 11));
+        Assert.Equal("12", master["F12"][0]);
+        var containerMaster = Open("ExportMasterList", new { Token = token, container = detail });
+        Assert.Equal(new[] { ins, "MSKU" + tag, "12" }, containerMaster["A7", "F7", "E12"]);
+        Assert.Equal(new[] { $"{n1}|不锈钢餐具", $"{n2}|LED灯具" }, containerMaster.Rows("A C", 10, 11));
+        var masterDetails = Open("ExportMasterDetailsList", new { Token = token, wayBills = waybills, ExportFileName = "DL-" + tag + "-" });
+        Assert.Equal(new[] { $"{n1}|C1|20|8", $"{n2}|D1|20|4" }, masterDetails.Rows("A F H I", 7, 9));
+        var containerDetails = Open("ExportMasterDetailsList", new { Token = token, container = detail });
+        Assert.Equal("项目名称：" + ins, containerDetails["S3"][0]);
+        Assert.Equal(new[] { $"{n1}|C1", $"{n2}|D1" }, containerDetails.Rows("A F", 7, 9));
+        string customerToken = Uri.EscapeDataString((string)Call("WxPay/BindWxGzhLogin", new { Email = (string)found["Number"], Pwd = "21218CCA77804D2BA1922C33E0151105" })["data"]["Token"]);
+        var customerMaster = Open("CustomerExportMasterList", new { Token = customerToken, wayBills = waybills });
+        Assert.Equal("发票号", customerMaster["D9"][0]);
+        Assert.Equal(new[] { $"{n1}|{ins}|不锈钢餐具", $"{n2}|{ins}|LED灯具" }, customerMaster.Rows("A C E", 10, 11));
+        var customerDetails = Open("CustomerExportMasterDetailsList", new { Token = customerToken, wayBills = waybills });
+        Assert.Equal("发票号", customerDetails["C6"][0]);
+        Assert.Equal(new[] { $"{n1}|不锈钢餐具", $"{n2}|LED灯具" }, customerDetails.Rows("A D", 7, 9));
+    }
+}
