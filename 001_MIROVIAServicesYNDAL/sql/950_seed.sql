@@ -12,15 +12,20 @@ insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (4, N'GZTYGj', N'柜子
 insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (5, N'BJFA', N'报价方案');
 insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (6, N'CYFS', N'承运方式');
 insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (7, N'YNFL', N'印尼分类');
+insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (8, N'GX', N'柜型');
 insert T_BD_SUPPORTINFOTYPE (FID, FNUMBER, FNAME) values (11, N'YDTYGj', N'运单轨迹');
 set identity_insert T_BD_SUPPORTINFOTYPE off;
 
 -- Support info. 4: the destination AddWayBill takes when none is given (WayBillDALHelper.AddWayBill), MY for
 -- ImportWayBill; 13: the salesman post RelateSaler checks (FPOSTID=13), numbered SALES for CustomerRelateSaler;
--- 运费: the expense type GenerateReceivableInfo finds by name; VIP1: the price scheme WxPcLogin falls back to;
+-- 运费: the expense type GenerateReceivableInfo finds by name; 清关费 (QGF): a second expense type, since a waybill
+-- holds one receivable of each type (BatchSaveReceivableInfo); VIP1: the price scheme WxPcLogin falls back to;
+-- VIP2: a second price scheme to move a customer to (Customer/ModifyCustomerPrice);
 -- YSH, YFH, YQS: waybill tracks (received on AddWayBill, shipped, signed for); YCY, YDK: container tracks
 -- (FinishContainer, BatchModifyContainerStock); 海运: the carrying mode of waybills and containers, which the
--- shipping channel below serves; 普货: the Indonesian class BatchConfirmIDNGoodsNature groups volume lines by.
+-- shipping channel below serves; 普货: the Indonesian class BatchConfirmIDNGoodsNature groups volume lines by;
+-- 报关费: a second expense type, for a container's costs (Container/AddContainerExpense takes one of each type);
+-- 40HQ: a cabinet type (type GX, which Container/ImportContainerInfo reads the 柜型 cell against).
 set identity_insert T_BD_SUPPORTINFO on;
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (1, N'ADMIN', N'管理员', N'Administrator', 1, 1, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (2, N'YF', N'运费', N'Freight', 2, 1, 0);
@@ -33,7 +38,11 @@ insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, 
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (9, N'YDK', N'已到库', N'Arrived at warehouse', 4, 2, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (10, N'SEA', N'海运', N'Sea freight', 6, 1, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (11, N'PH', N'普货', N'General cargo', 7, 1, 0);
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (12, N'QGF', N'清关费', N'Customs clearance', 2, 2, 0);
 insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (13, N'SALES', N'销售员', N'Salesman', 1, 2, 0);
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (14, N'VIP2', N'VIP2', N'VIP2', 5, 2, 0);
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (21, N'BGF', N'报关费', N'Customs declaration', 2, 3, 0);
+insert T_BD_SUPPORTINFO (FID, FNUMBER, FNAME, FENAME, FSUPPORTINFOTYPEID, FSEQ, FFORBIDSTATUS) values (22, N'40HQ', N'40尺高柜', N'40ft high cube', 8, 1, 0);
 set identity_insert T_BD_SUPPORTINFO off;
 
 -- Currencies and the rate from the company's currency to the other (CommonDALHelper.QueryRate)
@@ -79,12 +88,15 @@ set identity_insert T_SAL_MARINEPRICELIST off;
 insert T_SAL_MARINEPRICELISTENTRY (FMARINEPRICELISTID, FCOUNTRYID, FFROMVOLUME, FENDVOLUME, FSTARTVOLUME, FPRICE, FFORBIDSTATUS, FCREATERID)
 values (1, 4, 0, 0, 0.5, 1200, 0, 1);
 
--- The company's bank account, offered on statements (V_BD_BankAccount, T_BD_ACCOUNTCOMPANY)
+-- The company's bank accounts (RMB and MYR), offered on statements (V_BD_BankAccount, T_BD_ACCOUNTCOMPANY)
 set identity_insert T_BD_BANKACCOUNT on;
 insert T_BD_BANKACCOUNT (FID, FBANKNAME, FBANKDESCRIBE, FCOMPANYID, FCURRENCYID, FCURRENCYNAME, FBALANCE, FSEQ, FCUSTOMERSHOW)
 values (1, N'中国银行', N'总公司 人民币账户', 1, 1, N'人民币', 0, 1, N'1');
+insert T_BD_BANKACCOUNT (FID, FBANKNAME, FBANKDESCRIBE, FCOMPANYID, FCURRENCYID, FCURRENCYNAME, FBALANCE, FSEQ, FCUSTOMERSHOW)
+values (2, N'Maybank', N'总公司 林吉特账户', 1, 2, N'马来西亚林吉特', 0, 2, N'1');
 set identity_insert T_BD_BANKACCOUNT off;
 insert T_BD_ACCOUNTCOMPANY (FACCOUNTID, FCOMPANYID) values (1, 1);
+insert T_BD_ACCOUNTCOMPANY (FACCOUNTID, FCOMPANYID) values (2, 1);
 
 -- The sender company printed on delivery lists when a customer has none of its own (Container/ExportSendList)
 insert T_BD_PEERSINFO (FCOMPANYID, FCOMPANYNAME, FSHIPTOADDR, FSHIPTOTEL, FISSHOW, FREMARKS, FFORBIDSTATUS, FCREATERID, FCREATEDATE)
@@ -103,3 +115,9 @@ insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryDFK', N'(a.Num
 insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryShippingMarks', N'(bsm.FNUMBER like @Keywords or bc.FNUMBER like @Keywords or bc.FNAME like @Keywords or bsm.FSHIPTOCONTACT like @Keywords)');
 insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryExpress', N'(ExpressNO like @Keywords or Marks like @Keywords or CustomerNumber like @Keywords or CustomerName like @Keywords)');
 insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryPriceList', N'(Name like @Keywords)');
+
+-- A customer of the old system not yet taken over (Customer/QueryOldCustomer; UpdateOldCustomer gives a new customer its id
+-- and number). Old ids lie above the new customers' ids; its status is NULL until it is taken over.
+set identity_insert T_BD_OLDCUSTOMER on;
+insert T_BD_OLDCUSTOMER (FID, FNUMBER, FEMAIL, FBALANCE, FUSERTYPE) values (90001, N'OLD0001', N'old0001@toko.example', 0, N'老客户');
+set identity_insert T_BD_OLDCUSTOMER off;
