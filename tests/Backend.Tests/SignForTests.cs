@@ -15,21 +15,14 @@ public class SignForTests(Api api)
 
     JsonNode Call(string action, object body) => api.Post("SignFor/" + action, body);
 
-    /// <summary>A waybill HQ+tag received in a warehouse of its own, and the token of staff working there.</summary>
-    string Receive(string tag, bool arrived)
+    /// <summary>A waybill received into a warehouse of its own; "arrived" moves it on to the destination warehouse (已到库),
+    /// the stage a track batch sets.</summary>
+    (string token, string number) Receive(bool arrived)
     {
-        string admin = Api.Token(1, 1);
-        Assert.Equal(0, (int)api.Post("Warehouse/AddWarehouse", new { Token = admin, Name = "Kuala Lumpur " + tag, CompanyId = 1 })["code"]);
-        long stock = (long)api.Post("Warehouse/QueryWarehouse", new { Token = admin, Name = "Kuala Lumpur " + tag })["data"][0]["Id"];
-        string token = Api.Token(1, 1, stock: stock);
-        Assert.Equal(0, (int)api.Post("WayBill/AddWayBill", new { Token = token, Number = "HQ" + tag, Marks = "SITI-" + tag, QTY = 2, PortId = 4, Status = "已入库" })["code"]);
-        if (arrived)
-        {
-            long id = (long)api.Post("WayBill/QueryWayBill", new { Token = token, Keywords = "HQ" + tag, page = 1, limit = 10 })["data"][0]["Id"];
-            // The goods reach the destination warehouse: the stage a track batch sets.
-            Assert.Equal(0, (int)api.Post("Track/BacthAddWayBillTrack", new { Token = token, ids = id.ToString(), TrackId = 9, CreateDate = DateTime.Now.AddHours(-1).ToString("yyyy-MM-dd HH:mm:ss"), Remarks = "", Stage = "已到库" })["code"]);
-        }
-        return token;
+        var kit = new WaybillKit(api);
+        long id = kit.AddWayBill(1, marks: "SITI-" + kit.Tag);
+        if (arrived) kit.Track("已到库", id);
+        return (kit.Token, kit.Number(1));
     }
 
     JsonNode Upload(string fileName)
@@ -44,22 +37,22 @@ public class SignForTests(Api api)
     [Fact]
     public void AnArrivedWaybillIsScannedSignedForWithAPhotoAndQueried()
     {
-        string tag = Random.Shared.Next(100000, 1000000).ToString(), token = Receive(tag, arrived: true);
-        var photo = Upload("HQ" + tag);
+        var (token, number) = Receive(arrived: true);
+        var photo = Upload(number);
         Assert.Equal("上传成功", (string)photo["msg"]);
         string url = (string)photo["url"];
         Assert.Equal(Photo, http.GetByteArrayAsync(url).Result);
 
         // The scanner reads the label of one package: number-package.
-        Assert.Equal("HQ" + tag, (string)Call("DeliveryScan", new { Token = token, Number = $"HQ{tag}-2" })["data"]);
-        var signed = Call("InsertSignForMsg", new { Token = token, Number = "HQ" + tag, SignForName = "Siti", SignForTel = "081298765432", Remarks = "本人签收", SignForImage = (string)photo["data"] });
+        Assert.Equal(number, (string)Call("DeliveryScan", new { Token = token, Number = number + "-2" })["data"]);
+        var signed = Call("InsertSignForMsg", new { Token = token, Number = number, SignForName = "Siti", SignForTel = "081298765432", Remarks = "本人签收", SignForImage = (string)photo["data"] });
         Assert.Equal("签收成功！", (string)signed["msg"]);
 
-        var records = Call("SelectSignForMsg", new { Token = token, Number = "HQ" + tag })["data"].AsArray();
+        var records = Call("SelectSignForMsg", new { Token = token, Number = number })["data"].AsArray();
         Assert.Equal(new[] { "签收", "发件" }, records.Select(r => (string)r["Type"]));
         Assert.Equal(("Siti", "081298765432", "本人签收", "已签收"), ((string)records[0]["SignForName"], (string)records[0]["SignForTel"], (string)records[0]["Remarks"], (string)records[0]["Status"]));
         Assert.Equal(url, (string)records[0]["SignForImage"]);
-        var waybill = api.Post("WayBill/QueryWayBill", new { Token = token, Keywords = "HQ" + tag, page = 1, limit = 10 })["data"][0];
+        var waybill = api.Post("WayBill/QueryWayBill", new { Token = token, Number = number, page = 1, limit = 10 })["data"][0];
         Assert.StartsWith("已签收,", (string)waybill["WaybillNewTrack"]);
 
         // A photo taken by mistake is deleted again (the action answers code 1 on success).
@@ -70,16 +63,16 @@ public class SignForTests(Api api)
     }
 
     [Theory]
-    [InlineData(false, "DeliveryScan", "发件扫描失败：收货单HQ{0}的状态为已入库，已到库的收货单才可以发件")]
-    [InlineData(false, "InsertSignForMsg", "签收失败：收货单HQ{0}的状态为已入库，已到库的收货单才可以签收")]
-    [InlineData(true, "DeliveryScan", "发件扫描失败：收货单HQ{0}已发件扫描")]
-    [InlineData(true, "InsertSignForMsg", "签收失败：收货单HQ{0}已签收，不能重复签收")]
+    [InlineData(false, "DeliveryScan", "发件扫描失败：收货单{0}的状态为已入库，已到库的收货单才可以发件")]
+    [InlineData(false, "InsertSignForMsg", "签收失败：收货单{0}的状态为已入库，已到库的收货单才可以签收")]
+    [InlineData(true, "DeliveryScan", "发件扫描失败：收货单{0}已发件扫描")]
+    [InlineData(true, "InsertSignForMsg", "签收失败：收货单{0}已签收，不能重复签收")]
     public void OnlyAnArrivedWaybillIsScannedAndSignedForOnce(bool arrived, string action, string message)
     {
-        string tag = Random.Shared.Next(100000, 1000000).ToString(), token = Receive(tag, arrived);
-        if (arrived) Assert.Equal(0, (int)Call(action, new { Token = token, Number = "HQ" + tag })["code"]);
-        var again = Call(action, new { Token = token, Number = "HQ" + tag });
+        var (token, number) = Receive(arrived);
+        if (arrived) Assert.Equal(0, (int)Call(action, new { Token = token, Number = number })["code"]);
+        var again = Call(action, new { Token = token, Number = number });
         Assert.Equal(1, (int)again["code"]);
-        Assert.Equal(string.Format(message, tag), (string)again["msg"]);
+        Assert.Equal(string.Format(message, number), (string)again["msg"]);
     }
 }
