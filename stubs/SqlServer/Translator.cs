@@ -472,6 +472,19 @@ sealed class Translator
             var agg = new List<Node>();
             if (distinct) agg.Add(Node.R("DISTINCT"));
             var one = exprs.Count == 1 ? exprs[0] : Call("concat", exprs.ToArray());
+            int gb = Find(tail.GetRange(0, fx), 0, "group");
+            if (gb >= 0)
+            {
+                // with GROUP BY the groups' rows (in group order unless ordered) are joined into one string
+                var inner = L(c[0]);
+                inner.AddRange([.. one, Node.R("AS v"), .. tail.GetRange(0, fx)]);
+                int he = Find(tail.GetRange(0, fx), gb, "having");
+                if (ob < 0) inner.AddRange([Node.R("ORDER BY"), .. tail.GetRange(gb + 2, (he >= 0 ? he : fx) - gb - 2)]);
+                one = L(Node.R("v"));
+                tail = L(Node.R("FROM"), Node.G(inner), Node.R("g"));
+                fx = tail.Count;
+                ob = -1;
+            }
             agg.AddRange(L(Node.R("CAST"), Node.G([.. one, Node.R("AS text")]), new Node(K.Op, ","), Node.S("")));
             if (ob >= 0) { agg.Add(Node.R("ORDER BY")); agg.AddRange(tail.GetRange(ob + 2, fx - ob - 2)); }
             tail = ob >= 0 ? tail.GetRange(0, ob) : tail.GetRange(0, fx);
