@@ -100,3 +100,11 @@ insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryDFK', N'(a.Num
 insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryShippingMarks', N'(bsm.FNUMBER like @Keywords or bc.FNUMBER like @Keywords or bc.FNAME like @Keywords or bsm.FSHIPTOCONTACT like @Keywords)');
 insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryExpress', N'(ExpressNO like @Keywords or Marks like @Keywords or CustomerNumber like @Keywords or CustomerName like @Keywords)');
 insert T_BD_SEARCHCONDITION (FFORMNUMBER, FVALUES) values (N'QueryPriceList', N'(Name like @Keywords)');
+
+-- A parcel received at the warehouse, with its volume line: parcels are recorded by the express program, not by an
+-- action of this API, and WayBill/AddJiYunWayBill ships received parcels as one waybill
+set identity_insert T_SAL_DELIVERYEXPRESS on;
+insert T_SAL_DELIVERYEXPRESS (FID, FEXPRESSNO, FEXPRESSCOMPANY, FGOODSNAME, FGOODSVALUE, FSUPPLIER, FSTATUS, FSTORAGEDATE, FPCS, FCOMPANYID, FCREATERID, FCREATEDATE)
+values (1, N'YT0000000001', N'圆通', N'蓝牙耳机', 300, N'深圳电子', N'已入库', getdate(), 2, 1, 1, getdate());
+set identity_insert T_SAL_DELIVERYEXPRESS off;
+insert T_SAL_DELIVERYEXPRESS_V (FEXPRESSID, FLENGTH, FWIDTH, FHEIGHT, FVOLUME, FWEIGHT, FQTY, FISFULLVOLUME) values (1, 40, 30, 20, 0.048, 3.5, 2, 0);
