@@ -1,0 +1,79 @@
+using System.Text.Json.Nodes;
+using Xunit;
+
+namespace Backend.Tests;
+
+// J30 Freight: WayBill/CalFreight CalCost TryFreight AppletsTryFreight QueryWayBillFreight QueryWayBillFreightH5 QueryCustoemrFreightCount QueryWayBillUpdateFreight BatchBackSetFreight
+[Collection("api")]
+public class WayBillFreightTests(Api api)
+{
+    JsonNode Call(string action, object body) => api.Post("WayBill/" + action, body);
+
+    [Fact]
+    public void FreightIsListedFromTheConfirmedLineToItsReceivable()
+    {
+        // A sea-freight (海运) waybill to Malaysia waiting for shipment, whose line of general cargo (普货) is confirmed
+        // (BatchConfirmIDNGoodsNature) and charged at the seed's VIP1 price, 1200 a cubic metre (GenerateReceivableInfo).
+        var setup = new WayBillSetup(api);
+        string token = setup.Token, number = setup.Number(1);
+        long id = setup.AddWayBill(number, qty: 1, status: "待出货");
+        setup.Receive(id, "玩具", 1, 100, 100, 80, 50, idnGoodsNatureId: 11);
+        Assert.Equal(0, (int)Call("BatchConfirmIDNGoodsNature", new { Token = token, IdList = new[] { id.ToString() } })["code"]);
+        JsonArray Freight(string form) => Call("QueryWayBillFreight", new { Token = token, FormNO = form, Keywords = number })["data"].AsArray();
+
+        var waiting = Assert.Single(Freight("DSCYF"));
+        Assert.Equal((0.8m, "海运马来西亚", "普货"), ((decimal)waiting["Volume"], (string)waiting["SalesChannelName"], (string)waiting["IDNGoodsNatureName"]));
+        Assert.Null(waiting["ReceivableId"]);
+        Assert.Equal(0, (int)Call("GenerateReceivableInfo", new { Token = token, WaybillIds = new[] { id.ToString() } })["code"]);
+
+        Assert.Empty(Freight("DSCYF"));
+        var receivable = Assert.Single(Freight("DSH"));
+        Assert.Equal(($"{number}-{waiting["VolumeId"]}", 1200m, 0.8m, 960m, "运费", "人民币"),
+            ((string)receivable["ReceivableNo"], (decimal)receivable["UnitPrice"], (decimal)receivable["ChargeQuantity"], (decimal)receivable["Amount"], (string)receivable["ExpenseTypeName"], (string)receivable["CurrencyName"]));
+        // The customer sees its own freight; staff count the customer's waybills.
+        var own = Assert.Single(Call("QueryWayBillFreightH5", new { Token = setup.CustomerToken(), FormNO = "DSH" })["data"].AsArray());
+        Assert.Equal((number, 960m), ((string)own["Number"], (decimal)own["Amount"]));
+        var count = Assert.Single(Call("QueryCustoemrFreightCount", new { Token = token, Number = setup.CustomerNumber })["data"].AsArray());
+        Assert.Equal((setup.CustomerName, 1), ((string)count["CustomerName"], (int)count["WaybillCount"]));
+    }
+
+    [Fact]
+    public void WayBillsWaitingForShipmentAreListedForFreightChanges()
+    {
+        var setup = new WayBillSetup(api);
+        string waiting = setup.Number(1);
+        setup.AddWayBill(waiting, status: "待出货");
+        setup.AddWayBill(setup.Number(2));
+        // Both forms list waybills waiting for, partly in or out on shipment, never group waybills (GroupId 0).
+        foreach (var form in new[] { null, "DFK" })
+        {
+            var listed = Assert.Single(Call("QueryWayBillUpdateFreight", new { setup.Token, FormNO = form, Keywords = setup.Tag })["data"].AsArray());
+            Assert.Equal((waiting, "待出货", "否"), ((string)listed["Number"], (string)listed["Status"], (string)listed["IsGroup"]));
+        }
+    }
+
+    [Fact]
+    public void ActionsWithAFixedAnswer()
+    {
+        // The first commit computes no freight or cost here: CalFreight answers a cost of 0, CalCost an empty fee,
+        // TryFreight false; AppletsTryFreight filters a result that nothing made and fails for a customer.
+        var setup = new WayBillSetup(api);
+        var waybill = new { setup.Token, Marks = setup.Mark, QTY = 1, Volume = 0.8, Weight = 50, PortId = 4, ShippingChannelId = 10 };
+        Assert.Equal(0m, (decimal)Call("CalFreight", waybill)["data"]["CostFreight"]);
+        Assert.All(Call("CalCost", waybill)["data"].AsObject(), p => Assert.Null(p.Value));
+        Assert.False((bool)Call("TryFreight", waybill)["data"]);
+        var applets = Call("AppletsTryFreight", new { Token = setup.CustomerToken(), QTY = 1, Volume = 0.8, PortId = 4 });
+        Assert.Equal(1, (int)applets["code"]);
+        Assert.Equal("身份识别错误，请重新登录！", (string)Call("AppletsTryFreight", waybill)["msg"]);
+    }
+
+    [Theory]
+    [InlineData(new[] { "INV-NONE" }, 0, "批量返回设置运费成功")]
+    [InlineData(new string[0], 1, "批量返回设置运费失败：传入的参数不对，请传入收货单Id! ！")]
+    public void BatchBackSetFreightTakesInvoiceNumbers(string[] invoices, int code, string message)
+    {
+        // An invoice number that no waybill holds has no receivables to take back.
+        var answer = Call("BatchBackSetFreight", new { Token = Api.Token(1, 1), IdList = invoices.Select(i => i + Guid.NewGuid().ToString("N")[..6]) });
+        Assert.Equal((code, message), ((int)answer["code"], (string)answer["msg"]));
+    }
+}
