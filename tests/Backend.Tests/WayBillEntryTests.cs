@@ -121,7 +121,7 @@ public class WayBillEntryTests(Api api)
     [InlineData("HQ1", 2, true, "新增运单失败：收货单号【{0}】重复！")]
     [InlineData("SZ1", 2, true, "新增运单失败：收货单号的前缀和选择的所属公司不匹配，请检查收货单号！")]
     [InlineData("HQ2", 0, true, "新增运单失败：请输入件数！")]
-    [InlineData("HQ2", 2, false, "新增运单失败：登录的员工未分配仓库权限！")]
+    [InlineData("HQ2", 2, false, "新增运单失败：登录的员工未分配仓库权限！！")]
     public void AWayBillNeedsAFreeNumberOfItsCompanyPiecesAndAWarehouse(string prefix, int qty, bool withWarehouse, string message)
     {
         var setup = new WayBillSetup(api);

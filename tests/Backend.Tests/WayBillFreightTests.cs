@@ -42,14 +42,15 @@ public class WayBillFreightTests(Api api)
     {
         var setup = new WayBillSetup(api);
         string waiting = setup.Number(1);
-        setup.AddWayBill(waiting, status: "待出货");
+        setup.AddWayBill(waiting, qty: 1, status: "待出货");
         setup.AddWayBill(setup.Number(2));
-        // Both forms list waybills waiting for, partly in or out on shipment, never group waybills (GroupId 0).
-        foreach (var form in new[] { null, "DFK" })
-        {
-            var listed = Assert.Single(Call("QueryWayBillUpdateFreight", new { setup.Token, FormNO = form, Keywords = setup.Tag })["data"].AsArray());
-            Assert.Equal((waiting, "待出货", "否"), ((string)listed["Number"], (string)listed["Status"], (string)listed["IsGroup"]));
-        }
+        // The DFK form lists waybills waiting for, partly in or out on shipment, never group waybills (IsGroup 否).
+        var listed = Assert.Single(Call("QueryWayBillUpdateFreight", new { setup.Token, FormNO = "DFK", Keywords = setup.Tag })["data"].AsArray());
+        Assert.Equal((waiting, "待出货", "否", 1), ((string)listed["Number"], (string)listed["Status"], (string)listed["IsGroup"], (int)listed["QTY"]));
+        // The other forms read V_SAL_WayBill_FEE, waybills with a fee row, which no action of this API makes.
+        var other = Call("QueryWayBillUpdateFreight", new { setup.Token, Keywords = setup.Tag });
+        Assert.Equal(0, (int)other["code"]);
+        Assert.Empty(other["data"].AsArray());
     }
 
     [Fact]
