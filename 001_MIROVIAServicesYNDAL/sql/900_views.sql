@@ -217,7 +217,31 @@ select
     (select c.FCOMPANYNAME from T_BD_CUSTOMER u join T_BD_COMPANY c on c.FID = u.FCOMPANY where u.FID = f.FCUSTOMERID) as feeCompanyName,
     a.FQTY as TQTY,
     a.FVOLUME as TVolume,
-    a.FWEIGHT as TWeight
+    a.FWEIGHT as TWeight,
+    j9.FNAME as PortName,
+    a.FGROUPID as GroupId,
+    a.FACTUALDECLAREDVALUE as ActualDeclaredValue,
+    a.FDELIVERYCOMPANYID as DeliveryCompanyId,
+    a.FISPAYMENT_D as IsPayment_D,
+    j10.FBILLINGMETHOD as BillingMethod,
+    a.FORDERTYPE as OrderType,
+    a.FSHIPMENTID as ShipmentId,
+    a.FISCOMPLETE as IsComplete,
+    j11.FNAME as PickerName,
+    j12.FNAME as DestinationPortName,
+    j13.FNAME as ShipmentName,
+    j14.FNAME as ShipmentPortName,
+    a.FCONFIRMWEIGHT as ConfirmWeight,
+    a.FCONFIRMVOLUME as ConfirmVolume,
+    a.FISUNPACK as IsUnpack,
+    a.FPAYMENTMETHOD as PaymentMethod,
+    a.FVALUEADDEDSERVICES as ValueAddedServices,
+    a.FEXPRESSBAG as ExpressBag,
+    a.FWOVENBAGS as WovenBags,
+    a.FCARTONS as Cartons,
+    a.FISINSURANCE as IsInsurance,
+    j15.FNAME as PostStationName,
+    f.FCREATEDATE as FeeCreateDate
 from T_SAL_WAYBILL a
     inner join T_SAL_WAYBILL_FEE f on f.FWAYBILLID = a.FID
     left join T_BD_CUSTOMER j1 on j1.FID = a.FCUSTOMERID
@@ -227,7 +251,14 @@ from T_SAL_WAYBILL a
     left join T_BD_SUPPORTINFO j5 on j5.FID = a.FSHIPPINGMETHODID
     left join T_BD_SUPPORTINFO j6 on j6.FID = a.FSHIPPINGCHANNELID
     left join T_BD_CHANNEL_SUPPLIER j7 on j7.FID = a.FCHANNELSUPPLIERID
-    left join T_BD_CUSTOMER j8 on j8.FID = f.FCUSTOMERID;
+    left join T_BD_CUSTOMER j8 on j8.FID = f.FCUSTOMERID
+    left join T_BD_SUPPORTINFO j9 on j9.FID = a.FPORTID
+    left join T_BD_SHIPPINGCHANNEL j10 on j10.FID = a.FSHIPPINGCHANNELID
+    left join T_BD_STAFF j11 on j11.FID = a.FPICKERID
+    left join T_BD_PORTINFO j12 on j12.FID = a.FDESTINATIONPORTID
+    left join T_BD_SUPPORTINFO j13 on j13.FID = a.FSHIPMENTID
+    left join T_BD_PORTINFO j14 on j14.FID = a.FSHIPMENTPORTID
+    left join T_SAL_GROUP j15 on j15.FID = a.FGROUPID;
 
 -- V_SAL_WayBill_FEE_A: one row per T_SAL_WAYBILL row; names through the keys (customer, staff, company, support info, ...)
 -- inner join T_SAL_WAYBILL_FEE_A f on f.FWAYBILLID = a.FID
@@ -613,7 +644,9 @@ select
     a.FRECHARGECURRENCYID as RechargeCurrencyId,
     a.FRECHARGEAMOUNT as RechargeAmount,
     a.FEXCHANGERATE as ExchangeRate,
-    j6.FNAME as RechargeCurrencyName
+    j6.FNAME as RechargeCurrencyName,
+    a.FSERIALNUMBER as SerialNumber,
+    a.FPAYTYPE as PayType
 from T_AR_RECEIPT a
     left join T_BD_CURRENCY j1 on j1.FID = a.FCURRENCYID
     left join T_BD_CUSTOMER j2 on j2.FID = a.FCUSTOMERID
@@ -907,7 +940,8 @@ from T_BD_CUSTOMER a
     left join T_BD_SUPPORTINFO j7 on j7.FID = a.FSCHEMEID
     left join T_BD_STAFF j8 on j8.FID = a.FRETURNID;
 
--- V_BD_CustomerAddress: one row per T_BD_CUSTOMERADDRESS row; names through the keys (customer, staff, company, support info, ...)
+-- V_BD_CustomerAddress: one row per T_BD_SHIPPINGMARKS row (AddCustomerAddress keeps customer addresses there);
+-- names through the keys (customer, country)
 create view V_BD_CustomerAddress as
 select
     a.FSHIPTOAREA as ShipToArea,
@@ -917,25 +951,25 @@ select
     a.FCUSTOMERID as CustomerId,
     j1.FNAME as CustomerName,
     j1.FNUMBER as CustomerNumber,
-    a.FCOUNTRYID as CountryId,
+    a.FSHIPTOCOUNTRY as CountryId,
     j2.FNAME as CountryName,
     j2.FNUMBER as CountryNumber,
-    a.FEMAIL as Email,
+    a.FSHIPTOEMAIL as Email,
     a.FISDEFAULT as IsDefault,
-    a.FSTATE as State,
-    a.FCITY as City,
-    a.FAREA as Area,
-    a.FPOSTCODE as PostCode,
-    a.FPHONE as Phone,
-    a.FCONTACT as Contact,
-    a.FADDRESS as Address,
+    a.FSHIPTOSTATE as State,
+    a.FSHIPTOCITY as City,
+    a.FSHIPTOAREA as Area,
+    a.FSHIPTOPOSTCODE as PostCode,
+    a.FSHIPTOTEL as Phone,
+    a.FSHIPTOCONTACT as Contact,
+    a.FSHIPTOADDR as Address,
     a.FCREATEDATE as CreateDate,
     j2.FENAME as CountryNameEn,
     a.FRECEVECOMPANY as ReceveCompany,
     a.FTAG as Tag
-from T_BD_CUSTOMERADDRESS a
+from T_BD_SHIPPINGMARKS a
     left join T_BD_CUSTOMER j1 on j1.FID = a.FCUSTOMERID
-    left join T_BD_SUPPORTINFO j2 on j2.FID = a.FCOUNTRYID;
+    left join T_BD_SUPPORTINFO j2 on j2.FID = a.FSHIPTOCOUNTRY;
 
 -- V_BD_ShippingMarks: one row per T_BD_SHIPPINGMARKS row; names through the keys (customer, staff, company, support info, ...)
 create view V_BD_ShippingMarks as
