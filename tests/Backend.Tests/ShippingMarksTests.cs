@@ -9,24 +9,19 @@ public class ShippingMarksTests(Api api)
 {
     JsonNode Call(string action, object body) => api.Post("WayBill/" + action, body);
 
-    static readonly string[] Header = ["唛头", "标签", "客户", "国家", "联系人", "邮编", "电话", "详细地址", "邮箱", "州/省", "城市", "备注"];
-
     [Fact]
     public void MarksAreAddedImportedChangedForbiddenAndQueried()
     {
+        // The setup imports the customer's first mark from a sheet (the import names the customer and the country).
         var setup = new WayBillSetup(api);
         string token = setup.Token, tag = setup.Tag;
-        // The import page uploads the sheet first; the import names the customer and the country by name.
-        string file = setup.Upload($"marks-{tag}.xlsx", WayBillSetup.Sheet(Header,
-            ["pg" + tag, "VIP", setup.CustomerName, "马来西亚", "Siti", "10200", "04-2261234", "Lebuh Pantai 5", "siti@example.my", "Penang", "George Town", ""]));
-        Assert.Equal(0, (int)Call("ImportShippingMarks", new { Token = token, FilePath = file })["code"]);
+        Assert.Equal(0, (int)Call("AddShippingMarks", new { Token = token, Number = "pg" + tag, setup.CustomerId, ShipToCountry = 4, ShipToState = "Penang", ShipToCity = "George Town", ShipToAddr = "Lebuh Pantai 5", ShipToContact = "Siti", ShipToTel = "04-2261234" })["code"]);
         JsonArray Query(string action, string t) => Call(action, new { Token = t, Keywords = tag })["data"].AsArray();
 
         var marks = Query("QueryShippingMarks", token);
         Assert.Equal(new[] { "PG" + tag, setup.Mark }, marks.Select(m => (string)m["Number"]));
-        Assert.All(marks, m => Assert.Equal(setup.CustomerNumber, (string)m["CustomerNumber"]));
+        Assert.All(marks, m => Assert.Equal((setup.CustomerNumber, "马来西亚"), ((string)m["CustomerNumber"], (string)m["ShipToCountryName"])));
         Assert.Equal(new[] { "George Town", "Kuala Lumpur" }, marks.Select(m => (string)m["ShipToCity"]));
-        Assert.Equal("马来西亚", (string)marks[0]["ShipToCountryName"]);
         long penang = (long)marks[0]["Id"], kualaLumpur = (long)marks[1]["Id"];
 
         Assert.Equal(0, (int)Call("ModifyShippingMarks", new { Token = token, Id = kualaLumpur, ShipToContact = "Ali Hassan", ShipToTel = "012-7654321" })["code"]);
@@ -47,7 +42,8 @@ public class ShippingMarksTests(Api api)
     public void AnAddressTheCustomerAlreadyHasIsNotAddedAgain()
     {
         var setup = new WayBillSetup(api);
-        var same = new { setup.Token, Number = setup.Mark, setup.CustomerId, ShipToCountry = 4, ShipToCity = "Kuala Lumpur", ShipToAddr = "Jalan Ampang 8", ShipToContact = "Ali", ShipToTel = "012-3456789" };
+        // The same mark, customer and address as the one the setup imported.
+        var same = new { setup.Token, Number = setup.Mark.ToLower(), setup.CustomerId, ShipToCountry = 4, ShipToCity = "Kuala Lumpur", ShipToAddr = "Jalan Ampang 8", ShipToContact = "Ali", ShipToTel = "012-3456789" };
         Assert.Equal(0, (int)Call("AddShippingMarks", same)["code"]);
         Assert.Single(Call("QueryShippingMarks", new { setup.Token, Keywords = setup.Tag })["data"].AsArray());
     }
@@ -76,7 +72,7 @@ public class ShippingMarksTests(Api api)
     public void AnImportWithAnUnknownCustomerAddsNoMark()
     {
         var setup = new WayBillSetup(api);
-        string file = setup.Upload($"marks-bad-{setup.Tag}.xlsx", WayBillSetup.Sheet(Header,
+        string file = setup.Upload($"marks-bad-{setup.Tag}.xlsx", WayBillSetup.Sheet(WayBillSetup.MarkHeader,
             ["PG" + setup.Tag, "", setup.CustomerName, "马来西亚", "Siti", "", "", "Lebuh Pantai 5", "", "", "George Town", ""],
             ["JB" + setup.Tag, "", "Nobody " + setup.Tag, "马来西亚", "Tan", "", "", "Jalan Wong Ah Fook 3", "", "", "Johor Bahru", ""]));
         var answer = Call("ImportShippingMarks", new { setup.Token, FilePath = file });

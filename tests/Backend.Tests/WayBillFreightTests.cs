@@ -19,7 +19,8 @@ public class WayBillFreightTests(Api api)
         long id = setup.AddWayBill(number, qty: 1, status: "待出货");
         setup.Receive(id, "玩具", 1, 100, 100, 80, 50, idnGoodsNatureId: 11);
         Assert.Equal(0, (int)Call("BatchConfirmIDNGoodsNature", new { Token = token, IdList = new[] { id.ToString() } })["code"]);
-        JsonArray Freight(string form) => Call("QueryWayBillFreight", new { Token = token, FormNO = form, Keywords = number })["data"].AsArray();
+        // The freight page asks by waybill id or by numbers and marks (Keywords).
+        JsonArray Freight(string form, string keywords = null) => Call("QueryWayBillFreight", new { Token = token, FormNO = form, WaybillId = keywords == null ? id : (long?)null, Keywords = keywords })["data"].AsArray();
 
         var waiting = Assert.Single(Freight("DSCYF"));
         Assert.Equal((0.8m, "海运马来西亚", "普货"), ((decimal)waiting["Volume"], (string)waiting["SalesChannelName"], (string)waiting["IDNGoodsNatureName"]));
@@ -27,7 +28,8 @@ public class WayBillFreightTests(Api api)
         Assert.Equal(0, (int)Call("GenerateReceivableInfo", new { Token = token, WaybillIds = new[] { id.ToString() } })["code"]);
 
         Assert.Empty(Freight("DSCYF"));
-        var receivable = Assert.Single(Freight("DSH"));
+        var receivable = Assert.Single(Freight("DSH", number));
+        Assert.Equal(receivable["ReceivableId"].ToJsonString(), Assert.Single(Freight("DSH"))["ReceivableId"].ToJsonString());
         Assert.Equal(($"{number}-{waiting["VolumeId"]}", 1200m, 0.8m, 960m, "运费", "人民币"),
             ((string)receivable["ReceivableNo"], (decimal)receivable["UnitPrice"], (decimal)receivable["ChargeQuantity"], (decimal)receivable["Amount"], (string)receivable["ExpenseTypeName"], (string)receivable["CurrencyName"]));
         // The customer sees its own freight; staff count the customer's waybills.

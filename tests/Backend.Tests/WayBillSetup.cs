@@ -7,8 +7,8 @@ using Xunit;
 namespace Backend.Tests;
 
 /// <summary>What the waybill tests (J26–J30) start from, made through the API: a warehouse of the head company
-/// (creating waybills needs one), an administrator's token with it, and a customer with a shipping mark, so that
-/// a waybill with that mark belongs to the customer.</summary>
+/// (creating waybills needs one), an administrator's token with it, and a customer with a shipping mark (imported
+/// from a sheet, as the marks page does), so that a waybill with that mark belongs to the customer.</summary>
 sealed class WayBillSetup
 {
     public readonly string Tag = Guid.NewGuid().ToString("N")[..6].ToUpper(), Token, Mark, CustomerName, CustomerNumber;
@@ -26,8 +26,12 @@ sealed class WayBillSetup
         var customer = api.Post("Customer/QueryCustomer", new { Token, Keywords = CustomerName })["data"][0];
         (CustomerId, CustomerNumber) = ((long)customer["Id"], (string)customer["Number"]);
         Mark = "BD" + Tag;
-        Assert.Equal(0, (int)api.Post("WayBill/AddShippingMarks", new { Token, Number = Mark, CustomerId, ShipToCountry = 4, ShipToCity = "Kuala Lumpur", ShipToAddr = "Jalan Ampang 8", ShipToContact = "Ali", ShipToTel = "012-3456789" })["code"]);
+        string file = Upload($"marks-{Tag}.xlsx", Sheet(MarkHeader, [Mark, "", CustomerName, "马来西亚", "Ali", "50450", "012-3456789", "Jalan Ampang 8", "", "Kuala Lumpur", "Kuala Lumpur", ""]));
+        Assert.Equal(0, (int)api.Post("WayBill/ImportShippingMarks", new { Token, FilePath = file })["code"]);
     }
+
+    /// <summary>The columns of the shipping-mark import sheet (WayBill/ImportShippingMarks).</summary>
+    public static readonly string[] MarkHeader = ["唛头", "标签", "客户", "国家", "联系人", "邮编", "电话", "详细地址", "邮箱", "州/省", "城市", "备注"];
 
     /// <summary>A waybill number of this setup: the head company's code HQ, a digit, the tag.</summary>
     public string Number(int n) => $"HQ{n}{Tag}";
