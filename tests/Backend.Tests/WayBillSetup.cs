@@ -18,8 +18,9 @@ sealed class WayBillSetup
     public WayBillSetup(Api api)
     {
         this.api = api;
-        Assert.Equal(0, (int)api.Post("Warehouse/AddWarehouse", new { Token = Api.Token(1, 1), Name = "Guangzhou " + Tag, CompanyId = 1 })["code"]);
-        Stock = (long)api.Post("Warehouse/QueryWarehouse", new { Token = Api.Token(1, 1), Name = "Guangzhou " + Tag })["data"][0]["Id"];
+        string staff = Api.Token(1, 1);
+        Assert.Equal(0, (int)api.Post("Warehouse/AddWarehouse", new { Token = staff, Name = "Guangzhou " + Tag, CompanyId = 1 })["code"]);
+        Stock = (long)api.Post("Warehouse/QueryWarehouse", new { Token = staff, Name = "Guangzhou " + Tag })["data"][0]["Id"];
         Token = Api.Token(1, 1, "staff", Stock, "管理员");
         CustomerName = "Budi " + Tag;
         Assert.Equal(0, (int)api.Post("Customer/AddCustomer", new { Token, Name = CustomerName, Tel = "0812-" + Tag })["code"]);
