@@ -46,13 +46,13 @@ public class WayBillFreightTests(Api api)
         string waiting = setup.Number(1);
         setup.AddWayBill(waiting, qty: 1, status: "待出货");
         setup.AddWayBill(setup.Number(2));
-        // The DFK form lists waybills waiting for, partly in or out on shipment, never group waybills (IsGroup 否).
-        var listed = Assert.Single(Call("QueryWayBillUpdateFreight", new { setup.Token, FormNO = "DFK", Keywords = setup.Tag })["data"].AsArray());
-        Assert.Equal((waiting, "待出货", "否", 1), ((string)listed["Number"], (string)listed["Status"], (string)listed["IsGroup"], (int)listed["QTY"]));
-        // The other forms read V_SAL_WayBill_FEE, waybills with a fee row, which no action of this API makes.
-        var other = Call("QueryWayBillUpdateFreight", new { setup.Token, Keywords = setup.Tag });
-        Assert.Equal(0, (int)other["code"]);
-        Assert.Empty(other["data"].AsArray());
+        // Both forms list waybills waiting for, partly in or out on shipment, never group waybills (IsGroup 否); the DFK
+        // form reads the waybills, the others their fee rows (V_SAL_WayBill_FEE), which AddWayBill stores.
+        foreach (var form in new[] { "DFK", null })
+        {
+            var listed = Assert.Single(Call("QueryWayBillUpdateFreight", new { setup.Token, FormNO = form, Keywords = setup.Tag })["data"].AsArray());
+            Assert.Equal((waiting, "待出货", "否", 1, setup.CustomerName), ((string)listed["Number"], (string)listed["Status"], (string)listed["IsGroup"], (int)listed["QTY"], (string)listed["CustomerName"]));
+        }
     }
 
     [Fact]
