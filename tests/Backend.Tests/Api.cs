@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Net.Http;
 using System.Text;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Xunit;
@@ -11,6 +12,7 @@ namespace Backend.Tests;
 public sealed class Api : IDisposable
 {
     public static readonly string Root = FindRoot();
+    static readonly JsonSerializerOptions Json = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
     readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromMinutes(5) };
     public readonly string BaseUrl;
 
@@ -30,10 +32,10 @@ public sealed class Api : IDisposable
         return Run("mono", args.ToArray()).Trim();
     }
 
-    /// <summary>POST api/{controller}/{action} with a JSON body, as the front end sends it.</summary>
+    /// <summary>POST api/{controller}/{action} with a JSON body, as the front end sends it (characters as they are, not \u escapes).</summary>
     public JsonNode Post(string route, object body)
     {
-        var content = new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json");
+        var content = new StringContent(JsonSerializer.Serialize(body, Json), Encoding.UTF8, "application/json");
         var response = http.PostAsync(BaseUrl + "api/" + route, content).Result;
         string text = response.Content.ReadAsStringAsync().Result;
         Assert.True(response.IsSuccessStatusCode, $"{route}: {(int)response.StatusCode} {text}");

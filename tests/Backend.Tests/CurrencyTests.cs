@@ -15,15 +15,6 @@ public class CurrencyTests(Api api)
 {
     JsonNode Call(string action, object body) => api.Post("Currency/" + action, body);
 
-    /// <summary>POST with the characters as they are (a browser's JSON.stringify), not as \u escapes.</summary>
-    JsonNode Raw(string action, object body)
-    {
-        string json = JsonSerializer.Serialize(body, new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
-        using var http = new HttpClient();
-        var response = http.PostAsync(api.BaseUrl + "api/Currency/" + action, new StringContent(json, Encoding.UTF8, "application/json")).Result;
-        return JsonNode.Parse(response.Content.ReadAsStringAsync().Result);
-    }
-
     [Fact]
     public void GoodsOrdersAndCartLinesAreSavedQueriedAndDeleted()
     {
@@ -34,7 +25,7 @@ public class CurrencyTests(Api api)
         string order = (string)Call("MakeData", new { Token = token, sbcs识别参数 = "Order", tjdsz提交的数组 = new[] { new { 订单号 = "DG" + tag, 状态 = "待审核", 创建人 = customer, 总费用 = "191" } } })["data"];
         string guid = (string)Call("GetDataList", new { Token = token, sbcs识别参数 = "Order", qttjz前台提交值 = new { Fid = order } })["data"][0]["FGUID"];
 
-        var lines = Raw("MakeData", new { Token = token, sbcs识别参数 = "ShopCat", tjdsz提交的数组 = new[] {
+        var lines = Call("MakeData", new { Token = token, sbcs识别参数 = "ShopCat", tjdsz提交的数组 = new[] {
             new { 订单表外键 = guid, 客户Id = customer, 商品Id = "T" + tag, 数量 = "2", 商品单价 = "35.5", 商品规格 = "¥35.5 XL 黑色" },
             new { 订单表外键 = guid, 客户Id = customer, 商品Id = "S" + tag, 数量 = "1", 商品单价 = "120", 商品规格 = "42码" } } });
         string[] ids = ((string)lines["data"]).Split(',');
