@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Net.Http;
 using System.Text;
@@ -13,6 +14,7 @@ public sealed class Api : IDisposable
 {
     public static readonly string Root = FindRoot();
     static readonly JsonSerializerOptions Json = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+    static readonly ConcurrentDictionary<string, string> tokens = new();
     readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromMinutes(5) };
     public readonly string BaseUrl;
 
@@ -23,13 +25,14 @@ public sealed class Api : IDisposable
 
     public void Dispose() => Run("bash", Path.Combine(Root, "stop.sh"));
 
-    /// <summary>A staff token from the sign-in stand-in (stock: a warehouse id; post: a post name such as 管理员).</summary>
+    /// <summary>A staff token from the sign-in stand-in (stock: a warehouse id; post: a post name such as 管理员), made once a run
+    /// for the same arguments: a token holds for the day it is made.</summary>
     public static string Token(long userId, long companyId, string loginType = "staff", long? stock = null, string post = null)
     {
         var args = new List<string> { Path.Combine(Root, "stubs/SignIn/bin/SignIn.exe"), userId.ToString(), companyId.ToString(), loginType };
         if (stock != null || post != null) args.AddRange(new[] { companyId.ToString(), stock?.ToString() ?? "" });
         if (post != null) args.Add(post);
-        return Run("mono", args.ToArray()).Trim();
+        return tokens.GetOrAdd(string.Join(" ", args), _ => Run("mono", args.ToArray()).Trim());
     }
 
     /// <summary>POST api/{controller}/{action} with a JSON body, as the front end sends it (characters as they are, not \u escapes).</summary>
@@ -37,6 +40,18 @@ public sealed class Api : IDisposable
     {
         var content = new StringContent(JsonSerializer.Serialize(body, Json), Encoding.UTF8, "application/json");
         var response = http.PostAsync(BaseUrl + "api/" + route, content).Result;
+        string text = response.Content.ReadAsStringAsync().Result;
+        Assert.True(response.IsSuccessStatusCode, $"{route}: {(int)response.StatusCode} {text}");
+        return JsonNode.Parse(text);
+    }
+
+    /// <summary>POST api/{route} a file as multipart form data, as the upload pages do (fileName: the form's FileName field,
+    /// where the page sends one); answers the parsed answer.</summary>
+    public JsonNode Upload(string route, string name, byte[] content, string fileName = null)
+    {
+        var form = new MultipartFormDataContent { { new ByteArrayContent(content), "file", name } };
+        if (fileName != null) form.Add(new StringContent(fileName), "FileName");
+        var response = http.PostAsync(BaseUrl + "api/" + route, form).Result;
         string text = response.Content.ReadAsStringAsync().Result;
         Assert.True(response.IsSuccessStatusCode, $"{route}: {(int)response.StatusCode} {text}");
         return JsonNode.Parse(text);

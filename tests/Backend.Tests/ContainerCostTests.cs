@@ -1,3 +1,4 @@
+using System.Text.Json.Nodes;
 using Xunit;
 
 namespace Backend.Tests;
@@ -6,22 +7,24 @@ namespace Backend.Tests;
 [Collection("api")]
 public class ContainerCostTests(Api api)
 {
+    JsonNode Call(string action, object body) => api.Post("Container/" + action, body);
+
     // Seed expense types: 2 运费, 21 报关费. No action lists a container's expense rows (T_SAL_CONTAINER_FEE holds only the
     // container and the type), so their ids are not known to a client; the one-row-per-type rule is what shows.
     [Fact]
     public void AContainerTakesOneExpenseOfEachTypeAndItsCostsAreStamped()
     {
-        var s = new ContainerSetup(api);
-        long c = s.AddContainer("CS");
-        Assert.Equal("批量修改柜子费用信息成功！", (string)s.Call("UpdateContainerCost", new { Token = Api.Token(2, 1), ContainerCostCollection = new[] { new { Id = c } } })["msg"]);
-        Assert.Equal("业务员", (string)s.Query("CS" + s.Tag)["ModiferName"]);
+        var kit = new Kit(api);
+        long c = kit.AddContainer("CS");
+        Assert.Equal("批量修改柜子费用信息成功！", (string)Call("UpdateContainerCost", new { Token = Api.Token(2, 1), ContainerCostCollection = new[] { new { Id = c } } })["msg"]);
+        Assert.Equal("业务员", (string)kit.Container("CS" + kit.Tag)["ModiferName"]);
 
-        Assert.Equal("柜子费用明细添加成功", (string)s.Call("AddContainerExpense", new { s.Token, ContainerId = c, FeeTypeId = 2 })["msg"]);
-        Assert.Equal("柜子费用明细添加成功", (string)s.Call("AddContainerExpense", new { s.Token, ContainerId = c, FeeTypeId = 21 })["msg"]);
-        Assert.Equal("柜子费用明细添加失败：请不要添加相同费用类型的数据！", (string)s.Call("AddContainerExpense", new { s.Token, ContainerId = c, FeeTypeId = 21 })["msg"]);
-        Assert.Equal("修改柜子费用明细失败：已有相同费用类型的数据！", (string)s.Call("ModifyContainerExpense", new { s.Token, Id = long.MaxValue, ContainerId = c, FeeTypeId = 2 })["msg"]);
-        Assert.Equal("删除柜子费用成功！", (string)s.Call("DeleteContainerExpense", new { s.Token, Id = long.MaxValue, ContainerId = c })["msg"]);
-        Assert.Equal("删除柜子费用失败：柜子不存在。！", (string)s.Call("DeleteContainerExpense", new { s.Token, Id = long.MaxValue, ContainerId = long.MaxValue })["msg"]);
+        Assert.Equal("柜子费用明细添加成功", (string)Call("AddContainerExpense", new { kit.Token, ContainerId = c, FeeTypeId = 2 })["msg"]);
+        Assert.Equal("柜子费用明细添加成功", (string)Call("AddContainerExpense", new { kit.Token, ContainerId = c, FeeTypeId = 21 })["msg"]);
+        Assert.Equal("柜子费用明细添加失败：请不要添加相同费用类型的数据！", (string)Call("AddContainerExpense", new { kit.Token, ContainerId = c, FeeTypeId = 21 })["msg"]);
+        Assert.Equal("修改柜子费用明细失败：已有相同费用类型的数据！", (string)Call("ModifyContainerExpense", new { kit.Token, Id = long.MaxValue, ContainerId = c, FeeTypeId = 2 })["msg"]);
+        Assert.Equal("删除柜子费用成功！", (string)Call("DeleteContainerExpense", new { kit.Token, Id = long.MaxValue, ContainerId = c })["msg"]);
+        Assert.Equal("删除柜子费用失败：柜子不存在。！", (string)Call("DeleteContainerExpense", new { kit.Token, Id = long.MaxValue, ContainerId = long.MaxValue })["msg"]);
     }
 
     [Theory]

@@ -11,10 +11,9 @@ public class ContainerDocumentTests(Api api)
     [Fact]
     public void EachDocumentOfALoadedContainerHoldsItsWaybills()
     {
-        string tag = Guid.NewGuid().ToString("N")[..6].ToUpper(), n1 = "HQ1" + tag, n2 = "HQ2" + tag, mark = "CJ" + tag, ins = "KL" + tag, customer = "陈记贸易" + tag;
-        Assert.Equal(0, (int)api.Post("Warehouse/AddWarehouse", new { Token = Api.Token(1, 1), Name = "Guangzhou " + tag, CompanyId = 1 })["code"]);
-        long stock = (long)api.Post("Warehouse/QueryWarehouse", new { Token = Api.Token(1, 1), Name = "Guangzhou " + tag })["data"][0]["Id"];
-        string token = Api.Token(1, 1, "staff", stock, "管理员");
+        var kit = new Kit(api);
+        string tag = kit.Tag, n1 = kit.Number(1), n2 = kit.Number(2), mark = "CJ" + tag, ins = "KL" + tag, token = kit.Token;
+        long customerId = kit.CustomerId;
         JsonNode Call(string route, object body)
         {
             var answer = api.Post(route, body);
@@ -23,22 +22,17 @@ public class ContainerDocumentTests(Api api)
         }
         Xlsx Open(string action, object body) => Xlsx.Export(api, (string)Call("Container/" + action, body)["msg"]);
 
-        Call("Customer/AddCustomer", new { Token = token, Name = customer, Tel = "13800138000" });
-        long customerId = (long)Call("Customer/QueryCustomer", new { Token = token, Keywords = customer })["data"][0]["Id"];
         var bills = new[] { (Number: n1, Goods: "女装连衣裙", Qty: 3, Remarks: "轻放"), (Number: n2, Goods: "蓝牙耳机", Qty: 2, Remarks: "含电池") };
         var ids = new List<long>();
-        foreach (var (number, goods, qty, remarks) in bills)
+        foreach (var (_, goods, qty, remarks) in bills)
         {
-            Call("WayBill/AddWayBill", new { Token = token, Number = number, CustomerId = customerId, Status = "已入库", Marks = mark, GoodsName = goods, QTY = qty, Weight = 15 * qty, Volume = 0.12 * qty, Remarks = remarks, Consignees = "Tan Ah Kow", Tel = "+60 12-3456789", Address = "12 Jalan Ampang, Kuala Lumpur", Postcode = "50450" });
-            long id = (long)Call("WayBill/QueryWayBill", new { Token = token, Number = number, page = 1, limit = 10 })["data"][0]["Id"];
+            long id = kit.AddWayBill(ids.Count + 1, new { CustomerId = customerId, Marks = mark, GoodsName = goods, QTY = qty, Weight = 15 * qty, Volume = 0.12 * qty, Remarks = remarks, Consignees = "Tan Ah Kow", Tel = "+60 12-3456789", Address = "12 Jalan Ampang, Kuala Lumpur", Postcode = "50450" });
             ids.Add(id);
-            Call("WayBill/WayBillReceiving", new { Token = token, WayBillId = id, GoodsName = goods, QTY = qty, Length = 60, Width = 50, Height = 40, Weight = 15, PCS = 20, Price = 35, Amount = 700 * qty });
+            long line = kit.Receive(id, 60, 50, 40, qty, 15, new { GoodsName = goods, PCS = 20, Price = 35, Amount = 700 * qty });
             Call("WayBill/AddWayBillInvoice", new { Token = token, WayBillId = id, DeclareName = goods, QTY = 20 * qty, Price = 35, Amount = 700 * qty, CurrencyId = 1 });
-            long line = (long)Call("WayBill/QueryWayBillDetailById", new { Token = token, Id = id })["data"]["VolumeCollection"][0]["PackagingId"];
             Call("WayBill/SaveReceivableInfo", new { Token = token, WayBillId = id, PackagingId = line, ExpenseTypeId = 2, CurrencyId = 1, UnitPrice = 1200, ChargeQuantity = 0.12 * qty, Amount = 144 * qty, ExchangeRate = 1, BaseCurrencyAmount = 144 * qty });
         }
-        Call("Container/AddContainer", new { Token = token, InsideNO = ins, ExternalNO = "MSKU" + tag, TitleNO = "SL" + tag, BLNO = "BL" + tag, LoadingDate = "2026-12-13", ETDDate = "2026-12-15", EstimatedArrivalDate = "2026-12-22", StockId = stock, CompanyId = 1, EndPortId = 4, Qty = 5, Remarks = "整柜海运" });
-        long container = (long)Call("Container/QueryContainer", new { Token = token, Keywords = ins, FormNO = "PCGL" })["data"][0]["Id"];
+        long container = kit.AddContainer("KL", new { ExternalNO = "MSKU" + tag, TitleNO = "SL" + tag, BLNO = "BL" + tag, LoadingDate = "2026-12-13", ETDDate = "2026-12-15", EstimatedArrivalDate = "2026-12-22", EndPortId = 4, Qty = 5, Remarks = "整柜海运" });
         foreach (var bill in bills) Call("Container/ContainerLoadingScan", new { Token = token, Id = container, WayBillNumber = bill.Number });
 
         var sendList = Open("ExportSendList", new { Token = token, Id = container, InsideNO = ins });
@@ -53,7 +47,7 @@ public class ContainerDocumentTests(Api api)
             Assert.Equal(new[] { $"{n1}|女装连衣裙|3", $"{n2}|蓝牙耳机|2" }, packing.Rows("A C I", 11, 12));
         }
         var invoice = Open("ExportCommercialInvoiceList", new { Token = token, ContainerId = container });
-        Assert.Equal(new[] { customer, ins, "RMB 720" }, invoice["D2", "D5", "M13"]);
+        Assert.Equal(new[] { kit.CustomerName, ins, "RMB 720" }, invoice["D2", "D5", "M13"]);
         Assert.Equal(new[] { $"{n1}|RMB 432", $"{n2}|RMB 288" }, invoice.Rows("A M", 11, 12));
         var cabinet = Open("PrintCabinetList", new { Token = token, InsideNOCollection = new[] { ins } });
         Assert.Equal(new[] { ins, "5", "备注：整柜海运" }, cabinet["H1", "E6", "A6"]);

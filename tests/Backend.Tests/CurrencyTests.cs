@@ -1,8 +1,3 @@
-using System.IO.Compression;
-using System.Net.Http;
-using System.Security;
-using System.Text;
-using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Xunit;
@@ -59,38 +54,11 @@ public class CurrencyTests(Api api)
     }
 
     /// <summary>The LWYXHE packing list as it comes: title rows, the container number in D3, the header in row 6.</summary>
-    static byte[] PackingList(string container, params string[][] rows)
-    {
-        var all = new List<string[]> { new[] { "LWYXHE PACKING LIST" }, new string[0], new[] { "", "", "CONTAINER NO.", container }, new string[0], new string[0],
-            new[] { "MARKING", "WEIGHTS", "方数", "CTN", "姓名", "物品名称", "地址", "电话号码" } };
-        all.AddRange(rows);
-        var sheet = new StringBuilder("<worksheet xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\"><sheetData>");
-        for (int r = 0; r < all.Count; r++)
-            sheet.Append($"<row r=\"{r + 1}\">").Append(string.Concat(all[r].Select((v, c) => $"<c r=\"{(char)('A' + c)}{r + 1}\" t=\"inlineStr\"><is><t>{SecurityElement.Escape(v)}</t></is></c>"))).Append("</row>");
-        var parts = new Dictionary<string, string>
-        {
-            ["[Content_Types].xml"] = "<Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\"><Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/><Default Extension=\"xml\" ContentType=\"application/xml\"/><Override PartName=\"/xl/workbook.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.sheet.main+xml\"/><Override PartName=\"/xl/worksheets/sheet1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.worksheet+xml\"/></Types>",
-            ["_rels/.rels"] = "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/officeDocument\" Target=\"xl/workbook.xml\"/></Relationships>",
-            ["xl/workbook.xml"] = "<workbook xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\" xmlns:r=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships\"><sheets><sheet name=\"Sheet1\" sheetId=\"1\" r:id=\"rId1\"/></sheets></workbook>",
-            ["xl/_rels/workbook.xml.rels"] = "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/worksheet\" Target=\"worksheets/sheet1.xml\"/></Relationships>",
-            ["xl/worksheets/sheet1.xml"] = sheet.Append("</sheetData></worksheet>").ToString(),
-        };
-        using var file = new MemoryStream();
-        using (var zip = new ZipArchive(file, ZipArchiveMode.Create))
-            foreach (var part in parts)
-                using (var writer = new StreamWriter(zip.CreateEntry(part.Key).Open())) writer.Write(part.Value);
-        return file.ToArray();
-    }
+    static byte[] PackingList(string container, params string[][] rows) =>
+        Xlsx.Sheet([["LWYXHE PACKING LIST"], [], ["", "", "CONTAINER NO.", container], [], [], ["MARKING", "WEIGHTS", "方数", "CTN", "姓名", "物品名称", "地址", "电话号码"], .. rows]);
 
-    JsonNode Import(string token, string preset, byte[] workbook)
-    {
-        string parameter = Uri.EscapeDataString(JsonSerializer.Serialize(new Dictionary<string, string> { ["Token"] = token, ["sbcs识别参数"] = preset }));
-        var form = new MultipartFormDataContent { { new ByteArrayContent(workbook), "file", "LWYXHE.xlsx" } };
-        using var http = new HttpClient();
-        var response = http.PostAsync($"{api.BaseUrl}api/Currency/Import?parameter={parameter}", form).Result;
-        Assert.True(response.IsSuccessStatusCode);
-        return JsonNode.Parse(response.Content.ReadAsStringAsync().Result);
-    }
+    JsonNode Import(string token, string preset, byte[] workbook) =>
+        api.Upload("Currency/Import?parameter=" + Uri.EscapeDataString(JsonSerializer.Serialize(new Dictionary<string, string> { ["Token"] = token, ["sbcs识别参数"] = preset })), "LWYXHE.xlsx", workbook);
 
     [Fact]
     public void AnLwyxhePackingListIsImportedOneLinePerMark()

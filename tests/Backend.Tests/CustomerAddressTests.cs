@@ -7,19 +7,14 @@ namespace Backend.Tests;
 [Collection("api")]
 public class CustomerAddressTests(Api api)
 {
+    readonly Kit kit = new(api);
     JsonNode Call(string action, object body) => api.Post("Customer/" + action, body);
-
-    long Customer(string token, string number, long? inviter = null)
-    {
-        Assert.Equal(0, (int)Call("AddCustomer", new { Token = token, Number = number, Name = "Toko " + number, CustomerId = inviter })["code"]);
-        return (long)Call("QueryCustomer", new { Token = token, Number = number })["data"][0]["Id"];
-    }
 
     [Fact]
     public void AddressesAreAddedChangedAndDeleted()
     {
         string token = Api.Token(1, 1), number = "AD" + Guid.NewGuid().ToString("N")[..6].ToUpper();
-        long customer = Customer(token, number);
+        long customer = kit.AddCustomer(number);
         JsonArray Query() => Call("QueryCustomerAddress", new { Token = token, CustomerId = $"{customer}" })["data"].AsArray();
 
         Assert.Equal(0, (int)Call("AddCustomerAddress", new { Token = token, CustomerId = customer, CustomerNumber = number, Contact = "Budi", Phone = "0812345", PostCode = "40000", Address = "Jl. Raya 1", CountryId = 4, State = "Selangor", City = "Shah Alam", IsDefault = "1" })["code"]);
@@ -39,7 +34,7 @@ public class CustomerAddressTests(Api api)
     public void TheSameAddressIsStoredOnce()
     {
         string token = Api.Token(1, 1), number = "AS" + Guid.NewGuid().ToString("N")[..6].ToUpper();
-        long customer = Customer(token, number);
+        long customer = kit.AddCustomer(number);
         var address = new { Token = token, CustomerId = customer, CustomerNumber = number, Contact = "Ali", Phone = "0177", PostCode = "50000", Address = "Jl. Ampang 3", CountryId = 4, City = "Kuala Lumpur" };
         Assert.Equal(0, (int)Call("AddCustomerAddress", address)["code"]);
         Assert.Equal(0, (int)Call("AddCustomerAddress", address)["code"]);
@@ -62,7 +57,7 @@ public class CustomerAddressTests(Api api)
         string[] Cities(string action, object body) => Call(action, body)["data"].AsArray().Select(c => (string)c["City"]).ToArray();
 
         // A KOL's open group (written through the generic writer: no action of this API makes groups) and a customer it invited.
-        long kol = Customer(token, "KO" + tag), fan = Customer(token, "KF" + tag, kol);
+        long kol = kit.AddCustomer("KO" + tag), fan = kit.AddCustomer("KF" + tag, kol);
         Assert.Equal(1, (int)api.Post("Currency/MakeData", new { Token = token, bm表名 = "T_SAL_GROUP", tjdsz提交的数组 = new[] {
             new { FNAME = "Group " + tag, FCUSTOMERID = $"{kol}", FCOUNTRYID = "4", FSTATE = "Johor", FCITY = "Johor Bahru " + tag, FADDR = "Jl. Tebrau 8", FCONTACT = "Ali", FTEL = "07-111", FSTATUS = "未截团", FENDDATE = DateTime.Today.AddDays(30).ToString("yyyy-MM-dd") } } })["count"]);
         var group = Assert.Single(Call("QueryKOLAddress", new { Token = token, CustomerId = kol })["data"].AsArray());

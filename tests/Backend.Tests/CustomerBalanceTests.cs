@@ -15,8 +15,8 @@ public class CustomerBalanceTests(Api api)
     public void BalancesFollowAuditedReceiptsAndRatesTheCustomersCurrency()
     {
         string token = Api.Token(1, 1), tag = Guid.NewGuid().ToString("N")[..6].ToUpper(), number = "BL" + tag;
-        Assert.Equal(0, (int)Call("AddCustomer", new { Token = token, Number = number, Name = "Toko Saldo " + tag })["code"]);
-        long id = (long)Call("QueryCustomer", new { Token = token, Number = number })["data"][0]["Id"];
+        var kit = new Kit(api);
+        long id = kit.AddCustomer(number);
         var receipts = api.Post("Currency/MakeData", new
         {
             Token = token, bm表名 = "T_AR_RECEIPT",
@@ -27,7 +27,7 @@ public class CustomerBalanceTests(Api api)
             },
         });
         Assert.Equal(2, (int)receipts["count"]);
-        string customerToken = Uri.EscapeDataString((string)api.Post("WxPay/BindWxGzhLogin", new { Email = number, Pwd = "21218CCA77804D2BA1922C33E0151105" })["data"]["Token"]);
+        string customerToken = kit.CustomerToken(number);
 
         // The live balance counts the audited receipt only.
         var balance = Assert.Single(Call("QueryCustomerBalance", new { Token = customerToken, Id = $"{id}" })["data"].AsArray());

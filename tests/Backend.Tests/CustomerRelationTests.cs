@@ -39,14 +39,10 @@ public class CustomerRelationTests(Api api)
     public void InvitedCustomersAreListedForTheInviter()
     {
         string token = Api.Token(1, 1), tag = Guid.NewGuid().ToString("N")[..6].ToUpper();
-        long Customer(string number, long? inviter = null)
-        {
-            Assert.Equal(0, (int)Call("AddCustomer", new { Token = token, Number = number, Name = "Toko " + number, CustomerId = inviter })["code"]);
-            return (long)Call("QueryCustomer", new { Token = token, Number = number })["data"][0]["Id"];
-        }
-        long inviter = Customer("IV" + tag);
-        Customer("IA" + tag, inviter);
-        Customer("IB" + tag, inviter);
+        var kit = new Kit(api);
+        long inviter = kit.AddCustomer("IV" + tag);
+        kit.AddCustomer("IA" + tag, inviter);
+        kit.AddCustomer("IB" + tag, inviter);
 
         var invited = Call("QueryInvitedCustomers", new { Token = token, Id = inviter })["data"].AsArray();
         Assert.Equal(new[] { "IA" + tag, "IB" + tag }, invited.Select(c => (string)c["CustomerNumber"]).Order(StringComparer.Ordinal));

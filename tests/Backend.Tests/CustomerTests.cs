@@ -12,10 +12,6 @@ public class CustomerTests(Api api)
 {
     JsonNode Call(string action, object body) => api.Post("Customer/" + action, body);
 
-    /// <summary>A customer's own token: WxPay/BindWxGzhLogin with its number and the MD5 of the default password 888888.</summary>
-    string CustomerToken(string number) =>
-        Uri.EscapeDataString((string)api.Post("WxPay/BindWxGzhLogin", new { Email = number, Pwd = "21218CCA77804D2BA1922C33E0151105" })["data"]["Token"]);
-
     [Fact]
     public void CustomersAreAddedChangedForbiddenAndDeleted()
     {
@@ -34,12 +30,10 @@ public class CustomerTests(Api api)
 
         // An ID photo is uploaded and its link kept on the customer.
         byte[] photo = Encoding.ASCII.GetBytes("GIF89a photo " + tag);
-        using var http = new HttpClient();
-        var form = new MultipartFormDataContent { { new ByteArrayContent(photo), "file", "id-" + tag + ".gif" } };
-        var upload = JsonNode.Parse(http.PostAsync(api.BaseUrl + "api/Customer/uploadfile", form).Result.Content.ReadAsStringAsync().Result);
+        var upload = api.Upload("Customer/uploadfile", "id-" + tag + ".gif", photo);
         Assert.Equal(0, (int)upload["code"]);
         string link = (string)upload["visiabsoluteaddress"];
-        Assert.Equal(photo, http.GetByteArrayAsync(link).Result);
+        Assert.Equal(photo, new HttpClient().GetByteArrayAsync(link).Result);
 
         Assert.Equal(0, (int)Call("ModifyCustomer", new { Token = token, Id = budi, Name = "Toko Budi Jaya " + tag, Tel = "0819", ImageUrl = link })["code"]);
         Assert.Equal(0, (int)Call("ModifyCustomerPrice", new { Token = token, Number = $"{budi},{sari}", SchemeId = 14 })["code"]);
@@ -59,7 +53,7 @@ public class CustomerTests(Api api)
 
         // Staff delete a customer; a customer signs itself off with its own token.
         Assert.Equal(0, (int)Call("DeleteCustomer", new { Token = token, Id = sari, Number = sariNumber })["code"]);
-        Assert.Equal(0, (int)Call("LogoutCustomer", new { Token = CustomerToken(budiNumber), Id = budi })["code"]);
+        Assert.Equal(0, (int)Call("LogoutCustomer", new { Token = new Kit(api).CustomerToken(budiNumber), Id = budi })["code"]);
         Assert.Empty(Query(new { Token = token, Keywords = tag }));
     }
 
@@ -78,16 +72,12 @@ public class CustomerTests(Api api)
     [Fact]
     public void ACustomerWithAWaybillIsNotDeleted()
     {
-        string token = Api.Token(1, 1), tag = Guid.NewGuid().ToString("N")[..6].ToUpper();
-        Assert.Equal(0, (int)api.Post("Warehouse/AddWarehouse", new { Token = token, Name = "Gudang " + tag, CompanyId = 1 })["code"]);
-        long stock = (long)api.Post("Warehouse/QueryWarehouse", new { Token = token, Keywords = tag })["data"][0]["Id"];
-        Assert.Equal(0, (int)Call("AddCustomer", new { Token = token, Number = "WB" + tag, Name = "Toko " + tag })["code"]);
-        long customer = (long)Call("QueryCustomer", new { Token = token, Number = "WB" + tag })["data"][0]["Id"];
-        var bill = api.Post("WayBill/AddWayBill", new { Token = Api.Token(1, 1, stock: stock), Number = "HQ" + Random.Shared.Next(10000000, 99999999), QTY = 1, Weight = 5, GoodsName = "鞋", Marks = "WB" + tag, CustomerId = customer, Status = "已入库" });
-        Assert.Equal(0, (int)bill["code"]);
+        var kit = new Kit(api);
+        long customer = kit.CustomerId;
+        kit.AddWayBill(1, new { CustomerId = customer });
 
-        var refused = Call("DeleteCustomer", new { Token = token, Id = customer });
+        var refused = Call("DeleteCustomer", new { Token = Api.Token(1, 1), Id = customer });
         Assert.Equal((1, "删除客户：该客户已经有运单数据，不能删除！"), ((int)refused["code"], (string)refused["msg"]));
-        Assert.Single(Call("QueryCustomer", new { Token = token, Number = "WB" + tag })["data"].AsArray());
+        Assert.Single(Call("QueryCustomer", new { Token = Api.Token(1, 1), Number = kit.CustomerNumber })["data"].AsArray());
     }
 }

@@ -9,17 +9,11 @@ public class MarkAreaTests(Api api)
 {
     JsonNode Call(string action, object body) => api.Post("MarkArea/" + action, body);
 
-    long Warehouse(string token, string name)
-    {
-        Assert.Equal(0, (int)api.Post("Warehouse/AddWarehouse", new { Token = token, Name = name, CompanyId = 77 })["code"]);
-        return (long)api.Post("Warehouse/QueryWarehouse", new { Token = token, Name = name })["data"][0]["Id"];
-    }
-
     [Fact]
     public void MarksAreLinkedToAreasChangedAndDeleted()
     {
         string token = Api.Token(7, 77), tag = Guid.NewGuid().ToString("N")[..6].ToUpper();
-        long stock = Warehouse(token, "Jakarta " + tag);
+        long stock = new Kit(api).AddWarehouse("Jakarta " + tag, 77);
         JsonArray Query(object filter) => Call("QueryMarkArea", filter)["data"].AsArray();
 
         Assert.Equal(0, (int)Call("AddMarkArea", new { Token = token, StockId = stock, Mark = "BD" + tag, Area = "A-01" })["code"]);
@@ -45,7 +39,7 @@ public class MarkAreaTests(Api api)
     public void AMarkHasOneAreaInAWarehouse()
     {
         string token = Api.Token(7, 77), tag = Guid.NewGuid().ToString("N")[..6].ToUpper();
-        long stock = Warehouse(token, "Bekasi " + tag);
+        long stock = new Kit(api).AddWarehouse("Bekasi " + tag, 77);
         Assert.Equal(0, (int)Call("AddMarkArea", new { Token = token, StockId = stock, Mark = "BD" + tag, Area = "A-01" })["code"]);
 
         var repeated = Call("AddMarkArea", new { Token = token, StockId = stock, Mark = "BD" + tag, Area = "A-02" });

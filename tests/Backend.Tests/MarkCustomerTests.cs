@@ -7,20 +7,15 @@ namespace Backend.Tests;
 [Collection("api")]
 public class MarkCustomerTests(Api api)
 {
+    readonly Kit kit = new(api);
     JsonNode Call(string action, object body) => api.Post("MarkCustomer/" + action, body);
-
-    long Customer(string token, string number)
-    {
-        Assert.Equal(0, (int)api.Post("Customer/AddCustomer", new { Token = token, Number = number, Name = "Toko " + number })["code"]);
-        return (long)api.Post("Customer/QueryCustomer", new { Token = token, Number = number })["data"][0]["Id"];
-    }
 
     [Fact]
     public void MarksAreLinkedToCustomersChangedAndDeleted()
     {
         string token = Api.Token(1, 1), tag = Guid.NewGuid().ToString("N")[..6].ToUpper();
         JsonArray Query(object filter) => Call("QueryMarkCustomer", filter)["data"].AsArray();
-        long budi = Customer(token, "MK" + tag + "B"), sari = Customer(token, "MK" + tag + "S");
+        long budi = kit.AddCustomer("MK" + tag + "B"), sari = kit.AddCustomer("MK" + tag + "S");
 
         Assert.Equal(0, (int)Call("AddMarkCustomer", new { Token = token, Mark = "BDJ-" + tag, CustomerId = budi })["code"]);
         Assert.Equal(0, (int)Call("BatchAddMarkCustomer", new { Token = token, Marks = $"SRI1-{tag}\nSRI2-{tag}", CustomerId = sari })["code"]);
@@ -46,7 +41,7 @@ public class MarkCustomerTests(Api api)
     public void AMarkBelongsToOneCustomer()
     {
         string token = Api.Token(1, 1), tag = Guid.NewGuid().ToString("N")[..6].ToUpper();
-        long customer = Customer(token, "MO" + tag);
+        long customer = kit.AddCustomer("MO" + tag);
         Assert.Equal(0, (int)Call("AddMarkCustomer", new { Token = token, Mark = "KL-" + tag + "-01", CustomerId = customer })["code"]);
 
         // A single mark is refused when a linked mark contains it; a batch when it holds a linked mark.

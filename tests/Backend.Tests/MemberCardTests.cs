@@ -7,13 +7,8 @@ namespace Backend.Tests;
 [Collection("api")]
 public class MemberCardTests(Api api)
 {
+    readonly Kit kit = new(api);
     JsonNode Call(string action, object body) => api.Post("MemberCardInfo/" + action, body);
-
-    long Customer(string token, string number)
-    {
-        Assert.Equal(0, (int)api.Post("Customer/AddCustomer", new { Token = token, Number = number, Name = "Toko " + number })["code"]);
-        return (long)api.Post("Customer/QueryCustomer", new { Token = token, Number = number })["data"][0]["Id"];
-    }
 
     [Fact]
     public void CardsAreAddedChangedGivenAndForbidden()
@@ -30,7 +25,7 @@ public class MemberCardTests(Api api)
         long silver = (long)cards[0]["Id"], gold = (long)cards[1]["Id"];
 
         Assert.Equal(0, (int)Call("ModifyMemberCard", new { Token = admin, Id = silver, Price = 45 })["code"]);
-        long customer = Customer(admin, "MB" + tag);
+        long customer = kit.AddCustomer("MB" + tag);
         Assert.Equal(0, (int)Call("GiveMemberCard", new { Token = admin, CustomerId = customer, MemberCardId = gold })["code"]);
         Assert.Equal(0, (int)Call("GiveMemberCard", new { Token = admin, CustomerId = customer, MemberCardId = silver })["code"]);
         Assert.Equal(0, (int)Call("ForbiddenMemberCard", new { Token = admin, IdCollection = new[] { silver }, Status = 1 })["code"]);
@@ -40,7 +35,7 @@ public class MemberCardTests(Api api)
         Assert.Equal((silver, 45m), ((long)forbidden["Id"], (decimal)forbidden["Price"]));
 
         // The customer sees its cards with its own token: the silver one shows as disabled, the gold one runs a year.
-        string customerToken = Uri.EscapeDataString((string)api.Post("WxPay/BindWxGzhLogin", new { Email = "MB" + tag, Pwd = "21218CCA77804D2BA1922C33E0151105" })["data"]["Token"]);
+        string customerToken = kit.CustomerToken("MB" + tag);
         var held = Call("QueryMemberCardbyCustomer", new { Token = customerToken, CustomerId = customer })["data"].AsArray();
         Assert.Equal(new[] { ("Silver " + tag, "已禁用"), ("Gold " + tag, "有效") }, held.Select(c => ((string)c["MemberCardName"], (string)c["Status"])));
         Assert.Null((string)held[0]["EndDate"]);
@@ -67,7 +62,7 @@ public class MemberCardTests(Api api)
         Assert.Equal((1, $"会员卡添加失败：会员卡名称:Platinum {tag}不允许重复，请核查！！"), ((int)repeated["code"], (string)repeated["msg"]));
 
         long card = (long)Assert.Single(Call("QueryMemberCard", new { Token = admin, CompanyId = 82, Name = tag })["data"].AsArray())["Id"];
-        long customer = Customer(admin, "MG" + tag);
+        long customer = kit.AddCustomer("MG" + tag);
         Assert.Equal(0, (int)Call("GiveMemberCard", new { Token = admin, CustomerId = customer, MemberCardId = card })["code"]);
         var again = Call("GiveMemberCard", new { Token = admin, CustomerId = customer, MemberCardId = card });
         Assert.Equal((1, $"赠送客户会员卡失败：客户已持有会员卡Platinum {tag}，不能重复赠送！！"), ((int)again["code"], (string)again["msg"]));

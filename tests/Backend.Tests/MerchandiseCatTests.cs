@@ -15,11 +15,6 @@ public class MerchandiseCatTests(Api api)
         string token = Api.Token(7, 1), tag = Guid.NewGuid().ToString("N")[..6].ToUpper();
         JsonArray Goods(object filter) => Call("QueryList", filter)["data"].AsArray();
         string[] Customers(long id) => Call("MerchandiseCatGetCustomerList", new { Token = token, Id = id })["data"].AsArray().Select(c => (string)c["CustomerNumber"]).ToArray();
-        long Customer(string number)
-        {
-            Assert.Equal(0, (int)api.Post("Customer/AddCustomer", new { Token = token, Number = number, Name = "Toko " + number, Tel = "0812345678" })["code"]);
-            return (long)api.Post("Customer/QueryCustomer", new { Token = token, Number = number })["data"][0]["Id"];
-        }
 
         Assert.Equal(0, (int)Call("Add", new { Token = token, Name = "T-shirt " + tag, EName = "Cotton T-shirt", HSCode = "6109100000", Unit = "pcs", Price = 2.5 })["code"]);
         Assert.Equal(0, (int)Call("Add", new { Token = token, Name = "Sport shoes " + tag, EName = "Sport shoes", HSCode = "6404110000", Unit = "pair", Price = 12 })["code"]);
@@ -32,7 +27,8 @@ public class MerchandiseCatTests(Api api)
         Assert.Equal(2.5m, (decimal)goods[1]["Price"]);
         long shoes = (long)goods[0]["Id"], shirt = (long)goods[1]["Id"];
 
-        long first = Customer("MC" + tag + "1"), second = Customer("MC" + tag + "2");
+        var kit = new Kit(api);
+        long first = kit.AddCustomer("MC" + tag + "1"), second = kit.AddCustomer("MC" + tag + "2");
         Assert.Equal(0, (int)Call("Push", new { Token = token, Id = shirt, CustomerIds = $"{first},{second}" })["code"]);
         Assert.Equal(new[] { "MC" + tag + "1", "MC" + tag + "2" }, Customers(shirt));
         var pushed = Assert.Single(Goods(new { Token = token, Keywords = tag, CustomerId = second }));

@@ -18,14 +18,13 @@ public class OldCustomerTests(Api api)
         Assert.Equal((90001L, "old0001@toko.example", (string)null), ((long)old["Id"], (string)old["Email"], (string)old["Status"]));
         Assert.Equal("OLD0001", (string)Assert.Single(Call("QueryOldCustomer", new { Token = token, Id = 90001 })["data"].AsArray())["Number"]);
 
-        Assert.Equal(0, (int)Call("AddCustomer", new { Token = token, Name = "Toko Lama " + tag, Tel = "0815" })["code"]);
-        long id = (long)Call("QueryCustomer", new { Token = token, Name = "Toko Lama " + tag })["data"][0]["Id"];
-        var takeOver = Call("UpdateOldCustomer", new { Token = token, Id = id, Number = "OLD0001", Name = "Toko Lama " + tag });
+        long id = new Kit(api).AddCustomer("OL" + tag);
+        var takeOver = Call("UpdateOldCustomer", new { Token = token, Id = id, Number = "OLD0001", Name = "Toko OL" + tag });
         Assert.Equal((0, "修改客户成功！"), ((int)takeOver["code"], (string)takeOver["msg"]));
 
         // The customer now carries the old id and number, and the old record is no longer offered.
-        var customer = Assert.Single(Call("QueryCustomer", new { Token = token, Name = "Toko Lama " + tag })["data"].AsArray());
-        Assert.Equal((90001L, "OLD0001", "0815"), ((long)customer["Id"], (string)customer["Number"], (string)customer["Tel"]));
+        var customer = Assert.Single(Call("QueryCustomer", new { Token = token, Name = "Toko OL" + tag })["data"].AsArray());
+        Assert.Equal((90001L, "OLD0001", Kit.Tel), ((long)customer["Id"], (string)customer["Number"], (string)customer["Tel"]));
         Assert.Empty(Call("QueryOldCustomer", new { Token = token, Number = "OLD0001" })["data"].AsArray());
     }
 

@@ -9,18 +9,24 @@ public class ShippingMarksTests(Api api)
 {
     JsonNode Call(string action, object body) => api.Post("WayBill/" + action, body);
 
+    /// <summary>The columns of the shipping-mark import sheet (WayBill/ImportShippingMarks).</summary>
+    static readonly string[] Header = ["唛头", "标签", "客户", "国家", "联系人", "邮编", "电话", "详细地址", "邮箱", "州/省", "城市", "备注"];
+
     [Fact]
     public void MarksAreAddedImportedChangedForbiddenAndQueried()
     {
-        // The setup imports the customer's first mark from a sheet (the import names the customer and the country).
-        var setup = new WayBillSetup(api);
-        string token = setup.Token, tag = setup.Tag;
-        Assert.Equal(0, (int)Call("AddShippingMarks", new { Token = token, Number = "pg" + tag, setup.CustomerId, ShipToCountry = 4, ShipToState = "Penang", ShipToCity = "George Town", ShipToAddr = "Lebuh Pantai 5", ShipToContact = "Siti", ShipToTel = "04-2261234" })["code"]);
+        var kit = new Kit(api);
+        string token = kit.Token, tag = kit.Tag;
+        long customer = kit.CustomerId;
+        // The import names the customer and the country.
+        string file = kit.Upload("WayBill/uploadfile", $"marks-{tag}.xlsx", Xlsx.Sheet(Header, ["BD" + tag, "", kit.CustomerName, "马来西亚", "Ali", "50450", "012-3456789", "Jalan Ampang 8", "", "Kuala Lumpur", "Kuala Lumpur", ""]));
+        Assert.Equal(0, (int)Call("ImportShippingMarks", new { Token = token, FilePath = file })["code"]);
+        Assert.Equal(0, (int)Call("AddShippingMarks", new { Token = token, Number = "pg" + tag, CustomerId = customer, ShipToCountry = 4, ShipToState = "Penang", ShipToCity = "George Town", ShipToAddr = "Lebuh Pantai 5", ShipToContact = "Siti", ShipToTel = "04-2261234" })["code"]);
         JsonArray Query(string action, string t) => Call(action, new { Token = t, Keywords = tag })["data"].AsArray();
 
         var marks = Query("QueryShippingMarks", token);
-        Assert.Equal(new[] { "PG" + tag, setup.Mark }, marks.Select(m => (string)m["Number"]));
-        Assert.All(marks, m => Assert.Equal((setup.CustomerNumber, "马来西亚"), ((string)m["CustomerNumber"], (string)m["ShipToCountryName"])));
+        Assert.Equal(new[] { "PG" + tag, "BD" + tag }, marks.Select(m => (string)m["Number"]));
+        Assert.All(marks, m => Assert.Equal((kit.CustomerNumber, "马来西亚"), ((string)m["CustomerNumber"], (string)m["ShipToCountryName"])));
         Assert.Equal(new[] { "George Town", "Kuala Lumpur" }, marks.Select(m => (string)m["ShipToCity"]));
         long penang = (long)marks[0]["Id"], kualaLumpur = (long)marks[1]["Id"];
 
@@ -41,11 +47,12 @@ public class ShippingMarksTests(Api api)
     [Fact]
     public void AnAddressTheCustomerAlreadyHasIsNotAddedAgain()
     {
-        var setup = new WayBillSetup(api);
-        // The same mark, customer and address as the one the setup imported.
-        var same = new { setup.Token, Number = setup.Mark.ToLower(), setup.CustomerId, ShipToCountry = 4, ShipToCity = "Kuala Lumpur", ShipToAddr = "Jalan Ampang 8", ShipToContact = "Ali", ShipToTel = "012-3456789" };
-        Assert.Equal(0, (int)Call("AddShippingMarks", same)["code"]);
-        Assert.Single(Call("QueryShippingMarks", new { setup.Token, Keywords = setup.Tag })["data"].AsArray());
+        var kit = new Kit(api);
+        var mark = new { kit.Token, Number = "BD" + kit.Tag, kit.CustomerId, ShipToCountry = 4, ShipToCity = "Kuala Lumpur", ShipToAddr = "Jalan Ampang 8", ShipToContact = "Ali", ShipToTel = "012-3456789" };
+        Assert.Equal(0, (int)Call("AddShippingMarks", mark)["code"]);
+        // The same mark (in lower case), customer and address again.
+        Assert.Equal(0, (int)Call("AddShippingMarks", mark with { Number = mark.Number.ToLower() })["code"]);
+        Assert.Single(Call("QueryShippingMarks", new { kit.Token, Keywords = kit.Tag })["data"].AsArray());
     }
 
     [Theory]
@@ -71,14 +78,15 @@ public class ShippingMarksTests(Api api)
     [Fact]
     public void AnImportWithAnUnknownCustomerAddsNoMark()
     {
-        var setup = new WayBillSetup(api);
-        string file = setup.Upload($"marks-bad-{setup.Tag}.xlsx", WayBillSetup.Sheet(WayBillSetup.MarkHeader,
-            ["PG" + setup.Tag, "", setup.CustomerName, "马来西亚", "Siti", "", "", "Lebuh Pantai 5", "", "", "George Town", ""],
-            ["JB" + setup.Tag, "", "Nobody " + setup.Tag, "马来西亚", "Tan", "", "", "Jalan Wong Ah Fook 3", "", "", "Johor Bahru", ""]));
-        var answer = Call("ImportShippingMarks", new { setup.Token, FilePath = file });
+        var kit = new Kit(api);
+        _ = kit.CustomerId;
+        string file = kit.Upload("WayBill/uploadfile", $"marks-bad-{kit.Tag}.xlsx", Xlsx.Sheet(Header,
+            ["PG" + kit.Tag, "", kit.CustomerName, "马来西亚", "Siti", "", "", "Lebuh Pantai 5", "", "", "George Town", ""],
+            ["JB" + kit.Tag, "", "Nobody " + kit.Tag, "马来西亚", "Tan", "", "", "Jalan Wong Ah Fook 3", "", "", "Johor Bahru", ""]));
+        var answer = Call("ImportShippingMarks", new { kit.Token, FilePath = file });
         Assert.Equal(1, (int)answer["code"]);
-        Assert.Equal($"导入唛头失败：没有找到客户名称为Nobody {setup.Tag}的客户，请检查！！！！", (string)answer["msg"]);
-        // All rows or none: the setup's own mark is the only one.
-        Assert.Equal(setup.Mark, (string)Assert.Single(Call("QueryShippingMarks", new { setup.Token, Keywords = setup.Tag })["data"].AsArray())["Number"]);
+        Assert.Equal($"导入唛头失败：没有找到客户名称为Nobody {kit.Tag}的客户，请检查！！！！", (string)answer["msg"]);
+        // All rows or none: the first row's mark is not kept.
+        Assert.Empty(Call("QueryShippingMarks", new { kit.Token, Keywords = kit.Tag })["data"].AsArray());
     }
 }

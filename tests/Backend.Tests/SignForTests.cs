@@ -15,24 +15,17 @@ public class SignForTests(Api api)
 
     JsonNode Call(string action, object body) => api.Post("SignFor/" + action, body);
 
-    /// <summary>A waybill received into a warehouse of its own; "arrived" moves it on to the destination warehouse (已到库),
+    /// <summary>A waybill received in stock; "arrived" moves it on to the destination warehouse (已到库),
     /// the stage a track batch sets.</summary>
     (string token, string number) Receive(bool arrived)
     {
-        var kit = new WaybillKit(api);
-        long id = kit.AddWayBill(1, marks: "SITI-" + kit.Tag);
+        var kit = new Kit(api);
+        long id = kit.AddWayBill(1);
         if (arrived) kit.Track("已到库", id);
         return (kit.Token, kit.Number(1));
     }
 
-    JsonNode Upload(string fileName)
-    {
-        var form = new MultipartFormDataContent { { new ByteArrayContent(Photo), "file", "IMG_0001.png" } };
-        if (fileName != null) form.Add(new StringContent(fileName), "FileName");
-        var response = http.PostAsync(api.BaseUrl + "api/SignFor/UpLoadSignForImage", form).Result;
-        Assert.True(response.IsSuccessStatusCode);
-        return JsonNode.Parse(response.Content.ReadAsStringAsync().Result);
-    }
+    JsonNode Upload(string fileName) => api.Upload("SignFor/UpLoadSignForImage", "IMG_0001.png", Photo, fileName);
 
     [Fact]
     public void AnArrivedWaybillIsScannedSignedForWithAPhotoAndQueried()

@@ -53,11 +53,10 @@ public class WarehouseTests(Api api)
         string token = Api.Token(7, 1), tag = Guid.NewGuid().ToString("N")[..6];
         Assert.Equal(0, (int)Call("AddWarehouse", new { Token = token, Name = "Jakarta " + tag, CompanyId = 1 })["code"]);
         Assert.Equal(0, (int)Call("AddWarehouse", new { Token = Api.Token(7, 74), Name = "Medan " + tag, CompanyId = 74 })["code"]);
-        Assert.Equal(0, (int)api.Post("Customer/AddCustomer", new { Token = token, Number = "WC" + tag, Name = "Toko " + tag })["code"]);
-        // New customers get the password 888888; the sign-in takes its MD5.
-        string customer = (string)api.Post("WxPay/BindWxGzhLogin", new { Email = "WC" + tag, Pwd = "21218CCA77804D2BA1922C33E0151105" })["data"]["Token"];
+        var kit = new Kit(api);
+        kit.AddCustomer("WC" + tag);
 
-        var seen = Call("QueryWarehouse", new { Token = Uri.EscapeDataString(customer), Keywords = tag })["data"].AsArray();
+        var seen = Call("QueryWarehouse", new { Token = kit.CustomerToken("WC" + tag), Keywords = tag })["data"].AsArray();
         Assert.Equal("Jakarta " + tag, (string)Assert.Single(seen)["Name"]);
     }
 

@@ -11,10 +11,9 @@ public class WayBillDocumentTests(Api api)
     [Fact]
     public void EachDocumentOfShippedWaybillsHoldsThem()
     {
-        string tag = Guid.NewGuid().ToString("N")[..6].ToUpper(), n1 = "HQ1" + tag, n2 = "HQ2" + tag, mark = "TAN" + tag, ins = "HF" + tag, customer = "Tan Trading " + tag;
-        Assert.Equal(0, (int)api.Post("Warehouse/AddWarehouse", new { Token = Api.Token(1, 1), Name = "Guangzhou " + tag, CompanyId = 1 })["code"]);
-        long stock = (long)api.Post("Warehouse/QueryWarehouse", new { Token = Api.Token(1, 1), Name = "Guangzhou " + tag })["data"][0]["Id"];
-        string token = Api.Token(1, 1, "staff", stock, "管理员");
+        var kit = new Kit(api);
+        string tag = kit.Tag, n1 = kit.Number(1), n2 = kit.Number(2), mark = "TAN" + tag, ins = "HF" + tag, customer = kit.CustomerName, token = kit.Token;
+        long customerId = kit.CustomerId;
         JsonNode Call(string route, object body)
         {
             var answer = api.Post(route, body);
@@ -24,33 +23,24 @@ public class WayBillDocumentTests(Api api)
         string Export(string action, object body) => (string)Call("WayBill/" + action, body)["msg"];
         Xlsx Open(string action, object body) => Xlsx.Export(api, Export(action, body));
 
-        // A sea-freight loading channel of the warehouse; the waybills and the container go by it.
-        Call("LoadingChannels/AddLoadingChannels", new { Token = token, Number = "KUL" + tag, Name = "KUL sea " + tag, CompanyId = 1, ShippingChannelId = 10, StockId = stock });
-        long channel = (long)Call("LoadingChannels/QueryLoadingChannels", new { Token = token })["data"].AsArray().Single(c => (string)c["Name"] == "KUL sea " + tag)["Id"];
-        Call("Customer/AddCustomer", new { Token = token, Name = customer, Tel = "0123456789", Address = "12 Jalan Ampang, Kuala Lumpur" });
-        var found = Call("Customer/QueryCustomer", new { Token = token, Keywords = customer })["data"][0];
-        long customerId = (long)found["Id"];
+        // Sea freight in the run's loading channel, a container loaded today.
         var bills = new[] { (Number: n1, Goods: "不锈钢餐具", Box: "C1", Qty: 8, Weight: 30.5, Remarks: "易碎"), (Number: n2, Goods: "LED灯具", Box: "D1", Qty: 4, Weight: 15.0, Remarks: "") };
         var ids = new List<long>();
-        foreach (var (number, goods, box, qty, weight, remarks) in bills)
+        var lines = new List<long>();
+        foreach (var (_, goods, box, qty, weight, remarks) in bills)
         {
-            Call("WayBill/AddWayBill", new { Token = token, Number = number, CustomerId = customerId, Status = "已入库", Marks = mark, GoodsName = goods, QTY = qty, Weight = weight * qty, Volume = 0.12 * qty, Remarks = remarks, ShippingChannelId = 10, CargoStowageModeId = channel, Consignees = "Tan Ah Kow", Tel = "0123456789", Address = "12 Jalan Ampang, Kuala Lumpur", Postcode = "50450" });
-            long id = (long)Call("WayBill/QueryWayBill", new { Token = token, Number = number, page = 1, limit = 10 })["data"][0]["Id"];
+            long id = kit.AddWayBill(ids.Count + 1, new { CustomerId = customerId, Marks = mark, GoodsName = goods, QTY = qty, Weight = weight * qty, Volume = 0.12 * qty, Remarks = remarks, Consignees = "Tan Ah Kow", Tel = "0123456789", Address = "12 Jalan Ampang, Kuala Lumpur", Postcode = "50450" });
             ids.Add(id);
-            Call("WayBill/WayBillReceiving", new { Token = token, WayBillId = id, GoodsName = goods, GoodsEnName = "Goods " + box, BoxNo = box, QTY = qty, Length = 60, Width = 50, Height = 40, Weight = weight, PCS = 20, Price = 12.5, Amount = 250 * qty, Brands = "Tanco", IDNGoodsNatureId = 11 });
+            lines.Add(kit.Receive(id, 60, 50, 40, qty, (decimal)weight, new { GoodsName = goods, GoodsEnName = "Goods " + box, BoxNo = box, PCS = 20, Price = 12.5, Amount = 250 * qty, Brands = "Tanco", IDNGoodsNatureId = 11 }));
         }
-        Call("Container/AddContainer", new { Token = token, InsideNO = ins, ExternalNO = "MSKU" + tag, TitleNO = "SEAL" + tag, BLNO = "BL" + tag, LoadingDate = $"{DateTime.Today:yyyy-MM-dd}", ETDDate = $"{DateTime.Today.AddDays(2):yyyy-MM-dd}", EstimatedArrivalDate = $"{DateTime.Today.AddDays(10):yyyy-MM-dd}", StockId = stock, CompanyId = 1, EndPortId = 4, CargoModeId = 10, CargoStowageModeId = channel });
-        long container = (long)Call("Container/QueryContainer", new { Token = token, Keywords = ins, FormNO = "PCGL" })["data"][0]["Id"];
+        long container = kit.AddContainer("HF", new { ExternalNO = "MSKU" + tag, TitleNO = "SEAL" + tag, BLNO = "BL" + tag, LoadingDate = $"{DateTime.Today:yyyy-MM-dd}", ETDDate = $"{DateTime.Today.AddDays(2):yyyy-MM-dd}", EstimatedArrivalDate = $"{DateTime.Today.AddDays(10):yyyy-MM-dd}", EndPortId = 4 });
         foreach (var bill in bills) Call("Container/ContainerLoadingScan", new { Token = token, Id = container, WayBillNumber = bill.Number });
         Call("Container/FinishContainer", new { Token = token, Id = container });
         // Freight receivables of both waybills, gathered into the customer's statement.
-        foreach (var (id, (volume, amount)) in ids.Zip(new[] { (0.96, 652.8), (0.48, 326.4) }))
-        {
-            long line = (long)Call("WayBill/QueryWayBillDetailById", new { Token = token, Id = id })["data"]["VolumeCollection"][0]["PackagingId"];
+        foreach (var ((id, line), (volume, amount)) in ids.Zip(lines).Zip(new[] { (0.96, 652.8), (0.48, 326.4) }))
             Call("WayBill/SaveReceivableInfo", new { Token = token, WayBillId = id, PackagingId = line, ExpenseTypeId = 2, CustomerId = customerId, CurrencyId = 1, UnitPrice = 680, ChargeQuantity = volume, Amount = amount, ExchangeRate = 1, BaseCurrencyAmount = amount });
-        }
         string receivables = string.Join(",", ids.Select(id => (long)Call("WayBill/QueryWayBillReceivableById", new { Token = token, Id = id })["data"]["ReceivableList"][0]["Id"]));
-        Call("WayBill/GenerateStatementInfo", new { Token = token, ReceivableIds = receivables, AccountPeriod = "2027-01-15", BankAccount = "1", CustomerStatementInfo = new[] { new { CustomerId = customerId, CustomerNumber = (string)found["Number"], CurrencyId = 1, Amount = 979.2, ReceivableIds = receivables } } });
+        Call("WayBill/GenerateStatementInfo", new { Token = token, ReceivableIds = receivables, AccountPeriod = "2027-01-15", BankAccount = "1", CustomerStatementInfo = new[] { new { CustomerId = customerId, kit.CustomerNumber, CurrencyId = 1, Amount = 979.2, ReceivableIds = receivables } } });
         long statement = (long)Call("WayBill/QueryWayBillFreight", new { Token = token, FormNO = "DZD", CustomerId = customerId })["data"][0]["StatementId"];
 
         // Labels are answered as data.
@@ -75,7 +65,7 @@ public class WayBillDocumentTests(Api api)
         Assert.Equal("货量", volumes.Sheets[0].Name);
         Assert.Equal(new[] { $"{n1}|不锈钢餐具|8", $"{n2}|LED灯具|4" }, volumes.Rows("E F G", 2, 3));
         var details = Open("ExportAccountStatementDetails", new { Token = token, Id = ids[0], Number = n1, CustomerId = customerId.ToString(), CustomerName = customer, InsideNO = ins, Marks = mark, EstimatedArrivalDate = "2026-12-20", LoadingDate = "2026-12-10", PortName = "马来西亚", Weight = 244, Volume = 0.96, QTY = 8, UnitPrice = 680, ChargeVolume = 0.96, Freight = 652.8, Tax = 50, PayCharge = 20, OtherTotalCost = 30, Remarks = "易碎" });
-        Assert.Equal(new[] { customer, "0123456789", ins, mark, "652.8", "752.8" }, details["B8", "B10", "F8", "F10", "F17", "F23"]);
+        Assert.Equal(new[] { customer, Kit.Tel, ins, mark, "652.8", "752.8" }, details["B8", "B10", "F8", "F10", "F17", "F23"]);
         var statementOfAccount = Open("ExportAccountStatement_ZY", new { Token = token, StatementId = statement });
         Assert.Equal(new[] { customer, "RMB 979.2", "中国银行" }, statementOfAccount["F2", "O13", "E18"]);
         Assert.Equal(new[] { $"{ins}|{n1}|RMB 652.8", $"{ins}|{n2}|RMB 326.4" }, statementOfAccount.Rows("A C M", 11, 12));
@@ -103,7 +93,7 @@ public class WayBillDocumentTests(Api api)
         var containerDetails = Open("ExportMasterDetailsList", new { Token = token, container = detail });
         Assert.Equal("项目名称：" + ins, containerDetails["S3"][0]);
         Assert.Equal(new[] { $"{n1}|C1", $"{n2}|D1" }, containerDetails.Rows("A F", 7, 9));
-        string customerToken = Uri.EscapeDataString((string)Call("WxPay/BindWxGzhLogin", new { Email = (string)found["Number"], Pwd = "21218CCA77804D2BA1922C33E0151105" })["data"]["Token"]);
+        string customerToken = kit.CustomerToken();
         var customerMaster = Open("CustomerExportMasterList", new { Token = customerToken, wayBills = waybills });
         Assert.Equal("发票号", customerMaster["D9"][0]);
         Assert.Equal(new[] { $"{n1}|{ins}|不锈钢餐具", $"{n2}|{ins}|LED灯具" }, customerMaster.Rows("A C E", 10, 11));

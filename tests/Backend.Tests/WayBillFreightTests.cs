@@ -14,10 +14,10 @@ public class WayBillFreightTests(Api api)
     {
         // A sea-freight (海运) waybill to Malaysia waiting for shipment, whose line of general cargo (普货) is confirmed
         // (BatchConfirmIDNGoodsNature) and charged at the seed's VIP1 price, 1200 a cubic metre (GenerateReceivableInfo).
-        var setup = new WayBillSetup(api);
-        string token = setup.Token, number = setup.Number(1);
-        long id = setup.AddWayBill(number, qty: 1, status: "待出货");
-        setup.Receive(id, "玩具", 1, 100, 100, 80, 50, idnGoodsNatureId: 11);
+        var kit = new Kit(api);
+        string token = kit.Token, number = kit.Number(1);
+        long id = kit.AddWayBill(1, new { Marks = kit.Mark, QTY = 1, Status = "待出货" });
+        kit.Receive(id, 100, 100, 80, 1, 50, new { GoodsName = "玩具", IDNGoodsNatureId = 11 });
         Assert.Equal(0, (int)Call("BatchConfirmIDNGoodsNature", new { Token = token, IdList = new[] { id.ToString() } })["code"]);
         // The freight page asks by waybill id or by numbers and marks (Keywords).
         JsonArray Freight(string form, string keywords = null) => Call("QueryWayBillFreight", new { Token = token, FormNO = form, WaybillId = keywords == null ? id : (long?)null, Keywords = keywords })["data"].AsArray();
@@ -33,25 +33,25 @@ public class WayBillFreightTests(Api api)
         Assert.Equal(($"{number}-{waiting["VolumeId"]}", 1200m, 0.8m, 960m, "运费", "人民币"),
             ((string)receivable["ReceivableNo"], (decimal)receivable["UnitPrice"], (decimal)receivable["ChargeQuantity"], (decimal)receivable["Amount"], (string)receivable["ExpenseTypeName"], (string)receivable["CurrencyName"]));
         // The customer sees its own freight; staff count the customer's waybills.
-        var own = Assert.Single(Call("QueryWayBillFreightH5", new { Token = setup.CustomerToken(), FormNO = "DSH" })["data"].AsArray());
+        var own = Assert.Single(Call("QueryWayBillFreightH5", new { Token = kit.CustomerToken(), FormNO = "DSH" })["data"].AsArray());
         Assert.Equal((number, 960m), ((string)own["Number"], (decimal)own["Amount"]));
-        var count = Assert.Single(Call("QueryCustoemrFreightCount", new { Token = token, Number = setup.CustomerNumber })["data"].AsArray());
-        Assert.Equal((setup.CustomerName, 1), ((string)count["CustomerName"], (int)count["WaybillCount"]));
+        var count = Assert.Single(Call("QueryCustoemrFreightCount", new { Token = token, Number = kit.CustomerNumber })["data"].AsArray());
+        Assert.Equal((kit.CustomerName, 1), ((string)count["CustomerName"], (int)count["WaybillCount"]));
     }
 
     [Fact]
     public void WayBillsWaitingForShipmentAreListedForFreightChanges()
     {
-        var setup = new WayBillSetup(api);
-        string waiting = setup.Number(1);
-        setup.AddWayBill(waiting, qty: 1, status: "待出货");
-        setup.AddWayBill(setup.Number(2));
+        var kit = new Kit(api);
+        string waiting = kit.Number(1);
+        kit.AddWayBill(1, new { Marks = kit.Mark, QTY = 1, Status = "待出货" });
+        kit.AddWayBill(2, new { Marks = kit.Mark });
         // Both forms list waybills waiting for, partly in or out on shipment, never group waybills (IsGroup 否); the DFK
         // form reads the waybills, the others their fee rows (V_SAL_WayBill_FEE), which AddWayBill stores.
         foreach (var form in new[] { "DFK", null })
         {
-            var listed = Assert.Single(Call("QueryWayBillUpdateFreight", new { setup.Token, FormNO = form, Keywords = setup.Tag })["data"].AsArray());
-            Assert.Equal((waiting, "待出货", "否", 1, setup.CustomerName), ((string)listed["Number"], (string)listed["Status"], (string)listed["IsGroup"], (int)listed["QTY"], (string)listed["CustomerName"]));
+            var listed = Assert.Single(Call("QueryWayBillUpdateFreight", new { kit.Token, FormNO = form, Keywords = kit.Tag })["data"].AsArray());
+            Assert.Equal((waiting, "待出货", "否", 1, kit.CustomerName), ((string)listed["Number"], (string)listed["Status"], (string)listed["IsGroup"], (int)listed["QTY"], (string)listed["CustomerName"]));
         }
     }
 
@@ -60,12 +60,12 @@ public class WayBillFreightTests(Api api)
     {
         // The first commit computes no freight or cost here: CalFreight answers a cost of 0, CalCost an empty fee,
         // TryFreight false; AppletsTryFreight filters a result that nothing made and fails for a customer.
-        var setup = new WayBillSetup(api);
-        var waybill = new { setup.Token, Marks = setup.Mark, QTY = 1, Volume = 0.8, Weight = 50, PortId = 4, ShippingChannelId = 10 };
+        var kit = new Kit(api);
+        var waybill = new { kit.Token, Marks = "M1-" + kit.Tag, QTY = 1, Volume = 0.8, Weight = 50, PortId = 4, ShippingChannelId = 10 };
         Assert.Equal(0m, (decimal)Call("CalFreight", waybill)["data"]["CostFreight"]);
         Assert.All(Call("CalCost", waybill)["data"].AsObject(), p => Assert.Null(p.Value));
         Assert.False((bool)Call("TryFreight", waybill)["data"]);
-        var applets = Call("AppletsTryFreight", new { Token = setup.CustomerToken(), QTY = 1, Volume = 0.8, PortId = 4 });
+        var applets = Call("AppletsTryFreight", new { Token = kit.CustomerToken(), QTY = 1, Volume = 0.8, PortId = 4 });
         Assert.Equal(1, (int)applets["code"]);
         Assert.Equal("身份识别错误，请重新登录！", (string)Call("AppletsTryFreight", waybill)["msg"]);
     }

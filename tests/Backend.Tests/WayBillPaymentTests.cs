@@ -1,3 +1,4 @@
+using System.Text.Json.Nodes;
 using Xunit;
 
 namespace Backend.Tests;
@@ -6,22 +7,24 @@ namespace Backend.Tests;
 [Collection("api")]
 public class WayBillPaymentTests(Api api)
 {
+    JsonNode Call(string action, object body) => api.Post("WayBill/" + action, body);
+
     [Fact]
     public void BillsArePaidWithoutChargeAndReturnedToFreightUpdate()
     {
-        var kit = new WaybillKit(api);
+        var kit = new Kit(api);
         string token = kit.Token;
-        long customer = kit.Customer(), charged = kit.AddWayBill(1, customer), free = kit.AddWayBill(2, customer);
+        long customer = kit.CustomerId, charged = kit.AddWayBill(1, new { CustomerId = customer }), free = kit.AddWayBill(2, new { CustomerId = customer });
         string Status(long id) => (string)Assert.Single(kit.Rows("T_SAL_WAYBILL_FEE", $" and FWAYBILLID={id}"))["FPAYMENTSTATUS"];
-        string Paid(long id) => (string)kit.Call("WayBillPaid", new { Token = token, WaybillIds = new[] { id.ToString() } })["msg"];
-        string Return(long id) => (string)kit.Call("ReturnWayBillPaymentStatus", new { Token = token, WaybillIds = new[] { id.ToString() } })["msg"];
+        string Paid(long id) => (string)Call("WayBillPaid", new { Token = token, WaybillIds = new[] { id.ToString() } })["msg"];
+        string Return(long id) => (string)Call("ReturnWayBillPaymentStatus", new { Token = token, WaybillIds = new[] { id.ToString() } })["msg"];
 
         // A new bill waits for its freight; once charged it is payable and listed until written off.
         Assert.Equal("待更新运费", Status(free));
-        Assert.Equal(0, (int)kit.Call("ModifyWaybillFee", new { Token = token, Id = charged, ActualPayment = 1000 })["code"]);
-        var payable = Assert.Single(kit.Call("QueryWayBillPayment", new { Token = token, Number = kit.Number(1) })["data"].AsArray());
+        Assert.Equal(0, (int)Call("ModifyWaybillFee", new { Token = token, Id = charged, ActualPayment = 1000 })["code"]);
+        var payable = Assert.Single(Call("QueryWayBillPayment", new { Token = token, Number = kit.Number(1) })["data"].AsArray());
         Assert.Equal((charged, 1000m, 0m), ((long)payable["Id"], (decimal)payable["TotalAmount"], (decimal)payable["WriteOffAmount"]));
-        Assert.Empty(kit.Call("QueryWayBillPayment", new { Token = token, Number = kit.Number(2) })["data"].AsArray());
+        Assert.Empty(Call("QueryWayBillPayment", new { Token = token, Number = kit.Number(2) })["data"].AsArray());
 
         Assert.Equal("直接转已付款成功！", Paid(free));
         Assert.Equal("已付款", Status(free));

@@ -13,33 +13,33 @@ public class WayBillQueryTests(Api api)
     [Fact]
     public void WayBillsAreFoundByEachQuery()
     {
-        var setup = new WayBillSetup(api);
-        string token = setup.Token, first = setup.Number(1), second = setup.Number(2);
-        long firstId = setup.AddWayBill(first), secondId = setup.AddWayBill(second, qty: 1);
-        setup.Receive(firstId, "衣服", 2, 50, 40, 30, 10, "1");
-        setup.Receive(firstId, "鞋子", 1, 60, 40, 30, 8, "2");
+        var kit = new Kit(api);
+        string token = kit.Token, first = kit.Number(1), second = kit.Number(2);
+        long firstId = kit.AddWayBill(1, new { Marks = kit.Mark }), secondId = kit.AddWayBill(2, new { Marks = kit.Mark, QTY = 1 });
+        kit.Receive(firstId, 50, 40, 30, 2, 10, new { BoxNo = "1" });
+        kit.Receive(firstId, 60, 40, 30, 1, 8, new { GoodsName = "鞋子", BoxNo = "2" });
         string[] Numbers(JsonNode answer) => answer["data"].AsArray().Select(w => (string)w["Number"]).ToArray();
 
-        Assert.Equal(new[] { first, second }, Numbers(Call("QueryWayBill", new { Token = token, Keywords = setup.Tag, page = 1, limit = 10 })).Order(StringComparer.Ordinal));
+        Assert.Equal(new[] { first, second }, Numbers(Call("QueryWayBill", new { Token = token, Keywords = kit.Tag, page = 1, limit = 10 })).Order(StringComparer.Ordinal));
         // New waybills are listed (FGROUPID 0); 模糊搜索 matches the number, mark, ... fields given beside it.
-        Assert.Equal(new[] { second, first }, Numbers(Call("QueryWayBillSpeed", new { Token = token, Keywords = "模糊搜索", Marks = setup.Tag })));
+        Assert.Equal(new[] { second, first }, Numbers(Call("QueryWayBillSpeed", new { Token = token, Keywords = "模糊搜索", Marks = kit.Tag })));
         Assert.Equal(new[] { first }, Numbers(Call("QueryWayBillSpeed", new { Token = token, Keywords = "精确搜索", Number = first })));
-        Assert.Equal(new[] { second, first }, Numbers(Call("QueryWayBillbyH5", new { Token = token, Keywords = setup.Mark })));
+        Assert.Equal(new[] { second, first }, Numbers(Call("QueryWayBillbyH5", new { Token = token, Keywords = kit.Mark })));
 
         // One row a volume line; the waybill's totals and its goods names come from its lines.
         var lines = Call("QueryWayBillDetailsList", new { Token = token, WaybillId = firstId.ToString(), page = 1, limit = 10 })["data"].AsArray();
         Assert.Equal(new[] { ("1", "衣服", 2, 0.12m), ("2", "鞋子", 1, 0.072m) }, lines.Select(l => ((string)l["BoxNo"], (string)l["GoodsName"], (int)l["QTY"], (decimal)l["Volume"])).OrderBy(l => l.Item1));
         var byId = Call("QueryWayBillDetailById", new { Token = token, Id = firstId })["data"];
-        Assert.Equal((first, 3, 0.192m, 28m, setup.CustomerName), ((string)byId["Number"], (int)byId["QTY"], (decimal)byId["Volume"], (decimal)byId["Weight"], (string)byId["CustomerName"]));
+        Assert.Equal((first, 3, 0.192m, 28m, kit.CustomerName), ((string)byId["Number"], (int)byId["QTY"], (decimal)byId["Volume"], (decimal)byId["Weight"], (string)byId["CustomerName"]));
         Assert.Equal(new[] { "衣服", "鞋子" }, ((string)byId["GoodsName"]).Split(',').Order(StringComparer.Ordinal));
         Assert.Equal(new[] { "50*40*30", "60*40*30" }, byId["VolumeCollection"].AsArray().Select(v => (string)v["CartonSize"]));
         Assert.Equal(new[] { 8m, 20m }, Call("QueryWayBillDetail", new { Token = token, Id = firstId })["data"]["VolumeCollection"].AsArray().Select(v => (decimal)v["Weight"]).Order());
 
         var logs = Call("QueryOrderOperateLog", new { Token = token, Id = firstId })["data"].AsArray();
         Assert.Equal(new[] { "收货单增加材积信息", "收货单增加材积信息", "新增" }, logs.Select(l => (string)l["OperateType"]).Order(StringComparer.Ordinal));
-        var report = Call("QueryWayBillReportForm", new { Token = token, Marks = setup.Tag, page = 1, limit = 10 })["data"].AsArray();
+        var report = Call("QueryWayBillReportForm", new { Token = token, Marks = kit.Tag, page = 1, limit = 10 })["data"].AsArray();
         Assert.Equal(new[] { (secondId, 1), (firstId, 3) }, report.Select(r => ((long)r["Id"], (int)r["QTY"])));
-        Assert.All(report, r => Assert.Equal(setup.CustomerName, (string)r["CustomerName"]));
+        Assert.All(report, r => Assert.Equal(kit.CustomerName, (string)r["CustomerName"]));
     }
 
     [Fact]
@@ -47,12 +47,12 @@ public class WayBillQueryTests(Api api)
     {
         // QueryWrongWayBill answers no list (the first commit queries nothing); QueryGroupWayBillbyH5 lists only group
         // waybills (FGROUPID > 0), which no action of this API makes; test answers an empty success to a GET.
-        var setup = new WayBillSetup(api);
-        long id = setup.AddWayBill(setup.Number(1));
-        var wrong = Call("QueryWrongWayBill", new { setup.Token, Keywords = setup.Tag });
+        var kit = new Kit(api);
+        long id = kit.AddWayBill(1);
+        var wrong = Call("QueryWrongWayBill", new { kit.Token, Keywords = kit.Tag });
         Assert.Equal(0, (int)wrong["code"]);
         Assert.Null(wrong["data"]);
-        var group = Call("QueryGroupWayBillbyH5", new { setup.Token, Id = id });
+        var group = Call("QueryGroupWayBillbyH5", new { kit.Token, Id = id });
         Assert.Equal(0, (int)group["code"]);
         Assert.Empty(group["data"].AsArray());
         using var http = new HttpClient();
@@ -65,12 +65,12 @@ public class WayBillQueryTests(Api api)
     [InlineData("ExpressNO")]
     public void QueryWayBillKeywordsMatchTheMarkNumberOrExpressNumber(string field)
     {
-        var setup = new WayBillSetup(api);
-        string number = setup.Number(1);
-        Assert.Equal(0, (int)Call("AddWayBill", new { setup.Token, Number = number, Marks = setup.Mark, QTY = 1, ExpressNO = "SF" + setup.Tag + "X" })["code"]);
-        setup.AddWayBill(setup.Number(2));
-        string keywords = field switch { "Mark" => setup.Mark, "Number" => number, _ => "SF" + setup.Tag };
-        var found = Call("QueryWayBill", new { setup.Token, Keywords = keywords, page = 1, limit = 10 })["data"].AsArray();
+        var kit = new Kit(api);
+        string number = kit.Number(1);
+        kit.AddWayBill(1, new { Marks = kit.Mark, QTY = 1, ExpressNO = "SF" + kit.Tag + "X" });
+        kit.AddWayBill(2, new { Marks = kit.Mark });
+        string keywords = field switch { "Mark" => kit.Mark, "Number" => number, _ => "SF" + kit.Tag };
+        var found = Call("QueryWayBill", new { kit.Token, Keywords = keywords, page = 1, limit = 10 })["data"].AsArray();
         Assert.Equal(field == "Mark" ? 2 : 1, found.Count);
         Assert.Contains(number, found.Select(w => (string)w["Number"]));
     }

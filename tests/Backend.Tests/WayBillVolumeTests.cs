@@ -12,12 +12,12 @@ public class WayBillVolumeTests(Api api)
     [Fact]
     public void VolumeLinesAreChangedDeletedNumberedConfirmedAndCleared()
     {
-        var setup = new WayBillSetup(api);
-        string token = setup.Token, number = setup.Number(1);
-        long id = setup.AddWayBill(number);
-        setup.Receive(id, "衣服", 2, 50, 40, 30, 10, "A");
-        setup.Receive(id, "鞋子", 1, 60, 40, 30, 8, "B");
-        setup.Receive(id, "帽子", 1, 30, 30, 30, 1, "C");
+        var kit = new Kit(api);
+        string token = kit.Token, number = kit.Number(1);
+        long id = kit.AddWayBill(1);
+        kit.Receive(id, 50, 40, 30, 2, 10, new { BoxNo = "A" });
+        kit.Receive(id, 60, 40, 30, 1, 8, new { GoodsName = "鞋子", BoxNo = "B" });
+        kit.Receive(id, 30, 30, 30, 1, 1, new { GoodsName = "帽子", BoxNo = "C" });
         JsonNode Bill() => Call("QueryWayBillDetailById", new { Token = token, Id = id })["data"];
         long[] lineIds = Bill()["VolumeCollection"].AsArray().Select(v => (long)v["PackagingId"]).ToArray();
 
@@ -52,11 +52,10 @@ public class WayBillVolumeTests(Api api)
     [InlineData("ClearWayBillVolume", "删除失败：收货单{1}不存在或收货单已出货。！")]
     public void TheLinesOfAShippedWayBillStay(string action, string message)
     {
-        var setup = new WayBillSetup(api);
-        string number = setup.Number(1);
-        long id = setup.AddWayBill(number, status: "已出货");
-        var answer = Call(action, new { setup.Token, Id = id, WayBillId = id, QTY = 1 });
-        Assert.Equal(string.Format(message, number, id), (string)answer["msg"]);
+        var kit = new Kit(api);
+        long id = kit.AddWayBill(1, new { Status = "已出货" });
+        var answer = Call(action, new { kit.Token, Id = id, WayBillId = id, QTY = 1 });
+        Assert.Equal(string.Format(message, kit.Number(1), id), (string)answer["msg"]);
     }
 
     [Theory]

@@ -17,9 +17,9 @@ public class WaybillTrackTests(Api api)
     [Fact]
     public void TracksAreAddedToWaybillsQueriedAndDeleted()
     {
-        var kit = new WaybillKit(api);
+        var kit = new Kit(api);
         string token = kit.Token, tag = kit.Tag, shipped = At(1), loaded = At(2);
-        long budi = kit.AddWayBill(1, marks: "BUDI-" + tag), siti = kit.AddWayBill(2, marks: "SITI-" + tag);
+        long budi = kit.AddWayBill(1, new { Marks = "BUDI-" + tag }), siti = kit.AddWayBill(2, new { Marks = "SITI-" + tag });
 
         Assert.Equal(0, (int)Call("AddWayBillTrack", new { Token = token, WayBillId = budi, TrackId = 6, CreateDate = shipped, Remarks = "Huangpu" })["code"]);
         // The batch skips a waybill that already has the track, yet sets the stage on both.
@@ -43,7 +43,7 @@ public class WaybillTrackTests(Api api)
     [Fact]
     public void AWaybillTakesEachTrackOnceWithATrackAndADate()
     {
-        var kit = new WaybillKit(api);
+        var kit = new Kit(api);
         string token = kit.Token;
         long id = kit.AddWayBill(1);
         string Refused(object body)
@@ -64,11 +64,11 @@ public class WaybillTrackTests(Api api)
     [Fact]
     public void TheTrackChoiceIsTheWaybillsOrTheContainers()
     {
-        var setup = new ContainerSetup(api);
-        setup.AddContainer("GZ");
-        var forWaybill = Call("QuerySupportTrackInfo", new { setup.Token, WayBillId = setup.AddWayBill(1), Number = setup.Number(1) })["data"].AsArray();
+        var kit = new Kit(api);
+        kit.AddContainer("GZ");
+        var forWaybill = Call("QuerySupportTrackInfo", new { kit.Token, WayBillId = kit.AddWayBill(1), Number = kit.Number(1) })["data"].AsArray();
         Assert.Equal(new[] { "已收货", "已发货", "已签收" }, forWaybill.Select(t => (string)t["Name"]));
-        var forContainer = Call("QuerySupportTrackInfo", new { setup.Token, InsideNO = "GZ" + setup.Tag })["data"].AsArray();
+        var forContainer = Call("QuerySupportTrackInfo", new { kit.Token, InsideNO = "GZ" + kit.Tag })["data"].AsArray();
         Assert.Equal(new[] { "已出运", "已到库" }, forContainer.Select(t => (string)t["Name"]));
     }
 }

@@ -47,7 +47,7 @@ public class WeChatSignInTests(Api api)
     public void ACustomerBindsTheOfficialAccountAndIsToldWhetherHeFollows()
     {
         string staff = Api.Token(1, 1), number = "WX" + Guid.NewGuid().ToString("N")[..6].ToUpper();
-        Assert.Equal(0, (int)api.Post("Customer/AddCustomer", new { Token = staff, Number = number, Name = "Toko " + number, Tel = "0812345678" })["code"]);
+        new Kit(api).AddCustomer(number);
         // A new customer's password is 888888; the page sends its MD5.
         var bound = Call("BindWxGzhLogin", new { Email = number.ToLower(), Pwd = Md5("888888"), Company = "1", Code = "bind" + number });
         Assert.Equal("登录授权成功！", (string)bound["msg"]);

@@ -1,11 +1,13 @@
 using System.IO.Compression;
 using System.Net.Http;
+using System.Security;
 using System.Xml.Linq;
 using Xunit;
 
 namespace Backend.Tests;
 
-/// <summary>A workbook an export wrote, read from its zip: each sheet's cell texts by reference ("B5"), in workbook order.</summary>
+/// <summary>A workbook an export wrote, read from its zip: each sheet's cell texts by reference ("B5"), in workbook order;
+/// and Sheet, the one-sheet workbook an import reads.</summary>
 sealed class Xlsx
 {
     static readonly HttpClient http = new HttpClient();
@@ -52,4 +54,23 @@ sealed class Xlsx
 
     /// <summary>The export file an action answered by name, downloaded from the served export folder and opened.</summary>
     public static Xlsx Export(Api api, string name) => new Xlsx(Download(api, "files/Export/" + Uri.EscapeDataString(name)));
+
+    /// <summary>A one-sheet .xlsx holding the rows as text cells from A1 (an empty text leaves its cell out).</summary>
+    public static byte[] Sheet(params string[][] rows)
+    {
+        const string ns = "http://schemas.openxmlformats.org/", rel = ns + "package/2006/relationships", main = ns + "spreadsheetml/2006/main";
+        var stream = new MemoryStream();
+        using (var zip = new ZipArchive(stream, ZipArchiveMode.Create))
+        {
+            void Part(string path, string xml) { using var w = new StreamWriter(zip.CreateEntry(path).Open()); w.Write("<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + xml); }
+            Part("[Content_Types].xml", $"<Types xmlns=\"{ns}package/2006/content-types\"><Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/><Default Extension=\"xml\" ContentType=\"application/xml\"/>"
+                + "<Override PartName=\"/xl/workbook.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.sheet.main+xml\"/><Override PartName=\"/xl/worksheets/sheet1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.worksheet+xml\"/></Types>");
+            Part("_rels/.rels", $"<Relationships xmlns=\"{rel}\"><Relationship Id=\"rId1\" Type=\"{ns}officeDocument/2006/relationships/officeDocument\" Target=\"xl/workbook.xml\"/></Relationships>");
+            Part("xl/workbook.xml", $"<workbook xmlns=\"{main}\" xmlns:r=\"{ns}officeDocument/2006/relationships\"><sheets><sheet name=\"Sheet1\" sheetId=\"1\" r:id=\"rId1\"/></sheets></workbook>");
+            Part("xl/_rels/workbook.xml.rels", $"<Relationships xmlns=\"{rel}\"><Relationship Id=\"rId1\" Type=\"{ns}officeDocument/2006/relationships/worksheet\" Target=\"worksheets/sheet1.xml\"/></Relationships>");
+            Part("xl/worksheets/sheet1.xml", $"<worksheet xmlns=\"{main}\"><sheetData>" + string.Concat(rows.Select((row, r) => $"<row r=\"{r + 1}\">"
+                + string.Concat(row.Select((v, c) => v == "" ? "" : $"<c r=\"{(char)('A' + c)}{r + 1}\" t=\"inlineStr\"><is><t>{SecurityElement.Escape(v)}</t></is></c>")) + "</row>")) + "</sheetData></worksheet>");
+        }
+        return stream.ToArray();
+    }
 }
