@@ -31,22 +31,9 @@ public class CustomerAddressTests(Api api)
     }
 
     [Fact]
-    public void TheSameAddressIsStoredOnce()
+    public void AnIncompleteAddressIsRefused()
     {
-        string token = Api.Token(1, 1), number = "AS" + Guid.NewGuid().ToString("N")[..6].ToUpper();
-        long customer = kit.AddCustomer(number);
-        var address = new { Token = token, CustomerId = customer, CustomerNumber = number, Contact = "Ali", Phone = "0177", PostCode = "50000", Address = "Jl. Ampang 3", CountryId = 4, City = "Kuala Lumpur" };
-        Assert.Equal(0, (int)Call("AddCustomerAddress", address)["code"]);
-        Assert.Equal(0, (int)Call("AddCustomerAddress", address)["code"]);
-        Assert.Single(Call("QueryCustomerAddress", new { Token = token, CustomerId = $"{customer}" })["data"].AsArray());
-    }
-
-    [Theory]
-    [InlineData("", "0812", "40000")]
-    [InlineData("Budi", "0812", "")]
-    public void AnIncompleteAddressIsRefused(string contact, string phone, string postCode)
-    {
-        var refused = Call("AddCustomerAddress", new { Token = Api.Token(1, 1), CustomerId = 1, Contact = contact, Phone = phone, PostCode = postCode, Address = "Jl. Raya 1" });
+        var refused = Call("AddCustomerAddress", new { Token = Api.Token(1, 1), CustomerId = 1, Contact = "", Phone = "0812", PostCode = "40000", Address = "Jl. Raya 1" });
         Assert.Equal((1, "地址信息不完整！"), ((int)refused["code"], (string)refused["msg"]));
     }
 

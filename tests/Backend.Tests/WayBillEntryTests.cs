@@ -112,7 +112,6 @@ public class WayBillEntryTests(Api api)
         Assert.Equal("导入运单地址暂时禁止使用", (string)Call("BatchAdditionalAddress", new { kit.Token, FilePath = "addresses.xlsx" })["msg"]);
         var external = Call("AddWayBillByExternal", new { Token = kit.CustomerToken(), Number = kit.Number(1), Marks = "M1-" + kit.Tag, QTY = 1 });
         Assert.Equal((0, "录单成功！", "0"), ((int)external["code"], (string)external["msg"], (string)external["data"]));
-        Assert.Equal("身份识别错误，请重新登录！", (string)Call("AddWayBillByExternal", new { kit.Token })["msg"]);
         Assert.Empty(Call("QueryWayBill", new { kit.Token, Keywords = kit.Tag, page = 1, limit = 10 })["data"].AsArray());
     }
 

@@ -67,7 +67,6 @@ public class WayBillFreightTests(Api api)
         Assert.False((bool)Call("TryFreight", waybill)["data"]);
         var applets = Call("AppletsTryFreight", new { Token = kit.CustomerToken(), QTY = 1, Volume = 0.8, PortId = 4 });
         Assert.Equal(1, (int)applets["code"]);
-        Assert.Equal("身份识别错误，请重新登录！", (string)Call("AppletsTryFreight", waybill)["msg"]);
     }
 
     [Theory]

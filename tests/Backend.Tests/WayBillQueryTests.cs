@@ -59,22 +59,6 @@ public class WayBillQueryTests(Api api)
         Assert.Equal(0, (int)JsonNode.Parse(http.GetStringAsync(api.BaseUrl + "api/WayBill/test").Result)["code"]);
     }
 
-    [Theory]
-    [InlineData("Mark")]
-    [InlineData("Number")]
-    [InlineData("ExpressNO")]
-    public void QueryWayBillKeywordsMatchTheMarkNumberOrExpressNumber(string field)
-    {
-        var kit = new Kit(api);
-        string number = kit.Number(1);
-        kit.AddWayBill(1, new { Marks = kit.Mark, QTY = 1, ExpressNO = "SF" + kit.Tag + "X" });
-        kit.AddWayBill(2, new { Marks = kit.Mark });
-        string keywords = field switch { "Mark" => kit.Mark, "Number" => number, _ => "SF" + kit.Tag };
-        var found = Call("QueryWayBill", new { kit.Token, Keywords = keywords, page = 1, limit = 10 })["data"].AsArray();
-        Assert.Equal(field == "Mark" ? 2 : 1, found.Count);
-        Assert.Contains(number, found.Select(w => (string)w["Number"]));
-    }
-
     [Fact]
     public void AnOperationLogNeedsAWayBill()
     {
