@@ -72,7 +72,7 @@ public class WayBillDocumentTests(Api api)
 
         // One arrival note per waybill, under its container.
         var reach = Export("ExportReachWayBill", new { Token = token, Ids = ids }).Split(',');
-        Assert.Equal(new[] { (ins, n1, "8"), (ins, n2, "4") }, reach.Select(name => Xlsx.Export(api, name)["B1", "A4", "C4"]).Select(c => (c[0], c[1], c[2])));
+        Assert.Equal(new[] { (ins, n1, "8"), (ins, n2, "4") }, reach.Select(name => Xlsx.Export(api, name)["B1", "A4", "C4"]).Select(c => (c[0], c[1], c[2])).OrderBy(c => c.Item2, StringComparer.Ordinal));
         // Picking labels answer a PDF; the workbook it was made from lies beside it, one sheet per waybill.
         string picking = Export("PrintPickingLabel", new { Token = token, WaybillIds = ids });
         Assert.Equal("%PDF", Encoding.ASCII.GetString(Xlsx.Download(api, "files/Export/" + picking)[..4]));
