@@ -15,8 +15,8 @@ public class WayBillReceivableTests(Api api)
         var kit = new Kit(api);
         string token = kit.Token;
         long customer = kit.CustomerId, first = kit.AddWayBill(1, new { CustomerId = customer }), second = kit.AddWayBill(2, new { CustomerId = customer });
-        // 0.8 m³ and 0.4 m³; the seed's VIP1 sea price to Malaysia is 1200 a m³, at least 0.5 m³.
-        kit.Receivables(new[] { first, second }, new[] { kit.Receive(first, 100, 100, 80), kit.Receive(second, 100, 80, 50) });
+        // 0.8 m³ in two lines of one class (one receivable) and 0.4 m³; the seed's VIP1 sea price to Malaysia is 1200 a m³, at least 0.5 m³.
+        kit.Receivables(new[] { first, second }, new[] { kit.Receive(first, 100, 100, 40), kit.Receive(first, 100, 100, 40), kit.Receive(second, 100, 80, 50) });
         JsonNode[] Receivables(long id) => Call("QueryWayBillReceivableById", new { Token = token, Id = id })["data"]["ReceivableList"].AsArray().ToArray();
 
         var generated = Receivables(first).Concat(Receivables(second)).ToArray();
