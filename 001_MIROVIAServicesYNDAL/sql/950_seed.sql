@@ -129,3 +129,14 @@ insert T_SAL_DELIVERYEXPRESS (FID, FEXPRESSNO, FEXPRESSCOMPANY, FGOODSNAME, FGOO
 values (1, N'YT0000000001', N'圆通', N'蓝牙耳机', 300, N'深圳电子', N'已入库', getdate(), 2, 1, 1, getdate());
 set identity_insert T_SAL_DELIVERYEXPRESS off;
 insert T_SAL_DELIVERYEXPRESS_V (FEXPRESSID, FLENGTH, FWIDTH, FHEIGHT, FVOLUME, FWEIGHT, FQTY, FISFULLVOLUME) values (1, 40, 30, 20, 0.048, 3.5, 2, 0);
+
+-- Two small sea parcels combined into a big package (status 已转大包, FCOMBINENO the package's id): packages are made by
+-- the express program, not by an action of this API; WayBill/ExportWaybillDetails lists a package's parcels
+set identity_insert T_SAL_WAYBILL on;
+insert T_SAL_WAYBILL (FID, FNUMBER, FSTATUS, FCOMPANYID, FPORTID, FQTY, FWEIGHT, FVOLUME, FGOODSNAME, FISCOMBINE)
+values (1, N'HQ000001D', N'已入库', 1, 4, 2, 8.5, 0.06, N'小包', 1);
+insert T_SAL_WAYBILL (FID, FNUMBER, FSTATUS, FCOMPANYID, FPORTID, FQTY, FWEIGHT, FVOLUME, FGOODSNAME, FTRACKNO, FCONSIGNEES, FTEL, FADDRESS, FPOSTCODE, FCOMBINENO)
+values (2, N'HQ000002X', N'已转大包', 1, 4, 1, 3.5, 0.02, N'蓝牙耳机', N'MY10000001', N'Siti Aminah', N'0123456789', N'12 Jalan Ampang, Kuala Lumpur', N'50450', N'1');
+insert T_SAL_WAYBILL (FID, FNUMBER, FSTATUS, FCOMPANYID, FPORTID, FQTY, FWEIGHT, FVOLUME, FGOODSNAME, FTRACKNO, FCONSIGNEES, FTEL, FADDRESS, FPOSTCODE, FCOMBINENO)
+values (3, N'HQ000003X', N'已转大包', 1, 4, 1, 5, 0.04, N'手机壳', N'MY10000002', N'Lim Wei', N'0198765432', N'8 Jalan Bukit Bintang, Kuala Lumpur', N'55100', N'1');
+set identity_insert T_SAL_WAYBILL off;

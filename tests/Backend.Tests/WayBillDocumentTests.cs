@@ -50,8 +50,10 @@ public class WayBillDocumentTests(Api api)
         Assert.Equal(new[] { (n1, "不锈钢餐具", "Tan Ah Kow"), (n2, "LED灯具", "Tan Ah Kow") }, labels.Select(l => ((string)l["WayBillNumber"], (string)l["GoodsName"], (string)l["ShipToContact"])).OrderBy(l => l.Item1));
         // Group labels read group-buying orders (T_SAL_GROUP), which no action of this API creates.
         Assert.Empty(Call("WayBill/BatchGetGroupPrintDataCOMONE", new { Token = token, WaybillIds = ids })["data"].AsArray());
-        // Lists the small parcels combined under a waybill (FCOMBINENO), which no action of this API combines.
-        Assert.Equal("选择的收货单不包含海运小包收货单！！", (string)api.Post("WayBill/ExportWaybillDetails", new { Token = token, Id = ids[0], Number = n1 })["msg"]);
+        // Lists the small sea parcels of a package (FCOMBINENO holds its id): the seed's package 1, as the express program makes them.
+        Assert.Equal("选择的收货单不包含海运小包收货单！！", (string)api.Post("WayBill/ExportWaybillDetails", new { Token = token, Id = ids[0], Number = ids[0].ToString() })["msg"]);
+        Assert.Equal(new[] { "MY10000001|50450|Siti Aminah|1|3.50", "MY10000002|55100|Lim Wei|1|5.00" },
+            Open("ExportWaybillDetails", new { Token = token, Id = 1, Number = "1" }).Rows("B D F G H", 6, 7));
 
         // Statements of the customer's waybills loaded and shipped today.
         string today = $"{DateTime.Today.AddDays(-1):yyyy-MM-dd} - {DateTime.Today.AddDays(1):yyyy-MM-dd}";
