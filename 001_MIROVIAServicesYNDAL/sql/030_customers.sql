@@ -3,6 +3,7 @@
 -- for the models written through CommonFunctionHelper.GetSearchFormate (CustomerModel, ShippingMarksModel, ...).
 
 -- used by AppletMessageDALHelper, BaseDataDALHelper, Bill.WayBillDALHelper, CommonDALHelper, ContainerDALHelper, CouponInfoDALHelper, CustomerDALHelper, CustomerStatementDALHelper, ExpressDALHelper, HomePageDALHelper, PhoneDALHelp, SigForDALHelpr, WayBillDALHelper, WxLoginDALHelper
+-- FCOMPANY: the customer's company ids as a comma list (WxLoginDALHelper splits it; CommonCache.GetCompanyInfo(string))
 create table T_BD_CUSTOMER (
     FID bigint identity(1,1) primary key,
     FACCOUNTPERIODID bigint,
@@ -16,7 +17,7 @@ create table T_BD_CUSTOMER (
     FBUSINESSLICENSE nvarchar(200),
     FCLIENTID nvarchar(200),
     FCODE nvarchar(200),
-    FCOMPANY bigint,
+    FCOMPANY nvarchar(200),
     FCOMPANYID bigint,
     FCOMPANYNAME nvarchar(200),
     FCONSIGNEES nvarchar(200),
@@ -133,7 +134,7 @@ create table T_BD_CUSTOMER_LOGOUT (
     FBUSINESSLICENSE nvarchar(200),
     FCLIENTID nvarchar(200),
     FCODE nvarchar(200),
-    FCOMPANY bigint,
+    FCOMPANY nvarchar(200),
     FCOMPANYID bigint,
     FCOMPANYNAME nvarchar(200),
     FCONSIGNEES nvarchar(200),

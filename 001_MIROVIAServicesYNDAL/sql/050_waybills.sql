@@ -29,6 +29,7 @@ create table T_SAL_GROUP (
 );
 
 -- used by ContainerController, ContainerDALHelper, CouponInfoDALHelper, CustomerDALHelper, ExpressDALHelper, HomePageDALHelper, SigForDALHelpr, TrackDALHelper, WayBillDAL.DALHelper, WayBillDALHelper
+-- FREMARKS '': WayBillVoided, WaybillPhotograph and WaybillSignForPhotograph append to it with FREMARKS=FREMARKS+@Remarks
 create table T_SAL_WAYBILL (
     FID bigint identity(1,1) primary key,
     FACCOUNTPERIOD datetime,
@@ -115,7 +116,7 @@ create table T_SAL_WAYBILL (
     FPSREMARKS nvarchar(max),
     FQTY int,
     FRECEVECOMPANY nvarchar(200),
-    FREMARKS nvarchar(max),
+    FREMARKS nvarchar(max) default '',
     FSALEERID bigint,
     FSALERID bigint,
     FSERIALNUMBER decimal(18,4),
@@ -245,6 +246,7 @@ create table T_SAL_WAYBILL_E (
 );
 
 -- used by ContainerDALHelper, CustomerDALHelper, ExpressDALHelper, ReceiptDALHelper, WayBillDAL.DALHelper, WayBillDALHelper, WriteOffDALHelper
+-- the other charges default 0 as the freight does: QueryWayBillProfit adds them up into OtherTotalCost
 create table T_SAL_WAYBILL_FEE (
     FID bigint identity(1,1) primary key,
     FACTUALPAYMENT decimal(18,4),
@@ -256,23 +258,23 @@ create table T_SAL_WAYBILL_FEE (
     FCREATERID bigint,
     FCUSTOMERID bigint,
     FCUSTOMERTYPE nvarchar(200),
-    FCUSTOMSCLEARANCEFEE decimal(18,4),
-    FDELIVERYCHARGE decimal(18,4),
-    FEXTRASAMOUNT decimal(18,4),
+    FCUSTOMSCLEARANCEFEE decimal(18,4) default 0,
+    FDELIVERYCHARGE decimal(18,4) default 0,
+    FEXTRASAMOUNT decimal(18,4) default 0,
     FFREIGHT decimal(18,4) default 0,
-    FFUMIGATIONCOST decimal(18,4),
-    FINSURANCECOST decimal(18,4),
+    FFUMIGATIONCOST decimal(18,4) default 0,
+    FINSURANCECOST decimal(18,4) default 0,
     FMODIFIERID bigint,
     FMODIFYDATE datetime,
     FOUTTRADENO nvarchar(200),
-    FPACKINGCHARGE decimal(18,4),
+    FPACKINGCHARGE decimal(18,4) default 0,
     FPAYCHARGE decimal(18,4) default 0,
     FPAYMENTDATE datetime,
     FPAYMENTSERIALNO nvarchar(200),
     FPAYMENTSTATUS nvarchar(50),
-    FPREFERENTIALAMOUNT decimal(18,4),
+    FPREFERENTIALAMOUNT decimal(18,4) default 0,
     FREMARKS nvarchar(max),
-    FSPECIALOPERATIONFEE decimal(18,4),
+    FSPECIALOPERATIONFEE decimal(18,4) default 0,
     FTAX decimal(18,4) default 0,
     FTOTALAMOUNT decimal(18,4),
     FUNITPRICE decimal(18,4) default 0,

@@ -2,6 +2,7 @@
 -- their statements, customer statements, and the serial tables they number from.
 
 -- used by ReceiptDALHelper, WriteOffDALHelper
+-- FAUDITSTATUS 0 (unaudited): WxPayCallback audits a paid receipt only when its AuditStatus is set and not 1
 create table T_AR_ACCOUNTSTATEMENT (
     FID bigint identity(1,1) primary key,
     FACCOUNTID bigint,
@@ -43,7 +44,7 @@ create table T_AR_RECEIPT (
     FACCOUNTNAME nvarchar(200),
     FAMOUNT decimal(18,4),
     FAMOUNTRANGE nvarchar(200),
-    FAUDITSTATUS int,
+    FAUDITSTATUS int default 0,
     FCANCELDATE datetime,
     FCANCELLERID bigint,
     FCANCELSTATUS int,

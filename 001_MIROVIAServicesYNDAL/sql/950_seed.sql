@@ -74,6 +74,10 @@ values (1, N'总公司', N'总公司', N'总公司', N'HQ', 2, 1, 3, N'1', N'wxl
 -- A branch with its own official account: WxPay/test makes the official-account QR code of company 21
 insert T_BD_COMPANY (FID, FCOMPANYNAME, FSHORTNAME, FCOMPANYTYPE, FCOMPANYCODE, FSALERID, FCURRENCYID, FSCHEMEID, FGZHAPPID, FGZHAPPKEY, FFORBIDSTATUS)
 values (21, N'分公司', N'分公司', N'分公司', N'FG', 2, 1, 3, N'wxlocalgzh21', N'localsecret21', 0);
+-- A branch reached under its own domain name: a request whose address holds lunkai.localhost has 伦凯 as its login
+-- company (CommonCache.GetCompanyName), for which Container/PrintCustomsDeclarationList and PrintHandoverList write
+insert T_BD_COMPANY (FID, FCOMPANYNAME, FSHORTNAME, FCOMPANYTYPE, FCOMPANYCODE, FSALERID, FCURRENCYID, FSCHEMEID, FDOMAINNAME, FFORBIDSTATUS)
+values (22, N'伦凯', N'伦凯', N'分公司', N'LK', 2, 1, 3, N'lunkai.localhost', 0);
 set identity_insert T_BD_COMPANY off;
 
 -- The sea-freight channel to Malaysia and its VIP1 price per cubic metre (WayBillDALHelper.CalculateBilling finds the
@@ -140,3 +144,24 @@ values (2, N'HQ000002X', N'已转大包', 1, 4, 1, 3.5, 0.02, N'蓝牙耳机', N
 insert T_SAL_WAYBILL (FID, FNUMBER, FSTATUS, FCOMPANYID, FPORTID, FQTY, FWEIGHT, FVOLUME, FGOODSNAME, FTRACKNO, FCONSIGNEES, FTEL, FADDRESS, FPOSTCODE, FCOMBINENO)
 values (3, N'HQ000003X', N'已转大包', 1, 4, 1, 5, 0.04, N'手机壳', N'MY10000002', N'Lim Wei', N'0198765432', N'8 Jalan Bukit Bintang, Kuala Lumpur', N'55100', N'1');
 set identity_insert T_SAL_WAYBILL off;
+
+-- A group buy (拼团) led by a customer, with a waybill in it: groups are made by the express program
+-- (WayBill/QueryGroupWayBillbyH5 lists waybills with FGROUPID > 0, BatchGetGroupPrintDataCOMONE prints T_SAL_GROUP),
+-- and a commission receipt that the leader earns on it (Customer/QueryReturnCommissionWaybillInfo), written by the
+-- same program
+set identity_insert T_BD_CUSTOMER on;
+insert T_BD_CUSTOMER (FID, FNUMBER, FNAME, FTEL, FCOMPANY, FSALEERID, FCURRENCYID, FFORBIDSTATUS, FCREATERID, FCREATEDATE)
+values (1, N'TZ0001', N'陈团长', N'0167778888', N'1', 2, 1, 0, 1, getdate());
+set identity_insert T_BD_CUSTOMER off;
+set identity_insert T_SAL_GROUP on;
+insert T_SAL_GROUP (FID, FNUMBER, FNAME, FCUSTOMERID, FPORTID, FSHIPPINGCHANNELID, FCONTACT, FTEL, FADDR, FCITY, FSTATE, FPOSTCODE,
+    FMARKS, FSTATUS, FQTY, FWEIGHT, FVOLUME, FENDDATE)
+values (1, N'GP0001', N'吉隆坡驿站', 1, 4, 1, N'Chen Mei Ling', N'0167778888', N'3 Jalan Pudu, Kuala Lumpur', N'Kuala Lumpur',
+    N'Wilayah Persekutuan', N'55100', N'TZ0001', N'未截团', 1, 6, 0.05, getdate() + 7);
+set identity_insert T_SAL_GROUP off;
+set identity_insert T_SAL_WAYBILL on;
+insert T_SAL_WAYBILL (FID, FNUMBER, FSTATUS, FCOMPANYID, FPORTID, FCUSTOMERID, FMARKS, FGROUPID, FQTY, FWEIGHT, FVOLUME, FGOODSNAME)
+values (4, N'HQ000004G', N'已入库', 1, 4, 1, N'TZ0001', 1, 1, 6, 0.05, N'女装');
+set identity_insert T_SAL_WAYBILL off;
+insert T_AR_RECEIPT (FCUSTOMERID, FWAYBILLID, FAMOUNT, FREBATEPRICE, FCURRENCYID, FAUDITSTATUS, FREMARKS, FCREATEDATE)
+values (1, 4, 6, 120, 1, 0, N'拼团返佣', getdate());

@@ -186,9 +186,8 @@ namespace MIROVIA.Services.YN.DAL
                         throw new Exception("文件中必须要有【金额】列!");
                     }
 
-                    // The loop starts at index 1, so the first row of the DataTable is never
-                    // written.
-                    for (int i = 1; i < dt.Rows.Count; i++)
+                    // Every row is written: the header row is already the DataTable's column names.
+                    for (int i = 0; i < dt.Rows.Count; i++)
                     {
                         DataRow row = dt.Rows[i];
 
@@ -279,9 +278,8 @@ namespace MIROVIA.Services.YN.DAL
                         throw new Exception("文件中必须要有【金额】列!");
                     }
 
-                    // The loop starts at index 1, so the first row of the DataTable is never
-                    // written.
-                    for (int i = 1; i < dt.Rows.Count; i++)
+                    // Every row is written: the header row is already the DataTable's column names.
+                    for (int i = 0; i < dt.Rows.Count; i++)
                     {
                         DataRow row = dt.Rows[i];
 
@@ -372,9 +370,8 @@ namespace MIROVIA.Services.YN.DAL
                         throw new Exception("文件中必须要有【金额】列!");
                     }
 
-                    // The loop starts at index 1, so the first row of the DataTable is never
-                    // written.
-                    for (int i = 1; i < dt.Rows.Count; i++)
+                    // Every row is written: the header row is already the DataTable's column names.
+                    for (int i = 0; i < dt.Rows.Count; i++)
                     {
                         DataRow row = dt.Rows[i];
 
@@ -781,12 +778,12 @@ namespace MIROVIA.Services.YN.DAL
 
                     List<ExportWaybillModel> sendExportModel = new List<ExportWaybillModel>();
                     //柜子ID
-                    sql = $@"select t2.FMARKS as Marks,t2.FTRACKNO as TrackNo,t2.FId as Number,t2.ExpressNo as ExpressNos,t2.FGoodsName as GoodsName,t3.FWEIGHT as Weight,t3.FLENGTH as Length,t3.FWIDTH as Width,
+                    sql = $@"select t2.FMARKS as Marks,t2.FTRACKNO as TrackNo,t2.FNUMBER as Number,t2.ExpressNo as ExpressNos,t2.FGoodsName as GoodsName,t3.FWEIGHT as Weight,t3.FLENGTH as Length,t3.FWIDTH as Width,
                                         t3.FHEIGHT as Height,t3.FQTY as QTY,t3.FVOLUME as Volume,t2.FWEIGHT as TotleWeight,t4.FLoadingDate as LoadingDate,t2.FREMARKS as Remarks
                                         from T_SAL_CONTAINER_W t1 left join T_SAL_CONTAINER t4 on t4.FID=t1.FCONTAINERID 
                                         left join (
                                            /*T_SAL_WayBill拼凑包裹单号*/
-                                           Select t22.FID, t22.FMARKS,t22.FTRACKNO,t22.FGoodsName,t22.FWEIGHT,t22.FREMARKS
+                                           Select t22.FID, t22.FNUMBER, t22.FMARKS,t22.FTRACKNO,t22.FGoodsName,t22.FWEIGHT,t22.FREMARKS
                                               , tbexp.ExpressNo as ExpressNo from T_SAL_WayBill t22 left join ( 
                                             select FWAYBILLID, val as ExpressNo from (
                                             select a.FWAYBILLID,val=

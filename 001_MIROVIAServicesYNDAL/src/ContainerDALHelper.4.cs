@@ -115,7 +115,7 @@ namespace MIROVIA.Services.YN.DAL
                         transaction: transaction).ToList();
 
 
-                    List<long> requestEntryList = containerModel.WayBillCollection.Select(i => i.Id.GetValueOrDefault()).ToList();
+                    List<long> requestEntryList = containerModel.WayBillCollection.Select(i => i.WayBillId.GetValueOrDefault()).ToList();
 
                     // Ids already linked to this container are rejected rather than inserted
                     // twice. Adding more to an existing load has to go through the container

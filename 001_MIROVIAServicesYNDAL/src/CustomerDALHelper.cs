@@ -454,6 +454,7 @@ namespace MIROVIA.Services.YN.DAL
                         left join T_BD_OLDCUSTOMER b on b.FNUMBER=@Number  where a.FID=@CustomerId and isnull(b.FSTATUS,'')<>'已修改' and b.FNumber=@Number;
                         delete T_BD_CUSTOMER  where FID=@CustomerId;
                         Update T_BD_OLDCUSTOMER set FSTATUS='已修改' where FId=@Id;SET IDENTITY_INSERT T_BD_CUSTOMER  OFF ;";
+                        oldNumber = conn.QueryFirstOrDefault<string>("select FNUMBER from T_BD_CUSTOMER where FID=@CustomerId;", new { CustomerId = customerModel.Id }, tran);
                         int iResult = conn.Execute(strSql, new { Id = oldCustomers[0].Id, Number = oldCustomers[0].Number, Email = oldCustomers[0].Email, CustomerId = customerModel.Id }, tran);
                         // Moves waybills and delivery-express rows over to the legacy Id and
                         // number. Only rows whose FMARKS equals oldNumber and that still point at

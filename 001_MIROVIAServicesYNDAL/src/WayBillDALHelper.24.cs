@@ -150,8 +150,7 @@ namespace MIROVIA.Services.YN.DAL
                     string remarks = "";
                     if (!string.IsNullOrWhiteSpace(wayBillModel.Remarks))
                     {
-                        // FREMARKS+@Remarks gives null if the stored remark is null, as SQL string
-                        // concatenation does by default.
+                        // Appended with FREMARKS+@Remarks to the stored remark, which is '' by default.
                         remarks = string.Format("作废原因:{0}", wayBillModel.Remarks);
                     }
                     // The three statements run as one batch: the note is voided, the linked

@@ -460,6 +460,7 @@ namespace MIROVIA.Services.YN.DAL
                         #region 州/省
                         importShippingMarksModel.ShipToState = State;
                         #endregion
+                        importShippingMarksModel.Remarks = Remarks;
 
                         SearchFormateModel searchFormateModel = CommonFunctionHelper.GetSearchFormate(importShippingMarksModel);
                         // A null formatting result means the row produced nothing to insert.

@@ -8,7 +8,7 @@ namespace MIROVIA.Services.YN.Model
         public string InsideNO { get; set; }
         public string Marks { get; set; }
         public string TrackNo { get; set; }
-        public long? Number { get; set; }
+        public string Number { get; set; }
         public string ExpressNos { get; set; }
         public string GoodsName { get; set; }
         public decimal? Weight { get; set; }

@@ -1,18 +1,15 @@
 namespace MIROVIA.Services.YN.Model
 {
     /// <summary>
-    /// 返佣收货单查询
+    /// 返佣收货单查询：返佣金额与其收货单（V_SAL_WayBill 的列）
     /// </summary>
-    public class ReturnCommissionWaybillModel
+    public class ReturnCommissionWaybillModel : V_WayBillModel
     {
         [Field(PKField = true)]
-        public long? Id { get; set; }
-        public string Token { get; set; }
-        public string Keywords { get; set; }
+        public new long? Id { get; set; }
         public string ReturnCommissionStatus { get; set; }
         public decimal? ReturnCommissionAmount { get; set; }
         public decimal? RebatePrice { get; set; }
-        public string CreateDate { get; set; }
         public string SysMBOL { get; set; }
     }
 }

@@ -35,11 +35,13 @@ public sealed class Api : IDisposable
         return tokens.GetOrAdd(string.Join(" ", args), _ => Run("mono", args.ToArray()).Trim());
     }
 
-    /// <summary>POST api/{controller}/{action} with a JSON body, as the front end sends it (characters as they are, not \u escapes).</summary>
-    public JsonNode Post(string route, object body)
+    /// <summary>POST api/{controller}/{action} with a JSON body, as the front end sends it (characters as they are, not \u escapes);
+    /// host: the name the request is addressed to (a company's domain name picks the login company).</summary>
+    public JsonNode Post(string route, object body, string host = null)
     {
-        var content = new StringContent(JsonSerializer.Serialize(body, Json), Encoding.UTF8, "application/json");
-        var response = http.PostAsync(BaseUrl + "api/" + route, content).Result;
+        var request = new HttpRequestMessage(HttpMethod.Post, BaseUrl + "api/" + route) { Content = new StringContent(JsonSerializer.Serialize(body, Json), Encoding.UTF8, "application/json") };
+        if (host != null) request.Headers.Host = host + ":" + new Uri(BaseUrl).Port;
+        var response = http.SendAsync(request).Result;
         string text = response.Content.ReadAsStringAsync().Result;
         Assert.True(response.IsSuccessStatusCode, $"{route}: {(int)response.StatusCode} {text}");
         return JsonNode.Parse(text);

@@ -9,8 +9,8 @@ public class ContainerCustomsTests(Api api)
 {
     JsonNode Call(string action, object body) => api.Post("Container/" + action, body);
 
-    // No action reads the passed flags (FISDECLARANT, FISCLEARANCEPERSON, FISDELIVER) or the imported amounts back;
-    // a pass stamps the container's modifier, which QueryContainer shows.
+    // No action reads the passed flags (FISDECLARANT, FISCLEARANCEPERSON, FISDELIVER) back; a pass stamps the container's
+    // modifier, which QueryContainer shows. The imported amounts are read back as the generic data page reads them.
     [Fact]
     public void ContainersPassCustomsDeclarationClearanceAndDelivery()
     {
@@ -32,12 +32,16 @@ public class ContainerCustomsTests(Api api)
     public void ActualAmountsAreImportedByExternalNumberFromAnUploadedFile()
     {
         var kit = new Kit(api);
-        kit.AddContainer("PA", new { ExternalNO = "CMAU" + kit.Tag });
-        string amounts = kit.Upload("Container/UpLoadContainerFile", "amounts.xlsx", Xlsx.Sheet(new[] { "外部柜号", "金额" }, new[] { "CMAU" + kit.Tag, "1200" }, new[] { "CMAU" + kit.Tag, "1350.5" }));
+        kit.AddContainer("PA", new { ExternalNO = "CMAU" + kit.Tag + "A" });
+        kit.AddContainer("PB", new { ExternalNO = "CMAU" + kit.Tag + "B" });
+        string amounts = kit.Upload("Container/UpLoadContainerFile", "amounts.xlsx", Xlsx.Sheet(new[] { "外部柜号", "金额" }, new[] { "CMAU" + kit.Tag + "A", "1200" }, new[] { "CMAU" + kit.Tag + "B", "1350.5" }));
 
         Assert.Equal("导入报关实付费用成功！", (string)Call("ImportActualDeclarAmount", new { kit.Token, FilePath = amounts })["msg"]);
         Assert.Equal("导入清关实付费用成功！", (string)Call("ImportActualClearanceAmount", new { kit.Token, FilePath = amounts })["msg"]);
         Assert.Equal("导入派送实付费用成功！", (string)Call("ImportActualDeliveryAmount", new { kit.Token, FilePath = amounts })["msg"]);
+        var rows = kit.Rows("T_SAL_CONTAINER", $" and FEXTERNALNO like 'CMAU{kit.Tag}%'").OrderBy(r => (string)r["FEXTERNALNO"]);
+        Assert.Equal(new[] { (1200m, 1200m, 1200m), (1350.5m, 1350.5m, 1350.5m) },
+            rows.Select(r => ((decimal)r["FACTUALDECLARAMOUNT"], (decimal)r["FACTUALCLEARANCEAMOUNT"], (decimal)r["FACTUALDELIVERYAMOUNT"])));
 
         string noNumber = kit.Upload("Container/UpLoadContainerFile", "amounts.xlsx", Xlsx.Sheet(new[] { "柜号", "金额" }, new[] { "CMAU" + kit.Tag, "1200" }));
         Assert.Equal("导入清关实付费用失败：文件中必须要有【外部柜号】列!！", (string)Call("ImportActualClearanceAmount", new { kit.Token, FilePath = noNumber })["msg"]);

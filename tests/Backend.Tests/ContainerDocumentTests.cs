@@ -1,4 +1,3 @@
-using System.Net;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -68,9 +67,8 @@ public class ContainerDocumentTests(Api api)
         var commercial = Open("PrintCommercialInvoiceList", new { Token = token, InsideNO = ins });
         Assert.Equal(new[] { $"{ins}|{mark}|2|蓝牙耳机|40", $"{ins}|{mark}|3|女装连衣裙|60" },
             commercial.Sheets.Select((_, i) => string.Join("|", commercial.Cells(i, "B2", "B3", "G5", "B8", "C8"))).Order(StringComparer.Ordinal));
-        // Its number column holds the waybill id: the first commit's query selects t2.FId as Number.
         var waybillData = Open("ExportWaybillData", new { Token = token, Id = container, InsideNO = ins });
-        Assert.Equal(new[] { $"{mark}|{ids[0]}|女装连衣裙|3", $"{mark}|{ids[1]}|蓝牙耳机|2" }, waybillData.Rows("A C D J", 2, 3));
+        Assert.Equal(new[] { $"{mark}|{n1}|女装连衣裙|3", $"{mark}|{n2}|蓝牙耳机|2" }, waybillData.Rows("A C D J", 2, 3));
         foreach (var position in new[] { Open("ExportLoadingPosition", new { Token = token, Id = container, InsideNO = ins }), Open("ExportReceiptForm", new { Token = token, Id = container, InsideNO = ins }) })
         {
             Assert.Equal(new[] { ins + "装柜位置", "5" }, position["A1", "G9"]);
@@ -87,14 +85,12 @@ public class ContainerDocumentTests(Api api)
         var inventory = Open("ExportInventoryList", new { Token = token, container = new { Id = container } });
         Assert.Equal(new[] { ins, "5" }, inventory["A7", "C12"]);
         Assert.Equal(new[] { $"{n1}|3", $"{n2}|2" }, inventory.Rows("A C", 10, 11));
-        // These two write their workbook only for the login companies 伦凯 and 正奇: for the seed's 总公司 they
-        // answer a name whose file is never written.
-        foreach (var action in new[] { "PrintCustomsDeclarationList", "PrintHandoverList" })
-        {
-            string name = (string)Call("Container/" + action, new { Token = token, InsideNOCollection = new[] { ins } })["msg"];
-            Assert.StartsWith(ins + "_", name);
-            Assert.Equal(HttpStatusCode.NotFound, Xlsx.Get(api, "files/Export/" + Uri.EscapeDataString(name)).StatusCode);
-        }
+        // These two write their workbook only for the login companies 伦凯 and 正奇, taken from the address's domain name.
+        Xlsx AsLunkai(string action) => Xlsx.Export(api, (string)api.Post("Container/" + action, new { Token = token, InsideNOCollection = new[] { ins } }, "lunkai.localhost")["msg"]);
+        var customs = AsLunkai("PrintCustomsDeclarationList");
+        Assert.Equal(new[] { "女装连衣裙|3|135", "蓝牙耳机|2|60" }, customs.Rows("B F H", 3, 4));
+        Assert.Equal("5", customs["F5"][0]);
+        Assert.Equal(new[] { $"{ids[0]}|女装连衣裙|3", $"{ids[1]}|蓝牙耳机|2" }, AsLunkai("PrintHandoverList").Rows("B C I", 2, 3));
 
         // Overseas: the container is stored, every carton unloaded, the waybills shelved, then routed and the road map printed.
         Call("Container/ContainerStorage", new { Token = token, Id = container });

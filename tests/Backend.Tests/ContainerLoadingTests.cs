@@ -55,8 +55,11 @@ public class ContainerLoadingTests(Api api)
         var chosen = Call("QueryWaitLoadingWayBillVolume", new { kit.Token, Id = w.ToString(), VolumeId = $"{first},{second}" })["data"].AsArray();
         Assert.Equal(new[] { "玩具", "玩具" }, chosen.Select(v => (string)v["GoodsName_V"]));
 
-        Assert.Equal(0, (int)Call("EstimatedContainer", new { kit.Token, Id = c, WayBillCollection = new[] { new { WayBillId = w, VolumeId = first, QTY = 1, Volume = 0.06, Weight = 10 } } })["code"]);
+        var plan = new { kit.Token, Id = c, WayBillCollection = new[] { new { WayBillId = w, VolumeId = first, QTY = 1, Volume = 0.06, Weight = 10 } } };
+        Assert.Equal(0, (int)Call("EstimatedContainer", plan)["code"]);
         Assert.Equal(new[] { 1L, 3L }, Waiting().Select(v => (long)v["QTY"]));
+        // A waybill already in the container is not planned into it again.
+        Assert.StartsWith($"预装柜：收货单{w}已在所选批次。", (string)Call("EstimatedContainer", plan)["msg"]);
         Assert.Equal("复制运单体积信息到确认体积成功", (string)Call("CopyWayBillVolumeToContainerVolume", new { kit.Token, Id = c })["msg"]);
         Assert.Equal((2L, 0.12m), Line());
         Assert.Equal(0, (int)Call("CopyWayBillVolumeToContainer", new { kit.Token, Id = c })["code"]);

@@ -69,7 +69,8 @@ public class CurrencyTests(Api api)
         var imported = Import(token, "导入LWYXHE装箱单", PackingList(container, budi, siti));
         Assert.Equal(("全部导入成功", 2), ((string)imported["msg"], (int)imported["count"]));
 
-        JsonArray Lines() => Call("GetDataList", new { Token = token, bm表名 = "T_SAL_CABINETWAYBILL", fhdtj返回的条件 = $" and FMARKNO like 'LW{tag}%'", sidx = "FMARKNO" })["data"].AsArray();
+        // Read back as the packing-list page lists them (preset 装箱单列表, by mark).
+        JsonArray Lines() => Call("GetPageList", new { Token = token, sbcs识别参数 = "装箱单列表", page = 1, limit = 10, sidx = "a.FMARKNO", qttjz前台提交值 = new { FMARKNO = "LW" + tag } })["data"].AsArray();
         var lines = Lines();
         Assert.All(lines, l => Assert.Equal((container, "LWYXHE", "已预报"), ((string)l["FCONTAINERNO"], (string)l["FDONOTYPE"], (string)l["FSTATUS"])));
         Assert.Equal(new[] { budi[0], siti[0] }, lines.Select(l => (string)l["FDONO"]));

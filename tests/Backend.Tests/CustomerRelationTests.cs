@@ -47,8 +47,11 @@ public class CustomerRelationTests(Api api)
         var invited = Call("QueryInvitedCustomers", new { Token = token, Id = inviter })["data"].AsArray();
         Assert.Equal(new[] { "IA" + tag, "IB" + tag }, invited.Select(c => (string)c["CustomerNumber"]).Order(StringComparer.Ordinal));
         Assert.DoesNotContain(invited, c => (long)c["CustomerId"] == inviter);
-        // Commission receipts are written by another program; an inviter without any gets an empty list.
+        // Commission receipts are written by another program: an inviter without any gets an empty list; the seed's group
+        // leader 1 has one for the group's waybill, which it names.
         Assert.Empty(Call("QueryReturnCommissionWaybillInfo", new { Token = token, Id = inviter, ReturnCommissionStatus = "待返佣" })["data"].AsArray());
+        var commission = Assert.Single(Call("QueryReturnCommissionWaybillInfo", new { Token = token, Id = 1, ReturnCommissionStatus = "待返佣" })["data"].AsArray());
+        Assert.Equal(("HQ000004G", "TZ0001", "陈团长", "女装", 6m), ((string)commission["Number"], (string)commission["Marks"], (string)commission["CustomerName"], (string)commission["GoodsName"], (decimal)commission["ReturnCommissionAmount"]));
     }
 
     [Theory]

@@ -13,12 +13,15 @@ public class OldCustomerTests(Api api)
     [Fact]
     public void ANewCustomerTakesOverAnOldOne()
     {
-        string token = Api.Token(1, 1), tag = Guid.NewGuid().ToString("N")[..6];
+        string token = Api.Token(1, 1), tag = Guid.NewGuid().ToString("N")[..6].ToUpper();
         var old = Assert.Single(Call("QueryOldCustomer", new { Token = token, Number = "OLD0001" })["data"].AsArray());
         Assert.Equal((90001L, "old0001@toko.example", (string)null), ((long)old["Id"], (string)old["Email"], (string)old["Status"]));
         Assert.Equal("OLD0001", (string)Assert.Single(Call("QueryOldCustomer", new { Token = token, Id = 90001 })["data"].AsArray())["Number"]);
 
-        long id = new Kit(api).AddCustomer("OL" + tag);
+        var kit = new Kit(api);
+        long id = kit.AddCustomer("OL" + tag);
+        // A waybill marked with the customer's number goes over to the old customer with it.
+        kit.AddWayBill(1, new { CustomerId = id, Marks = "OL" + tag });
         var takeOver = Call("UpdateOldCustomer", new { Token = token, Id = id, Number = "OLD0001", Name = "Toko OL" + tag });
         Assert.Equal((0, "修改客户成功！"), ((int)takeOver["code"], (string)takeOver["msg"]));
 
@@ -26,6 +29,7 @@ public class OldCustomerTests(Api api)
         var customer = Assert.Single(Call("QueryCustomer", new { Token = token, Name = "Toko OL" + tag })["data"].AsArray());
         Assert.Equal((90001L, "OLD0001", Kit.Tel), ((long)customer["Id"], (string)customer["Number"], (string)customer["Tel"]));
         Assert.Empty(Call("QueryOldCustomer", new { Token = token, Number = "OLD0001" })["data"].AsArray());
+        Assert.Equal(("90001", "OLD0001"), ((string)kit.Bill(1)["CustomerId"], (string)kit.Bill(1)["Marks"]));
     }
 
     [Theory]

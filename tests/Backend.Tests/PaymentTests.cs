@@ -52,7 +52,7 @@ public class PaymentTests(Api api)
     }
 
     [Fact]
-    public void HlbTopUpsLeaveReceiptsAndAFailedPaymentIsNoted()
+    public void HlbPaymentsLeaveReceiptsThatTheCallbackSettles()
     {
         string staff = Api.Token(1, 1);
         var customer = Call("WxGzhLogin", new { Code = "pay" + Guid.NewGuid().ToString("N")[..6], Company = "1" })["data"];
@@ -74,14 +74,27 @@ public class PaymentTests(Api api)
         Assert.Equal((string)wechat["data"]["serialNumber"], (string)receipts[0]["SerialNumber"]);
         Assert.All(receipts, r => Assert.NotEqual("1", r["AuditStatus"]?.ToString()));
 
-        // HLB calls back: the WeChat scan payment failed.
+        // HLB calls back: the WeChat scan payment failed, the Alipay one succeeded and is audited by the system.
         string finished = DateTime.Now.ToString("yyyyMMddHHmmss");
-        var callback = Call("requestEncryptByAES", new { productCode = "WXPAYSCAN", orderNo = "CZ_" + finished, orderStatus = "FAIL", orderAmount = 0, finishDate = finished, serialNumber = (string)receipts[0]["SerialNumber"] })["data"];
-        var answer = http.PostAsync(api.BaseUrl + "api/WxPay/WxPayCallback", new StringContent(callback.ToJsonString(), Encoding.UTF8, "application/json")).Result;
-        Assert.Equal("Fail", answer.Content.ReadAsStringAsync().Result);
-        var noted = Receipts()[0];
-        Assert.StartsWith($"(充值结果：失败,完成时间{finished},平台状态码 FAIL) ", (string)noted["Remarks"]);
-        Assert.NotEqual("1", noted["AuditStatus"]?.ToString());
+        string Callback(string productCode, string orderNo, string status, decimal amount, string serialNumber)
+        {
+            var callback = Call("requestEncryptByAES", new { productCode, orderNo, orderStatus = status, orderAmount = amount, finishDate = finished, serialNumber })["data"];
+            var answer = http.PostAsync(api.BaseUrl + "api/WxPay/WxPayCallback", new StringContent(callback.ToJsonString(), Encoding.UTF8, "application/json")).Result;
+            return answer.Content.ReadAsStringAsync().Result;
+        }
+        Assert.Equal("Fail", Callback("WXPAYSCAN", "CZ_" + finished, "FAIL", 0, (string)receipts[0]["SerialNumber"]));
+        Assert.Equal("SUCCESS", Callback("ALIPAYSCAN", "CZ_" + finished, "SUCCESS", 80, (string)receipts[1]["SerialNumber"]));
+        var noted = Receipts();
+        Assert.StartsWith($"(充值结果：失败,完成时间{finished},平台状态码 FAIL) ", (string)noted[0]["Remarks"]);
+        Assert.Equal(("0", "1"), (noted[0]["AuditStatus"]?.ToString(), noted[1]["AuditStatus"]?.ToString()));
+        Assert.StartsWith($"(充值结果：成功,完成时间 {finished},系统审核) ", (string)noted[1]["Remarks"]);
+
+        // A waybill paid in the official account (order "<waybill id>_<time>"): its fee row is paid at the finish time.
+        var kit = new Kit(api);
+        long bill = kit.AddWayBill(1, new { CustomerId = id });
+        Assert.Equal("SUCCESS", Callback("WXPAYOA", $"{bill}_{finished}", "SUCCESS", 0, "HLB" + finished));
+        var fee = api.Post("WayBill/QueryWayBillProfit", new { kit.Token, Marks = kit.Number(1) })["data"][0];
+        Assert.Equal("已付款", (string)fee["PaymentStatus"]);
     }
 
     [Fact]

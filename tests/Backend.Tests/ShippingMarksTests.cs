@@ -19,7 +19,7 @@ public class ShippingMarksTests(Api api)
         string token = kit.Token, tag = kit.Tag;
         long customer = kit.CustomerId;
         // The import names the customer and the country.
-        string file = kit.Upload("WayBill/uploadfile", $"marks-{tag}.xlsx", Xlsx.Sheet(Header, ["BD" + tag, "", kit.CustomerName, "马来西亚", "Ali", "50450", "012-3456789", "Jalan Ampang 8", "", "Kuala Lumpur", "Kuala Lumpur", ""]));
+        string file = kit.Upload("WayBill/uploadfile", $"marks-{tag}.xlsx", Xlsx.Sheet(Header, ["BD" + tag, "", kit.CustomerName, "马来西亚", "Ali", "50450", "012-3456789", "Jalan Ampang 8", "", "Kuala Lumpur", "Kuala Lumpur", "Gate 2"]));
         Assert.Equal(0, (int)Call("ImportShippingMarks", new { Token = token, FilePath = file })["code"]);
         Assert.Equal(0, (int)Call("AddShippingMarks", new { Token = token, Number = "pg" + tag, CustomerId = customer, ShipToCountry = 4, ShipToState = "Penang", ShipToCity = "George Town", ShipToAddr = "Lebuh Pantai 5", ShipToContact = "Siti", ShipToTel = "04-2261234" })["code"]);
         JsonArray Query(string action, string t) => Call(action, new { Token = t, Keywords = tag })["data"].AsArray();
@@ -28,6 +28,7 @@ public class ShippingMarksTests(Api api)
         Assert.Equal(new[] { "PG" + tag, "BD" + tag }, marks.Select(m => (string)m["Number"]));
         Assert.All(marks, m => Assert.Equal((kit.CustomerNumber, "马来西亚"), ((string)m["CustomerNumber"], (string)m["ShipToCountryName"])));
         Assert.Equal(new[] { "George Town", "Kuala Lumpur" }, marks.Select(m => (string)m["ShipToCity"]));
+        Assert.Equal("Gate 2", (string)marks[1]["Remarks"]);
         long penang = (long)marks[0]["Id"], kualaLumpur = (long)marks[1]["Id"];
 
         Assert.Equal(0, (int)Call("ModifyShippingMarks", new { Token = token, Id = kualaLumpur, ShipToContact = "Ali Hassan", ShipToTel = "012-7654321" })["code"]);

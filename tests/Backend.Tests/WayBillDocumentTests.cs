@@ -48,8 +48,9 @@ public class WayBillDocumentTests(Api api)
         Assert.Equal((n1, mark, 8, "马来西亚"), ((string)label["WayBillNumber"], (string)label["Marks"], (int)label["Qty"], (string)label["PortName"]));
         var labels = Call("WayBill/BatchDownloadHYPackageLabel", new { Token = token, WaybillIds = ids })["data"].AsArray();
         Assert.Equal(new[] { (n1, "不锈钢餐具", "Tan Ah Kow"), (n2, "LED灯具", "Tan Ah Kow") }, labels.Select(l => ((string)l["WayBillNumber"], (string)l["GoodsName"], (string)l["ShipToContact"])).OrderBy(l => l.Item1));
-        // Group labels read group-buying orders (T_SAL_GROUP), which no action of this API creates.
-        Assert.Empty(Call("WayBill/BatchGetGroupPrintDataCOMONE", new { Token = token, WaybillIds = ids })["data"].AsArray());
+        // Group labels read group-buying orders (T_SAL_GROUP), made by the express program: the seed's group 1.
+        var group = Assert.Single(Call("WayBill/BatchGetGroupPrintDataCOMONE", new { Token = token, WaybillIds = new[] { 1 } })["data"].AsArray());
+        Assert.Equal(("GP0001", "陈团长", "3 Jalan Pudu, Kuala Lumpur"), ((string)group["WayBillNumber"], (string)group["CustomerName"], (string)group["ShipToAddress"]));
         // Lists the small sea parcels of a package (FCOMBINENO holds its id): the seed's package 1, as the express program makes them.
         Assert.Equal("选择的收货单不包含海运小包收货单！！", (string)api.Post("WayBill/ExportWaybillDetails", new { Token = token, Id = ids[0], Number = ids[0].ToString() })["msg"]);
         Assert.Equal(new[] { "MY10000001|50450|Siti Aminah|1|3.50", "MY10000002|55100|Lim Wei|1|5.00" },
@@ -66,8 +67,11 @@ public class WayBillDocumentTests(Api api)
         var volumes = Open("ExportCustomerVolumeStatistics", new { Token = token, CustomerId = customerId.ToString(), BegEndDate = today });
         Assert.Equal("货量", volumes.Sheets[0].Name);
         Assert.Equal(new[] { $"{n1}|不锈钢餐具|8", $"{n2}|LED灯具|4" }, volumes.Rows("E F G", 2, 3));
-        var details = Open("ExportAccountStatementDetails", new { Token = token, Id = ids[0], Number = n1, CustomerId = customerId.ToString(), CustomerName = customer, InsideNO = ins, Marks = mark, EstimatedArrivalDate = "2026-12-20", LoadingDate = "2026-12-10", PortName = "马来西亚", Weight = 244, Volume = 0.96, QTY = 8, UnitPrice = 680, ChargeVolume = 0.96, Freight = 652.8, Tax = 50, PayCharge = 20, OtherTotalCost = 30, Remarks = "易碎" });
-        Assert.Equal(new[] { customer, Kit.Tel, ins, mark, "652.8", "752.8" }, details["B8", "B10", "F8", "F10", "F17", "F23"]);
+        // The details of a waybill are exported from its row as QueryWayBillProfit answers it.
+        var profit = Call("WayBill/QueryWayBillProfit", new { Token = token, Marks = n1 })["data"][0].AsObject();
+        profit["Token"] = token;
+        var details = Open("ExportAccountStatementDetails", profit);
+        Assert.Equal(new[] { customer, Kit.Tel, mark, "244", "马来西亚", "0" }, details["B8", "B10", "F10", "F11", "F14", "F23"]);
         var statementOfAccount = Open("ExportAccountStatement_ZY", new { Token = token, StatementId = statement });
         Assert.Equal(new[] { customer, "RMB 979.2", "中国银行" }, statementOfAccount["F2", "O13", "E18"]);
         Assert.Equal(new[] { $"{ins}|{n1}|RMB 652.8", $"{ins}|{n2}|RMB 326.4" }, statementOfAccount.Rows("A C M", 11, 12));

@@ -25,7 +25,7 @@ public class WayBillPhotoTests(Api api)
         Assert.Equal(video, http.GetByteArrayAsync((string)film["fileType"]).Result);
 
         string link = (string)uploaded["fileType"], side = $"side-{kit.Tag}.png";
-        Assert.Equal(0, (int)Call("WaybillPhotograph", new { Token = token, WaybillNumber = kit.Number(1), ImageList = new[] { link, side } })["code"]);
+        Assert.Equal(0, (int)Call("WaybillPhotograph", new { Token = token, WaybillNumber = kit.Number(1), ImageList = new[] { link, side }, Remarks = "Carton dented" })["code"]);
         Assert.Equal(new[] { link, side }, Call("QueryWaybillPhoto", new { Token = token, WaybillNumber = kit.Number(1) })["data"].AsArray().Select(p => (string)p["ImageUri"]).Order());
         // Inspection photos arrive as one text split at "@@#".
         Assert.Equal(0, (int)Call("WaybillInspection", new { Token = token, WaybillNumber = kit.Number(1), ImageUri = $"{link}@@#{side}" })["code"]);
@@ -36,10 +36,11 @@ public class WayBillPhotoTests(Api api)
         Assert.Equal(side, (string)Assert.Single(Call("QueryWaybillReturnedPhoto", new { Token = token, Id = first })["data"].AsArray())["ImageUri"]);
 
         kit.Track("已到库", second, third);
-        Assert.Equal(0, (int)Call("WaybillSignForPhotograph", new { Token = token, WaybillNumber = kit.Number(2), ImageList = new[] { link } })["code"]);
+        Assert.Equal(0, (int)Call("WaybillSignForPhotograph", new { Token = token, WaybillNumber = kit.Number(2), ImageList = new[] { link }, Remarks = "Received by Ali" })["code"]);
         Assert.Equal(link, (string)Assert.Single(Call("QueryWaybillPhoto", new { Token = token, WaybillNumber = kit.Number(2), Type = "已签收" })["data"].AsArray())["ImageUri"]);
         Assert.Equal(0, (int)Call("BatchWaybillSignForPhotograph", new { Token = token, WaybillIds = new[] { third }, SignForDate = "2026-12-05 10:00:00" })["code"]);
         Assert.Equal(new[] { "已退仓", "已签收", "已签收" }, new[] { 1, 2, 3 }.Select(n => (string)kit.Bill(n)["Status"]));
+        Assert.Equal(new[] { "Carton dented", "Received by Ali" }, new[] { 1, 2 }.Select(n => (string)kit.Bill(n)["Remarks"]));
     }
 
     [Fact]

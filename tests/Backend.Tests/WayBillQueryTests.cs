@@ -46,15 +46,15 @@ public class WayBillQueryTests(Api api)
     public void QueriesWithAFixedOrEmptyAnswer()
     {
         // QueryWrongWayBill answers no list (the first commit queries nothing); QueryGroupWayBillbyH5 lists only group
-        // waybills (FGROUPID > 0), which no action of this API makes; test answers an empty success to a GET.
+        // waybills (FGROUPID > 0), such as the seed's HQ000004G; test answers an empty success to a GET.
         var kit = new Kit(api);
         long id = kit.AddWayBill(1);
         var wrong = Call("QueryWrongWayBill", new { kit.Token, Keywords = kit.Tag });
         Assert.Equal(0, (int)wrong["code"]);
         Assert.Null(wrong["data"]);
-        var group = Call("QueryGroupWayBillbyH5", new { kit.Token, Id = id });
-        Assert.Equal(0, (int)group["code"]);
-        Assert.Empty(group["data"].AsArray());
+        Assert.Empty(Call("QueryGroupWayBillbyH5", new { kit.Token, Id = id })["data"].AsArray());
+        var group = Assert.Single(Call("QueryGroupWayBillbyH5", new { kit.Token, Keywords = "4" })["data"].AsArray());
+        Assert.Equal(("HQ000004G", 1L, "吉隆坡驿站"), ((string)group["Number"], (long)group["GroupId"], (string)group["PostStationName"]));
         using var http = new HttpClient();
         Assert.Equal(0, (int)JsonNode.Parse(http.GetStringAsync(api.BaseUrl + "api/WayBill/test").Result)["code"]);
     }

@@ -56,6 +56,7 @@ public class WayBillStatusTests(Api api)
         var bills = Call("QueryWayBill", new { Token = token, Keywords = kit.Tag, page = 1, limit = 10 })["data"].AsArray();
         Assert.Equal(new[] { (kit.Number(1), "已入库"), (kit.Number(2), "已到库"), (kit.Number(3), "已退仓"), (kit.Number(4), "已作废") },
             bills.Select(w => ((string)w["Number"], (string)w["Status"])).Order());
+        Assert.Equal("作废原因:Customer cancelled", (string)bills.Single(w => (string)w["Number"] == kit.Number(4))["Remarks"]);
     }
 
     [Theory]

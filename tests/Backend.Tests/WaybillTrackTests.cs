@@ -19,7 +19,9 @@ public class WaybillTrackTests(Api api)
     {
         var kit = new Kit(api);
         string token = kit.Token, tag = kit.Tag, shipped = At(1), loaded = At(2);
-        long budi = kit.AddWayBill(1, new { Marks = "BUDI-" + tag }), siti = kit.AddWayBill(2, new { Marks = "SITI-" + tag });
+        // A customer signed in through the official account (so with an OpenId, whom the tracks notify) owns the first waybill.
+        var customer = api.Post("WxPay/WxGzhLogin", new { Code = "trk" + tag, Company = "1" })["data"];
+        long budi = kit.AddWayBill(1, new { Marks = "BUDI-" + tag, CustomerId = (long)customer["Id"] }), siti = kit.AddWayBill(2, new { Marks = "SITI-" + tag });
 
         Assert.Equal(0, (int)Call("AddWayBillTrack", new { Token = token, WayBillId = budi, TrackId = 6, CreateDate = shipped, Remarks = "Huangpu" })["code"]);
         // The batch skips a waybill that already has the track, yet sets the stage on both.
@@ -31,8 +33,7 @@ public class WaybillTrackTests(Api api)
         var budiTracks = Call("QueryWayBillTrack", new { Token = token, TrackKeywords = "BUDI-" + tag });
         Assert.Equal(new[] { "已发货 Huangpu", "已收货" }, Names(budiTracks));
         // A customer follows the goods by the mark.
-        string customer = (string)api.Post("WxPay/WxGzhLogin", new { Code = "trk" + tag, Company = "1" })["data"]["Token"];
-        var sitiTracks = Call("QueryWayBillTrackbyExternal", new { Token = Uri.EscapeDataString(customer), TrackKeywords = "SITI-" + tag });
+        var sitiTracks = Call("QueryWayBillTrackbyExternal", new { Token = Uri.EscapeDataString((string)customer["Token"]), TrackKeywords = "SITI-" + tag });
         Assert.Equal(new[] { "已发货 Nansha", "已收货" }, Names(sitiTracks));
         Assert.Equal(loaded.Replace(" ", "  "), (string)sitiTracks["data"][0]["CreateDate"]);
 

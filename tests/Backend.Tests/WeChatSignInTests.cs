@@ -67,6 +67,7 @@ public class WeChatSignInTests(Api api)
     [InlineData("WxLogin", """{"Code":"071abc","nickName":"Budi","Company":"1","access_token":"0123456789ABCDEF0123456789ABCDEF"}""", "非法请求！")]
     [InlineData("BindWxGzhLogin", """{"Email":"XS0001","Pwd":"E10ADC3949BA59ABBE56E057F20F883E"}""", "登录失败：账号密码不正确！")]
     [InlineData("WxGzhLogin", """{"Company":"1"}""", "登录失败：微信授权登录失败！请重新授权！！")]
+    [InlineData("WxGzhLogin", """{"Code":"071abc"}""", "请传入登录的公司！")]
     public void AForgedOrFailedSignInIsRefused(string action, string body, string message)
     {
         var answer = Call(action, JsonNode.Parse(body));

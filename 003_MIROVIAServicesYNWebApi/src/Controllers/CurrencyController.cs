@@ -437,7 +437,7 @@ left join (select FCABINETLINEID,count(FSTATUS) UndeliveredCTN  from  T_SAL_CABI
                     conds.bm表名 = "T_SAL_CABINETWAYBILL";
                     break;
                 case "装箱单列表":
-                    conds.bm表名 = @" T_SAL_CABINETWAYBILL a left join T_SAL_CABINETLINE b on a.FCABINETLINEID=b.fid left join T_BD_SUPPORTINFO c on b.FLINEID=c.FID left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join ( select count(1) TPGS,TABLEDATAID from T_BD_FILE  where FORTABLE='T_SAL_CABINETWAYBILL' and TYPE='SignFor' group by TABLEDATAID  ) e on a.FID=e.TABLEDATAID left join T_SAL_WAYBILL h  on a.FDONO=convert(varchar(60),h.FID)";
+                    conds.bm表名 = @" T_SAL_CABINETWAYBILL a left join T_SAL_CABINETLINE b on a.FCABINETLINEID=b.fid left join T_BD_SUPPORTINFO c on b.FLINEID=c.FID left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join ( select count(1) TPGS,FTABLEDATAID from T_BD_FILE  where FFORTABLE='T_SAL_CABINETWAYBILL' and FTYPE='SignFor' group by FTABLEDATAID  ) e on a.FID=e.FTABLEDATAID left join T_SAL_WAYBILL h  on a.FDONO=convert(varchar(60),h.FID)";
                     conds.SelectField = @"a.*,b.FNUMBER XLLS,b.FAREA,b.FDRIVERID SJID,b.FLINEID XLID,c.FNAME XL,d.FNAME SJ,e.TPGS
                                       ,case when a.FDONOTYPE='ENT' then h.FQTY else a.FCTN end [CTN]
                                       ,case when a.FDONOTYPE='ENT' then h.FVolume else a.FCBM end [CBM]

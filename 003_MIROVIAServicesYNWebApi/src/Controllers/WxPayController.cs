@@ -556,7 +556,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                 wayBillFeeDetailModel.OutTradeNo = json.GetValue("orderNo").ToString();
                 wayBillFeeDetailModel.PaymentStatus = PaymentStatus.Paid;
                 wayBillFeeDetailModel.WriteOffStatus = WriteOffStatus.Complete;
-                wayBillFeeDetailModel.PaymentDate = json.GetValue("finishDate").ToString();
+                wayBillFeeDetailModel.PaymentDate = DateTime.ParseExact(json.GetValue("finishDate").ToString(), "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss");
                 wayBillFeeDetailModel.Remarks = string.Format("订单{0}支付成功,支付订单为{1}", orderNo, json.GetValue("orderNo").ToString());
                 if (orderNo != "000000")
                 {
@@ -605,6 +605,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             {
                 httpResponse.code = HttpResponseCode.Fail;
                 httpResponse.msg = "请传入登录的公司！";
+                return Json(httpResponse);
             }
             try
             {
