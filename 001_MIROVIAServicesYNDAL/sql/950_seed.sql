@@ -75,7 +75,8 @@ values (1, N'总公司', N'总公司', N'总公司', N'HQ', 2, 1, 3, N'1', N'wxl
 insert T_BD_COMPANY (FID, FCOMPANYNAME, FSHORTNAME, FCOMPANYTYPE, FCOMPANYCODE, FSALERID, FCURRENCYID, FSCHEMEID, FGZHAPPID, FGZHAPPKEY, FFORBIDSTATUS)
 values (21, N'分公司', N'分公司', N'分公司', N'FG', 2, 1, 3, N'wxlocalgzh21', N'localsecret21', 0);
 -- A branch reached under its own domain name: a request whose address holds lunkai.localhost has 伦凯 as its login
--- company (CommonCache.GetCompanyName), for which Container/PrintCustomsDeclarationList and PrintHandoverList write
+-- company (CommonCache.GetCompanyName); Container/PrintCustomsDeclarationList and PrintHandoverList write their workbook
+-- only for 伦凯 or 正奇
 insert T_BD_COMPANY (FID, FCOMPANYNAME, FSHORTNAME, FCOMPANYTYPE, FCOMPANYCODE, FSALERID, FCURRENCYID, FSCHEMEID, FDOMAINNAME, FFORBIDSTATUS)
 values (22, N'伦凯', N'伦凯', N'分公司', N'LK', 2, 1, 3, N'lunkai.localhost', 0);
 set identity_insert T_BD_COMPANY off;
