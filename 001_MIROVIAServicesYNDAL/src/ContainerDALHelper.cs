@@ -194,9 +194,10 @@ namespace MIROVIA.Services.YN.DAL
                                                                 , searchModel.UpdateField, searchModel.PKField);
                     conn.Execute(strSql, containerModel, tran);
 
+                    List<long> lstStatisticsIds = null;
                     if (containerModel.WayBillCollection != null && containerModel.WayBillCollection.Count>0)
                     {
-                        List<long> lstStatisticsIds = conn.Query<long>(@"select FWAYBILLID as Id  from T_SAL_CONTAINER_W where FCONTAINERID=@ContainerId "
+                        lstStatisticsIds = conn.Query<long>(@"select FWAYBILLID as Id  from T_SAL_CONTAINER_W where FCONTAINERID=@ContainerId "
                                                                 , new { ContainerId = containerModel.Id ,Waybill_n = containerModel.WayBillCollection.Select(i => i.Id) }, tran).ToList();
                         // Each waybill's transport mode must equal the batch's stored mode, not
                         // the one in the request. Every mismatching number is listed in one
@@ -291,6 +292,12 @@ namespace MIROVIA.Services.YN.DAL
                     }
 
                     tran.Commit();
+                    // The container figures of the waybills linked before the save are refreshed
+                    // after the commit.
+                    if (lstStatisticsIds != null && lstStatisticsIds.Count > 0)
+                    {
+                        UpdateContainerStatistics(lstStatisticsIds);
+                    }
                     // Logging and the operation log happen after the commit. A failure there
                     // throws although the data is already saved.
                     logger.Info("修改柜子成功 ，参数：" + StringUtils.JsonToString(containerModel));

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -46,7 +47,7 @@ public class ContainerTests(Api api)
     public void APlannedContainerIsFinishedAndEntersItsDestinationWarehouse()
     {
         var kit = new Kit(api);
-        long c = kit.AddContainer("YT"), w1 = kit.AddWayBill(1), w2 = kit.AddWayBill(2, new { QTY = 2, Volume = 0.4m, Weight = 30 });
+        long c = kit.AddContainer("YT", new { EstimatedArrivalDate = "2026-12-28" }), w1 = kit.AddWayBill(1), w2 = kit.AddWayBill(2, new { QTY = 2, Volume = 0.4m, Weight = 30 });
         var planned = new[] { new { WayBillId = w1, QTY = 3, Volume = 0.6, Weight = 50 }, new { WayBillId = w2, QTY = 2, Volume = 0.4, Weight = 30 } };
         Assert.Equal("预装柜成功！", (string)Call("EstimatedContainer", new { kit.Token, Id = c, WayBillCollection = planned })["msg"]);
         var lines = kit.Detail(c)["WayBillCollection"].AsArray().OrderBy(l => (string)l["Number"]).ToArray();
@@ -56,6 +57,14 @@ public class ContainerTests(Api api)
 
         foreach (int n in new[] { 1, 2 })
             Assert.Equal(0, (int)Call("ContainerLoadingScan", new { kit.Token, Id = c, WayBillNumber = kit.Number(n), IsLoading = "1" })["code"]);
+        // Saving the container with its lines fills the container figures of its waybills.
+        var saved = lines.Select(l => new { Id = (long)l["Id"], Number = (string)l["Number"], ShippingChannelId = 10, CargoStowageModeId = kit.Channel, QTY = (long)l["QTY"], Volume = (decimal)l["Volume"], Weight = (decimal)l["Weight"] });
+        Assert.Equal("修改柜子信息成功！", (string)Call("ModifyContainer", new { kit.Token, Id = c, Remarks = "saved", WayBillCollection = saved })["msg"]);
+        var speed = api.Post("WayBill/QueryWayBillSpeed", new { kit.Token, InsideNO = "YT" + kit.Tag, page = 1, limit = 10 })["data"].AsArray();
+        Assert.Equal(new[] { (kit.Number(2), "YT" + kit.Tag, new DateTime(2026, 12, 28)), (kit.Number(1), "YT" + kit.Tag, new DateTime(2026, 12, 28)) },
+            speed.Select(r => ((string)r["Number"], (string)r["InsideNO"], DateTime.Parse((string)r["EstimatedArrivalDate"], CultureInfo.InvariantCulture))));
+        var profit = api.Post("WayBill/QueryWayBillProfit", new { kit.Token, InsideNO = "YT" + kit.Tag })["data"].AsArray();
+        Assert.Equal(new[] { "YT" + kit.Tag, "YT" + kit.Tag }, profit.Select(r => (string)r["InsideNO"]));
         Assert.Equal("完成装车成功！", (string)Call("FinishContainer", new { kit.Token, Id = c.ToString() })["msg"]);
         var finished = kit.Container("YT" + kit.Tag);
         Assert.Equal(("已完成", 5L, "已出运,2026-12-14 00:00:00"), ((string)finished["Status"], (long)finished["Qty"], (string)finished["NewTrack"]));
