@@ -365,7 +365,7 @@ namespace MIROVIA.Services.YN.DAL
                         throw new Exception("文件中必须要有【单号】列!");
                     }
                     List<object> lstParam = new List<object>();
-                    for (int i = 1; i < dtbl.Rows.Count; i++)
+                    for (int i = 0; i < dtbl.Rows.Count; i++)
                     {
                         string expressNo = dtbl.Rows[i][0].ToString().Trim();
                         if (string.IsNullOrWhiteSpace(expressNo))
@@ -1056,7 +1056,7 @@ namespace MIROVIA.Services.YN.DAL
                                                 case when  isnull(t.FID,0)<1 and isnull(t.FID,0)<>35 then convert(bit,0)  else convert(bit,1) end as Checked,FURL as Url
                                                 ,case when  isnull(t1.FID,0)<1 then convert(bit,0)  else convert(bit,1) end as IsShortcut
                                                 from T_BD_MENU a 
-                                                left join (select * from T_BD_POSTMENU    where FPOSTID=(select FPOSTID from T_BD_Staffpost where FSTAFFID={0})) as t on a.FID=t.FMENUID 
+                                                left join (select FMENUID, min(FID) as FID from T_BD_POSTMENU where FPOSTID in (select FPOSTID from T_BD_Staffpost where FSTAFFID={0}) group by FMENUID) as t on a.FID=t.FMENUID 
                                                 left join (select * from T_BD_SHORTCUTMENU where FSTAFFID={0}) as t1 on a.FID=t1.FMENUID
                                                   order by a.FSORTORDER  ", post.Id);
 
@@ -1442,7 +1442,7 @@ namespace MIROVIA.Services.YN.DAL
 
                         var staffMolder = conn.QueryFirstOrDefault<StaffModel>(sql, new { SalerId = companyInfoModel.SalerId }, trans);
 
-                        string NCompany = companyInfoModel.Id.ToString();
+                        string NCompany = iResult.ToString();
                         string CompanyName = companyInfoModel.CompanyName;
                         if(staffMolder!= null)
                         {
