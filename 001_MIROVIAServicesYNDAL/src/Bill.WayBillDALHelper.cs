@@ -180,7 +180,7 @@ namespace MIROVIA.Services.YN.DAL
                                                      V_SAL_ContrainerEntry t1 
                                                     left join V_SAL_Container  t2 on t1.ContainerId=t2.Id where t1.BillId=t3.BillId for xml path('')),1,1,'') as ExternalNO
 	                                                    from  V_SAL_ContrainerEntry t3 group by t3.BillId ) e on a.Id=e.BillId
-	                                                    left join(select Id,LoadingDate,STARTDATE,ESTIMATEDARRIVALDATE from  V_SAL_Container) d on d.Id=e.ContainerId 
+	                                                    left join(select Id,LoadingDate,STARTDATE,ESTIMATEDARRIVALDATE,InsideNO from  V_SAL_Container) d on d.Id=e.ContainerId 
                                                     left join T_BD_CUSTOMER f on f.FID=a.CustomerId
                                                     left join (select FWAYBILLID,sum(FQTY) as QTY,sum(FWeight)as Weight,sum(FVOLUME) AS Volume
                                                     from T_SAL_CONTAINER_W  group by FWAYBILLID) as h on h.FWAYBILLID=a.Id 
