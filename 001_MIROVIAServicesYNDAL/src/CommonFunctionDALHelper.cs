@@ -283,7 +283,8 @@ namespace MIROVIA.Services.YN.DAL
                     // The stored value is appended to the condition first. The cached
                     // KeywordsValue for the same form is then appended too, so both can end up in
                     // the condition.
-                    OriginalSearchCondition += " and " + (string)results[0].Value;
+                    string storedValue = (string)results[0].Value;
+                    if (!string.IsNullOrWhiteSpace(storedValue)) OriginalSearchCondition += " and " + storedValue;
                 }
 
                 SearchConditionModel searchConditionModel = CommonCache.GetSearchConditions(FormNumber);
