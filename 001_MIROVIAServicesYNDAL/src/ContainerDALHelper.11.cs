@@ -47,7 +47,7 @@ namespace MIROVIA.Services.YN.DAL
                     for (int i = 0; i < TitleList.Count; i++)
                     {
                         sqlStr = @"select FID as Id,FDECLARENAME as DeclareName,FQTY as QTY,FPRICE as Price,FAMOUNT as Amount,FDECLAREENNAME as DeclareEnName,
-                                    FOUTQTY as OutQTY from T_SAL_WAYBILL_D where FWAYBILLID=@Id;";
+                                    FOUTQTY as OutQTY from T_SAL_WAYBILL_D where FWAYBILLID in (select Id from V_SAL_WayBill where Number=@Id);";
                         List<WayBillDeclareModel> DeclareList = connection.Query<WayBillDeclareModel>(sqlStr, new { Id = TitleList[i].Number }).ToList();
                         TitleList[i].DeclareCollection = DeclareList;
                     }
@@ -118,7 +118,7 @@ namespace MIROVIA.Services.YN.DAL
                     for (int i = 0; i < TitleList.Count; i++)
                     {
                         sqlStr = @"select FID as Id,FDECLARENAME as DeclareName,FQTY as QTY,FPRICE as Price,FAMOUNT as Amount,FDECLAREENNAME as DeclareEnName,
-                                    FOUTQTY as OutQTY from T_SAL_WAYBILL_D where FWAYBILLID=@Id;";
+                                    FOUTQTY as OutQTY from T_SAL_WAYBILL_D where FWAYBILLID in (select Id from V_SAL_WayBill where Number=@Id);";
                         List<WayBillDeclareModel> DeclareList = connection.Query<WayBillDeclareModel>(sqlStr, new { Id = TitleList[i].Number }).ToList();
                         TitleList[i].DeclareCollection = DeclareList;
                     }
