@@ -102,10 +102,10 @@ namespace MIROVIA.Services.YN.DAL
                     long CTN = 1;
                     long UnloadCTN = 1;
 
-                    // Finds a row for the exact scanned number whose cartons are all counted. For
-                    // a split label, such a row means the label was already scanned.
+                    // Finds a row for the exact scanned number. For a split label, such a row
+                    // means the label was already scanned; for a whole waybill it is the row to bump.
                     sql_where = @"select FId from T_SAL_UNLOADINGCABINET where FCONTAINERID=@ContainerId and FWAYBILLNUMBER=@WaybillNumber
-                                            and isnull(FCTN,0)>0 and  FCTN=FUNLOADINGCTN";
+                                            and isnull(FCTN,0)>0";
                     var qd = conn.Query<string>(sql_where, new { ContainerId = containerId, WaybillNumber = waybillStr }, dbContextTransaction, true, null, null).FirstOrDefault();
                     int qdisSuccess = 0;
                     if (!isSplit)
@@ -119,7 +119,7 @@ namespace MIROVIA.Services.YN.DAL
                             throw new Exception($"单号{waybillStr}已扫描卸柜");
                         }
                     }
-                    // A whole waybill scanned while no fully counted row exists gets a new row
+                    // A whole waybill scanned while no row exists gets a new row
                     // carrying the waybill's carton total and one unloaded carton.
                     if (isSplit || (!isSplit && string.IsNullOrWhiteSpace(qd)))
                     {
