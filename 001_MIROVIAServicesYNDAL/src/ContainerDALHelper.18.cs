@@ -347,7 +347,7 @@ namespace MIROVIA.Services.YN.DAL
                     {
                         string[] imageArry = model.ImageUri.ToString().Split('/');
                         //文件在服务器上的存储的路劲，含文件名
-                        string serverPath = string.Format(@"{0}\{1}", dirUri, imageArry[imageArry.Length - 1]);
+                        string serverPath = string.Format(@"{0}\{1}", dirUri, System.IO.Path.GetFileName(imageArry[imageArry.Length - 1].Replace('\\', '/')));
                         //文件在服务器上的文件名
                         string serverFileName = HttpUtility.UrlDecode(imageArry[imageArry.Length - 1], Encoding.UTF8);
                         var flag= OSSHelper.GetObject(serverFileName, serverPath);
@@ -360,7 +360,7 @@ namespace MIROVIA.Services.YN.DAL
                     {
                         string[] imageArry = model.ImageUri.ToString().Split('/');
                         //文件在服务器上的存储的路劲，含文件名
-                        string serverPath = string.Format(@"{0}\{1}", dirUri, imageArry[imageArry.Length - 1]);
+                        string serverPath = string.Format(@"{0}\{1}", dirUri, System.IO.Path.GetFileName(imageArry[imageArry.Length - 1].Replace('\\', '/')));
                         //文件在服务器上的文件名
                         string serverFileName = HttpUtility.UrlDecode(imageArry[imageArry.Length - 1], Encoding.UTF8);
                         var flag = OSSHelper.GetObject(serverFileName, serverPath);
