@@ -172,9 +172,9 @@ namespace MIROVIA.Services.YN.DAL
                         }
                     }
                     #endregion
-                    // The UPDATE uses the full batchContainer.Ids, not just the Finish batches
-                    // read above. For example, with Ids = [1,2,3] where only 1 and 2 are Finish,
-                    // batch 3 is still set to Arrived. Both statements run in one Execute call, so
+                    batchContainer.Ids = Containers.Select(s => s.Id.Value).ToList();
+                    // The UPDATE and the track use only the Ids of the Finish batches read and checked above.
+                    // Both statements run in one Execute call, so
                     // result1 is the total row count of the two updates.
                     string SqlStr = $@"update T_SAL_CONTAINER set FSTATUS=@Status, FENDSTOCKID=@EndStockId,FMODIFIERID=@ModifierId,FMODIFYDATE=GETDATE(),FARRIVALENDSTOCKDATE=@ArrivalEndStockDate where FID in @Ids; 
                                            update sw set sw.FENDSTOCKID=@EndStockId from T_SAL_WAYBILL sw left join T_SAL_CONTAINER_W  scw on scw.FWAYBILLID=sw.FID where scw.FCONTAINERID in @Ids;
