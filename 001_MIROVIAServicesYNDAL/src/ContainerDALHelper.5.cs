@@ -126,13 +126,12 @@ namespace MIROVIA.Services.YN.DAL
 						                                        left join  V_SAL_WayBill t3 on t3.Id=t2.FWAYBILLID 
 						                                        left join T_SAL_WAYBILL_V t5 on t5.FWAYBILLID=t3.Id and t5.FID=t2.FVOLUMEID
                                                 left join T_BD_SHIPPINGCHANNEL t6 on t6.FId=t3.ShippingChannelId
-                                                where t1.InsideNO in @InsideNos and t3.Marks=@Marks and t3.Address=@Address ;";
-                            // Parcel rows are matched by mark, address and inside numbers, not by
-                            // the grouped waybill ids. They can therefore include parcels from
-                            // waybills with the same mark and address that the header query
-                            // filtered out by Id. A null address makes "Address=@Address" match
+                                                where t1.InsideNO in @InsideNos and t3.Marks=@Marks and t3.Address=@Address{(waybillIds.Count > 0 ? " and t3.Id in @Ids" : "")} ;";
+                            // Parcel rows are matched by mark, address and the group's inside
+                            // number, and by the selected waybill ids when ids are supplied.
+                            // A null address makes "Address=@Address" match
                             // nothing, so that group ends up with no parcel rows.
-                            list[i].WayBillVolumeCollection = cn.Query<ContainerWayBillVolumeModel>(sql, new { Marks = list[i].Marks, InsideNos = insideNoList, Address = list[i].ShipAddress }).ToList();
+                            list[i].WayBillVolumeCollection = cn.Query<ContainerWayBillVolumeModel>(sql, new { Marks = list[i].Marks, InsideNos = new[] { list[i].InsideNO }, Address = list[i].ShipAddress, Ids = waybillIds }).ToList();
                             // Ids of groups without an address are collected here, but the list is
                             // not used afterwards.
                             if (list[i].ShipAddress == null || string.IsNullOrWhiteSpace(list[i].ShipAddress))
@@ -323,11 +322,11 @@ namespace MIROVIA.Services.YN.DAL
                                                 ,t5.FWEIGHT as Weight,t5.FQTY as QTY,t5.FGOODSNAME as GoodsName,t3.Remarks ,t3.Id as WaybillId
                                                 from   V_SAL_Container t1 left join T_SAL_CONTAINER_W t2 on t1.Id =t2.FCONTAINERID 
 						                                        left join  V_SAL_WayBill t3 on t3.Id=t2.FWAYBILLID 
-						                                        left join T_SAL_WAYBILL_V t5 on t5.FWAYBILLID=t3.Id 
-                                                where t1.InsideNO in @InsideNos and t3.Marks=@Marks and t3.Address=@Address ;";
+						                                        left join T_SAL_WAYBILL_V t5 on t5.FWAYBILLID=t3.Id and (t2.FVOLUMEID is null or t5.FID=t2.FVOLUMEID)
+                                                where t1.InsideNO in @InsideNos and t3.Marks=@Marks and t3.Address=@Address{(waybillIds.Count > 0 ? " and t3.Id in @Ids" : "")} ;";
                             // The null-conditional has no effect here, because Dapper's Query
                             // returns a sequence rather than null.
-                            list[i].WayBillVolumeCollection = cn.Query<ContainerWayBillVolumeModel>(sql, new { Marks = list[i].Marks, InsideNos = insideNoList, Address = list[i].ShipAddress })?.ToList();
+                            list[i].WayBillVolumeCollection = cn.Query<ContainerWayBillVolumeModel>(sql, new { Marks = list[i].Marks, InsideNos = new[] { list[i].InsideNO }, Address = list[i].ShipAddress, Ids = waybillIds })?.ToList();
                             if (list[i].ShipAddress == null || string.IsNullOrWhiteSpace(list[i].ShipAddress))
                             {
                                 errMarks += list[i].Id + ",";
@@ -462,8 +461,8 @@ namespace MIROVIA.Services.YN.DAL
 						                                        left join  V_SAL_WayBill t3 on t3.Id=t2.FWAYBILLID 
 						                                        left join T_SAL_WAYBILL_V t5 on t5.FWAYBILLID=t3.Id AND t2.FVOLUMEID=t5.FID
                                                 left join T_BD_SHIPPINGCHANNEL t6 on t6.FId=t3.ShippingChannelId
-                                                where t1.InsideNO in @InsideNos and t3.Marks=@Marks and t3.Address=@Address ;";
-                            list[i].WayBillVolumeCollection = cn.Query<ContainerWayBillVolumeModel>(sql, new { Marks = list[i].Marks, InsideNos = insideNoList, Address = list[i].ShipAddress }).ToList();
+                                                where t1.InsideNO in @InsideNos and t3.Marks=@Marks and t3.Address=@Address{(waybillIds.Count > 0 ? " and t3.Id in @Ids" : "")} ;";
+                            list[i].WayBillVolumeCollection = cn.Query<ContainerWayBillVolumeModel>(sql, new { Marks = list[i].Marks, InsideNos = new[] { list[i].InsideNO }, Address = list[i].ShipAddress, Ids = waybillIds }).ToList();
                             if (list[i].ShipAddress == null || string.IsNullOrWhiteSpace(list[i].ShipAddress))
                             {
                                 errMarks += list[i].Id + ",";
