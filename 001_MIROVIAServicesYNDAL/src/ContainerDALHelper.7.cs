@@ -324,7 +324,7 @@ namespace MIROVIA.Services.YN.DAL
                             , swv.FPACKAGINGTYPE as PackagingType, swv.FCNGOODSNATUREID as CNGoodsNatureName	
                             , swv.FIDNGOODSNATUREID as IDNGoodsNatureName , swv.FREMARKS as Remarks			
 		                    from T_SAL_WAYBILL sw 
-		                    LEFT JOIN T_SAL_CONTAINER_W scw on scw.FWAYBILLID = sw.FID
+		                    LEFT JOIN (select distinct FWAYBILLID, FCONTAINERID from T_SAL_CONTAINER_W) scw on scw.FWAYBILLID = sw.FID and scw.FCONTAINERID = @ContainerId
 		                    LEFT JOIN T_SAL_CONTAINER sc on sc.FID=scw.FCONTAINERID
 		                    LEFT JOIN T_SAL_WAYBILL_V swv on swv.FWAYBILLID = sw.FID
 		                    where sw.FNUMBER = @Number"
@@ -332,7 +332,7 @@ namespace MIROVIA.Services.YN.DAL
 
                             // One query runs per waybill. A waybill with no goods lines yields one
                             // row with null goods columns.
-                            printPacklingWaybillCollection[j].printPacklingWaybill_V = Dapper.SqlMapper.Query<PrintPacklingWaybill_V>(dBConn, strSql, new { Number = printPacklingWaybillCollection[j].Number }).ToList();
+                            printPacklingWaybillCollection[j].printPacklingWaybill_V = Dapper.SqlMapper.Query<PrintPacklingWaybill_V>(dBConn, strSql, new { Number = printPacklingWaybillCollection[j].Number, ContainerId = insideNOCollectionModel.ContainerId }).ToList();
 
                             
                         }
