@@ -69,7 +69,7 @@ namespace MIROVIA.Services.YN.DAL
                             // and 2 pieces for one waybill in this container give QTY 5. Because b
                             // also joins on container, loading into other containers is not
                             // counted here.
-                            containerSql = string.Format(@"select d.InsideNO  ,a.Marks as ShippingMarksNumber,a.Address+','+a.PsRemarks as Address,a.Tel as Tel,a.Postcode,a.Consignees as ShipToContact,a.CustomerName,
+                            containerSql = string.Format(@"select d.InsideNO  ,a.Marks as ShippingMarksNumber,a.Address+isnull(','+a.PsRemarks,'') as Address,a.Tel as Tel,a.Postcode,a.Consignees as ShipToContact,a.CustomerName,
                                         a.GoodsName,a.Remarks,b.Weight,b.QTY,b.Volume,a.Number,a.CreateDate,c.SerialNumber,a.PayCharge,a.Freight,a.CustomsClearanceFee,a.Tax
                                         from V_SAL_WayBill a  
                                          left join V_SAL_ContrainerEntry c on a.Id =c.BillId  
