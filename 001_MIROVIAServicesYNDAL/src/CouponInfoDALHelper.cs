@@ -11,6 +11,8 @@ namespace MIROVIA.Services.YN.DAL
 {
     public class CouponInfoDALHelper
     {       
+        private static readonly object receiveCouponLock = new object();
+
         /// <summary>
         ///  添加优惠券管理
         /// </summary>
@@ -425,6 +427,11 @@ namespace MIROVIA.Services.YN.DAL
                     var CreateDates = receivedCouponModel.CreateDate.Split(new string[] { " - " }, StringSplitOptions.None);
                     var begDate = CreateDates[0].Replace("'", "''");
                     strWHere += $@" and DATEDIFF(dd,a.FCreateDate,'{begDate}')<=0 ";
+                    if (CreateDates.Length > 1)
+                    {
+                        var endDate = CreateDates[1].Replace("'", "''");
+                        strWHere += $@" and DATEDIFF(dd,a.FCreateDate,'{endDate}')>=0 ";
+                    }
                     receivedCouponModel.CreateDate = null;
                 }
                 var searchEntity = CommonFunctionHelper.GetSearchFormate<ReceivedCouponModel>(receivedCouponModel);
@@ -610,7 +617,7 @@ namespace MIROVIA.Services.YN.DAL
                     {
                         throw new Exception("数据不能为空");
                     }
-                    lock (customerCouponModel)
+                    lock (receiveCouponLock)
                     {
                         queryStr = @"Select FID as Id From T_BD_CUSTOMER_COUPON  Where  FCOUPONID = " + customerCouponModel.CouponId + "  And FCUSTOMERID = " + customerCouponModel.CustomerId;
 
@@ -689,7 +696,7 @@ namespace MIROVIA.Services.YN.DAL
                                     a.FLimitAmount LimitAmount,a.FClaimantLimit as ClaimantLimit,a.FUseTimeLimit UseTimeLimit,a.FUsefulLife UsefulLife,
                                     a.FNUMBER as Number,(select Count(1) from T_SAL_WAYBILL where FCUstomerId=@CustomerId group by FCUSTOMERID ) as WaybillCount
                                     from T_BD_CouponINFO  a 
-                                    where a.FAUDITSTATUS=1 and FCLAIMANTLIMIT='Newcustomer' )as t1 
+                                    where a.FAUDITSTATUS=1 and FCLAIMANTLIMIT='Newcustomer' and datediff(d,isnull(a.FENDDATE,getdate()),getdate())<=0 )as t1 
                                     where {strWHere}  ";
                             lists.Add(customerCouponDetailsAll);
                             return lists;
@@ -710,7 +717,7 @@ namespace MIROVIA.Services.YN.DAL
                                     a.FLimitAmount LimitAmount,a.FClaimantLimit as ClaimantLimit,a.FUseTimeLimit UseTimeLimit,a.FUsefulLife UsefulLife,
                                     a.FNUMBER as Number,(select Count(1) from T_SAL_WAYBILL where FCUstomerId=@CustomerId group by FCUSTOMERID ) as WaybillCount
                                     from T_BD_CouponINFO  a
-                                    where a.FAUDITSTATUS=1 and FCLAIMANTLIMIT='Newcustomer' )as t1 
+                                    where a.FAUDITSTATUS=1 and FCLAIMANTLIMIT='Newcustomer' and datediff(d,isnull(a.FENDDATE,getdate()),getdate())<=0 )as t1 
                                     where {strWHere}  order by t1.EndDate";
                     }
 
