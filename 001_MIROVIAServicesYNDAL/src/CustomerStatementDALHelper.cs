@@ -30,7 +30,7 @@ namespace MIROVIA.Services.YN.DAL
                 // statement type, not by the sign.
                 if (customerStatementModel.Amount == null || customerStatementModel.Amount <= 0) { throw new Exception("请输入金额！"); }
 
-                string strSQL = string.Format("select FBalance Balance from T_BD_Customer where FID=@CustomerId");
+                string strSQL = string.Format("select FBalance Balance from T_BD_Customer with (updlock, rowlock) where FID=@CustomerId");
                 decimal? CustomerBalance = oDapper.QueryFirstOrDefault<decimal?>(strSQL, new { CustomerId = customerStatementModel.CustomerId }, odbTransaction);
                 SupportInfoModel oSupportInfoModel = CommonCache.GetSupportInfoById(Convert.ToInt64(customerStatementModel.StatementId));
                 // A customer row with a null FBalance, or no matching row at all, is treated as a
