@@ -87,8 +87,8 @@ namespace MIROVIA.Services.YN.DAL
                         // The totals add up the already formatted row strings, so every row is
                         // rounded first, to 3 places for volume and 2 for weight. The grand total
                         // can then differ slightly from a sum of the raw values.
-                        TotalVolume += Convert.ToDecimal(dr["TotalVolume"]);
-                        TotalWeight += Convert.ToDecimal(dr["TotalWeight"]);
+                        TotalVolume += string.IsNullOrEmpty(dr["TotalVolume"].ToString()) ? 0 : Convert.ToDecimal(dr["TotalVolume"]);
+                        TotalWeight += string.IsNullOrEmpty(dr["TotalWeight"].ToString()) ? 0 : Convert.ToDecimal(dr["TotalWeight"]);
                         table.Rows.Add(dr);
                     }
                 }
@@ -422,7 +422,13 @@ namespace MIROVIA.Services.YN.DAL
                         {
                             sendWaybillModels[i].ShippingMarksNumber = sendWaybillModels[i].ShippingMarksNumber.Substring(0, 28);
                         }
-                        worksheet.Name = (sendWaybillModels[i].ShippingMarksNumber == null ? "唛头" : RemoveSpecialCharacter(sendWaybillModels[i].ShippingMarksNumber)) + "(" + (i + 1).ToString() + ")";
+                        string sheetSuffix = "(" + (i + 1).ToString() + ")";
+                        string sheetMark = sendWaybillModels[i].ShippingMarksNumber == null ? "唛头" : RemoveSpecialCharacter(sendWaybillModels[i].ShippingMarksNumber);
+                        if (sheetMark.Length > 31 - sheetSuffix.Length)
+                        {
+                            sheetMark = sheetMark.Substring(0, 31 - sheetSuffix.Length);
+                        }
+                        worksheet.Name = sheetMark + sheetSuffix;
                         //唛头
                         string ShippingMarksNumber = sendWaybillModels[i].ShippingMarksNumber;
                         string LoadingDate = sendWaybillModels[i].LoadingDate;

@@ -301,7 +301,7 @@ namespace MIROVIA.Services.YN.DAL
                         Worksheet sheet = wb.Worksheets[i + 1];
                         // The "(n)" suffix keeps sheet names distinct when two waybills share a
                         // mark, since Excel rejects duplicate sheet names.
-                        sheet.Name = (sendWaybillModels[i].ShippingMarksNumber == null ? "唛头" : RemoveSpecialCharacter(sendWaybillModels[i].ShippingMarksNumber)) + "(" + (i + 1).ToString() + ")";
+                        sheet.Name = SheetName(sendWaybillModels[i].ShippingMarksNumber == null ? "唛头" : RemoveSpecialCharacter(sendWaybillModels[i].ShippingMarksNumber), "(" + (i + 1).ToString() + ")");
                         sheet.Cells[1, 1].PutValue(sendWaybillModels[i].InsideNO);
                         sheet.Cells[1, 8].PutValue(sendWaybillModels[i].LoadingDate);
                         sheet.Cells[2, 1].PutValue(sendWaybillModels[i].ShippingMarksNumber);

@@ -387,7 +387,7 @@ namespace MIROVIA.Services.YN.DAL
                     var worksheetCount = workbook.Worksheets[i];
                     // Sheet names get a 1-based "(n)" suffix, so consignments with the same Marks
                     // still get distinct names.
-                    worksheetCount.Name = RemoveSpecialCharacter(containerSendWayBills[i].Marks) + "(" + (i + 1) + ")";
+                    worksheetCount.Name = SheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks), "(" + (i + 1) + ")");
 
                     // Only for this login company is the template header replaced. Other companies
                     // keep whatever header the template holds.
@@ -521,7 +521,7 @@ namespace MIROVIA.Services.YN.DAL
                 for (int i = 0; i < containerSendWayBills.Count; i++)
                 {
                     var worksheetCount = workbook.Worksheets[i];
-                    worksheetCount.Name = RemoveSpecialCharacter(containerSendWayBills[i].Marks) + "(" + (i + 1) + ")";
+                    worksheetCount.Name = SheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks), "(" + (i + 1) + ")");
                     int num = 0;
                     double Volume = 0;
                     double Weight = 0;
@@ -691,7 +691,7 @@ namespace MIROVIA.Services.YN.DAL
                     // This suffix is the 0-based index in parentheses, unlike the 1-based suffix
                     // in the other exports. It is set after the header handling and before any
                     // cell is written.
-                    worksheetCount.Name = RemoveSpecialCharacter(containerSendWayBills[i].Marks) + "(" + i + ")";
+                    worksheetCount.Name = SheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks), "(" + i + ")");
                     // The delivery order line combines InsideNO with Marks in parentheses, e.g.
                     // "Delivery order：X1(M2)".
                     worksheetCount.Cells[6 + height, 0].PutValue("Delivery order：" + containerSendWayBills[i].InsideNO + "(" + containerSendWayBills[i].Marks + ")");

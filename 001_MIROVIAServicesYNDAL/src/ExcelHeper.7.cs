@@ -45,7 +45,7 @@ namespace MIROVIA.Services.YN.DAL
                     Worksheet worksheet = workbook.Worksheets[i];
 
                     //------重命名Sheet，格式【唛头(序号)】 
-                    worksheet.Name = RemoveSpecialCharacter(containerSendWayBills[i].Marks)+"("+ (i+1).ToString()+")";
+                    worksheet.Name = SheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks), "("+ (i+1).ToString()+")");
 
 
                     // Marks must be at least two characters long, or Substring throws. The prefix

@@ -34,6 +34,12 @@ namespace MIROVIA.Services.YN.DAL
       return normalValue;
     }
 
+    // A sheet name holds at most 31 characters, so the mark is cut to leave room for the suffix.
+    public static string SheetName(string mark, string suffix)
+    {
+      return (mark.Length > 31 - suffix.Length ? mark.Substring(0, 31 - suffix.Length) : mark) + suffix;
+    }
+
     #endregion
 
 
