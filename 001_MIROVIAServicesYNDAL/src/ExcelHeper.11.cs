@@ -59,7 +59,7 @@ namespace MIROVIA.Services.YN.DAL
                 if (sendWaybillModels_i.Count > 0)
                 {
                     Worksheet sheet = wb.Worksheets[0];
-                    sheet.Name = sendWaybillModels_i[0].InsideNO;
+                    sheet.Name = sendWaybillModels_i[0].InsideNO == null ? "柜子" : RemoveSpecialCharacter(sendWaybillModels_i[0].InsideNO);
                     sheet.Cells[1, 1].PutValue(sendWaybillModels_i[0].InsideNO);
                     sheet.Cells[1, 7].PutValue(sendWaybillModels_i[0].LoadingDate);
 

@@ -115,7 +115,7 @@ namespace MIROVIA.Services.YN.DAL
                 oWorksheet.Cells[0, 0].PutValue(v_ContainerModel.InsideNO + "装柜位置");
                 // This name is overwritten below whenever there is at least one waybill. It only
                 // remains when the collection is empty.
-                oWorksheet.Name = v_ContainerModel.InsideNO;
+                oWorksheet.Name = v_ContainerModel.InsideNO == null ? "柜子" : RemoveSpecialCharacter(v_ContainerModel.InsideNO);
                 long qty = 0;
                 decimal volumeSum = 0;
                 decimal weightSum = 0;
@@ -143,11 +143,11 @@ namespace MIROVIA.Services.YN.DAL
                         dr["Number"] = v_WayBillModels[i].Number;
                         dr["GoodsName"] = v_WayBillModels[i].GoodsName;
                         dr["BoxNo"] = "";
-                        // Weight and Volume are read through .Value here, so every waybill must
-                        // have both set. "0.###" drops trailing zeros, so 1.2004 becomes "1.2".
-                        dr["Weight"] = Math.Round(v_WayBillModels[i].Weight.Value, 3).ToString("0.###");
+                        // A null Weight or Volume is shown as 0, matching the totals below.
+                        // "0.###" drops trailing zeros, so 1.2004 becomes "1.2".
+                        dr["Weight"] = Math.Round(v_WayBillModels[i].Weight ?? 0, 3).ToString("0.###");
                         dr["QTY"] = v_WayBillModels[i].QTY;
-                        dr["Volume"] = Math.Round(v_WayBillModels[i].Volume.Value, 3).ToString("0.###");
+                        dr["Volume"] = Math.Round(v_WayBillModels[i].Volume ?? 0, 3).ToString("0.###");
                         
                         // QTY is summed as long so large quantities across many rows do not
                         // overflow an int total.

@@ -440,7 +440,7 @@ namespace MIROVIA.Services.YN.DAL
                 Workbook oWorkbook = new Workbook(TemplatePath);
                 Worksheet oWorksheet = oWorkbook.Worksheets[0];
                 //将设置值写到MasterSheet表
-                oWorksheet.Name = v_Container.InsideNO + "-装箱单-PL";
+                oWorksheet.Name = RemoveSpecialCharacter(v_Container.InsideNO) + "-装箱单-PL";
                 ExportMasterList(userSession, v_Container.WayBillCollection, v_Container, oWorksheet);
                 //将设置值写到DetailsSheet表
                 ExportMasterDetailsList(userSession, v_Container.WayBillDetailsCollection, oWorkbook, 1, ExportPath, v_Container.InsideNO + "装箱单-DL");
