@@ -233,7 +233,7 @@ namespace MIROVIA.Services.YN.DAL
                             // The start is a 0-based row plus one, which gives the 1-based Excel
                             // row of the group's first line. For rows 6-7 with the subtotal at 8,
                             // this writes SUM(I7:I8) into 0-based row 8.
-                            InsertTotalFunction(oWorksheet, TotalLocations[j - 1] + 1, TotalLocations[j] - 1);
+                            InsertTotalFunction(oWorksheet, TotalLocations[j - 1] + 1, TotalLocations[j] - 1, MergeindexId);
                             oWorksheet.Cells[TotalLocations[j] - 1, 8 + MergeindexId].SetStyle(RJustifyStyle1);//sum(I)
                             oWorksheet.Cells[TotalLocations[j] - 1, 11 + MergeindexId].SetStyle(RJustifyStyle);//sum(L)
                             oWorksheet.Cells[TotalLocations[j] - 1, 16 + MergeindexId].SetStyle(RJustifyStyle2);//sum(Q)
@@ -252,7 +252,7 @@ namespace MIROVIA.Services.YN.DAL
                     }
                     // This closes the last group, ending at the final subtotal row. The grand
                     // total row after it gets no formula and keeps the totals computed in code.
-                    InsertTotalFunction(oWorksheet, TotalLocations[TotalLocations.Count - 2] + 1, v_WayBillModels.Count + rowOffset);
+                    InsertTotalFunction(oWorksheet, TotalLocations[TotalLocations.Count - 2] + 1, v_WayBillModels.Count + rowOffset, MergeindexId);
                     UpdateBoldBorder(oWorksheet, 26, v_WayBillModels.Count + rowOffset, BodyBoldBroderStyle);
                     oWorksheet.Cells[v_WayBillModels.Count + rowOffset, 8 + MergeindexId].SetStyle(RJustifyStyle1);//sum(I)
                     oWorksheet.Cells[v_WayBillModels.Count + rowOffset, 11 + MergeindexId].SetStyle(RJustifyStyle);//sum(L)
@@ -330,58 +330,58 @@ namespace MIROVIA.Services.YN.DAL
                     if (!TotalFunctionRows.Contains(c))
                     {
                         // Unit volume is M*N*O/1000000. For 100, 50 and 40 this gives 0.2. Volume
-                        // is unit volume times QTY in column I. The formula letters are fixed,
-                        // while the target columns shift with MergeindexId.
-                        oWorksheet.Cells[c, 15 + MergeindexId].Formula = "=" + ("M" + (c + 1).ToString()) + "*" + ("N" + (c + 1).ToString()) + "*" + ("O" + (c + 1).ToString()) + "/1000000";
-                        oWorksheet.Cells[c, 16 + MergeindexId].Formula = "=" + "P" + (c + 1).ToString() + "*" + "I" + (c + 1).ToString();
+                        // is unit volume times QTY in column I. The formula letters and the
+                        // target columns shift with MergeindexId.
+                        oWorksheet.Cells[c, 15 + MergeindexId].Formula = "=" + (char)('M' + MergeindexId) + (c + 1).ToString() + "*" + (char)('N' + MergeindexId) + (c + 1).ToString() + "*" + (char)('O' + MergeindexId) + (c + 1).ToString() + "/1000000";
+                        oWorksheet.Cells[c, 16 + MergeindexId].Formula = "=" + (char)('P' + MergeindexId) + (c + 1).ToString() + "*" + (char)('I' + MergeindexId) + (c + 1).ToString();
                         decimal Price = 0;
                         decimal Amount = 0;
-                        if (oWorksheet.Cells[c, 17].Value != null && !string.IsNullOrWhiteSpace(oWorksheet.Cells[c, 17].Value.ToString()))
+                        if (oWorksheet.Cells[c, 17 + MergeindexId].Value != null && !string.IsNullOrWhiteSpace(oWorksheet.Cells[c, 17 + MergeindexId].Value.ToString()))
                         {
-                            Price = WayBillDALHelper.stringToDecimal(oWorksheet.Cells[c, 17].Value.ToString(), 3);
+                            Price = WayBillDALHelper.stringToDecimal(oWorksheet.Cells[c, 17 + MergeindexId].Value.ToString(), 3);
                         }
-                        if (oWorksheet.Cells[c, 18].Value != null && !string.IsNullOrWhiteSpace(oWorksheet.Cells[c, 18].Value.ToString()))
+                        if (oWorksheet.Cells[c, 18 + MergeindexId].Value != null && !string.IsNullOrWhiteSpace(oWorksheet.Cells[c, 18 + MergeindexId].Value.ToString()))
                         {
-                            Amount = WayBillDALHelper.stringToDecimal(oWorksheet.Cells[c, 18].Value.ToString(), 3);
+                            Amount = WayBillDALHelper.stringToDecimal(oWorksheet.Cells[c, 18 + MergeindexId].Value.ToString(), 3);
                         }
                         // A stored Weight above zero is kept. Otherwise weight becomes unit weight
                         // times QTY, R*I.
                         if (Amount <= 0)
                         {
-                            oWorksheet.Cells[c, 18].Formula = "=" + "R" + (c + 1).ToString() + "*" + "I" + (c + 1).ToString();
+                            oWorksheet.Cells[c, 18 + MergeindexId].Formula = "=" + (char)('R' + MergeindexId) + (c + 1).ToString() + "*" + (char)('I' + MergeindexId) + (c + 1).ToString();
                         }
                         Int64 QTY = 0;
                         Int64 TotalQTY = 0;
-                        if (oWorksheet.Cells[c, 7].Value != null && !string.IsNullOrWhiteSpace(oWorksheet.Cells[c, 7].Value.ToString()))
+                        if (oWorksheet.Cells[c, 7 + MergeindexId].Value != null && !string.IsNullOrWhiteSpace(oWorksheet.Cells[c, 7 + MergeindexId].Value.ToString()))
                         {
-                            TotalQTY = WayBillDALHelper.stringToLong(oWorksheet.Cells[c, 7].Value.ToString());
+                            TotalQTY = WayBillDALHelper.stringToLong(oWorksheet.Cells[c, 7 + MergeindexId].Value.ToString());
                         }
-                        if (oWorksheet.Cells[c, 9].Value != null && !string.IsNullOrWhiteSpace(oWorksheet.Cells[c, 9].Value.ToString()))
+                        if (oWorksheet.Cells[c, 9 + MergeindexId].Value != null && !string.IsNullOrWhiteSpace(oWorksheet.Cells[c, 9 + MergeindexId].Value.ToString()))
                         {
-                            QTY = WayBillDALHelper.stringToLong(oWorksheet.Cells[c, 9].Value.ToString());
+                            QTY = WayBillDALHelper.stringToLong(oWorksheet.Cells[c, 9 + MergeindexId].Value.ToString());
                         }
 
                         // TotalQTY becomes PCS*QTY, H*I, whenever a TotalQTY is present or QTY is
                         // not positive. So a stored TotalQTY greater than zero is always replaced.
                         if (TotalQTY > 0 || QTY <= 0)
                         {
-                            oWorksheet.Cells[c, 9].Formula = "=" + "H" + (c + 1).ToString() + "*" + "I" + (c + 1).ToString();
+                            oWorksheet.Cells[c, 9 + MergeindexId].Formula = "=" + (char)('H' + MergeindexId) + (c + 1).ToString() + "*" + (char)('I' + MergeindexId) + (c + 1).ToString();
                         }
                         decimal _Amount = 0;
                         decimal _Price = 0;
-                        if (oWorksheet.Cells[c, 11].Value != null && !string.IsNullOrWhiteSpace(oWorksheet.Cells[c, 11].Value.ToString()))
+                        if (oWorksheet.Cells[c, 11 + MergeindexId].Value != null && !string.IsNullOrWhiteSpace(oWorksheet.Cells[c, 11 + MergeindexId].Value.ToString()))
                         {
-                            _Amount = WayBillDALHelper.stringToLong(oWorksheet.Cells[c, 11].Value.ToString());
+                            _Amount = WayBillDALHelper.stringToLong(oWorksheet.Cells[c, 11 + MergeindexId].Value.ToString());
                         }
-                        if (oWorksheet.Cells[c, 10].Value != null && !string.IsNullOrWhiteSpace(oWorksheet.Cells[c, 10].Value.ToString()))
+                        if (oWorksheet.Cells[c, 10 + MergeindexId].Value != null && !string.IsNullOrWhiteSpace(oWorksheet.Cells[c, 10 + MergeindexId].Value.ToString()))
                         {
-                            _Price = WayBillDALHelper.stringToLong(oWorksheet.Cells[c, 10].Value.ToString());
+                            _Price = WayBillDALHelper.stringToLong(oWorksheet.Cells[c, 10 + MergeindexId].Value.ToString());
                         }
                         // Amount is kept when above zero. Otherwise it is computed as
                         // Price*TotalQTY, K*J.
                         if (_Amount <= 0)
                         {
-                            oWorksheet.Cells[c, 11].Formula = "=" + "K" + (c + 1).ToString() + "*" + "J" + (c + 1).ToString();
+                            oWorksheet.Cells[c, 11 + MergeindexId].Formula = "=" + (char)('K' + MergeindexId) + (c + 1).ToString() + "*" + (char)('J' + MergeindexId) + (c + 1).ToString();
                         }
                     }
                 }
@@ -411,17 +411,22 @@ namespace MIROVIA.Services.YN.DAL
         /// <param name="EndRow"></param>
         public static void InsertTotalFunction(Worksheet oWorksheet, int StartRow, int EndRow)
         {
+            InsertTotalFunction(oWorksheet, StartRow, EndRow, 0);
+        }
+
+        private static void InsertTotalFunction(Worksheet oWorksheet, int StartRow, int EndRow, int ColumnOffset)
+        {
             // EndRow is a 0-based subtotal row. Used as a 1-based Excel row it names the data line
             // just above, so the same number marks both the sum's last row and the cell that
-            // receives it. The columns are fixed at I, L, Q and S.
-            string QTYFormula = "=SUM(" + "I" + StartRow.ToString() + ":I" + EndRow.ToString() + ")";
-            string UnitPriceFormula = "=SUM(" + "L" + StartRow.ToString() + ":L" + EndRow.ToString() + ")";
-            string VolumeFormula = "=SUM(" + "Q" + StartRow.ToString() + ":Q" + EndRow.ToString() + ")";
-            string WeightFormula = "=SUM(" + "S" + StartRow.ToString() + ":S" + EndRow.ToString() + ")";
-            oWorksheet.Cells[EndRow, 8].Formula = QTYFormula;
-            oWorksheet.Cells[EndRow, 11].Formula = UnitPriceFormula;
-            oWorksheet.Cells[EndRow, 16].Formula = VolumeFormula;
-            oWorksheet.Cells[EndRow, 18].Formula = WeightFormula;
+            // receives it. The columns are I, L, Q and S, moved right by ColumnOffset.
+            string QTYFormula = "=SUM(" + (char)('I' + ColumnOffset) + StartRow.ToString() + ":" + (char)('I' + ColumnOffset) + EndRow.ToString() + ")";
+            string UnitPriceFormula = "=SUM(" + (char)('L' + ColumnOffset) + StartRow.ToString() + ":" + (char)('L' + ColumnOffset) + EndRow.ToString() + ")";
+            string VolumeFormula = "=SUM(" + (char)('Q' + ColumnOffset) + StartRow.ToString() + ":" + (char)('Q' + ColumnOffset) + EndRow.ToString() + ")";
+            string WeightFormula = "=SUM(" + (char)('S' + ColumnOffset) + StartRow.ToString() + ":" + (char)('S' + ColumnOffset) + EndRow.ToString() + ")";
+            oWorksheet.Cells[EndRow, 8 + ColumnOffset].Formula = QTYFormula;
+            oWorksheet.Cells[EndRow, 11 + ColumnOffset].Formula = UnitPriceFormula;
+            oWorksheet.Cells[EndRow, 16 + ColumnOffset].Formula = VolumeFormula;
+            oWorksheet.Cells[EndRow, 18 + ColumnOffset].Formula = WeightFormula;
         }
 
         /// <summary>
