@@ -604,7 +604,7 @@ namespace MIROVIA.Services.YN.DAL
                         else if (!string.IsNullOrWhiteSpace(statementItem.ExpenseTypeName))
                         {
                             // 子船票运费不为空，并且运单item 里面有那些费用 
-                            childShippingTypeRow.Add(i);
+                            childShippingTypeRow.Add(dataTable.Rows.Count);
                             row["Number"] = statementItem.Number_w;//订单号，运单号
                             row["Marks"] = statementItem.Marks;//唛头
                             row["GoodsName"] = statementItem.ExpenseTypeName;//商品名
@@ -626,7 +626,7 @@ namespace MIROVIA.Services.YN.DAL
                     style.ForegroundColor = System.Drawing.Color.Green;
                     worksheet.Cells[11, 1].SetStyle(style);
                     worksheet.Cells.ImportDataTable(dataTable, false, "A11");//A11开始将数据复制到Excel表
-                    // Logs the indexes of the items whose cells will be merged, before merging.
+                    // Logs the table row indexes whose cells will be merged, before merging.
                     logger.Info(DateTime.Now.ToString() + " 导出发票循环结束，row值：" + StringUtils.JsonToString(childShippingTypeRow));
                     //合并唛头和商品名列
                     if (childShippingTypeRow != null && childShippingTypeRow.Count > 0)
@@ -634,10 +634,10 @@ namespace MIROVIA.Services.YN.DAL
                         logger.Info(DateTime.Now.ToString() + " 导出合并的列，row值：" + StringUtils.JsonToString(childShippingTypeRow));
                         foreach (int row in childShippingTypeRow)
                         {
-                            // Merges are placed by item index, not by imported row index, so they
-                            // line up with the rows only when no earlier item was skipped.
+                            // Merges are placed by imported row index, so they line up with the
+                            // rows even when an earlier item was skipped.
                             worksheet.Cells.Merge(10 + row, 4, 1, 2);
-                            worksheet.Cells.Merge(10 + row, 6, 1, 5);
+                            worksheet.Cells.Merge(10 + row, 6, 1, 4);
                         }
                     }
 
