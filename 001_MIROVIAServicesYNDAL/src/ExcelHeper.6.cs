@@ -220,7 +220,7 @@ namespace MIROVIA.Services.YN.DAL
                     int start = 1;
                     // The offset of one skips the summary sheet at index 0.
                     Worksheet simpleItemWorkSheet = workbook.Worksheets[i + 1];
-                    simpleItemWorkSheet.Name = containerSendWayBills[i].Marks + containerSendWayBills[i].Id.ToString();
+                    simpleItemWorkSheet.Name = RemoveSpecialCharacter(containerSendWayBills[i].Marks) + containerSendWayBills[i].Id.ToString();
                     if (containerSendWayBills[i].WayBillVolumeCollection != null && containerSendWayBills[i].WayBillVolumeCollection.Count > 0)
                     {
 
@@ -291,12 +291,12 @@ namespace MIROVIA.Services.YN.DAL
                 mainTableWorkSheet.Name = RemoveSpecialCharacter(containerSendWayBills[0].InsideNO);
                 int billCount = containerSendWayBills.Count;
                 mainTableWorkSheet.Cells.ImportDataTable(excelTb, false, "A2");
-                mainTableWorkSheet.Cells[8 + billCount, 6].PutValue(Number);
-                mainTableWorkSheet.Cells[8 + billCount, 8].PutValue(Volume);
+                mainTableWorkSheet.Cells[1 + excelTb.Rows.Count, 6].PutValue(Number);
+                mainTableWorkSheet.Cells[1 + excelTb.Rows.Count, 8].PutValue(Volume);
                 // The charge-volume total is computed from the summed volume with the same rate,
                 // not by adding up the rounded cells.
-                mainTableWorkSheet.Cells[8 + billCount, 9].PutValue(Volume * TinFee);
-                mainTableWorkSheet.Cells[8 + billCount, 7].PutValue(Weight);
+                mainTableWorkSheet.Cells[1 + excelTb.Rows.Count, 9].PutValue(Volume * TinFee);
+                mainTableWorkSheet.Cells[1 + excelTb.Rows.Count, 7].PutValue(Weight);
 
 
 
@@ -401,6 +401,9 @@ namespace MIROVIA.Services.YN.DAL
                             // volume is 1.2 times 0.8 times 0.5 times 2, which is 0.96. Rounding
                             // to 20 places leaves such products unchanged.
                             dataRow["Volume"] = Math.Round(l * w * h * qty, 20);
+                            QTY += qty;
+                            Volume += Convert.ToDecimal(dataRow["Volume"]);
+                            Weight += containerSendWayBills[j].WayBillVolumeCollection[i].Weight ?? 0;
                             excelTb.Rows.Add(dataRow);
 
                         }
