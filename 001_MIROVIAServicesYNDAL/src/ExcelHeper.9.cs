@@ -65,7 +65,7 @@ namespace MIROVIA.Services.YN.DAL
                         tmpRow["GoodsName"] = containerWaybillVolume[count].GoodsName;
                         tmpRow["GoodsEnName"] = containerWaybillVolume[count].GoodsEnName;
                         tmpRow["StorageDate"] = containerWaybillVolume[count].StorageDate;
-                        tmpRow["GoodsName"] = containerWaybillVolume[count].GoodsName;
+                        tmpRow["QTY"] = containerWaybillVolume[count].QTY.HasValue ? Convert.ToInt32(containerWaybillVolume[count].QTY) : 0;
                         // PCS defaults to 1 when absent, while the other numeric fields default to
                         // 0.
                         tmpRow["PCS"] = containerWaybillVolume[count].PCS.HasValue ? Convert.ToInt32(containerWaybillVolume[count].PCS) : 1;
@@ -598,7 +598,7 @@ namespace MIROVIA.Services.YN.DAL
                 }
                 // Remarks and SalerName are added only for companies other than "正欣". The row
                 // writes below repeat these tests, so a column is only set when it exists.
-                if (userSession.LoginCompany != "正欣")
+                if (userSession != null && userSession.LoginCompany != "正欣")
                 {
                     dtTemplate.Columns.Add("Remarks", typeof(string));
                     if(userSession.LoginCompany != "旭晨" || userSession.LoginCompany == "铭盛")
@@ -646,7 +646,7 @@ namespace MIROVIA.Services.YN.DAL
                 Length = containerSendModels.SendWayBillCollection.Count;
                 // Data starts at zero-based row 2. The totals are written at row 3+n.
                 MySheet.Cells.ImportDataTable(dtTemplate, false, "A3");
-                if (userSession.LoginCompany == "旭晨" || userSession.LoginCompany == "铭盛")
+                if (userSession != null && (userSession.LoginCompany == "旭晨" || userSession.LoginCompany == "铭盛"))
                 {
                     // In this layout the fixed columns are No 0, Number 1, marks 2, GoodsName 3,
                     // QTY 4, RealityQTY 5, Volume 6 and Weight 7.
