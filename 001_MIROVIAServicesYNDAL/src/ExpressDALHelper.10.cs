@@ -60,9 +60,9 @@ namespace MIROVIA.Services.YN.DAL
                     throw new Exception($"快递单号：{string.Join(";", greatErList)}不存在，请核查！");
                 }
                 // Only parcels missing a customer or a mark are stamped. A parcel with a customer
-                // but no mark gets its customer rewritten, which the loop above has matched when
-                // both are set.
-                strSql = $@"update T_SAL_DELIVERYEXPRESS set FCUSTOMERID=@CustomerId,FSHIPPINGMARKSID=@ShippingMarksId 
+                // but no mark keeps its customer unless the mark has one, which the loop above has
+                // matched when both are set.
+                strSql = $@"update T_SAL_DELIVERYEXPRESS set FCUSTOMERID=case when @CustomerId>0 then @CustomerId else FCUSTOMERID end,FSHIPPINGMARKSID=@ShippingMarksId 
                                                     ,FMODIFYDATE=getdate(),FMODIFIERID=@ModifierId 
                                                     where FEXPRESSNO in @ExpressNO and (isnull(FCUSTOMERID,0)<1 or isnull(FShippingMarksId,0)<1) ;";
                 using (var sqlConnection = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
