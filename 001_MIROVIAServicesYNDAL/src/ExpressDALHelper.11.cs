@@ -185,6 +185,10 @@ namespace MIROVIA.Services.YN.DAL
                                                                 order by ModifyDate desc;");
 
                     result = oDapper.Query<WayBillExpressModel>(query, new { ExpressNO = ExpressNO }).ToList();
+                    if (result.Count == 0)
+                    {
+                        result.Add(new WayBillExpressModel() { ExpressNO = ExpressNO });
+                    }
 
                     // Prefer the row for the scanned parcel itself when it already has a shelf.
                     // Otherwise fall back to the member's most recent row.
@@ -347,7 +351,10 @@ namespace MIROVIA.Services.YN.DAL
                     // Members with no shelf history are given a free shelf outside the no-member
                     // area.
                     var w1 = shelfModels.Where(w => w.Area != "无会员" && string.IsNullOrWhiteSpace(w.Shelf) && !string.IsNullOrWhiteSpace(w.Location)).FirstOrDefault();
-                    result[0].ShelfNO = w1.Location;
+                    if (w1 != null)
+                    {
+                        result[0].ShelfNO = w1.Location;
+                    }
                 }
 
                 // An unknown member gets a no-member-area shelf. An empty one is preferred, and if
