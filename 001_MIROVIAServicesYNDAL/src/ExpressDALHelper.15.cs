@@ -496,7 +496,7 @@ namespace MIROVIA.Services.YN.DAL
                     }
                     // An empty ShelfNO means not shelved. A non-empty OrderNumber means the parcel
                     // is linked to a waybill. A null in either field passes both tests.
-                    var existList = exprList.FindAll(x => (x.ShelfNO == "") || (x.OrderNumber != ""));
+                    var existList = exprList.FindAll(x => (x.ShelfNO == "") || !string.IsNullOrEmpty(x.OrderNumber));
                     if (existList.Count > 0)
                     {
                         result.msg = "快递关联了运单,或者非上架的快递是不能下架哦。";
