@@ -40,12 +40,11 @@ namespace MIROVIA.Services.YN.DAL
                     if (connection.State == ConnectionState.Closed) connection.Open();
                     tr = connection.BeginTransaction();
                     var sql = "";
-                    // Looks for the other parcels on this parcel's waybill, leaving out the parcel
-                    // itself. When no other parcel shares the waybill, no rows come back and
-                    // wayBillId stays 0.
+                    // Looks for the parcels on this parcel's waybill, the parcel itself included.
+                    // When the parcel is on no waybill, no rows come back and wayBillId stays 0.
                     sql = string.Format(@"select Distinct FStatus as Status, b.FWAYBILLID as WayBillId,c.FPAYMENTStatus PaymentStatus from T_SAL_DELIVERYEXPRESS a left join T_SAL_WAYBILL_E b on a.FId=b.FEXPRESSID
                                              left join T_SAL_WAYBILL_FEE c on   b.FWAYBILLID= c.FWAYBILLID    where b.FWAYBILLID in 
-                                (select FWAYBILLID from  T_SAL_WAYBILL_E  where FEXPRESSID=@ExpressId) and a.FId<>@ExpressId ");
+                                (select FWAYBILLID from  T_SAL_WAYBILL_E  where FEXPRESSID=@ExpressId) ");
                     var queryResult = connection.Query<dynamic>(sql, new { ExpressId = expressModel.Id }, tr).ToList();
                     long sid = 0;
                     long wayBillId = 0;
