@@ -267,6 +267,8 @@ namespace MIROVIA.Services.YN.DAL
                     WayBillDALHelper.UpdateSubOrder(waybillId, userSession);
                 }
 
+                result = true;
+
             }
 
             return result;
