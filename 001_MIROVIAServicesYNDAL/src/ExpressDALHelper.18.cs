@@ -152,13 +152,12 @@ namespace MIROVIA.Services.YN.DAL
 
                     // The left joins keep parcels with no current group or no later open group, so
                     // the checks below can name them. Candidate groups share the parcel's channel
-                    // and customer, are still open, and end after its current group. min(t4.FId)
-                    // picks the lowest id among candidates with the same end date.
-                    sql = string.Format(@"select  FISDELAY IsDelay,FGROUPId as GroupId,FEXPRESSNO AS ExpressNO, min(t4.FId) as NGroupId,t1.FId as ExpressId from T_SAL_DELIVERYEXPRESS t1 
+                    // and customer, are still open, and end after its current group. The candidate
+                    // with the earliest end date is taken, the lowest id among ties.
+                    sql = string.Format(@"select  FISDELAY IsDelay,FGROUPId as GroupId,FEXPRESSNO AS ExpressNO,(select top 1 g.FId from T_SAL_GROUP g where g.FSHIPPINGCHANNELID=t3.FID and g.FCUstomerId=t2.FCUSTOMERID and g.FSTATUS='未截团' and g.FENDDATE>t2.FENDDATE order by g.FENDDATE, g.FId) as NGroupId,t1.FId as ExpressId from T_SAL_DELIVERYEXPRESS t1 
                                         left join T_SAL_GROUP t2 on t2.FID=t1.FGROUPID 
                                         left join T_BD_SHIPPINGCHANNELENTRY t3 on t3.FID=t2.FSHIPPINGCHANNELID
-                                        left join T_SAL_GROUP t4 on t4.FSHIPPINGCHANNELID=t3.FID and t4.FCUstomerId=t2.FCUSTOMERID and t4.FSTATUS='未截团' and t4.FENDDATE>t2.FENDDATE
-                                        where t1.FID in @Ids group by t4.FENDDATE,FISDELAY,FGROUPId,FEXPRESSNO,t1.FId order by t4.FENDDATE;");
+                                        where t1.FID in @Ids;");
 
                     var lstdata = oDapper.Query<ExpressTurnGroupModel>(sql, new { Ids = expressIdModel.ExpressIds }, dbTransaction, true).ToList();
 
@@ -349,9 +348,13 @@ namespace MIROVIA.Services.YN.DAL
             var sql1 = oDapper.Execute(sql, new { Ids = ExpressIds }, oDbTransaction);
 
             // Copies the dimension rows of large parcels already linked to a waybill onto that
-            // waybill. Parcels without a waybill link get nothing. The waybill number is written
+            // waybill, replacing earlier copies. Parcels without a waybill link get nothing. The waybill number is written
             // as a single space.
-            sql = string.Format(@"insert T_SAL_WAYBILL_V(FWAYBILLID,FLENGTH,FWIDTH,FHEIGHT,FVOLUME,FWEIGHT,FQTY,FISFULLVOLUME,FEXPRESSNUMBER,FWAYBILLNUMBER)
+            sql = string.Format(@"delete t4 from T_SAL_WAYBILL_V t4
+                                        inner join T_SAL_WAYBILL_E t3 on t4.FWAYBILLID=t3.FWAYBILLID
+                                        inner join T_SAL_DELIVERYEXPRESS t1 on t1.FID=t3.FEXPRESSID and t4.FEXPRESSNUMBER=t1.FEXPRESSNO
+                                        where t1.FID in @Ids and t1.FEXPRESSTYPE='大件货';
+                                        insert T_SAL_WAYBILL_V(FWAYBILLID,FLENGTH,FWIDTH,FHEIGHT,FVOLUME,FWEIGHT,FQTY,FISFULLVOLUME,FEXPRESSNUMBER,FWAYBILLNUMBER)
                                         select t3.FWAYBILLID as FWAYBILLID, t2.FLENGTH as Length,t2.FWIDTH as Width,t2.FHEIGHT as Height
                                                 ,t2.FVOLUME as Volume,t2.FWeight as Weight,t2.FQTY as QTY,t2.FISFULLVOLUME as IsFullVolume 
                                                 ,FExpressNo as ExpressNumber,' ' as WayBillNumber
