@@ -221,8 +221,8 @@ namespace MIROVIA.Services.YN.DAL
                                 sql = string.Format(@"update T_SAL_DELIVERYEXPRESS set FCUSTOMERID=@CustomerId,FCOMPANYID=@CompanyId,FMARKS = @Marks,FGOODSNAME=@GoodsName
                                   ,FGOODSVALUE=@GoodsValue,FSupplier=@Supplier
                                  ,FISFORECAST=1,FREMARKS=@Remarks 
-                                    where FID=@Id and FSTATUS<>'已拣货' and FISORDER<>'已下单' and isnull(FCUSTOMERID,0)<=0;");
-                                conn.Execute(sql, new
+                                    where FID=@Id and FSTATUS<>'已拣货' and isnull(FISORDER,'')<>'已下单' and (isnull(FCUSTOMERID,0)<=0 or FCUSTOMERID=@CustomerId);");
+                                int updated = conn.Execute(sql, new
                                 {
                                     Id = preExpressModel.Id,
                                     CustomerId = batchExpressModel.CustomerId,
@@ -236,7 +236,7 @@ namespace MIROVIA.Services.YN.DAL
 
 
                                 #region 批量写入商品名称
-                                if (batchExpressModel.ProductCollection != null && batchExpressModel.ProductCollection.Count > 0)
+                                if (updated > 0 && batchExpressModel.ProductCollection != null && batchExpressModel.ProductCollection.Count > 0)
                                 {
                                     conn.Execute(("delete T_SAL_DELIVERYEXPRESS_P where FEXPRESSID=@Id;"), new
                                     {
