@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Dapper;
 using MIROVIA.Services.YN.Library;
 using MIROVIA.Services.YN.Model;
@@ -149,9 +150,9 @@ namespace MIROVIA.Services.YN.DAL
                             // and none leaves StockId unset.
                             if (string.IsNullOrWhiteSpace(sWarehouse))
                             {
-                                // Contains is a substring test on NCompany, so company "1" also
-                                // matches a list holding "12".
-                                warehouseModels = warehouseModels.Where(w => w.NCompany.Contains(CompanyId)).ToList();
+                                // The company id must appear in NCompany as a whole token, so
+                                // company "1" does not match a list holding "12".
+                                warehouseModels = warehouseModels.Where(w => Regex.IsMatch(w.NCompany, $"(?<![0-9A-Za-z]){Regex.Escape(CompanyId)}(?![0-9A-Za-z])")).ToList();
                                 if (warehouseModels != null && warehouseModels.Count > 1)
                                 {
                                     throw new Exception("请输入仓库信息");
@@ -486,7 +487,7 @@ namespace MIROVIA.Services.YN.DAL
                 {
                     if (!string.IsNullOrWhiteSpace(batchExpressModel.CustomerNumber))
                     {
-                        strWhereC = "(CONVERT(varchar, Id)=@CustomerNumber or FNUMBER=@CustomerNumber)";
+                        strWhereC = "(CONVERT(varchar, FID)=@CustomerNumber or FNUMBER=@CustomerNumber)";
                     }
                     else
                     {
@@ -555,13 +556,14 @@ namespace MIROVIA.Services.YN.DAL
                         throw new Exception(re);
                     }
                     string ss = "";
-                    // The update always filters on the id list, even when the parcels were
-                    // selected by tracking number.
-                    sqlStr = $"update T_SAL_DELIVERYEXPRESS set FCUSTOMERID=@CustomerId,FCOMPANYID=@Company,FMODIFIERID=@ModifierId,FMODIFYDATE=GETDATE(){ss}\r\n                                                        where FID in @Ids; ";
+                    // The update uses the same filter that selected the parcels, either the id
+                    // list or the tracking number.
+                    sqlStr = $"update T_SAL_DELIVERYEXPRESS set FCUSTOMERID=@CustomerId,FCOMPANYID=@Company,FMODIFIERID=@ModifierId,FMODIFYDATE=GETDATE(){ss}\r\n                                                        where {strWhereO}; ";
                     int effectRow = cn.Execute(sqlStr, new
                     {
                         CustomerId = customerModel.Id,
                         Ids = batchExpressModel.ExpressCollection,
+                        ExpressNo = batchExpressModel.ExpressNo,
                         Company = customerModel.Company,
                         ModifierId = userSession.UserId,
                     }, tr);
