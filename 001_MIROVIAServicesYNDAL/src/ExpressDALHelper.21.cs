@@ -56,15 +56,15 @@ namespace MIROVIA.Services.YN.DAL
             var filePath = string.Format(@"{0}\{1}", configPath, ExportFilePath.ExportPath);
             var ImageUrlArr = Url.Split('/');
             // The object key is the last path segment, so "a/b/p1.png" gives "p1.png".
-            var ExportPath = ImageUrlArr[ImageUrlArr.Length - 1];
+            var ExportPath = System.IO.Path.GetFileName(ImageUrlArr[ImageUrlArr.Length - 1].Replace('\\', '/'));
             var Path = string.Format(@"{0}\{1}", filePath, ExportPath);
 
             var PathStr = System.IO.Path.GetExtension(Path);
 
             // Replace swaps every occurrence of the extension, and GetExtension returns an empty
             // string for a name without one.
-            var NewPath = Path.Replace(PathStr, "_s.jpg");
-            var NewSmMGPath = Path.Replace(PathStr, ".jpg");
+            var NewPath = string.IsNullOrEmpty(PathStr) ? Path + "_s.jpg" : Path.Replace(PathStr, "_s.jpg");
+            var NewSmMGPath = string.IsNullOrEmpty(PathStr) ? Path + ".jpg" : Path.Replace(PathStr, ".jpg");
 
             var result = OSSHelper.GetObject(ImageUrlArr[ImageUrlArr.Length - 1], NewPath);
             if (result)
