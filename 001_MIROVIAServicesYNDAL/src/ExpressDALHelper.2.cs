@@ -111,7 +111,7 @@ namespace MIROVIA.Services.YN.DAL
                         sql = string.Format("select FID as Id,FCUSTOMERID as CustomerId from T_SAL_DELIVERYEXPRESS where FEXPRESSNO=@ExpressNO;");
                         ExpressModel preExpressModel = conn.QueryFirstOrDefault<ExpressModel>(sql, new
                             {
-                                ExpressNO = preExpress.Trim().ToUpper()
+                                ExpressNO = ExpressDALHelper.UpdateExpressNO(preExpress, userSession)
                             }, transaction);
 
                         if (preExpressModel == null)

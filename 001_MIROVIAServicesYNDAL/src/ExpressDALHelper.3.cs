@@ -78,9 +78,9 @@ namespace MIROVIA.Services.YN.DAL
                             company = customerInfo.Number;
                         }
                         strSql = string.Format("select FID as Id,FCUSTOMERID as CustomerId from T_SAL_DELIVERYEXPRESS where FEXPRESSNO=@ExpressNO;");
-                        // This lookup matches on the trimmed upper-case number only, while the
-                        // check above and the insert use UpdateExpressNO.
-                        var express1 = conn.QueryFirstOrDefault<ExpressModel>(strSql, new { ExpressNO = express.Trim().ToUpper() }, tran);
+                        // This lookup matches on the number from UpdateExpressNO, as do the
+                        // check above and the insert.
+                        var express1 = conn.QueryFirstOrDefault<ExpressModel>(strSql, new { ExpressNO = UpdateExpressNO(express, userSession) }, tran);
                         int expressId;
                         if (express1 == null)
                         {
