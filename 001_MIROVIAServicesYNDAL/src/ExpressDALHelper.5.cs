@@ -95,8 +95,11 @@ namespace MIROVIA.Services.YN.DAL
                     throw new Exception("客户ID不存在，请检查！");
                 }
                 // With no customer found and no rule above rejecting it, the parcel is stored
-                // against customer 0.
-                expressModel.CustomerId = 0;
+                // against customer 0, except for 大管家 whose checked id is kept.
+                if (userSession.LoginCompany != "大管家")
+                {
+                    expressModel.CustomerId = 0;
+                }
                 expressModel.CustomerNumber = null;
             }
             #endregion
