@@ -369,8 +369,10 @@ namespace MIROVIA.Services.YN.DAL
                     ExpressImage = expressModel.ExpressImage
                 };
                 string jsonStr = JsonConvert.SerializeObject(obj); //转换为json字符串
-                // The partner reply is not read, so code stays 1 even when the post succeeds.
+                // The partner answers as its own AcceptImage does; its code and message are passed on.
                 string returnStr = CommonFun.HttpPostData(url, jsonStr, Encoding.UTF8, contentType, null);
+                HttpResponseModel reply = JsonConvert.DeserializeObject<HttpResponseModel>(returnStr);
+                if (reply != null) { res.code = reply.code; res.msg = reply.msg; }
             }
             catch (Exception ex)
             {
