@@ -140,10 +140,14 @@ namespace MIROVIA.Services.YN.DAL
                     ExpressModel ems = new ExpressModel();
                     // This row is read inside the transaction before the update. It holds the old
                     // status, customer, totals and remarks that the in-stock notice below falls
-                    // back on. The Id must match a row, or ems is null when it is used.
+                    // back on. The Id must match a row, or the edit is refused.
                     sql = string.Format(@"select FID as Id,FExpressNO ExpressNO,FStatus Status,FCUSTOMERID as CustomerId,isnull(b. Volume,0) Volume,isnull(b. Weight,0) Weight,FRemarks Remarks,FISORDER IsOrder,isnull(b.QTY,0) QTY from T_SAL_DELIVERYEXPRESS a
                                 left join (select sum(isnull(FQTY,0)) as QTY, sum(isnull(FVOLUME,0)) as Volume,sum(isnull(FWeight,0)) Weight,FEXPRESSID from T_SAL_DELIVERYEXPRESS_V group by FEXPRESSID) b on a.FId=b.FEXPRESSID where  a.FId=@Id", expressModel.Id);
                     ems = conn.QueryFirstOrDefault<ExpressModel>(sql, new { expressModel.Id }, tran);
+                    if (ems == null)
+                    {
+                        throw new Exception("找不到对应的快递，请确定快递Id或快递单号是否唯一且正确！");
+                    }
 
                     Status = ems.Status;
 
