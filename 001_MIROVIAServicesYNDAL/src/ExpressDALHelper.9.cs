@@ -57,9 +57,9 @@ namespace MIROVIA.Services.YN.DAL
                     if (conn.State == ConnectionState.Closed) conn.Open();
                     trans = conn.BeginTransaction();
 
-                    // A row returns only when the parcel is on a waybill and its status is neither
-                    // Waitstock nor Instock; either condition alone does not refuse removal.
-                    string checksql = $"select FID as Id,FEXPRESSNO as ExpressNO from T_SAL_DELIVERYEXPRESS where FID  in (select FEXPRESSID from T_SAL_WAYBILL_E where FEXPRESSID=@Id ) and  FID = @Id and FSTATUS not in('{ExpressStatus.Waitstock}','{ExpressStatus.Instock}');";
+                    // A row returns when the parcel is on a waybill or its status is neither
+                    // Waitstock nor Instock; either condition alone refuses removal.
+                    string checksql = $"select FID as Id,FEXPRESSNO as ExpressNO from T_SAL_DELIVERYEXPRESS where FID = @Id and (FID  in (select FEXPRESSID from T_SAL_WAYBILL_E where FEXPRESSID=@Id ) or FSTATUS not in('{ExpressStatus.Waitstock}','{ExpressStatus.Instock}'));";
                     var clist = conn.Query<ExpressModel>(checksql, new { Id = expressModel.Id }, transaction: trans).ToList();
                     if (clist != null && clist.Count > 0)
                     {
