@@ -57,6 +57,13 @@ namespace MIROVIA.Services.YN.DAL
                     {
                         throw new Exception("获取用户openId失败！");
                     }
+                    else
+                    {
+                        hlbBaseDto.openId = wxPayModel.openId;
+                        hlbBaseDto.appId = memberDto.appId;
+                        hlbBaseDto.subscribeAppId = memberDto.appId;
+                        wxPayModel.appId = memberDto.appId;
+                    }
                 }
                 else
                 {
@@ -147,6 +154,7 @@ namespace MIROVIA.Services.YN.DAL
                 }
                 catch (Exception ex)
                 {
+                    throw;
                 }
 
             }
