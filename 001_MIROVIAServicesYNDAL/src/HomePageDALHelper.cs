@@ -394,19 +394,19 @@ namespace MIROVIA.Services.YN.DAL
                         (select DAteadd(d,NUMBER,@BeginDate)DT from master..spt_values where type='p' and DAteadd(d,NUMBER,@BeginDate)<=@EndDate) t1
                         left join 
                         (SELECT count(1) AS NewCustomer,Convert(varchar,FCreateDate,23) as CreateDate FROM T_BD_CUSTOMER 
-                        where FCreateDate <=@EndDate and FCreateDate >=@BeginDate group by Convert(varchar, FCreateDate,23)) t2 on t2.CreateDate=t1.DT 
+                        where FCreateDate < dateadd(d,1,@EndDate) and FCreateDate >=@BeginDate group by Convert(varchar, FCreateDate,23)) t2 on t2.CreateDate=t1.DT 
                         left join 
                         (SELECT count(1) AS NewForecast,Convert(varchar,FCreateDate,23) as CreateDate FROM T_SAL_DELIVERYEXPRESS
-                        WHERE FISFORECAST='1'and FCreateDate <=@EndDate and FCreateDate >=@BeginDate group by Convert(varchar,FCreateDate,23) )t3 on t3.CreateDate=t1.DT 
+                        WHERE FISFORECAST='1'and FCreateDate < dateadd(d,1,@EndDate) and FCreateDate >=@BeginDate group by Convert(varchar,FCreateDate,23) )t3 on t3.CreateDate=t1.DT 
                         left join 
                         (SELECT count(1) AS NewWarehousingExpress ,Convert(varchar, FSTORAGEDATE,23) StorageDate FROM T_SAL_DELIVERYEXPRESS
-                        WHERE FSTATUS <> '待入库'and FSTORAGEDATE <=@EndDate and FSTORAGEDATE >=@BeginDate group by Convert(varchar,FSTORAGEDATE,23) ) t4 on t4.StorageDate=t1.DT 
+                        WHERE FSTATUS <> '待入库'and FSTORAGEDATE < dateadd(d,1,@EndDate) and FSTORAGEDATE >=@BeginDate group by Convert(varchar,FSTORAGEDATE,23) ) t4 on t4.StorageDate=t1.DT 
                         left join                                                
                         (SELECT count(1) AS NewWaybill,Convert(varchar, FCreateDate,23) as CreateDate FROM T_SAL_WAYBILL
-                        WHERE FCreateDate <=@EndDate and FCreateDate >=@BeginDate group by Convert(varchar,FCreateDate,23)) t5 on t5.CreateDate=t1.DT 
+                        WHERE FCreateDate < dateadd(d,1,@EndDate) and FCreateDate >=@BeginDate group by Convert(varchar,FCreateDate,23)) t5 on t5.CreateDate=t1.DT 
                         left join 
                         (SELECT count(1) AS DeliveryWaybill,Convert(varchar, FDeliveryDate,23) CreateDate FROM  T_SAL_WAYBILL
-                        WHERE FDeliveryDate <=@EndDate and FDeliveryDate >=@BeginDate group by Convert(varchar,FDeliveryDate,23)) t6 on t6.CreateDate=t1.DT  ";
+                        WHERE FDeliveryDate < dateadd(d,1,@EndDate) and FDeliveryDate >=@BeginDate group by Convert(varchar,FDeliveryDate,23)) t6 on t6.CreateDate=t1.DT  ";
                     iList = conn.Query<StatisticalReportModel>(_sql, new { BeginDate = dates[0], EndDate = dates[1] }).ToList();
                 }
             }
