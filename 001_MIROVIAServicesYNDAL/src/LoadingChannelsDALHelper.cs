@@ -48,17 +48,19 @@ namespace MIROVIA.Services.YN.DAL
 
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
+                    conn.Open();
+                    IDbTransaction trans = conn.BeginTransaction();
                     string insertSQL = $@"insert T_BD_LOADINGCHANNELS {searchFormate.InsertField}
                                                                 values {searchFormate.InsertValue};SELECT SCOPE_IDENTITY();";
                     // SCOPE_IDENTITY returns the new row's key in the same scope as the insert; a
                     // result of 0 means no row came back and no company links are written.
-                    int loadingChannelsId = conn.QueryFirstOrDefault<int>(insertSQL, loadingChannelsModel);
+                    int loadingChannelsId = conn.QueryFirstOrDefault<int>(insertSQL, loadingChannelsModel, transaction: trans);
 
                     result = loadingChannelsId > 0;
                     if (result)
                     {
-                        // The add runs without a transaction, so if the link insert fails the
-                        // channel row already inserted stays in place.
+                        // The add runs in a transaction, so if the link insert fails the
+                        // channel row inserted above is not kept.
                         insertSQL = $@"insert T_BD_CHANNEL_COMPANY(FCHANNELID,FCOMPANYID) values";
                         if(nCompanyList != null && nCompanyList.Count > 0)
                         {
@@ -76,9 +78,10 @@ namespace MIROVIA.Services.YN.DAL
                             }
                             // Drops the trailing comma left by the loop.
                             insertSQL = insertSQL.Substring(0,insertSQL.Length - 1);
-                            conn.Execute(insertSQL, companyParams);
+                            conn.Execute(insertSQL, companyParams, transaction: trans);
                         }
                     }
+                    trans.Commit();
 
                 }
 
