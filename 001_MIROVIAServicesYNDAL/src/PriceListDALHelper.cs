@@ -313,7 +313,7 @@ namespace MIROVIA.Services.YN.DAL
                                 str = $"select FID from T_SAL_MARINEPRICELISTENTRY where FCountryId=@CountryId and FMARINEPRICELISTID=@MarinePriceListId and FFROMVOLUME=@FromVolume and FENDVOLUME=@EndVolume";
                                 // Rows with the same country, list, from-volume and end-volume are
                                 // treated as duplicates and the whole row is refused.
-                                var entryId = sqlConnection.QueryFirstOrDefault<long>(str, new { CountryId = entry.CountryId, MarinePriceListId = resultId, FromVolume = entry.FromVolume, EndVolume = entry.EndVolume }, sqlTransaction);
+                                var entryId = sqlConnection.QueryFirstOrDefault<long>(str, new { CountryId = entry.CountryId, MarinePriceListId = resultId, FromVolume = string.IsNullOrWhiteSpace(FromVolume) ? entry.FromVolume : Convert.ToDecimal(FromVolume), EndVolume = string.IsNullOrWhiteSpace(EndVolume) ? entry.EndVolume : Convert.ToDecimal(EndVolume) }, sqlTransaction);
 
                                 if (entryId > 0)
                                 {
