@@ -126,7 +126,7 @@ namespace MIROVIA.Services.YN.DAL
                 {
                     if (WayBillNumbers.Contains("\n"))
                     {
-                        parameters.Add("QueryNumbers", WayBillNumbers.Split('\n'));
+                        parameters.Add("QueryNumbers", WayBillNumbers.Split('\n').Select(n => n.Trim()).ToArray());
                         sqlwhere += " and a.Number in @QueryNumbers";
                     }
                     else
@@ -140,11 +140,11 @@ namespace MIROVIA.Services.YN.DAL
                 {
                     if (statues == "无会员")
                     {
-                        sqlwhere += string.Format("and isnull(a.CustomerId,0)=0");
+                        sqlwhere += string.Format(" and isnull(a.CustomerId,0)=0");
                     }
                     else if (statues == "无中国分类")
                     {
-                        sqlwhere += string.Format("and isnull(swv.FCNGOODSNATUREID,0)=0");
+                        sqlwhere += string.Format(" and isnull(swv.FCNGOODSNATUREID,0)=0");
                     }
                     else if (statues == "无印尼分类")
                     {
@@ -152,15 +152,15 @@ namespace MIROVIA.Services.YN.DAL
                     }
                     else if (statues == "无配载渠道")
                     {
-                        sqlwhere += string.Format("and isnull(sw.FCARGOSTOWAGEMODEID,0)=0");
+                        sqlwhere += string.Format(" and isnull(sw.FCARGOSTOWAGEMODEID,0)=0");
                     }
                     else if (statues == "未打印")
                     {
-                        sqlwhere += string.Format("and isnull(sw.FPRINTCOUNT,0)=0 and sw.FSTATUS='{0}' ", WayBillStatus.Instock);
+                        sqlwhere += string.Format(" and isnull(sw.FPRINTCOUNT,0)=0 and sw.FSTATUS='{0}' ", WayBillStatus.Instock);
                     }
                     else if (statues == "待确认")
                     {
-                        sqlwhere += string.Format("and isnull(arv.FID,0)=0 and isnull(scw.FID,0)>0 and sc.FSTATUS<>'{0}'", ContainerStatus.Containing);
+                        sqlwhere += string.Format(" and isnull(arv.FID,0)=0 and isnull(scw.FID,0)>0 and sc.FSTATUS<>'{0}'", ContainerStatus.Containing);
                     }
                     else
                     {
@@ -188,7 +188,7 @@ namespace MIROVIA.Services.YN.DAL
                 if (!string.IsNullOrWhiteSpace(goodsNatureIds))
                 {
                     parameters.Add("QueryGoodsNatureIds", goodsNatureIds.Split(','));
-                    sqlwhere += "and isnull(swv.FCNGOODSNATUREID,0) in @QueryGoodsNatureIds";
+                    sqlwhere += " and isnull(swv.FCNGOODSNATUREID,0) in @QueryGoodsNatureIds";
                 }
 
                 //按公司查询
