@@ -93,7 +93,7 @@ namespace MIROVIA.Services.YN.DAL
                                                 left join T_BD_SHIPPINGCHANNEL t6 on a.SHIPPINGCHANNELID=t6.FID
                                                 where  a.Id=@Id  order by a.Id desc;");
 
-                   v_WayBillModel = conn.QueryFirstOrDefault<V_WayBillModel>(sql, new { Id = Id });
+                   v_WayBillModel = conn.QueryFirstOrDefault<V_WayBillModel>(sql, new { Id = Id }) ?? new V_WayBillModel();
 
                    sql = string.Format(@"select a.FID as Id,a.FLENGTH as Length,a.FWIDTH as Width,a.FHEIGHT as Height,a.FVOLUME as Volume, Convert(nvarchar,a.FCREATEDATE,20) as CreateDate
                                         ,a.FWEIGHT as Weight,a.FQTY as QTY,a.FISFULLVOLUME as IsFullVolume,a.FBATCHNO as BatchNo,a.FEXPRESSNUMBER as ExpressNumber,a.FWAYBILLNUMBER as WayBillNumber
@@ -169,7 +169,7 @@ namespace MIROVIA.Services.YN.DAL
 
                 if (!string.IsNullOrWhiteSpace(queryFormat.PKField))
                 {
-                    sqlWhere += string.Format(" and Id=@Id");
+                    sqlWhere += string.Format(" and a.Id=@Id");
                 }
                 else if (!string.IsNullOrWhiteSpace(queryFormat.QueryField))
                     sqlWhere += " and a." + queryFormat.QueryField;
@@ -240,7 +240,7 @@ namespace MIROVIA.Services.YN.DAL
 
                 if (!string.IsNullOrWhiteSpace(queryFormat.PKField))
                 {
-                    sWhere += string.Format(" and Id=@Id");
+                    sWhere += string.Format(" and t1.FID=@Id");
                 }
                 else if (!string.IsNullOrWhiteSpace(queryFormat.QueryField))
                     sWhere += " and a." + queryFormat.QueryField.Replace("and ", " and a.");
