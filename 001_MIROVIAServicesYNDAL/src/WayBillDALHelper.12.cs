@@ -45,7 +45,7 @@ namespace MIROVIA.Services.YN.DAL
                 {
                     // A primary key filter replaces the query-field filter; only one of the two is
                     // ever applied.
-                    strWhere += string.Format(" and Id=@Id");
+                    strWhere += string.Format(" and a.Id=@Id");
                 }
                 else if (!string.IsNullOrWhiteSpace(searchFormate.QueryField))
                     strWhere += (" and a." + searchFormate.QueryField);
