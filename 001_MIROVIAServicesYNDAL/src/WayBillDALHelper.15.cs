@@ -171,7 +171,7 @@ namespace MIROVIA.Services.YN.DAL
                     // Numbers pasted one per line are turned into a comma list. Each entry must
                     // then equal Number, TrackNo or Marks exactly, with no partial match. A
                     // trailing comma adds an empty entry.
-                    numstr = numstr.Replace("\n", ",");
+                    numstr = numstr.Replace("\r", "").Replace("\n", ",");
                     sqlQuery += " and (a.Number in @FilterNumbers or a.TrackNo in @FilterNumbers or a.Marks in @FilterNumbers )  ";
                     parameters.Add("FilterNumbers", numstr.Split(',').ToList());
                 }
@@ -190,6 +190,8 @@ namespace MIROVIA.Services.YN.DAL
                 {
                     sort = " LoadingDate desc,DeliveryDate desc,Id desc ";
                 }
+                // The outer select only exposes output names, so any table prefix is dropped.
+                sort = Regex.Replace(sort, @"\[?\w+\]?\.", "");
                 // Adds the default process-status condition for this form type. It runs after all
                 // the other filters so that it is appended last.
                 CommonFunctionDALHelper.GetDefaultProcessStatus(v_WayBillModel.FormNO, ref sqlQuery);
