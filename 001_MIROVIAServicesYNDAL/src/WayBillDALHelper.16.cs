@@ -69,11 +69,11 @@ namespace MIROVIA.Services.YN.DAL
                             oV.PackagingId = null;
                             var oSearchFormateModel = CommonFunctionHelper.GetSearchFormate<WayBillVolumeModel>(oV);
                             strSql = $@"insert T_SAL_WAYBILL_V {oSearchFormateModel.InsertField}
-                                                                        values {oSearchFormateModel.InsertValue};";
-                            // Execute returns the number of affected rows, not a generated key.
-                            // With a single-row insert this is 1. The next update therefore writes
-                            // 1 into FPACKAGINGID, not the new row's id.
-                            int newPVId = oDapper.Execute(strSql, oV, oDbTransaction);
+                                                                        values {oSearchFormateModel.InsertValue};
+                                                                        select CAST(SCOPE_IDENTITY() as bigint);";
+                            // The insert is followed by a query for the generated key, so the next
+                            // update writes the new row's id into FPACKAGINGID.
+                            long newPVId = oDapper.ExecuteScalar<long>(strSql, oV, oDbTransaction);
                             if (newPVId > 0)
                             {
                                 //修改柜柜体的包裹类型
