@@ -187,7 +187,7 @@ namespace MIROVIA.Services.YN.DAL
                     searchCondition += $" and a.Status in ('{vstatus.Replace("'", "''").Replace(",", "','")}') ";//审核状态
                 }
                 //内部单号
-                if (!string.IsNullOrWhiteSpace(vInsideNO) && !v_WayBillModel.FormNO.ToUpper().Contains("DFK"))
+                if (!string.IsNullOrWhiteSpace(vInsideNO) && !(v_WayBillModel.FormNO != null && v_WayBillModel.FormNO.ToUpper().Contains("DFK")))
                 {
                     searchCondition += $" and e.InsideNO like '%{vInsideNO.Replace("'", "''")}%'";
                 }
