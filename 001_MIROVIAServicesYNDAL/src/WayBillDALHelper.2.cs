@@ -453,7 +453,7 @@ namespace MIROVIA.Services.YN.DAL
                 // which rolls back the whole shipment.
                 waybillNumber = companyCode.Split(',')[0].ToString();
 
-                sql = string.Format("select isnull( FSERIALNO,0) FSERIALNO from T_BD_COMPANY_SERIAL where FCOMPANYID='{0}'", CompanyId);
+                sql = string.Format("select isnull( FSERIALNO,0) FSERIALNO from T_BD_COMPANY_SERIAL with (updlock, holdlock) where FCOMPANYID='{0}'", CompanyId);
                 long serialNo = oDapper.QueryFirstOrDefault<long>(sql, null, oDbTransaction);
                 string serialNoValue = "";
                 // A stored serial of 0 or no serial row both lead to an insert of serial 1; if a
