@@ -170,7 +170,7 @@ namespace MIROVIA.Services.YN.DAL
                 {
                     long currencyIdValue;
                     if (long.TryParse(CurrencyId, out currencyIdValue))
-                        whereStr += string.Format("and FCurrencyId={0}", currencyIdValue);
+                        whereStr += string.Format(" and FCurrencyId={0}", currencyIdValue);
                 }
                 if (!string.IsNullOrWhiteSpace(insideNO))
                 {
@@ -191,7 +191,7 @@ namespace MIROVIA.Services.YN.DAL
                     string sql = string.Format(@"select FID from T_BD_CUSTOMER where FAGENTID in ({0})", userSession.AllCompany);
                     long custsumerID = oDapper.Query<long>(sql).FirstOrDefault();
                     //获取应收客户
-                    whereStr += string.Format("and a.FEECUSTOMERID=1000000+{0} and a.CompanyId={2} and PaymentStatus='{1}'  ", userSession.Company
+                    whereStr += string.Format(" and a.FEECUSTOMERID=1000000+{0} and a.CompanyId={2} and PaymentStatus='{1}'  ", userSession.Company
                             , PaymentStatus.TobePaid, CommonCache.GetHeadCompanyId());
                     sql = string.Format(@" select a.Id,FeeCustomerNumber as CustomerNumber,FeeCustomerName as CustomerName,isnull(h.QTY,a.QTY) as QTY,isnull(h.Weight,a.Weight) as Weight,
                                             CombineNO,feeCustomerId CustomerId,f.CurrencyName,a.GoodsNatureName,a.Status,a.Remarks,a.FeeId
