@@ -177,21 +177,31 @@ namespace MIROVIA.Services.YN.DAL
                         {
                             sql += string.Format("update T_SAL_CONTAINER_W set FCONTAINERID={0} where FWAYBILLID=@Id", containerId);
                         }
+                        List<long> containerIds = new List<long>();
+                        if (abnormalMethod == "取消装柜" || abnormalMethod == "转批次")
+                        {
+                            containerIds = conn.Query<long>("select FCONTAINERID from T_SAL_CONTAINER_W where FWAYBILLID=@Id", new
+                            {
+                                Id = waybillAbnormal.WayBillId
+                            }).ToList();
+                        }
                         conn.Execute(sql, new
                         {
                             Status = wayBillStatusStr,
                             Id = waybillAbnormal.WayBillId
                         });
                         if (containerId > 0)
+                            containerIds.Add(containerId);
+                        if (containerIds.Count > 0)
                         {
-                            // Only the target container's FQTY is recomputed, as the sum of FQTY
+                            // The source and target containers' FQTY is recomputed, as the sum of FQTY
                             // over its T_SAL_CONTAINER_W rows. For example, lines of 3 and 5 give
                             // 8. A container with no lines gets 0 through the left join and
                             // isnull.
                             conn.Execute(@"Update sc set sc.FQTY=isnull(scw.FQTY,0) from T_SAL_CONTAINER sc 
-                                  left join (select FCONTAINERID, sum(isnull(w.FQTY,0)) FQTY from T_SAL_CONTAINER_W w group by FCONTAINERID) scw on scw.FCONTAINERID=sc.FID where FID=@Id", new
+                                  left join (select FCONTAINERID, sum(isnull(w.FQTY,0)) FQTY from T_SAL_CONTAINER_W w group by FCONTAINERID) scw on scw.FCONTAINERID=sc.FID where FID in @Ids", new
                             {
-                                Id = containerId
+                                Ids = containerIds.Distinct().ToList()
                             });
                         }
                     }
