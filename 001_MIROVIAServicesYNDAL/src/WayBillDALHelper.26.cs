@@ -89,13 +89,13 @@ namespace MIROVIA.Services.YN.DAL
                 {
                     _ShippingChannelNumber = waybillReceivable.ShippingChannelNumber;
                 }
-                waybillReceivable.ShippingChannelNumber = null;
 
                 string _ShippingChannelId = "";
-                if (waybillReceivable.ShippingChannelId != null && waybillReceivable.ShippingChannelId > 0 && waybillReceivable.ShippingChannelNumber.Trim().ToUpper() != "ALL")
+                if (waybillReceivable.ShippingChannelId != null && waybillReceivable.ShippingChannelId > 0 && (waybillReceivable.ShippingChannelNumber ?? "").Trim().ToUpper() != "ALL")
                 {
                     _ShippingChannelId = waybillReceivable.ShippingChannelId.ToString();
                 }
+                waybillReceivable.ShippingChannelNumber = null;
                 waybillReceivable.ShippingChannelId = null;
 
                 string _LoadingDate = "";
