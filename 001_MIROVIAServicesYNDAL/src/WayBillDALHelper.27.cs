@@ -177,9 +177,9 @@ namespace MIROVIA.Services.YN.DAL
                     }
                     parameters.Add("KeywordList", cNOsStr.Split(','));
                 }
-                if (!string.IsNullOrWhiteSpace(WriteoffStatus))//核销状态
+                if (!string.IsNullOrWhiteSpace(WriteoffStatus) && waybillReceivable.FormNO != "DZD")//核销状态
                 {
-                    whereSql += " and WriteoffStatus in @WriteoffStatusValues ";
+                    whereSql += " and t14.FWRITEOFFSTATUS in @WriteoffStatusValues ";
                     parameters.Add("WriteoffStatusValues", WriteoffStatus.Split(',').Select(s => s.Trim()).ToArray());
                 }
                 string whereClause = " ";
