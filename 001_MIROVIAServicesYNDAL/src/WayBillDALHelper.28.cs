@@ -276,16 +276,17 @@ namespace MIROVIA.Services.YN.DAL
             // A blank audit status is normalised to null, so null is what gets written to every
             // item.
             batchReceivables.AuditStatus = string.IsNullOrWhiteSpace(batchReceivables.AuditStatus) ? null : batchReceivables.AuditStatus;
-            // Each item runs on its own connection with no surrounding transaction. Items saved
-            // before an exception stay saved.
+            // All items run on one connection in one transaction. If any item throws, no item of
+            // the batch stays saved.
+            using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
+            {
+            conn.Open();
+            SqlTransaction tran = conn.BeginTransaction();
             foreach (var item in batchReceivables.Receivables)
             {
                 string ExpenseTypeNumber = CommonCache.GetSupportInfoById(Convert.ToInt64(item.ExpenseTypeId)).Number;
-                using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     string sql = "";
-                    if (conn.State == System.Data.ConnectionState.Closed)
-                        conn.Open();
                     string contionWhere = "";
                     // When VolumeId is given, the duplicate check only looks at that volume line.
                     // Without it, the check covers the whole receipt.
@@ -299,7 +300,7 @@ namespace MIROVIA.Services.YN.DAL
                     }
                     sql = string.Format(@"select a.FId Id,b.FNAME ExpenseTypeName from  T_AR_RECEIVABLE a left join T_AR_RECEIVABLE_VOLUME v on a.FVOLUMEId=v.FID 
                                             left join T_BD_SUPPORTINFO b on a.FExpenseTypeId=b.FID where a.FExpenseTypeId='{0}' and a.FWAYBILLID={1} {2}", item.ExpenseTypeId, item.WayBillId, contionWhere);
-                    ReceivableInfoModel waybillReceivableDetails = conn.QueryFirstOrDefault<ReceivableInfoModel>(sql, new { VolumeId = item.VolumeId });
+                    ReceivableInfoModel waybillReceivableDetails = conn.QueryFirstOrDefault<ReceivableInfoModel>(sql, new { VolumeId = item.VolumeId }, tran);
                     if (waybillReceivableDetails != null)
                     {
                         throw new Exception(string.Format("收货单已经添加了一笔费用类型为{0}的费用", waybillReceivableDetails.ExpenseTypeName));
@@ -316,7 +317,7 @@ namespace MIROVIA.Services.YN.DAL
                                                             left join T_AR_STATEMENTRECEIVABLE c on c.FRECEIVABLEID=a.FId  where a.FId=@Id");
                         // Only edits of existing charges reach this check. A charge that is on a
                         // statement must be withdrawn from it before it can change.
-                        var sqlWaybillStatement = conn.QueryFirstOrDefault<ReceivableInfoModel>(sql, new { Id = item.Id });
+                        var sqlWaybillStatement = conn.QueryFirstOrDefault<ReceivableInfoModel>(sql, new { Id = item.Id }, tran);
                         // The left join can return several statement rows. Only the first is
                         // checked.
                         if (sqlWaybillStatement != null && sqlWaybillStatement.StatementId != null && sqlWaybillStatement.StatementId > 0)
@@ -326,7 +327,7 @@ namespace MIROVIA.Services.YN.DAL
                         var searchFormateModel = CommonFunctionHelper.GetSearchFormate(item);
                         sql = string.Format(@"Update T_AR_RECEIVABLE set {0}
                                                                 where  {1};", searchFormateModel.UpdateField, searchFormateModel.PKField);
-                        var modifyNum = conn.Execute(sql, item);
+                        var modifyNum = conn.Execute(sql, item, tran);
                         result = modifyNum > 0 ? true : false;
                         if (result)
                         {
@@ -339,7 +340,7 @@ namespace MIROVIA.Services.YN.DAL
                         var searchFormateModel = CommonFunctionHelper.GetSearchFormate(item);
                         string insertSql = string.Format(@"insert T_AR_RECEIVABLE {0}
                                                                 values {1};SELECT SCOPE_IDENTITY();", searchFormateModel.InsertField, searchFormateModel.InsertValue);
-                        var insertNum = conn.QueryFirstOrDefault<int>(insertSql, item);
+                        var insertNum = conn.QueryFirstOrDefault<int>(insertSql, item, tran);
                         result = insertNum > 0 ? true : false;
                         // The new identity is written back to the item, so the caller's list holds
                         // the saved Ids afterwards.
@@ -350,6 +351,8 @@ namespace MIROVIA.Services.YN.DAL
                         }
                     }
                 }
+            }
+                tran.Commit();
             }
             // One operation log is written per batch, under the first item's receipt. It is only
             // written when no item threw.
