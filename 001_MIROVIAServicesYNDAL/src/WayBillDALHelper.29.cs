@@ -80,11 +80,12 @@ namespace MIROVIA.Services.YN.DAL
                             throw new Exception(string.Format("批次{0}里主唛为{1}的收货单{2}还有应收未勾选"
                             , waybillReceivable.InsideNO, waybillReceivable.CustomerNumber, waybillReceivable.Number));
                     }
-                    // The statement rows are written without a transaction. If a later insert
-                    // fails, statements that were already inserted in this loop stay in the
-                    // database.
+                    // The statement rows are written in one transaction. If a later insert
+                    // fails, the uncommitted transaction is rolled back when the connection is
+                    // disposed, so no statement from this loop stays in the database.
                     if (batchReceivable.CustomerStatementInfo != null && batchReceivable.CustomerStatementInfo.Count > 0)
                     {
+                        dbTransaction = conn.BeginTransaction();
                         
                         foreach (var item in batchReceivable.CustomerStatementInfo)
                         {
@@ -116,7 +117,7 @@ namespace MIROVIA.Services.YN.DAL
                             // "-A", and "-A" is followed by "-B". "MAX" compares text, so a suffix
                             // past "Z" sorts by character code.
                             sql = "select Max(FNUMBER) from T_AR_STATEMENT where FNUMBER like @Number + '%'";
-                            string maxNumber = conn.QueryFirstOrDefault<string>(sql, new { Number = number });
+                            string maxNumber = conn.QueryFirstOrDefault<string>(sql, new { Number = number }, dbTransaction);
                             if (!string.IsNullOrWhiteSpace(maxNumber))
                             {
                                 if (maxNumber == number)
@@ -156,7 +157,7 @@ namespace MIROVIA.Services.YN.DAL
                                 CurrencyId = item.CurrencyId,
                                 Status = WriteOffStatus.ToBeVerified,
                                 Number = number
-                            });
+                            }, dbTransaction);
                             List<string> lstReceivable = item.ReceivableIds.Split(',').ToList();
                             if (lstReceivable != null && lstReceivable.Count > 0 && statementId > 0)
                             {
@@ -174,7 +175,7 @@ namespace MIROVIA.Services.YN.DAL
                                 // When every id is filtered out, only the comma after "values" is
                                 // removed, leaving an incomplete statement.
                                 sql = sql.Substring(0, sql.Length - 1);
-                                int count = conn.Execute(sql);
+                                int count = conn.Execute(sql, null, dbTransaction);
                             }
                             // Every bank account chosen for the batch is linked to each statement
                             // in the batch. This step does not check statementId.
@@ -189,9 +190,10 @@ namespace MIROVIA.Services.YN.DAL
                                     }
                                 }
                                 sql = sql.Substring(0, sql.Length - 1);
-                                int count = conn.Execute(sql);
+                                int count = conn.Execute(sql, null, dbTransaction);
                             }
                         }
+                        dbTransaction.Commit();
                     }
                     flag = true;
                 }
@@ -342,7 +344,7 @@ namespace MIROVIA.Services.YN.DAL
                     {
                         dt.ReceivableList = new List<ReceivableInfoModel>();
                         // Charges are ordered by expense type. A waybill that is linked to several
-                        // containers repeats its charge rows.
+                        // containers shows one of them, without repeating its charge rows.
                         sql = string.Format(@"select t1.FNUMBER Number,t1.FID Id,t1.FWriteoffStatus WriteoffStatus,t1.FAMOUNT Amount,t1.FUnitPrice UnitPrice
                             ,t1.FAUDITSTATUS AuditStatus,t1.FREMARKS Remarks,t1.FCURRENCYID CurrencyId,t1.FCHARGEQUANTITY ChargeQuantity
                             ,t2.FNAME CurrencyName,t2.FNUMBER CurrencyNumber,t2.FSysmBOL SysmBOL,t1.FWriteoffAmount WriteoffAmount
@@ -363,8 +365,8 @@ namespace MIROVIA.Services.YN.DAL
                             left join T_AR_STATEMENTRECEIVABLE t7 on t7.FRECEIVABLEID=t1.FId
                             left join T_AR_STATEMENT t10 on t10.FId=t7.FSTATEMENTID
                             left join T_SAL_WAYBILL t8 on t8.FId=t1.FWAYBILLID
-                            left join T_SAL_CONTAINER_W scw on scw.FWAYBILLID=t8.FID
-							left join T_SAL_CONTAINER sc on sc.FId=scw.FCONTAINERID
+                            left join (select FWAYBILLID,max(FCONTAINERID) FCONTAINERID from T_SAL_CONTAINER_W group by FWAYBILLID) scw on scw.FWAYBILLID=t8.FID
+							left join T_SAL_CONTAINER sc on sc.FId=isnull(t1.FCONTAINERID,scw.FCONTAINERID)
                             --left join T_SAL_WAYBILL_STATISTICS t9 on t8.FID=t9.FWAYBILLID
                             left join T_AR_RECEIVABLE_VOLUME arv on t1.FVOLUMEID=arv.FID
 							left join T_BD_SUPPORTINFO bss on bss.FID=t8.FSHIPPINGCHANNELID
