@@ -33,8 +33,8 @@ namespace MIROVIA.Services.YN.DAL
                     //判断是否未选印尼分类
                     var checkIDNGoodsNatureNullStr = string.Format(@"select sw.FNumber as Number from T_SAL_WAYBILL_V swv 
                                         left join T_SAL_WAYBILL sw on sw.FID=swv.FWAYBILLID
-                                        left join T_BD_SUPPORTINFO a  on swv.FIDNGoodsNatureId=a.FID 
-                                        where sw.FID in ({0}) and a.FFORBIDSTATUS=0 and isnull(swv.FIDNGoodsNatureId,0)=0;", JoinSqlIds(batchWaybillVolumeModel.IdList));
+                                        left join T_BD_SUPPORTINFO a  on swv.FIDNGoodsNatureId=a.FID and a.FFORBIDSTATUS=0 
+                                        where sw.FID in ({0}) and isnull(swv.FIDNGoodsNatureId,0)=0;", JoinSqlIds(batchWaybillVolumeModel.IdList));
                     // The query lists waybill numbers that have a volume line without an
                     // Indonesian category. Any hit stops the whole batch before anything is
                     // written.
@@ -224,8 +224,8 @@ namespace MIROVIA.Services.YN.DAL
                 // There is one row per waybill and Indonesian category, built only from volume
                 // lines not yet linked to a receivable (FRECEIVABLEID empty or 0). Quantities,
                 // weights, volumes and amounts are summed, and line FIDs and distinct goods names
-                // are comma-joined. A waybill with several containers yields one row per container
-                // because of the container join.
+                // are comma-joined. A waybill with several containers still yields one row, taking
+                // the inside number of its latest container.
                 strSql = string.Format(@"select PackagingId,sw.FNUMBER Number,swv.WaybillId,sw.FMARKS Marks,sw.FSTATUS Status,bc.FNAME CustomerName,bc.FNUMBER CustomerNumber,sw.FCUSTOMERID CustomerId
                                                ,swv.GoodsName ,swv.GoodsEnName,swv.QTY,swv.Volume,swv.Weight,swv.Amount Amount, Convert(nvarchar,sw.FStorageDate,20) StorageDate
 						                        ,sw.FSHIPPINGCHANNELID ShippingChannelId,bscy.FNAME ShippingChannelName,bscy.FNUMBER ShippingChannelNumber,bscy.FENAME ShippingChannelEName
@@ -240,7 +240,7 @@ namespace MIROVIA.Services.YN.DAL
                                                 left join T_BD_COMPANY bcp on sw.FCOMPANYID=bcp.FID
 										        left join T_BD_SUPPORTINFO bsi on bsi.FID=swv.IDNGoodsNatureId --印尼货物性质
 										        left join T_BD_SUPPORTINFO bscy on bscy.FID=sw.FSHIPPINGCHANNELID  --承运方式（出货渠道）
-                                                left join T_SAL_CONTAINER_W scw on scw.FWAYBILLID=sw.FID
+                                                left join (select FWAYBILLID,max(FCONTAINERID) FCONTAINERID from T_SAL_CONTAINER_W group by FWAYBILLID) scw on scw.FWAYBILLID=sw.FID
                                                 left join T_SAL_CONTAINER sc on sc.FId=scw.FCONTAINERID
                                                 left join T_BD_CUSTOMER bc on bc.FID=sw.FCUSTOMERID
                                                 where  swv.WaybillId in ({0}) ", JoinSqlIds(lstWaybillId));
