@@ -64,8 +64,8 @@ namespace MIROVIA.Services.YN.DAL
                         DataRow row = result.Rows[rowIndex];
                         // A new waybill group starts on the first row and whenever the mark
                         // differs from the previous row's. A mark that reappears after a different
-                        // one starts another group, and that group again picks up every row with
-                        // that mark.
+                        // one starts another group, and that group picks up only its own run of
+                        // consecutive rows.
                         if (rowIndex == 0 || row["客户代码"].ToString().Trim() != sMarks)
                         {
                             string Number = "";
@@ -189,7 +189,7 @@ namespace MIROVIA.Services.YN.DAL
                                 // The grouping uses marks already filled in by AdjustDatatable.
                                 // Field<string> requires these columns to hold strings.
                                 var lstDetail =
-                                    result.AsEnumerable().Where(p => p.Field<string>("客户代码") == sMarks)
+                                    result.AsEnumerable().Skip(rowIndex).TakeWhile(p => p["客户代码"].ToString().Trim() == sMarks)
                                     .Select(p => new
                                     {
                                         QTY = string.IsNullOrEmpty(p.Field<string>("件数")) ? "" : p.Field<string>("件数"),
