@@ -231,7 +231,7 @@ namespace MIROVIA.Services.YN.DAL
                 //获取扫描条码查询到正确的运单号搜索
                 if (!string.IsNullOrWhiteSpace(v_WayBillModel.ExpressNoFindWillWay))
                 {
-                    condition += string.Format("and ( a.Number like '%{0}%' or a.Id = (SELECT a.FWAYBILLID FROM T_SAL_WAYBILL_E a left join T_SAL_DELIVERYEXPRESS b on a.FEXPRESSID=b.FID\r\n" +
+                    condition += string.Format("and ( a.Number like '%{0}%' or a.Id = (SELECT a2.FWAYBILLID FROM T_SAL_WAYBILL_E a2 left join T_SAL_DELIVERYEXPRESS b2 on a2.FEXPRESSID=b2.FID\r\n" +
                                 " where FEXPRESSNO ='{0}'))", EscapeSqlLiteral(v_WayBillModel.ExpressNoFindWillWay));
                 }
 
@@ -281,7 +281,7 @@ namespace MIROVIA.Services.YN.DAL
                     condition = condition.Replace("isnull(GroupId,0)", "isnull(a.GroupId,0)");
                     condition = condition.Replace("PostStationName", "t23.FNAME");
                     condition = condition.Replace("a.PaymentStatus", "t16.FPaymentStatus");
-                    condition = condition.Replace("a.", "t1.F");//其他字段增加别名t1
+                    condition = ReplaceOutsideLiterals(condition, "a.", "t1.F");//其他字段增加别名t1
                     string strSql = string.Format(@"select t6.FBillingMethod BillingMethod,t1.FID as Id,t1.FNUMBER as Number,isnull(t2.FNumber,'') as CustomerNumber,t2.FName as CustomerName,t1.FCUSTOMERID as CustomerId
                     ,t1.FQTY as QTY,t1.FWEIGHT as Weight,t1.FVOLUME as Volume,  t1.FGOODSNAME as GoodsName
                     ,CONVERT(nvarchar,t1.FSTORAGEDATE,20)as StorageDate,t1.FDEDUCTIONSTATUS DeductionStatus
@@ -356,6 +356,16 @@ namespace MIROVIA.Services.YN.DAL
         private static string EscapeSqlLiteral(string value)
         {
             return value == null ? null : value.Replace("'", "''");
+        }
+
+        private static string ReplaceOutsideLiterals(string sql, string oldValue, string newValue)
+        {
+            string[] parts = sql.Split('\'');
+            for (int i = 0; i < parts.Length; i += 2)
+            {
+                parts[i] = parts[i].Replace(oldValue, newValue);
+            }
+            return string.Join("'", parts);
         }
     }
 }
