@@ -159,7 +159,7 @@ namespace MIROVIA.Services.YN.DAL
                 {
                     if (strTrackNo.Contains("\n"))
                     {
-                        strTrackNo = EscapeSqlLiteral(strTrackNo).Replace("\n", "','");
+                        strTrackNo = EscapeSqlLiteral(strTrackNo).Replace("\r", "").Replace("\n", "','");
                         condition += string.Format(" and (t1.FNumber in ('{0}') )  ", strTrackNo);
                     }
                     else if (!string.IsNullOrWhiteSpace(v_WayBillModel.Keywords) && v_WayBillModel.Keywords == "精确搜索")

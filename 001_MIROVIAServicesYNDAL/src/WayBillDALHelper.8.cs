@@ -201,12 +201,12 @@ namespace MIROVIA.Services.YN.DAL
                     // Dapper expands the array into an IN list.
                     if(queryNumber.Contains("\n"))
                     {
-                        queryFiled += " and a.Number in @qNumbers";
-                        queryParams.Add("qNumbers", queryNumber.Split('\n'));
+                        queryFiled += " and a.Number in @qNumbers ";
+                        queryParams.Add("qNumbers", queryNumber.Replace("\r", "").Split('\n'));
                     }
                     else
                     {
-                        queryFiled += " and a.Number=@qNumber";
+                        queryFiled += " and a.Number=@qNumber ";
                         queryParams.Add("qNumber", queryNumber);
                     }                  
                }
