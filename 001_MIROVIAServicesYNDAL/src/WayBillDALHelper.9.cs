@@ -112,7 +112,7 @@ namespace MIROVIA.Services.YN.DAL
                 {
                     if (sNumber.Contains("\n"))
                     {
-                        parameters.Add("QNumbers", sNumber.Split('\n'));
+                        parameters.Add("QNumbers", sNumber.Split('\n').Select(s => s.TrimEnd('\r')).ToArray());
                         condition += " and a.Number in @QNumbers";
                     }
                     else
@@ -126,11 +126,11 @@ namespace MIROVIA.Services.YN.DAL
                 {
                     if (sStatus == "无会员")
                     {
-                        condition += string.Format("and isnull(a.CustomerId,0)=0");
+                        condition += string.Format(" and isnull(a.CustomerId,0)=0");
                     }
                     else if (sStatus == "无中国分类")
                     {
-                        condition += string.Format("and isnull(swv.FCNGOODSNATUREID,0)=0");
+                        condition += string.Format(" and isnull(swv.FCNGOODSNATUREID,0)=0");
                     }
                     else if (sStatus == "无印尼分类")
                     {
@@ -138,15 +138,15 @@ namespace MIROVIA.Services.YN.DAL
                     }
                     else if (sStatus == "无配载渠道")
                     {
-                        condition += string.Format("and isnull(sw.FCARGOSTOWAGEMODEID,0)=0");
+                        condition += string.Format(" and isnull(sw.FCARGOSTOWAGEMODEID,0)=0");
                     }
                     else if (sStatus == "未打印")
                     {
-                        condition += string.Format("and isnull(sw.FPRINTCOUNT,0)=0 and sw.FSTATUS='{0}' ", WayBillStatus.Instock);
+                        condition += string.Format(" and isnull(sw.FPRINTCOUNT,0)=0 and sw.FSTATUS='{0}' ", WayBillStatus.Instock);
                     }
                     else if (sStatus == "待确认")
                     {
-                        condition += string.Format("and isnull(arv.FID,0)=0 and isnull(scw.FID,0)>0 and sc.FSTATUS<>'{0}'", ContainerStatus.Containing);
+                        condition += string.Format(" and isnull(arv.FID,0)=0 and isnull(scw.FID,0)>0 and sc.FSTATUS<>'{0}'", ContainerStatus.Containing);
                     }
                     else
                     {
@@ -170,7 +170,7 @@ namespace MIROVIA.Services.YN.DAL
                 if (!string.IsNullOrWhiteSpace(CNGoodsNatureIds))
                 {
                     parameters.Add("QCNGoodsNatureIds", CNGoodsNatureIds.Split(','));
-                    condition += "and isnull(swv.FCNGOODSNATUREID,0) in @QCNGoodsNatureIds";
+                    condition += " and isnull(swv.FCNGOODSNATUREID,0) in @QCNGoodsNatureIds";
                 }
 
                 if (userSession != null && !string.IsNullOrWhiteSpace(userSession.AllCompany) && string.IsNullOrWhiteSpace(v_WayBillModel.CustomerId))
