@@ -502,12 +502,12 @@ namespace MIROVIA.Services.YN.DAL
                                     {
                                         bool isDeleTrue = false;
                                         CustomerModel customermodel = new CustomerModel();
-                                        customermodel.Id = idList[0].Id;
+                                        customermodel.Id = idList1[0].Id;
                                         customermodel.OpenId = wxAccessTokenModel.openid;
-                                        customermodel.PcOpenId = idList[0].PcOpenId;
-                                        customermodel.Name = idList[0].Name;
-                                        customermodel.ImageUrl = idList[0].ImageUrl;
-                                        customermodel.UnionId = idList[0].UnionId;
+                                        customermodel.PcOpenId = idList1[0].PcOpenId;
+                                        customermodel.Name = idList1[0].Name;
+                                        customermodel.ImageUrl = idList1[0].ImageUrl;
+                                        customermodel.UnionId = idList1[0].UnionId;
                                         customermodel.IsUpdate = "0";
                                         customermodel.Remarks = "微信公众号用户";
                                         if (accountList[0].Id != idList1[0].Id)//如果是同一个客户不删除自己
@@ -631,6 +631,7 @@ namespace MIROVIA.Services.YN.DAL
             wxAccessTokenModel.Appid = WxPayConfig.GetConfig().GetAppID_PC();
             wxAccessTokenModel.Secret = WxPayConfig.GetConfig().GetAppSecret_PC();
 
+            wxAccessTokenModel.openid = null;
             if (!string.IsNullOrWhiteSpace(wxAccessTokenModel.Code))
             {
 
