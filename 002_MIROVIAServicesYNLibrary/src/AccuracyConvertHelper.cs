@@ -28,13 +28,13 @@ namespace MIROVIA.Services.YN.Library
                 if (strDecimal.Length >= Accuracy + 1)
                 {
                     string strTest = strDecimal.Substring(0, Accuracy + 1);
-                    if (strTest.Last() == '0')
+                    if (strDecimal.Substring(Accuracy).All(c => c == '0'))
                     {
                         Volume = Convert.ToDecimal(strVolumeSplit[0] + "." + strTest.Substring(0, Accuracy));
                     }
                     else
                     {
-                        Volume = Convert.ToDecimal(strVolumeSplit[0] + "." + strTest.Substring(0, Accuracy)) + (decimal)val;
+                        Volume = Convert.ToDecimal(strVolumeSplit[0] + "." + strTest.Substring(0, Accuracy)) + (Volume < 0 ? -(decimal)val : (decimal)val);
                     }
 
                 }
