@@ -235,13 +235,13 @@ namespace MIROVIA.Services.YN.Library
                         newRow["UnitPrice"] = WayBillList[i].UnitPrice;
                         newRow["QTY"] = WayBillList[i].QTY;
                         newRow["Volume"] = WayBillList[i].Volume;
-                        // Weight and Volume are read with .Value, so a waybill with either one
-                        // null throws InvalidOperationException and no file is saved.
+                        // A null Weight or Volume counts as 0, so such a waybill no longer stops
+                        // the report.
                         decimal af = CalculateFreight(new ContainerWayBillVolumeModel()
                         {
                             UnitPrice = Convert.ToDecimal(WayBillList[i].UnitPrice),
-                            Weight = WayBillList[i].Weight.Value,
-                            Volume = WayBillList[i].Volume.Value,
+                            Weight = WayBillList[i].Weight.GetValueOrDefault(),
+                            Volume = WayBillList[i].Volume.GetValueOrDefault(),
                             ChargeVolume = Convert.ToDecimal(WayBillList[i].ChargeVolume)
                         });
                         // Only the exact code "RMB" goes to the RMB column and total. Any other or

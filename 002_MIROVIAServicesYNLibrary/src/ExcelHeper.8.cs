@@ -172,13 +172,13 @@ namespace MIROVIA.Services.YN.Library
                     {
                         DataRow dataRow = dt.NewRow();
 
-                        // Tax, pay charge and other costs are scaled by this percentage. Weight
-                        // and Volume use .Value and throw when null.
+                        // Tax, pay charge and other costs are scaled by this percentage. A null Weight
+                        // or Volume counts as 0.
                         decimal percentage = GetPercentage(new ContainerWayBillVolumeModel
                         {
                             UnitPrice = Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].UnitPrice),
-                            Weight = accountStatementModel.v_WayBillModels[i].Weight.Value,
-                            Volume = accountStatementModel.v_WayBillModels[i].Volume.Value,
+                            Weight = accountStatementModel.v_WayBillModels[i].Weight.GetValueOrDefault(),
+                            Volume = accountStatementModel.v_WayBillModels[i].Volume.GetValueOrDefault(),
                             ChargeVolume = Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].ChargeVolume)
                         });
                         decimal OtherTotalCost = Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].ExtrasAmount)
@@ -205,8 +205,8 @@ namespace MIROVIA.Services.YN.Library
                         dataRow["UnitPrice"] = accountStatementModel.v_WayBillModels[i].UnitPrice;
                         // Each scaled fee is rounded to 2 places before it is summed. For example,
                         // a tax of 100 at 0.5 gives 50.00.
-                        decimal Tax = Math.Round((accountStatementModel.v_WayBillModels[i].Tax.Value * percentage), 2);
-                        decimal PayCharge = Math.Round((accountStatementModel.v_WayBillModels[i].PayCharge.Value * percentage), 2);
+                        decimal Tax = Math.Round((accountStatementModel.v_WayBillModels[i].Tax.GetValueOrDefault() * percentage), 2);
+                        decimal PayCharge = Math.Round((accountStatementModel.v_WayBillModels[i].PayCharge.GetValueOrDefault() * percentage), 2);
                         OtherTotalCost = Math.Round((OtherTotalCost * percentage), 2);
                         dataRow["Tax"] = Tax;
                         dataRow["PayCharge"] = PayCharge;
@@ -216,8 +216,8 @@ namespace MIROVIA.Services.YN.Library
                         decimal Freight = CalculateFreight(new ContainerWayBillVolumeModel
                         {
                             UnitPrice = Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].UnitPrice),
-                            Weight = accountStatementModel.v_WayBillModels[i].Weight.Value,
-                            Volume = accountStatementModel.v_WayBillModels[i].Volume.Value,
+                            Weight = accountStatementModel.v_WayBillModels[i].Weight.GetValueOrDefault(),
+                            Volume = accountStatementModel.v_WayBillModels[i].Volume.GetValueOrDefault(),
                             ChargeVolume = Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].ChargeVolume)
                         });
                         decimal TotalAmount = Freight + Tax + PayCharge + OtherTotalCost;

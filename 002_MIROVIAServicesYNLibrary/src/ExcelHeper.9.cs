@@ -87,9 +87,9 @@ namespace MIROVIA.Services.YN.Library
                         row["Number"] = accountStatementModel.v_WayBillModels[i].Number;
                         row["ShippingChannelName"] = accountStatementModel.v_WayBillModels[i].ShippingChannelName;
                         row["GoodsName"] = accountStatementModel.v_WayBillModels[i].GoodsName;
-                        // Weight.Value throws when Weight is null, which aborts the whole export;
-                        // the total below treats a null weight as 0.
-                        row["Weight"] = Math.Round(accountStatementModel.v_WayBillModels[i].Weight.Value, 1);
+                        // A null Weight is shown as 0, as the total below also treats a null
+                        // weight as 0.
+                        row["Weight"] = Math.Round(accountStatementModel.v_WayBillModels[i].Weight.GetValueOrDefault(), 1);
                         row["Volume"] = accountStatementModel.v_WayBillModels[i].Volume;
                         row["ChargeVolume"] = accountStatementModel.v_WayBillModels[i].ChargeVolume;
                         row["UnitPrice"] = accountStatementModel.v_WayBillModels[i].UnitPrice;
@@ -219,7 +219,7 @@ namespace MIROVIA.Services.YN.Library
                         row["Number"] = accountStatementModel.v_WayBillModels[i].Number;
                         row["ShippingChannelName"] = accountStatementModel.v_WayBillModels[i].ShippingChannelName;
                         row["GoodsName"] = accountStatementModel.v_WayBillModels[i].GoodsName;
-                        row["Weight"] = Math.Round(accountStatementModel.v_WayBillModels[i].Weight.Value, 1);
+                        row["Weight"] = Math.Round(accountStatementModel.v_WayBillModels[i].Weight.GetValueOrDefault(), 1);
                         row["Volume"] = accountStatementModel.v_WayBillModels[i].Volume;
                         row["ChargeVolume"] = accountStatementModel.v_WayBillModels[i].ChargeVolume;
                         row["UnitPrice"] = accountStatementModel.v_WayBillModels[i].UnitPrice;
@@ -366,12 +366,12 @@ namespace MIROVIA.Services.YN.Library
                         row["Tax"] = accountStatementModel.v_WayBillModels[i].Tax;
                         row["PayCharge"] = accountStatementModel.v_WayBillModels[i].PayCharge;
                         row["OtherTotalCost"] = OtherTotalCost;
-                        decimal f = accountStatementModel.v_WayBillModels[i].Freight.Value;
-                        decimal t = accountStatementModel.v_WayBillModels[i].Tax.Value;
-                        decimal p = accountStatementModel.v_WayBillModels[i].PayCharge.Value;
+                        decimal f = accountStatementModel.v_WayBillModels[i].Freight.GetValueOrDefault();
+                        decimal t = accountStatementModel.v_WayBillModels[i].Tax.GetValueOrDefault();
+                        decimal p = accountStatementModel.v_WayBillModels[i].PayCharge.GetValueOrDefault();
                         // The row total is freight + tax + pay charge + other costs and ignores
                         // the model's TotalAmount. Example: 100 + 6 + 4 + 15 = 125. Any of the
-                        // three .Value reads throws when that field is null.
+                        // three fields that is null counts as 0.
                         decimal amount = f + t + p + OtherTotalCost;
                         row["TotalAmount"] = amount;
                         row["Remarks"] = accountStatementModel.v_WayBillModels[i].Remarks;
@@ -497,9 +497,9 @@ namespace MIROVIA.Services.YN.Library
                         // TotalAmount is worked out as in the statement above: freight + tax + pay
                         // charge + other costs. The Freight column is not in this table, so
                         // freight appears only inside this total.
-                        decimal f = accountStatementModel.v_WayBillModels[i].Freight.Value;
-                        decimal t = accountStatementModel.v_WayBillModels[i].Tax.Value;
-                        decimal p = accountStatementModel.v_WayBillModels[i].PayCharge.Value;
+                        decimal f = accountStatementModel.v_WayBillModels[i].Freight.GetValueOrDefault();
+                        decimal t = accountStatementModel.v_WayBillModels[i].Tax.GetValueOrDefault();
+                        decimal p = accountStatementModel.v_WayBillModels[i].PayCharge.GetValueOrDefault();
                         decimal amount = f + t + p + OtherTotalCost;
                         row["TotalAmount"] = amount;
                         row["Remarks"] = accountStatementModel.v_WayBillModels[i].Remarks;
