@@ -81,13 +81,18 @@ namespace MIROVIA.Services.YN.Library
             ICSharpCode.SharpZipLib.Zip.ZipEntry theEntry;
             while ((theEntry = zipstream.GetNextEntry()) != null)
             {
-                string directoryName = System.IO.Path.GetDirectoryName(args[1]);
+                string filePath = System.IO.Path.GetFullPath(args[1] + theEntry.Name);
+                if (!filePath.StartsWith(System.IO.Path.GetFullPath(args[1]), StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+                string directoryName = System.IO.Path.GetDirectoryName(filePath);
                 ret = System.IO.Path.GetFileName(theEntry.Name);
                 //生成解压目录
                 System.IO.Directory.CreateDirectory(directoryName);
                 if (ret != String.Empty)
                 {
-                    System.IO.FileStream streamWriter = System.IO.File.Create(args[1] + theEntry.Name); //创建写入文件  
+                    System.IO.FileStream streamWriter = System.IO.File.Create(filePath); //创建写入文件  
                     int size = 2048;
                     byte[] data = new byte[2048];
                     while (true)
