@@ -52,8 +52,8 @@ namespace MIROVIA.Services.YN.Library
         /// <param name="fileToDownload"></param>
         public static void GetImg(string key, string fileToDownload)
         {
-            // Failures are written only to the console, not the log, and the caller gets no
-            // result, so a failed download looks the same as a successful one.
+            // Failures are written to the console and then passed on to the caller as an
+            // exception.
             try
             {
                 OssClient client = new OssClient(endpoint, accessKeyId, accessKeySecret);
@@ -61,9 +61,8 @@ namespace MIROVIA.Services.YN.Library
                 using (var requestStream = ossobject.Content)
                 {
                     byte[] buf = new byte[1024];
-                    // OpenOrCreate does not truncate, so if the existing local file is longer than
-                    // the object, its old trailing bytes remain after the copy.
-                    using (var fs = File.Open(fileToDownload, FileMode.OpenOrCreate))
+                    // Create truncates any existing local file before the copy.
+                    using (var fs = File.Open(fileToDownload, FileMode.Create))
                     {
                         var len = 0;
                         while ((len = requestStream.Read(buf, 0, 1024)) != 0)
@@ -76,6 +75,7 @@ namespace MIROVIA.Services.YN.Library
             catch (Exception ex)
             {
                 Console.WriteLine("Get object failed, {0}", ex.Message);
+                throw;
             }
         }
         /// <summary>
@@ -167,9 +167,8 @@ namespace MIROVIA.Services.YN.Library
                 using (var requestStream = ossobject2.Content)
                 {
                     byte[] buf = new byte[1024 * 1024];
-                    // As in GetImg, OpenOrCreate leaves stale trailing bytes when the target file
-                    // is already longer than the download.
-                    using (var fs = File.Open(dfileName, FileMode.OpenOrCreate))
+                    // As in GetImg, Create truncates the target file before the download.
+                    using (var fs = File.Open(dfileName, FileMode.Create))
                     {
                         var len = 0;
                         // Only 1024 bytes are requested per Read, even though the buffer holds 1
@@ -196,8 +195,7 @@ namespace MIROVIA.Services.YN.Library
         /// <param name="objectName">上传后文件名</param>
         public static bool GetPolicy(string objectName)
         {
-            // rb is never set to true, so this method returns false even when the signed upload
-            // succeeds.
+            // rb is set to true only when the signed upload succeeds.
             bool rb = false;
             try
             {
@@ -217,6 +215,7 @@ namespace MIROVIA.Services.YN.Library
                     {
                         client.PutObject(signedUrl, memStream);
                     }
+                    rb = true;
                     Console.WriteLine("Put object by signatrue succeeded. {0} ", signedUrl.ToString());
                 }
                 catch (OssException ex)
