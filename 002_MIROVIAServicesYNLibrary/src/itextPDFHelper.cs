@@ -166,7 +166,7 @@ namespace MIROVIA.Services.YN.Library
                     // Oversized images are checked against A4 width, not the page size given to
                     // InitDocument.
                     if (img.Width > iTextSharp.text.PageSize.A4.Width)
-                        img.ScaleAbsolute(_Rectangle.Width, img.Width * img.Height / _Rectangle.Height);
+                        img.ScaleAbsolute(_Rectangle.Width, img.Height * _Rectangle.Width / img.Width);
                 }
                 _Document.Add(img);
             }
@@ -189,7 +189,7 @@ namespace MIROVIA.Services.YN.Library
                 else
                 {
                     if (jpg.Width > iTextSharp.text.PageSize.A4.Width)
-                        jpg.ScaleAbsolute(_Rectangle.Width, jpg.Width * jpg.Height / _Rectangle.Height);
+                        jpg.ScaleAbsolute(_Rectangle.Width, jpg.Height * _Rectangle.Width / jpg.Width);
                 }
                 _Document.Add(jpg);
             }
