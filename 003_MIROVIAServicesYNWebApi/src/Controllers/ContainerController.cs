@@ -775,6 +775,11 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             try
             {
 
+                if (!CommonFunctionHelper.ValidSession(insideNOCollectionModel.Token, out us) && !CommonFunctionHelper.ExternalValidSession(insideNOCollectionModel.Token, out us))
+                {
+                    hrm.msg = string.Format("身份识别错误，请重新登录！");
+                    return Json(hrm);
+                }
                 string filePath = "";
                 us.LoginCompany = CommonCache.GetCompanyName(this.ControllerContext.Request.RequestUri.ToString().ToLower());
                 filePath = ContainerDALHelper.PrintPacklingList(us, insideNOCollectionModel);
@@ -811,6 +816,11 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
             try
             {
 
+                if (!CommonFunctionHelper.ValidSession(insideNOCollectionModel.Token, out us) && !CommonFunctionHelper.ExternalValidSession(insideNOCollectionModel.Token, out us))
+                {
+                    hrm.msg = string.Format("身份识别错误，请重新登录！");
+                    return Json(hrm);
+                }
                 string filePath = "";
                 us.LoginCompany = CommonCache.GetCompanyName(this.ControllerContext.Request.RequestUri.ToString().ToLower());
                 filePath = ContainerDALHelper.PrintPacklingListByCustomer(us, insideNOCollectionModel);
