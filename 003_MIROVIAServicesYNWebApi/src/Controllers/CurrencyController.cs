@@ -327,6 +327,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             }
             catch (Exception e)
             {
+                r.code = 1;
                 r.msg = e.ToString();
             }
             return r;
