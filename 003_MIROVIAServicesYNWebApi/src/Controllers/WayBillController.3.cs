@@ -68,7 +68,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                 // For example, remark "ABC" and number "123" give "ABC-123_yyyyMMddHHmmss.xlsx".
                 // The second-level timestamp keeps repeated exports apart, but two exports with
                 // the same remark and number in the same second produce the same name.
-                string expName = remarks + v_WayBillModel.Number + "_" + $"{DateTime.Now.ToString("yyyyMMddHHmmss")}.xlsx";
+                string expName = remarks + string.Concat((v_WayBillModel.Number ?? "").Split(System.IO.Path.GetInvalidFileNameChars())) + "_" + $"{DateTime.Now.ToString("yyyyMMddHHmmss")}.xlsx";
 
                 CustomerModel customerModel = new CustomerModel();
 
