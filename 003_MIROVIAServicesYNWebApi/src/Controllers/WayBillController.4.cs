@@ -413,8 +413,8 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                     }
                     mfile.SaveAs(filepath);
                     Random rd = new Random();
-                    if (string.IsNullOrEmpty( fileName))
-                    fileName = "WayBill"+ rd.Next().ToString()+mfile.ContentLength.ToString()+DateTime.Now.ToString("yyyyMMddHHmmssffffff") + ".png";
+                    string ext = string.IsNullOrEmpty(fileName) ? ".png" : Path.GetExtension(fileName);
+                    fileName = "WayBill"+ rd.Next().ToString()+mfile.ContentLength.ToString()+DateTime.Now.ToString("yyyyMMddHHmmssffffff") + ext;
                    bool isPut = OSSHelper.PutObject(fileName, filepath);
                     DAL.DRANEVIK.fileoperate.DeleteFile(filepath);
                     string host = ConfigHelper.GetConfigValue(ConfigKey.OSSSrvFileVisitUrl);
@@ -456,8 +456,8 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                         return Json(new { code = 1, msg = "视频文件太大,上传的视频文件不可大于10M" });
                     }
                     mfile.SaveAs(filepath);
-                    if (string.IsNullOrEmpty(fileName))
-                        fileName = "WayBill" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".mp4";
+                    string ext = string.IsNullOrEmpty(fileName) ? ".mp4" : Path.GetExtension(fileName);
+                    fileName = "WayBill" + DateTime.Now.ToString("yyyyMMddHHmmssffffff") + ext;
                    bool isPut= OSSHelper.PutObject(fileName, filepath);
                     string host = ConfigHelper.GetConfigValue(ConfigKey.OSSSrvFileVisitUrl);
                     string filetype = host + fileName;
