@@ -620,7 +620,8 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             {
                 if (!CommonFunctionHelper.ValidSession(shippingMarksModel.Token, out userSession))
                 {
-                    shippingMarksModel.CreaterId = 1 ;
+                    httpResponse.msg = string.Format("身份识别错误，请重新登录！");
+                    return Json(httpResponse);
                 } else
                 {
                     shippingMarksModel.CreaterId = userSession.UserId;
