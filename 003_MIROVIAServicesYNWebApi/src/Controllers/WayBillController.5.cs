@@ -227,13 +227,14 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             UserSession userSession = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(v_WayBillModel.Token, out userSession) && !CommonFunctionHelper.ExternalValidSession(v_WayBillModel.Token, out userSession))
+                bool isInternalSession = CommonFunctionHelper.ValidSession(v_WayBillModel.Token, out userSession);
+                if (!isInternalSession && !CommonFunctionHelper.ExternalValidSession(v_WayBillModel.Token, out userSession))
                 {
                     msg.msg = string.Format("身份识别错误，请重新登录！");
                     return Json(msg);
                 }
 
-                if (CommonFunctionHelper.ValidSession(v_WayBillModel.Token, out userSession))
+                if (isInternalSession)
                 {
                     StaffModel staffModel = new StaffModel();
                     staffModel.Id = userSession.UserId;

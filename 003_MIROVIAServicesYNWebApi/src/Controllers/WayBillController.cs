@@ -36,6 +36,11 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                 if (!CommonFunctionHelper.ValidSession(shippingMarksModel.Token, out userSession))
                 {
                     shippingMarksModel.CreaterId = 1;//未登录的话，默认1
+                    if (!CommonFunctionHelper.ExternalValidSession(shippingMarksModel.Token, out userSession))
+                    {
+                        model.msg = string.Format("身份识别错误，请重新登录！");
+                        return this.Json(model);
+                    }
                 }
                 else
                 {
@@ -107,6 +112,11 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                 if (!CommonFunctionHelper.ValidSession(shippingMarksModel.Token, out userSession))
                 {
                     shippingMarksModel.CreaterId = 1;//未登录的话，默认1
+                    if (!CommonFunctionHelper.ExternalValidSession(shippingMarksModel.Token, out userSession))
+                    {
+                        model.msg = string.Format("身份识别错误，请重新登录！");
+                        return this.Json(model);
+                    }
                 }
                 else
                 {
@@ -143,12 +153,13 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             try
             {
                 //身份校验
-                if (!CommonFunctionHelper.ValidSession(shippingMarksModel.Token, out userSession) && !CommonFunctionHelper.ExternalValidSession(shippingMarksModel.Token, out userSession))
+                bool isInternalSession = CommonFunctionHelper.ValidSession(shippingMarksModel.Token, out userSession);
+                if (!isInternalSession && !CommonFunctionHelper.ExternalValidSession(shippingMarksModel.Token, out userSession))
                 {
                     model.msg = string.Format("身份识别错误，请重新登录！");
                     return this.Json(model);
                 }
-                if (CommonFunctionHelper.ValidSession(shippingMarksModel.Token, out userSession))
+                if (isInternalSession)
                 {
                     //如果是销售员的话，只能看分配给自己的唛头
                     StaffModel staffModel = new StaffModel();
