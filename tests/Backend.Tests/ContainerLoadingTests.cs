@@ -80,6 +80,9 @@ public class ContainerLoadingTests(Api api)
         var lines = kit.Detail(c)["WayBillCollection"].AsArray().OrderBy(l => (string)l["Number"]);
         Assert.Equal(new[] { ("1-3", "A1", 3L), ("4-5", "A2", 2L) }, lines.Select(l => ((string)l["BoxNo"], (string)l["LoadingPosition"], (long)l["QTY"])));
         Assert.Equal((5L, "已出货"), ((long)kit.Container("QD" + kit.Tag)["Qty"], (string)kit.Bill(2)["Status"]));
+        // The imported lines carry no weight or volume; the loading position list still lists them.
+        var position = Xlsx.Export(api, (string)Call("ExportLoadingPosition", new { kit.Token, Id = c, InsideNO = "QD" + kit.Tag })["msg"]);
+        Assert.Equal(new[] { $"{kit.Number(1)}|3", $"{kit.Number(2)}|2" }, position.Rows("D G", 6, 7));
 
         var again = Call("ImportLoadingContainerInfo", new { kit.Token, FilePath = file, Id = c.ToString() });
         Assert.Equal($"导入柜子装柜信息失败：批次QD{kit.Tag}已导入装柜信息，不可重复导入。！", (string)again["msg"]);

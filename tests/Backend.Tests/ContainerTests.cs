@@ -71,8 +71,10 @@ public class ContainerTests(Api api)
         Assert.Equal(("已出货", "已出运,2026-12-14 00:00:00"), ((string)kit.Bill(2)["Status"], (string)kit.Bill(2)["WaybillNewTrack"]));
         Assert.Equal(c, (long)Assert.Single(Call("QueryContainerInsideNO", new { kit.Token, Keywords = kit.Tag, FormNO = "PCGL" })["data"].AsArray())["Id"]);
 
-        long kualaLumpur = kit.AddWarehouse("Kuala Lumpur " + kit.Tag);
-        Assert.Equal(0, (int)Call("BatchModifyContainerStock", new { kit.Token, Ids = new[] { c }, EndStockId = kualaLumpur, ArrivalEndStockDate = "2026-12-28 09:30:00" })["code"]);
+        long kualaLumpur = kit.AddWarehouse("Kuala Lumpur " + kit.Tag), loading = kit.AddContainer("UF");
+        // Only finished containers enter the warehouse; one still loading, sent beside it, stays as it is.
+        Assert.Equal(0, (int)Call("BatchModifyContainerStock", new { kit.Token, Ids = new[] { c, loading }, EndStockId = kualaLumpur, ArrivalEndStockDate = "2026-12-28 09:30:00" })["code"]);
+        Assert.Equal("装车中", (string)kit.Container("UF" + kit.Tag)["Status"]);
         var arrived = kit.Container("YT" + kit.Tag);
         Assert.Equal(("已入海外仓", "Kuala Lumpur " + kit.Tag, "2026-12-28", "已到库,2026-12-28 09:30:00"), ((string)arrived["Status"], (string)arrived["EndStockName"], (string)arrived["ArrivalEndStockDate"], (string)arrived["NewTrack"]));
     }

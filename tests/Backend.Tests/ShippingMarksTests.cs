@@ -32,6 +32,9 @@ public class ShippingMarksTests(Api api)
         long penang = (long)marks[0]["Id"], kualaLumpur = (long)marks[1]["Id"];
 
         Assert.Equal(0, (int)Call("ModifyShippingMarks", new { Token = token, Id = kualaLumpur, ShipToContact = "Ali Hassan", ShipToTel = "012-7654321" })["code"]);
+        Assert.Equal("身份识别错误，请重新登录！", (string)Call("ModifyShippingMarks", new { Id = kualaLumpur, ShipToTel = "000" })["msg"]);
+        // The customer sees its own marks.
+        Assert.Equal(new[] { "PG" + tag, "BD" + tag }, Query("QueryShippingMarks", kit.CustomerToken()).Select(m => (string)m["Number"]));
         Assert.Equal(0, (int)Call("ForbiddenShippingMarks", new { Token = token, IdCollection = new[] { penang }, Status = 1 })["code"]);
         // The all-in-one machine asks without a token.
         var active = Assert.Single(Query("QueryShippingMarksByAIO", null));

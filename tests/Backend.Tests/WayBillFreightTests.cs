@@ -29,6 +29,7 @@ public class WayBillFreightTests(Api api)
 
         Assert.Empty(Freight("DSCYF"));
         var receivable = Assert.Single(Freight("DSH", number));
+        Assert.Single(Call("QueryWayBillFreight", new { Token = token, FormNO = "DSH", Keywords = number, ShippingChannelId = 10 })["data"].AsArray());
         Assert.Equal(receivable["ReceivableId"].ToJsonString(), Assert.Single(Freight("DSH"))["ReceivableId"].ToJsonString());
         Assert.Equal(($"{number}-{waiting["VolumeId"]}", 1200m, 0.8m, 960m, "运费", "人民币"),
             ((string)receivable["ReceivableNo"], (decimal)receivable["UnitPrice"], (decimal)receivable["ChargeQuantity"], (decimal)receivable["Amount"], (string)receivable["ExpenseTypeName"], (string)receivable["CurrencyName"]));

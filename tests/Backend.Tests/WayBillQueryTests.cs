@@ -21,6 +21,7 @@ public class WayBillQueryTests(Api api)
         string[] Numbers(JsonNode answer) => answer["data"].AsArray().Select(w => (string)w["Number"]).ToArray();
 
         Assert.Equal(new[] { first, second }, Numbers(Call("QueryWayBill", new { Token = token, Keywords = kit.Tag, page = 1, limit = 10 })).Order(StringComparer.Ordinal));
+        Assert.Equal(new[] { first }, Numbers(Call("QueryWayBill", new { Token = token, Number = first, Status = "未打印", page = 1, limit = 10 })));
         // New waybills are listed (FGROUPID 0); 模糊搜索 matches the number, mark, ... fields given beside it.
         Assert.Equal(new[] { second, first }, Numbers(Call("QueryWayBillSpeed", new { Token = token, Keywords = "模糊搜索", Marks = kit.Tag })));
         Assert.Equal(new[] { first }, Numbers(Call("QueryWayBillSpeed", new { Token = token, Keywords = "精确搜索", Number = first })));

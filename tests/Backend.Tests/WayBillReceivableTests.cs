@@ -45,8 +45,10 @@ public class WayBillReceivableTests(Api api)
         var kit = new Kit(api);
         long id = kit.AddWayBill(1, new { kit.CustomerId });
         kit.Receivables(new[] { id }, new[] { kit.Receive(id, 100, 100, 80) });
-        var repeated = Call("BatchSaveReceivableInfo", new { kit.Token, Receivables = new[] { new { WayBillId = id, ExpenseTypeId = 2, CurrencyId = 1, Amount = 100m } } });
+        var repeated = Call("BatchSaveReceivableInfo", new { kit.Token, Receivables = new[] { new { WayBillId = id, ExpenseTypeId = 12, CurrencyId = 1, Amount = 35m }, new { WayBillId = id, ExpenseTypeId = 2, CurrencyId = 1, Amount = 100m } } });
         Assert.Equal((1, "保存失败：收货单已经添加了一笔费用类型为运费的费用！"), ((int)repeated["code"], (string)repeated["msg"]));
+        // A batch that fails keeps none of its items.
+        Assert.Equal(new[] { "运费" }, Call("QueryWayBillReceivableById", new { kit.Token, Id = id })["data"]["ReceivableList"].AsArray().Select(r => (string)r["ExpenseTypeName"]));
         Assert.Equal("生成失败：所选收货单没有待生成运费的明细，请先确认分类！", (string)Call("GenerateReceivableInfo", new { kit.Token, WaybillIds = new[] { id.ToString() } })["msg"]);
     }
 }
