@@ -1,6 +1,0 @@
-namespace MIROVIA.Services.YN.Library
-{
-    public partial class ExcelHeper
-    {
-    }
-}
