@@ -245,7 +245,7 @@ create table T_BD_POSTCODE (
 );
 
 -- No FSALEERID: model properties (GetSearchFormate) that other statements name
--- unqualified next to a table that has them (WayBillDALHelper.2.cs:61), so one table only.
+-- unqualified next to a table that has them (WayBillDALHelper.Creation.cs:61), so one table only.
 -- used by CommonFunctionDALHelper, CustomerDALHelper, ExpressDALHelper, WayBillDALHelper
 create table T_BD_SHIPPINGMARKS (
     FID bigint identity(1,1) primary key,

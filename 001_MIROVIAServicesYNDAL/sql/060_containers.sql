@@ -160,7 +160,7 @@ create table T_SAL_CONTAINER_T (
 );
 
 -- No FCARGOSTOWAGEMODEID, FNUMBER, FSHIPPINGCHANNELID: model properties (GetSearchFormate) that other statements name
--- unqualified next to a table that has them (ContainerDALHelper.12.cs:49, ContainerDALHelper.17.cs:122, ContainerDALHelper.17.cs:298), so one table only.
+-- unqualified next to a table that has them (ContainerDALHelper.WaybillChecks.cs:49, ContainerDALHelper.LoadingImports.cs:122, ContainerDALHelper.LoadingImports.cs:298), so one table only.
 -- used by Bill.WayBillDALHelper, ContainerDALHelper, WayBillDALHelper
 create table T_SAL_CONTAINER_W (
     FID bigint identity(1,1) primary key,

@@ -2,7 +2,7 @@
 -- volumes, products, images, parcels (T_SAL_PARCEL_V) and purchase orders (代购: 商品信息, 购物车信息, 订单表).
 
 -- No FWAYBILLID: model properties (GetSearchFormate) that other statements name
--- unqualified next to a table that has them (ExpressDALHelper.17.cs:295), so one table only.
+-- unqualified next to a table that has them (ExpressDALHelper.InspectionPhotos.cs:295), so one table only.
 -- used by BaseDataDALHelper, ContainerDALHelper, CustomerDALHelper, ExpressDALHelper, WayBillDALHelper
 create table T_SAL_DELIVERYEXPRESS (
     FID bigint identity(1,1) primary key,

@@ -87,7 +87,7 @@ create table T_AR_RECEIPT (
 );
 
 -- No FINVOICENO, FSTATEMENTID: model properties (GetSearchFormate) that other statements name
--- unqualified next to a table that has them (WayBillDALHelper.26.cs:473, WayBillDALHelper.28.cs:59), so one table only.
+-- unqualified next to a table that has them (WayBillDALHelper.FreightSettlement.cs:473, WayBillDALHelper.Receivables.cs:59), so one table only.
 -- used by ContainerDALHelper, ReceiptDALHelper, WayBillDALHelper
 create table T_AR_RECEIVABLE (
     FID bigint identity(1,1) primary key,
