@@ -11,7 +11,7 @@ HTTP_PORT="${HTTP_PORT:-8080}"
 FCGI_PORT="${FCGI_PORT:-9081}"
 PG_PORT="${PG_PORT:-54329}"
 TDS_PORT=14333
-WEB="$ROOT/003_MIROVIAServicesYNWebApi"
+WEB="$ROOT/MIROVIA.Services.YN.WebApi"
 mkdir -p "$RUN"
 
 wait_for() { # wait_for SECONDS DESCRIPTION COMMAND...
@@ -39,9 +39,9 @@ fi
 as_postgres "$PGBIN/pg_ctl" -D "$PGDIR/data" -l "$PGDIR/postgres.log" -w \
   -o "-p $PG_PORT -k $PGDIR -c listen_addresses=127.0.0.1" start >/dev/null
 
-# SQL Server stand-in: builds the database afresh from 001_MIROVIAServicesYNDAL/sql
+# SQL Server stand-in: builds the database afresh from MIROVIA.Services.YN.DAL/sql
 (cd "$ROOT" && exec dotnet "$ROOT/stubs/SqlServer/bin/Release/net10.0/SqlServerStandIn.dll" --listen "127.0.0.1:$TDS_PORT" \
-  --pg "Host=127.0.0.1;Port=$PG_PORT;Username=postgres" --database mirovia --schema 001_MIROVIAServicesYNDAL/sql) >"$RUN/sqlserver.log" 2>&1 &
+  --pg "Host=127.0.0.1;Port=$PG_PORT;Username=postgres" --database mirovia --schema MIROVIA.Services.YN.DAL/sql) >"$RUN/sqlserver.log" 2>&1 &
 echo $! >"$RUN/sqlserver.pid"
 wait_for 120 "the SQL Server stand-in" grep -qx ready "$RUN/sqlserver.log"
 

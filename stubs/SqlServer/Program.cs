@@ -2,7 +2,7 @@
 // creates the compatibility functions, runs the schema's *.sql files (T-SQL DDL, through the same
 // translator), then listens for TDS connections and prints "ready".
 //   dotnet SqlServerStandIn.dll --listen 127.0.0.1:14333 --pg "Host=...;Port=...;Username=..." \
-//          --database mirovia --schema 001_MIROVIAServicesYNDAL/sql
+//          --database mirovia --schema MIROVIA.Services.YN.DAL/sql
 //   dotnet SqlServerStandIn.dll --translate < file.sql     (prints the PostgreSQL translation)
 using System.Net;
 using System.Net.Sockets;

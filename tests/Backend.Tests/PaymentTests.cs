@@ -14,7 +14,7 @@ public class PaymentTests(Api api)
 {
     // The pay services are the HTTP stand-in, which never reports an order as paid.
     static readonly HttpClient http = new HttpClient();
-    static readonly Dictionary<string, string> settings = XDocument.Load(Path.Combine(Api.Root, "003_MIROVIAServicesYNWebApi/Web.config"))
+    static readonly Dictionary<string, string> settings = XDocument.Load(Path.Combine(Api.Root, "MIROVIA.Services.YN.WebApi/Web.config"))
         .Descendants("appSettings").Elements("add").ToDictionary(e => (string)e.Attribute("key"), e => (string)e.Attribute("value"));
 
     JsonNode Call(string action, object body) => api.Post("WxPay/" + action, body);
