@@ -43,7 +43,7 @@ namespace MIROVIA.Services.YN.DAL.ToolClass
         /// </summary>
         /// <param name="Value"></param>
         /// <returns></returns>
-        public static string ToJson1(object Value)
+        public static string ToJson(object Value)
         {
             if (Value == null || Value == DBNull.Value) return string.Empty;
             return JsonConvert.SerializeObject(Value, new JsonSerializerSettings() { DateFormatString = "yyyy-MM-dd HH:mm:ss" });

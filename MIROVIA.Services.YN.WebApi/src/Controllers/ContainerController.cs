@@ -42,7 +42,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
 
                 }
 
-                DataTable dt = Transformation.ToTable(Transformation.ToJson1(condition.tjdsz提交的数组));
+                DataTable dt = Transformation.ToTable(Transformation.ToJson(condition.tjdsz提交的数组));
                 string CABINETWAYBILLFID = dt.Columns.Contains("CABINETWAYBILLFID") ? dt.Rows[0]["CABINETWAYBILLFID"].ToString() : "";
                 string FID = dt.Columns.Contains("FID") ? dt.Rows[0]["FID"].ToString() : "";
                 string number = dt.Columns.Contains("FNUMBER") ? dt.Rows[0]["FNUMBER"].ToString() : "";
@@ -168,7 +168,7 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
 
                 }
 
-                DataTable dt = Transformation.ToTable(Transformation.ToJson1(condition.tjdsz提交的数组));
+                DataTable dt = Transformation.ToTable(Transformation.ToJson(condition.tjdsz提交的数组));
                 string FID = dt.Rows[0]["FID"].ToString();
                 DataTable listdt = SqlHelper.Query(" select fid from T_SAL_CABINETWAYBILL where FCABINETLINEID ='" + EscapeSql(FID) + "' and FSTATUS='已卸柜'").Tables[0];
                 if (listdt.Rows.Count > 0)

@@ -41,7 +41,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                     r.msg = "身份识别错误，请重新登录！";
                     return r;
                 }
-                string dataJson = Transformation.ToJson1(conds.tjdsz提交的数组);
+                string dataJson = Transformation.ToJson(conds.tjdsz提交的数组);
                 if (string.IsNullOrWhiteSpace(dataJson) || dataJson == "{}")
                 {
                     return r = r.ReturnMsg("提交的是空信息");
@@ -148,7 +148,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                 DataSet ds = SqlHelper.Query(sql);
                 DataTable dt = ds.Tables[0];
                 int total = Transformation.ToInt(ds.Tables[1].Rows[0][0]);
-                object data = Transformation.ToObject<object>(Transformation.ToJson1(dt));
+                object data = Transformation.ToObject<object>(Transformation.ToJson(dt));
                 r = r.ReturnMsg("查询成功", data, total); 
             }
             catch (Exception e)
@@ -179,7 +179,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                 string condition = conds.fhdtj返回的条件;
                 DataTable dt = SqlHelper.SimpleSearch(conds.bm表名, condition, conds.SelectField, conds.sidx, conds.GrouByField);
                 int total = dt.Rows.Count;
-                object data = Transformation.ToObject<object>(Transformation.ToJson1(dt));
+                object data = Transformation.ToObject<object>(Transformation.ToJson(dt));
                 r = r.ReturnMsg("查询成功", data, total);
                 return r;
             }
@@ -605,7 +605,7 @@ left join T_SAL_WAYBILL_FEE t10 on t10.FWAYBILLID=t6.FID
 left join (select FCOMBINENO ZYD,sum(FTOTALAMOUNT) TOTALAMOUNT,case when count(FCOMBINENO)>1 then '部分付款' when count(FCOMBINENO)=1 and max(FPaymentStatus)='已付款' then '已付款' else '待付款' end FKZT  from (
 select FCOMBINENO,FPaymentStatus,sum(ISNULL(FTOTALAMOUNT,0)) FTOTALAMOUNT from T_SAL_WAYBILL tb1 left join T_SAL_WAYBILL_FEE tb2 on tb1.FID=tb2.FWAYBILLID  where tb1.FCOMBINENO is not null and tb1.FCOMBINENO <>''  and FPaymentStatus in('待付款','已付款','待更新运费')  group by FCOMBINENO,FPaymentStatus  ) child 
 group by FCOMBINENO ) t12 on t12.ZYD=t0.FWAYBILLID ";
-                    string data = Transformation.ToJson1(conds.qttjz前台提交值);
+                    string data = Transformation.ToJson(conds.qttjz前台提交值);
                     conds.fhdtj返回的条件 = turnWhere(new string[]
                    {
                         " and t0.FID= '{0}'",
@@ -782,7 +782,7 @@ WayBillStatus.Arrived,us.UserId);
             {
                 return where;
             }
-            string dataJson = Transformation.ToJson1(webPostValue);
+            string dataJson = Transformation.ToJson(webPostValue);
             if (webPostValue.GetType().Name == "String")
             {
                 dataJson = webPostValue.ToString();

@@ -47,7 +47,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                 string path = System.Web.HttpContext.Current.Server.UrlDecode(Request.Content.ReadAsStringAsync().Result);
                 Conditions str1 = Transformation.ToObject<Conditions>(path);
                 WeiXinAccessTokenModel weiXinAccessTokenModel = new WeiXinAccessTokenModel();
-                DataTable tablein = Transformation.ToTable(Transformation.ToJson1(str1.tjdsz提交的数组));
+                DataTable tablein = Transformation.ToTable(Transformation.ToJson(str1.tjdsz提交的数组));
                 DataRow Infoin = tablein.Rows[0];
                 logger.Info("接收参数" + StringUtils.JsonToString(Infoin));
                 weiXinAccessTokenModel.Appid = WxAppID;
@@ -306,7 +306,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                 return Json(httpResponse);
             }
             else {
-                DataTable tablein = Transformation.ToTable(Transformation.ToJson1(str1.tjdsz提交的数组));
+                DataTable tablein = Transformation.ToTable(Transformation.ToJson(str1.tjdsz提交的数组));
                 DataRow Infoin = tablein.Rows[0];
 
                 WxPayModel result = new WxPayModel();
