@@ -38,12 +38,12 @@ namespace MIROVIA.Services.YN.DAL
                 #region "根据柜号查询派送单数据"
 
                 string strSQL = " 1=1 ";
-                List<long?> strIDS = new List<long?>();
+                List<long?> waybillIds = new List<long?>();
                 if (containerModel.WayBillCollection != null && containerModel.WayBillCollection.Count > 0)//是否按指定的运单Id查询
                 {
                     strSQL += string.Format("and t1.Id in @Ids");
-                    strIDS = containerModel.WayBillCollection.Select(i => i.Id).ToList();
-                    if (strIDS.Count < 1)
+                    waybillIds = containerModel.WayBillCollection.Select(i => i.Id).ToList();
+                    if (waybillIds.Count < 1)
                     {
                         throw new Exception("导出运单数据不能为空！");
                     }
@@ -90,7 +90,7 @@ namespace MIROVIA.Services.YN.DAL
                     // Only @InsideNOs and @Ids appear in the SQL text; Dapper expands each list
                     // into an IN list. The quoted InsideNO value is passed as a parameter, but the
                     // query never refers to it.
-                    dtWaybill = conn.Query<ContainerSendWayBillModel>(strGroup, new { InsideNO = containerModel.InsideNO, InsideNOs = insideNos, Ids = strIDS }).ToList();
+                    dtWaybill = conn.Query<ContainerSendWayBillModel>(strGroup, new { InsideNO = containerModel.InsideNO, InsideNOs = insideNos, Ids = waybillIds }).ToList();
                     #endregion
                     // A query that returns no rows raises the "no delivery list" error instead of
                     // writing an empty workbook.
@@ -168,11 +168,11 @@ namespace MIROVIA.Services.YN.DAL
                 #region "根据柜号查询派送单数据"
 
                 string strSQL = " 1=1 ";
-                List<long?> strIDS = new List<long?>();
+                List<long?> waybillIds = new List<long?>();
                 if (containerModel.WayBillCollection != null && containerModel.WayBillCollection.Count > 0)//是否按指定的运单Id查询
                 {
                     strSQL += string.Format("and t1.Id in @Ids");
-                    strIDS = containerModel.WayBillCollection.Select(i => i.Id).ToList();
+                    waybillIds = containerModel.WayBillCollection.Select(i => i.Id).ToList();
                 }
                 List<ContainerSendWayBillModel> dtWaybill = new List<ContainerSendWayBillModel>();
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
@@ -204,7 +204,7 @@ namespace MIROVIA.Services.YN.DAL
                                                         group by Tel,Postcode,Consignees,t1.CustomerName,t1.CustomerId
                                                             ,t4.CompanyLogo,t4.CompanyName,t4.ShipToAddr,t4.ShipToTel,t1.Marks ", strSQL);
                     }
-                    dtWaybill = conn.Query<ContainerSendWayBillModel>(strGroup, new { Ids = strIDS }).ToList();
+                    dtWaybill = conn.Query<ContainerSendWayBillModel>(strGroup, new { Ids = waybillIds }).ToList();
                     #endregion
                     #region "客户信息处理"
                     if (dtWaybill != null && dtWaybill.Count > 0)
@@ -235,7 +235,7 @@ namespace MIROVIA.Services.YN.DAL
                                                             left join (select FWAYBILLID,FContainerId,sum(FQTY) as QTY,sum(FWeight)as Weight,sum(FVOLUME) AS Volume
                                                             from T_SAL_CONTAINER_W  group by FWAYBILLID,FContainerId) as d  on d.FWAYBILLID=a.Id AND FContainerId =c.ContainerId
                                                              where a.id in  @Ids", strSQL);
-                            dtWaybill[i].WayBillCollection = conn.Query<WayBillModel>(strGroup, new { Ids = strIDS }).ToList();
+                            dtWaybill[i].WayBillCollection = conn.Query<WayBillModel>(strGroup, new { Ids = waybillIds }).ToList();
                             if (dtWaybill[i].WayBillCollection.Count > 0)
                             {
                                 string PsRemarks = "";
@@ -357,12 +357,12 @@ namespace MIROVIA.Services.YN.DAL
                 #region "根据柜号查询派送单数据"
 
                 string strSQL = " 1=1 ";
-                List<long?> strIDS = new List<long?>();
+                List<long?> waybillIds = new List<long?>();
                 if (containerModel.WayBillCollection != null && containerModel.WayBillCollection.Count > 0)//是否按指定的运单Id查询
                 {
                     strSQL += string.Format("and t1.Id in @Ids");
-                    strIDS = containerModel.WayBillCollection.Select(i => i.Id).ToList();
-                    if (strIDS.Count < 1)
+                    waybillIds = containerModel.WayBillCollection.Select(i => i.Id).ToList();
+                    if (waybillIds.Count < 1)
                     {
                         throw new Exception("导出运单数据不能为空！");
                     }
@@ -402,7 +402,7 @@ namespace MIROVIA.Services.YN.DAL
                                                         left join T_BD_SUPPORTINFO t5 on t1.PortId=t5.FID where  {0} 
                                                         group by Address,Tel,Postcode,Consignees,t1.CustomerName,t1.Marks,t1.CustomerId,t1.ConfirmVolume,t2.SerialNumber,t1.Number
                                                             ,t4.CompanyLogo,t4.CompanyName,t4.ShipToAddr,t4.ShipToTel,t5.FNUMBER,t3.EstimatedArrivalDate order by t2.SerialNumber,t1.Number", strSQL);
-                    dtWaybill = conn.Query<ContainerSendWayBillModel>(strGroup, new { InsideNO = containerModel.InsideNO, InsideNOs = insideNos, Marks = containerModel.Marks, Ids = strIDS }).ToList();
+                    dtWaybill = conn.Query<ContainerSendWayBillModel>(strGroup, new { InsideNO = containerModel.InsideNO, InsideNOs = insideNos, Marks = containerModel.Marks, Ids = waybillIds }).ToList();
                     #endregion
                     #region "客户信息处理"
                     if (dtWaybill != null && dtWaybill.Count > 0)

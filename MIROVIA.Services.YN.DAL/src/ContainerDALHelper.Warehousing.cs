@@ -107,7 +107,7 @@ namespace MIROVIA.Services.YN.DAL
                     sql_where = @"select FId from T_SAL_UNLOADINGCABINET where FCONTAINERID=@ContainerId and FWAYBILLNUMBER=@WaybillNumber
                                             and isnull(FCTN,0)>0";
                     var qd = conn.Query<string>(sql_where, new { ContainerId = containerId, WaybillNumber = waybillStr }, dbContextTransaction, true, null, null).FirstOrDefault();
-                    int qdisSuccess = 0;
+                    int updatedRows = 0;
                     if (!isSplit)
                     {
                         CTN = Convert.ToInt64(cabinetWaybillModelWhere.CTN);
@@ -125,16 +125,16 @@ namespace MIROVIA.Services.YN.DAL
                     {
                         sql_where = @"insert T_SAL_UNLOADINGCABINET(FWAYBILLNUMBER,FCONTAINERID,FCREATERID,FCTN,FUNLOADINGCTN) values
                                                 (@DONO,@ContainerId,@CreaterId,@CTN,@UnloadCTN)";
-                        qdisSuccess = conn.Execute(sql_where, new { DONO = cabinetWaybillModel.DONO, ContainerId = containerId, CreaterId = userSession.UserId, CTN = CTN, UnloadCTN = UnloadCTN }, transaction: dbContextTransaction);
+                        updatedRows = conn.Execute(sql_where, new { DONO = cabinetWaybillModel.DONO, ContainerId = containerId, CreaterId = userSession.UserId, CTN = CTN, UnloadCTN = UnloadCTN }, transaction: dbContextTransaction);
                     }
                     else if (!isSplit && !string.IsNullOrWhiteSpace(qd))
                     {
                         sql_where = @"update T_SAL_UNLOADINGCABINET set FUNLOADINGCTN=FUNLOADINGCTN+1 where FWAYBILLNUMBER=@DONO
                                                 ";
-                        qdisSuccess = conn.Execute(sql_where, new { DONO = cabinetWaybillModel.DONO }, transaction: dbContextTransaction);
+                        updatedRows = conn.Execute(sql_where, new { DONO = cabinetWaybillModel.DONO }, transaction: dbContextTransaction);
                     }
                     // The waybill counter moves only when an unloading row was written.
-                    if (qdisSuccess > 0)
+                    if (updatedRows > 0)
                     {
                         // SQL Server evaluates every SET expression against the row as it was
                         // before the update, so the CASE compares FCTN with the old count plus

@@ -621,8 +621,8 @@ namespace MIROVIA.Services.YN.DAL
                     {
                         queryStr = @"Select FID as Id From T_BD_CUSTOMER_COUPON  Where  FCOUPONID = " + customerCouponModel.CouponId + "  And FCUSTOMERID = " + customerCouponModel.CustomerId;
 
-                        var CCCheck = conn.Query<CouponInfoModel>(queryStr, null, tran, buffered: true).ToList().FirstOrDefault();
-                        if (CCCheck != null && CCCheck.Id > 0)
+                        var existingCoupon = conn.Query<CouponInfoModel>(queryStr, null, tran, buffered: true).ToList().FirstOrDefault();
+                        if (existingCoupon != null && existingCoupon.Id > 0)
                         {
                             throw new Exception("不允许重复领取优惠券");
                         }

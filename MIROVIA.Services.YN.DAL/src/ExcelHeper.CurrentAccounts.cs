@@ -335,21 +335,21 @@ namespace MIROVIA.Services.YN.DAL
             dtPackingTHB.Columns.Add("Remarks", typeof(string));
             // Header row for the other-currency table when the customer pays in another currency.
             // These amounts are shown in RMB.
-            DataRow dataRowTHE = dtPackingTHB.NewRow();
-            dataRowTHE["LoadingDate"] = "装柜日期";
-            dataRowTHE["Marks"] = "唛头";
-            dataRowTHE["ShippingChannelName"] = "运输方式";
-            dataRowTHE["GoodsName"] = "品名";
-            dataRowTHE["QTY"] = "件数";
-            dataRowTHE["Weight"] = "重量\r\nKG";
-            dataRowTHE["Volume"] = "体积\r\nCBM";
-            dataRowTHE["CustomerVolume"] = "体积重\r\nKG";
-            dataRowTHE["ChargeQuantity"] = "收费值\r\nCBM/KG";
-            dataRowTHE["UnitPrice"] = "价格\r\nRMB";
-            dataRowTHE["Freight"] = "金额\nRMB";
-            dataRowTHE["Remarks"] = "费用说明";
-            dataRowTHE["RemarksFreight"] = "备注费用\r\nRMB";
-            dtPackingTHB.Rows.Add(dataRowTHE);
+            DataRow dataRowTHB = dtPackingTHB.NewRow();
+            dataRowTHB["LoadingDate"] = "装柜日期";
+            dataRowTHB["Marks"] = "唛头";
+            dataRowTHB["ShippingChannelName"] = "运输方式";
+            dataRowTHB["GoodsName"] = "品名";
+            dataRowTHB["QTY"] = "件数";
+            dataRowTHB["Weight"] = "重量\r\nKG";
+            dataRowTHB["Volume"] = "体积\r\nCBM";
+            dataRowTHB["CustomerVolume"] = "体积重\r\nKG";
+            dataRowTHB["ChargeQuantity"] = "收费值\r\nCBM/KG";
+            dataRowTHB["UnitPrice"] = "价格\r\nRMB";
+            dataRowTHB["Freight"] = "金额\nRMB";
+            dataRowTHB["Remarks"] = "费用说明";
+            dataRowTHB["RemarksFreight"] = "备注费用\r\nRMB";
+            dtPackingTHB.Rows.Add(dataRowTHB);
             decimal totalAmountRMB = 0;
             //row数
             int custRowRMB = 0;
@@ -360,11 +360,11 @@ namespace MIROVIA.Services.YN.DAL
             {
                 // The YDYF charge is moved to the front so it is imported as the first data row.
                 // This reorders the caller's list in place. Only the first YDYF entry is moved.
-                WaybillReceivableModel Premiumfsc = waybillReceivables.Find(f => f.ExpenseTypeNumber == "YDYF");
-                if (Premiumfsc != null)
+                WaybillReceivableModel freightReceivable = waybillReceivables.Find(f => f.ExpenseTypeNumber == "YDYF");
+                if (freightReceivable != null)
                 {
-                    waybillReceivables.Remove(Premiumfsc);
-                    waybillReceivables.Insert(0, Premiumfsc);
+                    waybillReceivables.Remove(freightReceivable);
+                    waybillReceivables.Insert(0, freightReceivable);
                 }
                 for (int i = 0; i < waybillReceivables.Count; i++)
                 {

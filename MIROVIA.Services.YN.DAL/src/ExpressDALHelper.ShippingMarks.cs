@@ -37,13 +37,13 @@ namespace MIROVIA.Services.YN.DAL
                                                             from T_SAL_DELIVERYEXPRESS where FEXPRESSNO in @ExpressNO;";
                 var expressList = CommonDALHelper.QueryData(strSql, new { ExpressNO = expressNOArr }).ToList();
 
-                List<string> notExistExpressNoList = new List<string>();
+                List<string> foundExpressNos = new List<string>();
 
                 foreach (var express in expressList)
                 {
-                    if (!notExistExpressNoList.Contains(express.ExpressNO))
+                    if (!foundExpressNos.Contains(express.ExpressNO))
                     {
-                        notExistExpressNoList.Add(express.ExpressNO);
+                        foundExpressNos.Add(express.ExpressNO);
                     }
                     // The customer check is skipped when either the parcel or the mark has no
                     // customer (null or not above zero).
@@ -54,10 +54,10 @@ namespace MIROVIA.Services.YN.DAL
                 }
                 // Except gives the requested numbers the query did not return, with duplicates
                 // dropped. For example, requesting A, B, A, C and finding A and C reports only B.
-                List<string> greatErList = expressNOArr.Except(notExistExpressNoList).ToList();
-                if (greatErList != null && greatErList.Count > 0)
+                List<string> missingExpressNos = expressNOArr.Except(foundExpressNos).ToList();
+                if (missingExpressNos != null && missingExpressNos.Count > 0)
                 {
-                    throw new Exception($"快递单号：{string.Join(";", greatErList)}不存在，请核查！");
+                    throw new Exception($"快递单号：{string.Join(";", missingExpressNos)}不存在，请核查！");
                 }
                 // Only parcels missing a customer or a mark are stamped. A parcel with a customer
                 // but no mark keeps its customer unless the mark has one, which the loop above has

@@ -64,9 +64,9 @@ namespace MIROVIA.Services.YN.DAL
                             && receiptModel.CustomerId != null && receiptModel.CustomerId > 0)
                         {
                             sql = string.Format(@"select CurrencyId from V_BD_CUSTOMER where Id=@CustomerID");
-                            var ay = oDapper.QueryFirstOrDefault<long>(
+                            var customerCurrencyId = oDapper.QueryFirstOrDefault<long>(
                                  sql, new { CustomerID = receiptModel.CustomerId }, dbTransaction);
-                            if (ay != receiptModel.CurrencyId)
+                            if (customerCurrencyId != receiptModel.CurrencyId)
                             {
                                 logger.Info("AddReceipt选择币别与客户币别不同请确认！" + StringUtils.JsonToString(receiptModel));
                                 throw new Exception("选择币别与客户币别不同请确认！");
@@ -555,8 +555,8 @@ namespace MIROVIA.Services.YN.DAL
                 using (SqlConnection oDapper = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     var sql = "select Id from V_BD_CUSTOMER where Id ={0}";
-                    long agon = 1000000;
-                    sql = string.Format(sql, agon + userSession.Company);
+                    long agentCustomerIdBase = 1000000;
+                    sql = string.Format(sql, agentCustomerIdBase + userSession.Company);
                     customerId = oDapper.Query<long>(sql).FirstOrDefault();
                 }
                 receiptModel.CustomerId = customerId;

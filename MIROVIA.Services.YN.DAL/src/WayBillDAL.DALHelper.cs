@@ -501,11 +501,11 @@ namespace MIROVIA.Services.YN.DAL
                 {
                     //检查印尼分类是否存在
                     string sql = string.Format(@"select a.FID as Id from T_BD_SUPPORTINFO a  where a.FID=@Id and a.FFORBIDSTATUS=0 ;");
-                    dynamic IdinfkND = conn.QueryFirstOrDefault(sql, new
+                    dynamic idnClass = conn.QueryFirstOrDefault(sql, new
                     {
                         Id = batchWaybillVolumeModel.Id
                     });
-                    if (IdinfkND == null)
+                    if (idnClass == null)
                     {
                         throw new Exception(string.Format("印尼分类不存在，请检查！"));
                     }

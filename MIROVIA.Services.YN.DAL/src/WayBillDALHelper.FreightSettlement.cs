@@ -151,13 +151,13 @@ namespace MIROVIA.Services.YN.DAL
                     // Date ranges are expected as "from - to", split on " - " with its spaces.
                     // Both DATEDIFF tests together keep rows whose day lies within the range, with
                     // both ends included.
-                    var striss = _StorageDate.Split(new string[] { " - " }, StringSplitOptions.None);
+                    var range = _StorageDate.Split(new string[] { " - " }, StringSplitOptions.None);
                     // Whenever keywords are given, the date and account period ranges are skipped,
                     // so a keyword search spans all dates.
                     if (string.IsNullOrWhiteSpace(waybillReceivable.Keywords))
                     {
-                        parameters.Add("StorageDateFrom", striss[0]);
-                        parameters.Add("StorageDateTo", striss[1]);
+                        parameters.Add("StorageDateFrom", range[0]);
+                        parameters.Add("StorageDateTo", range[1]);
                         // For statements (DZD) the range applies to the statement's creation date
                         // instead of the storage or loading date.
                         if (waybillReceivable.FormNO != "DZD")
@@ -169,11 +169,11 @@ namespace MIROVIA.Services.YN.DAL
 
                 if (!string.IsNullOrWhiteSpace(_LoadingDate))
                 {
-                    var striss = _LoadingDate.Split(new string[] { " - " }, StringSplitOptions.None);
+                    var range = _LoadingDate.Split(new string[] { " - " }, StringSplitOptions.None);
                     if (string.IsNullOrWhiteSpace(waybillReceivable.Keywords))
                     {
-                        parameters.Add("LoadingDateFrom", striss[0]);
-                        parameters.Add("LoadingDateTo", striss[1]);
+                        parameters.Add("LoadingDateFrom", range[0]);
+                        parameters.Add("LoadingDateTo", range[1]);
                         if (waybillReceivable.FormNO != "DZD")
                             whereStr += " and DATEDIFF(dd,sc.FLOADINGDATE,@LoadingDateFrom)<=0 and DATEDIFF(dd,sc.FLOADINGDATE,@LoadingDateTo)>=0 ";
                         else
@@ -183,11 +183,11 @@ namespace MIROVIA.Services.YN.DAL
 
                 if (!string.IsNullOrWhiteSpace(waybillReceivable.BegEndDate))
                 {
-                    var striss = waybillReceivable.BegEndDate.Split(new string[] { " - " }, StringSplitOptions.None);
+                    var range = waybillReceivable.BegEndDate.Split(new string[] { " - " }, StringSplitOptions.None);
                     if (string.IsNullOrWhiteSpace(waybillReceivable.Keywords))
                     {
-                        parameters.Add("BegEndDateFrom", striss[0]);
-                        parameters.Add("BegEndDateTo", striss[1]);
+                        parameters.Add("BegEndDateFrom", range[0]);
+                        parameters.Add("BegEndDateTo", range[1]);
                         if (waybillReceivable.FormNO != "DZD")
                             whereStr += " and DATEDIFF(dd,a.StorageDate,@BegEndDateFrom)<=0 and DATEDIFF(dd,a.StorageDate,@BegEndDateTo)>=0 ";
                         else
@@ -199,13 +199,13 @@ namespace MIROVIA.Services.YN.DAL
                 // and only for statements.
                 if (!string.IsNullOrWhiteSpace(_AccountPeriod) && _AccountPeriod.Contains(" - "))
                 {
-                    var striss = _AccountPeriod.Split(new string[] { " - " }, StringSplitOptions.None);
+                    var range = _AccountPeriod.Split(new string[] { " - " }, StringSplitOptions.None);
                     if (string.IsNullOrWhiteSpace(waybillReceivable.Keywords))
                     {
                         if (waybillReceivable.FormNO == "DZD")
                         {
-                            parameters.Add("AccountPeriodFrom", striss[0]);
-                            parameters.Add("AccountPeriodTo", striss[1]);
+                            parameters.Add("AccountPeriodFrom", range[0]);
+                            parameters.Add("AccountPeriodTo", range[1]);
                             whereStr += " and DATEDIFF(dd,a.AccountPeriod,@AccountPeriodFrom)<=0 and DATEDIFF(dd,a.AccountPeriod,@AccountPeriodTo)>=0 ";
                         }
                     }
@@ -213,13 +213,13 @@ namespace MIROVIA.Services.YN.DAL
 
                 if (!string.IsNullOrWhiteSpace(_AccountPeriod_C) && _AccountPeriod_C.Contains(" - "))
                 {
-                    var striss = _AccountPeriod_C.Split(new string[] { " - " }, StringSplitOptions.None);
+                    var range = _AccountPeriod_C.Split(new string[] { " - " }, StringSplitOptions.None);
                     if (string.IsNullOrWhiteSpace(waybillReceivable.Keywords))
                     {
                         if (waybillReceivable.FormNO == "DZD")
                         {
-                            parameters.Add("AccountPeriodCFrom", striss[0]);
-                            parameters.Add("AccountPeriodCTo", striss[1]);
+                            parameters.Add("AccountPeriodCFrom", range[0]);
+                            parameters.Add("AccountPeriodCTo", range[1]);
                             // This window is measured against the customer's period code in
                             // t6.FCODE rather than zero. When that code is 10, a row passes when
                             // the account period lies between 10 days before "from" and 10 days

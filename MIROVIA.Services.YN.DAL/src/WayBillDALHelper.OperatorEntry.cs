@@ -469,8 +469,8 @@ namespace MIROVIA.Services.YN.DAL
                         // The statistics refresh runs only after commit, on its own, so a failure
                         // there does not undo the saved edit but does surface as an exception.
                         oDbTransaction.Commit();
-                     var zenlaLinListident=new List<long>() { Convert.ToInt32(wayBillModel.Id) };
-                        BatchUpdateWayBillStatistics(zenlaLinListident);
+                     var waybillIds=new List<long>() { Convert.ToInt32(wayBillModel.Id) };
+                        BatchUpdateWayBillStatistics(waybillIds);
                     }
                 }
             }

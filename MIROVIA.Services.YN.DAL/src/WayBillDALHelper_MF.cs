@@ -426,12 +426,12 @@ namespace MIROVIA.Services.YN.DAL
                     if (result > 0)
                     {
                         //执行删除仓库的办理出仓时间
-                        var whm = CommonCache.GetSupportInfoBySupportInfoNumber("YFH");
-                        if (whm != null && whm.Id != null && whm.Id > 0)
+                        var shippedTrack = CommonCache.GetSupportInfoBySupportInfoNumber("YFH");
+                        if (shippedTrack != null && shippedTrack.Id != null && shippedTrack.Id > 0)
                         {
                             // This statement and the status update run on the same connection with
                             // no transaction, so each one commits on its own.
-                            con.Execute($"delete T_SAL_WAYBILL_T where FWAYBILLID=@Id and FTRACKID=@TrackId;", new { Id = wayBillModel.Id, TrackId = whm.Id });
+                            con.Execute($"delete T_SAL_WAYBILL_T where FWAYBILLID=@Id and FTRACKID=@TrackId;", new { Id = wayBillModel.Id, TrackId = shippedTrack.Id });
                         }
                         isOk = result > 0;
                         //写操作日志

@@ -143,10 +143,10 @@ namespace MIROVIA.Services.YN.DAL
         {
             CustomerModel model = new CustomerModel();
 
-            V_CompanyInfoModel Vmmmmm = new V_CompanyInfoModel();
-            Vmmmmm = CommonCache.GetCompanyInfo(wxAccessTokenModel.Company);
-            wxAccessTokenModel.Appid = Vmmmmm.GzhAppid;
-            wxAccessTokenModel.Secret = Vmmmmm.GzhAppKey;
+            V_CompanyInfoModel companyInfo = new V_CompanyInfoModel();
+            companyInfo = CommonCache.GetCompanyInfo(wxAccessTokenModel.Company);
+            wxAccessTokenModel.Appid = companyInfo.GzhAppid;
+            wxAccessTokenModel.Secret = companyInfo.GzhAppKey;
 
             if (!string.IsNullOrWhiteSpace(wxAccessTokenModel.Code) && !string.IsNullOrWhiteSpace(wxAccessTokenModel.Appid) && !string.IsNullOrWhiteSpace(wxAccessTokenModel.Secret))
             {
@@ -188,8 +188,8 @@ namespace MIROVIA.Services.YN.DAL
                         wxAccessTokenModel.avatarUrl = wxAccessTokenModel.avatarUrl.Substring(0, wxAccessTokenModel.avatarUrl.Length - 3) + "0";
                     }
 
-                    model.SchemeId = Vmmmmm.SchemeId;
-                    model.CurrencyId = Vmmmmm.CurrencyId;
+                    model.SchemeId = companyInfo.SchemeId;
+                    model.CurrencyId = companyInfo.CurrencyId;
                     model.OpenId = wxAccessTokenModel.openid;
                     model.APPOPENID = wxAccessTokenModel.APPOPENID;
                     model.Name = wxAccessTokenModel.nickName;
@@ -277,8 +277,8 @@ namespace MIROVIA.Services.YN.DAL
                             }
                             else
                             {
-                                model.SchemeId = Vmmmmm.SchemeId;
-                                model.CurrencyId = Vmmmmm.CurrencyId;
+                                model.SchemeId = companyInfo.SchemeId;
+                                model.CurrencyId = companyInfo.CurrencyId;
                             }
                             logger.Info(JsonConvert.SerializeObject("打印实体：" + valiModel));
                             if (valiModel != null && valiModel.FORREFERRERDISCOUNT != null && valiModel.FORREFERRERDISCOUNT > 0)

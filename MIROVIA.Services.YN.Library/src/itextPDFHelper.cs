@@ -224,12 +224,12 @@ namespace MIROVIA.Services.YN.Library
 
             //最后写入文件
             //将字符串转换成二进制数据
-            string sss = pdfstream.ToString();
+            string base64 = pdfstream.ToString();
             // Spaces become '+' because base64 passed through URL form encoding can arrive with
             // '+' decoded to spaces.
-            sss = sss.Replace(' ', '+');
+            base64 = base64.Replace(' ', '+');
             // FromBase64String throws on invalid input before any file is created.
-            MemoryStream mm = new MemoryStream(Convert.FromBase64String(sss));
+            MemoryStream mm = new MemoryStream(Convert.FromBase64String(base64));
 
             //创建MemoryStream对象
             MemoryStream ms = mm;

@@ -320,13 +320,13 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                 result.TZ = Infoin["TZ"].ToString();
                 result.imgUrl = Infoin["imgUrl"].ToString();
                 
-                AccessToken accsee = WxCode.GetGzhAccessToken(result.appId, cinfo.GzhAppKey);
-                Ticket ticket = WxCode.GetTicket(accsee.Access_token, "jsapi");
+                AccessToken accessToken = WxCode.GetGzhAccessToken(result.appId, cinfo.GzhAppKey);
+                Ticket ticket = WxCode.GetTicket(accessToken.Access_token, "jsapi");
 
                 var sha1Str = "jsapi_ticket=" + ticket.ticket + "&noncestr=" + result.nonceStr + "&timestamp=" + result.timeStamp + "&url=" + Infoin["url"].ToString();
                 String sha1 = WxCode.Sha1(sha1Str);
                 result.paySign = sha1;
-                logger.Info(JsonConvert.SerializeObject(accsee)+"||ticket:"+ JsonConvert.SerializeObject(ticket) + "||sha1Str:"+ sha1Str+ "||wxpay:" + JsonConvert.SerializeObject(result));
+                logger.Info(JsonConvert.SerializeObject(accessToken)+"||ticket:"+ JsonConvert.SerializeObject(ticket) + "||sha1Str:"+ sha1Str+ "||wxpay:" + JsonConvert.SerializeObject(result));
                 httpResponse.code = HttpResponseCode.Success;
                 httpResponse.data = result;
                 return Json(httpResponse);
@@ -520,15 +520,15 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             hlbContent.orderNo = json.Value<string>("orderNo");//是 商户订单号 直接返回平台的订单号
             hlbContent.finishDate = json.Value<string>("finishDate");//否 完成时间 格式为 yyyyMMddHHmmss
             hlbContent.orderStatus = json.Value<string>("orderStatus");//是 平台状态码
-            decimal retdecimak = 0;
+            decimal orderAmount = 0;
             try
             {
-                retdecimak = json.Value<Decimal>("orderAmount");
+                orderAmount = json.Value<Decimal>("orderAmount");
             }
             catch (Exception)
             {
             }
-            hlbContent.orderAmount = retdecimak;//是 订单金额 单位为元 如果成功则原样返回 如果失败则返回0.00（小数点后面两位）
+            hlbContent.orderAmount = orderAmount;//是 订单金额 单位为元 如果成功则原样返回 如果失败则返回0.00（小数点后面两位）
             string orderNo = "";
             if (!string.IsNullOrWhiteSpace(json.Value<string>("orderNo")))
             {
@@ -848,12 +848,12 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                                 ReceiptDALHelper.ModifyReceipt(receipts);
                             }
                             UserSession us = new UserSession();
-                            ReceiptModel receiptcodal = new ReceiptModel() { Id = receiptM.Id, AuditStatus = "1", CustomerId = receiptM.CustomerId, CurrencyId = receiptM.CurrencyId };
+                            ReceiptModel receiptToAudit = new ReceiptModel() { Id = receiptM.Id, AuditStatus = "1", CustomerId = receiptM.CustomerId, CurrencyId = receiptM.CurrencyId };
                             string s2 = "(充值结果：成功,完成时间 " + hlbContent.finishDate + ",系统审核) ";
-                            receiptcodal.Remarks = s2 + remarks;
-                            logger.Info("充值结果：2" + StringUtils.JsonToString(receiptcodal));
-                            receiptcodal.FormNO = ""; ;
-                            return WriteOffDALHelper.AuditReceipt(us, receiptcodal);
+                            receiptToAudit.Remarks = s2 + remarks;
+                            logger.Info("充值结果：2" + StringUtils.JsonToString(receiptToAudit));
+                            receiptToAudit.FormNO = ""; ;
+                            return WriteOffDALHelper.AuditReceipt(us, receiptToAudit);
                         }
                     }
 
@@ -863,11 +863,11 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                         if (!hlbContent.orderStatus.Equals("SUCCESS"))
                         {
                             UserSession us = new UserSession();
-                            ReceiptModel receiptcodal = new ReceiptModel() { Id = receiptM.Id, CustomerId = receiptM.CustomerId };
+                            ReceiptModel receiptToAudit = new ReceiptModel() { Id = receiptM.Id, CustomerId = receiptM.CustomerId };
                             string s2 = "(充值结果：失败,完成时间" + hlbContent.finishDate + ",平台状态码 " + hlbContent.orderStatus + ") ";
-                            receiptcodal.Remarks = s2 + receiptM.Remarks;
-                            logger.Info("充值结果：3" + StringUtils.JsonToString(receiptcodal));
-                            return ReceiptDALHelper.ModifyReceipt(receiptcodal);
+                            receiptToAudit.Remarks = s2 + receiptM.Remarks;
+                            logger.Info("充值结果：3" + StringUtils.JsonToString(receiptToAudit));
+                            return ReceiptDALHelper.ModifyReceipt(receiptToAudit);
                         }
                     }
                 }
