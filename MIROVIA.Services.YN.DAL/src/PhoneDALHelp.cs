@@ -13,7 +13,7 @@ namespace MIROVIA.Services.YN.DAL
         public static HttpResponseModel PhoneRegister(CustomerModel Customer)
         {
             HttpResponseModel hrm = new HttpResponseModel();
-            hrm.code = 1;
+            hrm.code = HttpResponseCode.Fail;
             try
             {
                 List<CustomerModel> CustomerRegister = CustomerDALHelper.QueryCustomerForEmailPwd("FEMAIL", Customer.Email).ToList();
@@ -53,7 +53,7 @@ namespace MIROVIA.Services.YN.DAL
 
                     if (CustomerDALHelper.AddCustomer(Customer))
                     {
-                        hrm.code = 0;
+                        hrm.code = HttpResponseCode.Success;
                         hrm.msg = "注册成功";
 
 
@@ -79,7 +79,7 @@ namespace MIROVIA.Services.YN.DAL
         {
             HttpResponseModel hrm = new HttpResponseModel();
 
-            hrm.code = 1;
+            hrm.code = HttpResponseCode.Fail;
             try
             {
                 string filterStr = "";
@@ -148,7 +148,7 @@ namespace MIROVIA.Services.YN.DAL
                         current_session.AllCompany = string.IsNullOrWhiteSpace(currstr) == true ? "-1" : currstr;
                         Customer.Token = EncryDecryHelper.DESEncrypt(Newtonsoft.Json.JsonConvert.SerializeObject(current_session), LoginContextEncryKey.ExternalKey);
                         hrm.data = Customer;
-                        hrm.code = 0;
+                        hrm.code = HttpResponseCode.Success;
 
                         
 
@@ -176,7 +176,7 @@ namespace MIROVIA.Services.YN.DAL
         {
             HttpResponseModel hrm = new HttpResponseModel();
 
-            hrm.code = 1;
+            hrm.code = HttpResponseCode.Fail;
             try
             {
 
@@ -203,7 +203,7 @@ namespace MIROVIA.Services.YN.DAL
                     current_session.AllCompany = string.IsNullOrWhiteSpace(currstr) == true ? "-1" : currstr;
                     Customer.Token = EncryDecryHelper.DESEncrypt(Newtonsoft.Json.JsonConvert.SerializeObject(current_session), LoginContextEncryKey.ExternalKey);
                     hrm.data = Customer;
-                    hrm.code = 0;
+                    hrm.code = HttpResponseCode.Success;
                     hrm.msg = "登录成功";
                 }
             }
@@ -220,7 +220,7 @@ namespace MIROVIA.Services.YN.DAL
         {
             HttpResponseModel hrm = new HttpResponseModel();
 
-            hrm.code = 1;
+            hrm.code = HttpResponseCode.Fail;
             if (String.IsNullOrEmpty(Customer.Number))
             {
                 hrm.msg = "请重新登录";
@@ -244,7 +244,7 @@ namespace MIROVIA.Services.YN.DAL
                             strSql = @"update T_BD_CUSTOMER set FPWD=@NewPwd where FID=@Id  ";
                             int result = connection.Execute(strSql, new { NewPwd = newpwd, Id = Customers[0].Id });
                             hrm.data = result;
-                            hrm.code = 0;
+                            hrm.code = HttpResponseCode.Success;
                             hrm.msg = "修改成功";
 
                         }
@@ -269,7 +269,7 @@ namespace MIROVIA.Services.YN.DAL
         public static HttpResponseModel PhoneFaceBookLogin(CustomerModel Customer)
         {
             HttpResponseModel hrm = new HttpResponseModel();
-            hrm.code = 1;
+            hrm.code = HttpResponseCode.Fail;
             try
             {
                 List<CustomerModel> CustomerRegister = CustomerDALHelper.QueryCustomerForEmailPwd("FOPENID", Customer.OpenId).ToList();
@@ -284,7 +284,7 @@ namespace MIROVIA.Services.YN.DAL
                 {
                     if (CustomerRegister != null && CustomerRegister.Count == 1 && CustomerRegister[0].ForbidStatus == "1")
                     {
-                        hrm.code = 1;
+                        hrm.code = HttpResponseCode.Fail;
                         hrm.msg = "你登录的账号已禁用";
                         return hrm;
                     }
@@ -315,10 +315,10 @@ namespace MIROVIA.Services.YN.DAL
                     current_session.AllCompany = string.IsNullOrWhiteSpace(currstr) == true ? "-1" : currstr;
                     Customer.Token = EncryDecryHelper.DESEncrypt(Newtonsoft.Json.JsonConvert.SerializeObject(current_session), LoginContextEncryKey.ExternalKey);
                     hrm.data = Customer;
-                    hrm.code = 0;
+                    hrm.code = HttpResponseCode.Success;
                     hrm.msg = "登录成功";
                 }
-                hrm.code = 0;
+                hrm.code = HttpResponseCode.Success;
                 hrm.msg = "注册成功";
             }
             catch (Exception ex)
@@ -333,7 +333,7 @@ namespace MIROVIA.Services.YN.DAL
         {
             HttpResponseModel hrm = new HttpResponseModel();
             bool isNewCustomer = false;
-            hrm.code = 1;
+            hrm.code = HttpResponseCode.Fail;
             try
             {
                 List<CustomerModel> CustomerRegister = CustomerDALHelper.QueryCustomerForEmailPwd("FLineOpenId", lineModel.openid).ToList();
@@ -370,7 +370,7 @@ namespace MIROVIA.Services.YN.DAL
 
                     if (CustomerRegister != null && CustomerRegister.Count == 1 && CustomerRegister[0].ForbidStatus == "1")
                     {
-                        hrm.code = 1;
+                        hrm.code = HttpResponseCode.Fail;
                         hrm.msg = "你登录的账号已禁用";
                         return hrm;
                     }
@@ -407,7 +407,7 @@ namespace MIROVIA.Services.YN.DAL
 
                 customerInfo.Token = EncryDecryHelper.DESEncrypt(Newtonsoft.Json.JsonConvert.SerializeObject(current_session), LoginContextEncryKey.ExternalKey);
                 hrm.data = customerInfo;
-                hrm.code = 0;
+                hrm.code = HttpResponseCode.Success;
                 if (isNewCustomer)
                 {
                     hrm.msg = "注册成功";
@@ -416,7 +416,7 @@ namespace MIROVIA.Services.YN.DAL
                 {
                     hrm.msg = "登录成功";
                 }
-                hrm.code = 0;
+                hrm.code = HttpResponseCode.Success;
             }
             catch (Exception ex)
             {
@@ -433,7 +433,7 @@ namespace MIROVIA.Services.YN.DAL
         {
             HttpResponseModel hrm = new HttpResponseModel();
             bool isNewCustomer = false;
-            hrm.code = 1;
+            hrm.code = HttpResponseCode.Fail;
             try
             {
                 List<CustomerModel> CustomerRegister = CustomerDALHelper.QueryCustomerForEmailPwd("FTikTokOpenId", tikTokModel.openid).ToList();
@@ -470,7 +470,7 @@ namespace MIROVIA.Services.YN.DAL
 
                     if (CustomerRegister != null && CustomerRegister.Count == 1 && CustomerRegister[0].ForbidStatus == "1")
                     {
-                        hrm.code = 1;
+                        hrm.code = HttpResponseCode.Fail;
                         hrm.msg = "你登录的账号已禁用";
                         return hrm;
                     }
@@ -507,7 +507,7 @@ namespace MIROVIA.Services.YN.DAL
 
                 customerInfo.Token = EncryDecryHelper.DESEncrypt(Newtonsoft.Json.JsonConvert.SerializeObject(current_session), LoginContextEncryKey.ExternalKey);
                 hrm.data = customerInfo;
-                hrm.code = 0;
+                hrm.code = HttpResponseCode.Success;
                 if (isNewCustomer)
                 {
                     hrm.msg = "注册成功";
@@ -516,7 +516,7 @@ namespace MIROVIA.Services.YN.DAL
                 {
                     hrm.msg = "登录成功";
                 }
-                hrm.code = 0;
+                hrm.code = HttpResponseCode.Success;
             }
             catch (Exception ex)
             {
@@ -549,7 +549,7 @@ namespace MIROVIA.Services.YN.DAL
                                              Where FType =@Type ;";
                 ThridPartySsoAppInfo thridPartySsoAppInfo = connection.Query<ThridPartySsoAppInfo>(CustomerSql, ssoAppInfo).FirstOrDefault();
                 hrm.data = thridPartySsoAppInfo;
-                hrm.code = 0;
+                hrm.code = HttpResponseCode.Success;
                 hrm.msg = "查询成功";
             }
             return hrm;

@@ -97,7 +97,7 @@ namespace MIROVIA.Services.YN.WebApi
             {
                 Notice dataNotice = NoticeDALHelper.QueryNotice(session);
                 result.data = dataNotice;
-                result.code = 0;
+                result.code = HttpResponseCode.Success;
             }
             catch (Exception e)
             {
@@ -127,7 +127,7 @@ namespace MIROVIA.Services.YN.WebApi
                 }
                 List<Notice> dataNotice = NoticeDALHelper.QueryAllNotice(session);
                 result.data = dataNotice;
-                result.code = 0;
+                result.code = HttpResponseCode.Success;
             }
             catch (Exception e)
             {

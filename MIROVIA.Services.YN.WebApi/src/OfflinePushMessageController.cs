@@ -110,7 +110,7 @@ namespace MIROVIA.Services.YN.WebApi
                 }
                 List<OfflinePushMessageModel> listOfflinePushMessageModel = OfflinePushMessageDALHelper.QueryOfflinePushMessage(offlinePushMessageModel);
                 result.data = listOfflinePushMessageModel;
-                result.code = 0;
+                result.code = HttpResponseCode.Success;
             }
             catch (Exception e)
             {

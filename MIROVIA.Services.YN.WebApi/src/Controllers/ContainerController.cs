@@ -2573,13 +2573,13 @@ left join T_BD_SUPPORTINFO d on b.FDRIVERID=d.FID left join T_SAL_WAYBILL e  on 
                     string visitUrl = ConfigHelper.GetConfigValue(ConfigKey.OSSSrvFileVisitUrl);
                     string FileUrl = visitUrl + FileNewName;
 
-                    if (IsSucess) return Json(new { code = 0, msg = "上传成功", filename = FileNewName, url = FileUrl });
-                    return Json(new { code = 1, msg = "上传失败" });
+                    if (IsSucess) return Json(new { code = HttpResponseCode.Success, msg = "上传成功", filename = FileNewName, url = FileUrl });
+                    return Json(new { code = HttpResponseCode.Fail, msg = "上传失败" });
                 }
                 catch (Exception ex)
                 {
 
-                    return Json(new { code = 1, msg = ex.Message });
+                    return Json(new { code = HttpResponseCode.Fail, msg = ex.Message });
                 }
             }
             else

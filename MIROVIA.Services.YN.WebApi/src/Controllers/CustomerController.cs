@@ -1370,12 +1370,12 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
                     string fileFullName = System.IO.Path.GetFullPath(System.IO.Path.Combine(imageFolder, System.IO.Path.GetFileName(postedFile.FileName)));
                     if (!fileFullName.StartsWith(imageFolder.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                     {
-                        return Json(new { code = 1, Message = "上传失败" });
+                        return Json(new { code = HttpResponseCode.Fail, Message = "上传失败" });
                     }
 
                     if (postedFile.ContentLength > 10000000)
                     {
-                        return Json(new { code = 1, Message = "图片文件太大,上传的图片文件不可大于10M" });
+                        return Json(new { code = HttpResponseCode.Fail, Message = "图片文件太大,上传的图片文件不可大于10M" });
                     }
 
                     postedFile.SaveAs(fileFullName); //ImgePath 虚拟路径 图片上传路径
@@ -1392,14 +1392,14 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
                     string visiabsoluteaddress = visitUrl + fileKey;
 
                     if (flag)
-                        return Json(new { code = 0, Message = "上传成功" + postedFile.ContentLength, imgsrc = fileKey, visiabsoluteaddress = visiabsoluteaddress });
+                        return Json(new { code = HttpResponseCode.Success, Message = "上传成功" + postedFile.ContentLength, imgsrc = fileKey, visiabsoluteaddress = visiabsoluteaddress });
                     else
-                        return Json(new { code = 1, Message = "上传失败" });
+                        return Json(new { code = HttpResponseCode.Fail, Message = "上传失败" });
                 }
 
                 catch (System.Exception ex)
                 {
-                    return Json(new { code = 1, Message = ex.Message });
+                    return Json(new { code = HttpResponseCode.Fail, Message = ex.Message });
                 }
 
             }

@@ -409,7 +409,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                     string filepath = GetImageFolderPath(HttpContext.Current.Server.MapPath("~/Image/"), mfile.FileName);
                     if (mfile.ContentLength > 10000000)
                     {
-                        return Json(new { code = 1, msg = "图片文件太大,上传的图片文件不可大于10M" });
+                        return Json(new { code = HttpResponseCode.Fail, msg = "图片文件太大,上传的图片文件不可大于10M" });
                     }
                     mfile.SaveAs(filepath);
                     Random rd = new Random();
@@ -420,14 +420,14 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                     string host = ConfigHelper.GetConfigValue(ConfigKey.OSSSrvFileVisitUrl);
                     string filetype = host + fileName;
                     if(isPut  )
-                    return Json(new { code = 0, msg = "上传成功" + mfile.ContentLength.ToString(),data = fileName ,fileType=filetype });
+                    return Json(new { code = HttpResponseCode.Success, msg = "上传成功" + mfile.ContentLength.ToString(),data = fileName ,fileType=filetype });
                     else
-                    return Json(new { code = 1, msg =  "上传失败" });
+                    return Json(new { code = HttpResponseCode.Fail, msg =  "上传失败" });
 
                 }
                 catch (Exception ex)
                 {
-                    return Json(new { code = 1, msg = ex.Message });
+                    return Json(new { code = HttpResponseCode.Fail, msg = ex.Message });
                 }
 
             }
@@ -453,7 +453,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                     string filepath = GetImageFolderPath(HttpContext.Current.Server.MapPath("~/Image/"), mfile.FileName);
                     if (mfile.ContentLength > 10000000)
                     {
-                        return Json(new { code = 1, msg = "视频文件太大,上传的视频文件不可大于10M" });
+                        return Json(new { code = HttpResponseCode.Fail, msg = "视频文件太大,上传的视频文件不可大于10M" });
                     }
                     mfile.SaveAs(filepath);
                     string ext = string.IsNullOrEmpty(fileName) ? ".mp4" : Path.GetExtension(fileName);
@@ -463,9 +463,9 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                     string filetype = host + fileName;
                     DAL.DRANEVIK.fileoperate.DeleteFile(filepath);
                       if (isPut)
-                          return Json(new { code = 0, msg = "上传成功" + mfile.ContentLength.ToString(), data = fileName, fileType = filetype });
+                          return Json(new { code = HttpResponseCode.Success, msg = "上传成功" + mfile.ContentLength.ToString(), data = fileName, fileType = filetype });
                       else
-                          return Json(new { code = 1, msg = "上传失败" });
+                          return Json(new { code = HttpResponseCode.Fail, msg = "上传失败" });
 
 
                 }
