@@ -143,7 +143,7 @@ namespace MIROVIA.Services.YN.DAL
                         // Arrived, so the next scan still passes the lookup above.
                         sql_where = @"update T_SAL_CABINETWAYBILL set FUNLOADINGCTN=isnull(FUNLOADINGCTN,0)+1,
                                     FSTATUS=(case when isnull(FCTN,0)=isnull(FUNLOADINGCTN,0)+1 then @Unloaded else @Arrived end) where FDONO=@DONO and FCONTAINERNO=@ContainerNo ";
-                        int isSuccesss = conn.Execute(sql_where, new { Unloaded = ContainerStatus.Unloaded, Arrived = ContainerStatus.Arrived, DONO = realWaybillStr, ContainerNo = cabinetWaybillModel.ContainerNo }, transaction: dbContextTransaction);
+                        conn.Execute(sql_where, new { Unloaded = ContainerStatus.Unloaded, Arrived = ContainerStatus.Arrived, DONO = realWaybillStr, ContainerNo = cabinetWaybillModel.ContainerNo }, transaction: dbContextTransaction);
                     }
 
                     dbContextTransaction.Commit();

@@ -207,7 +207,7 @@ namespace MIROVIA.Services.YN.DAL
                     expressModel.GoodsName = goodsName;
                     // Non-numeric value or count text throws a format error; blank value becomes 0
                     // and blank count becomes 1.
-                    expressModel.GoodsValue = (string.IsNullOrWhiteSpace(goodsValue) ? (decimal)0 : Convert.ToDecimal(goodsValue));
+                    expressModel.GoodsValue = (string.IsNullOrWhiteSpace(goodsValue) ? 0m : Convert.ToDecimal(goodsValue));
                     expressModel.PCS = (string.IsNullOrWhiteSpace(pcs) ? 1 : Convert.ToInt32(pcs));
                     expressModel.CustomerId = Convert.ToInt32(customerId);
                     expressModel.msg = msg;
@@ -287,7 +287,7 @@ namespace MIROVIA.Services.YN.DAL
                             // Parcels already ordered or already picked are reported back in the
                             // result list and skipped, not thrown, so the rest of the batch still
                             // commits.
-                            if (expressModel.IsOrder == "已下单" || expressModel.Status == "已拣货")
+                            if (expressModel.IsOrder == ExpressStatus.ApplyforShipment || expressModel.Status == ExpressStatus.FinishPacking)
                             {
                                 showMsg.Remarks = $"快递{o.ExpressNO.Trim().ToUpper()}导入失败,已预报并下单，不可再更新";
                                 result.Add(showMsg);

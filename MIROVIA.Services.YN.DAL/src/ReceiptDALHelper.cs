@@ -1484,8 +1484,7 @@ namespace MIROVIA.Services.YN.DAL
                         // 4.2循环核销记录集合，查询应收账款集合
                         if (rs != null && rs.Count > 0)
                         {
-                            var amoun = rs.Sum(i => i.Amount);
-                            decimal sum = amoun.GetValueOrDefault();
+                            decimal sum = rs.Sum(i => i.Amount).GetValueOrDefault();
                             amount += sum;
                         }
                         if (receiptModel.Amount > amount)

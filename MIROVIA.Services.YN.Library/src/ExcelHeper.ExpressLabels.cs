@@ -73,7 +73,7 @@ namespace MIROVIA.Services.YN.Library
                 Workbook wb = new Workbook(TemplatePath);
                 Worksheet ws = wb.Worksheets[0];
                 ws.Cells[3, 1].PutValue(userSession.UserName);
-                ws.Cells[3, 6].PutValue((string)DateTime.Now.ToString("yyyy-MM-dd HH:mm"));
+                ws.Cells[3, 6].PutValue(DateTime.Now.ToString("yyyy-MM-dd HH:mm"));
                 int rowIndex = 5;
                 // Two tracking numbers share each row, so the row count rounds up: 5 numbers give
                 // Ceiling(5 / 2.0) = 3 rows, the last holding one barcode.

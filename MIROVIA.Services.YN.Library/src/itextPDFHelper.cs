@@ -229,10 +229,8 @@ namespace MIROVIA.Services.YN.Library
             // '+' decoded to spaces.
             base64 = base64.Replace(' ', '+');
             // FromBase64String throws on invalid input before any file is created.
-            MemoryStream mm = new MemoryStream(Convert.FromBase64String(base64));
+            MemoryStream ms = new MemoryStream(Convert.FromBase64String(base64));
 
-            //创建MemoryStream对象
-            MemoryStream ms = mm;
             //创建FileStream对象，并初始化它的外部名称，创建模式和保存权限
             FileStream fs = new FileStream(fullname, FileMode.Create, FileAccess.Write);
             //创建byte类型的数组

@@ -545,7 +545,6 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             string ret = json.GetValue("serialNumber").ToString();
             processPayCompletedEvent(ret, hlbContent);
             logger.Info("充值结果：4" + StringUtils.JsonToString(ret));
-            string vv = "";
             if (r1 == "SUCCESS")
             {
                 //成功
