@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J17 Push to all: Track/AddAllPushMessage
+// Push to all: Track/AddAllPushMessage
 [Collection("api")]
 public class AllPushMessageTests(Api api)
 {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J25 Cabinet photos and files: Container/CabinetPhotograph QueryCabinetPhoto UpLoadContainerFile CabinetUploadFile DownloadCabinetAllFile
+// Cabinet photos and files: Container/CabinetPhotograph QueryCabinetPhoto UpLoadContainerFile CabinetUploadFile DownloadCabinetAllFile
 [Collection("api")]
 public class CabinetFileTests(Api api)
 {

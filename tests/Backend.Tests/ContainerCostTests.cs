@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J23 Container costs: Container/UpdateContainerCost AddContainerExpense ModifyContainerExpense DeleteContainerExpense
+// Container costs: Container/UpdateContainerCost AddContainerExpense ModifyContainerExpense DeleteContainerExpense
 [Collection("api")]
 public class ContainerCostTests(Api api)
 {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J21 Customs and delivery: Container/CustomsDeclarationPassed CustomsClearancePassed DeliveryThrough ImportActualDeclarAmount ImportActualClearanceAmount ImportActualDeliveryAmount
+// Customs and delivery: Container/CustomsDeclarationPassed CustomsClearancePassed DeliveryThrough ImportActualDeclarAmount ImportActualClearanceAmount ImportActualDeliveryAmount
 [Collection("api")]
 public class ContainerCustomsTests(Api api)
 {

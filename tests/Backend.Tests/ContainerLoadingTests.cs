@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J20 Loading: Container/QueryWaitShipWayBill QueryWaitLoadingWayBill QueryWaitShipWayBillVolume QueryWaitLoadingWayBillVolume CheckContainerLoadingInfo ContainerLoadingScan CancelLoading ImportLoadingContainerInfo CopyWayBillVolumeToContainer CopyWayBillVolumeToContainerVolume
+// Loading: Container/QueryWaitShipWayBill QueryWaitLoadingWayBill QueryWaitShipWayBillVolume QueryWaitLoadingWayBillVolume CheckContainerLoadingInfo ContainerLoadingScan CancelLoading ImportLoadingContainerInfo CopyWayBillVolumeToContainer CopyWayBillVolumeToContainerVolume
 [Collection("api")]
 public class ContainerLoadingTests(Api api)
 {

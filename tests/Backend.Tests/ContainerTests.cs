@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J19 Container records: Container/AddContainer ModifyContainer DeleteContainer ForbiddenContainer QueryContainer QueryContainerInsideNO QueryContainerDetail EstimatedContainer FinishContainer ResetFlowingWater RelationContainerWaybill BatchModifyContainerStock ImportContainerInfo
+// Container records: Container/AddContainer ModifyContainer DeleteContainer ForbiddenContainer QueryContainer QueryContainerInsideNO QueryContainerDetail EstimatedContainer FinishContainer ResetFlowingWater RelationContainerWaybill BatchModifyContainerStock ImportContainerInfo
 [Collection("api")]
 public class ContainerTests(Api api)
 {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J16 Container tracks: Track/AddContainerTrack DelContainerTrack QueryContainerTrack
+// Container tracks: Track/AddContainerTrack DelContainerTrack QueryContainerTrack
 [Collection("api")]
 public class ContainerTrackTests(Api api)
 {

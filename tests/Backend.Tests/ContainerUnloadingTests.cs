@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J22 Unloading and storage: Container/ContainerOneClickUnloading QueryContainerStorage ContainerStorage QueryContainerUnLoadingInfo ContainerUnLoading FinishUnLoadingContainer CancelUnLoadingContainer ContainerWaybillWarehousing ContainerWaybillOutOfWarehouse ContainerWaybillSignFor ReturnInStock
+// Unloading and storage: Container/ContainerOneClickUnloading QueryContainerStorage ContainerStorage QueryContainerUnLoadingInfo ContainerUnLoading FinishUnLoadingContainer CancelUnLoadingContainer ContainerWaybillWarehousing ContainerWaybillOutOfWarehouse ContainerWaybillSignFor ReturnInStock
 [Collection("api")]
 public class ContainerUnloadingTests(Api api)
 {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J9 Generic data tables: Currency/MakeData Delete GetPageList GetDataList Import
+// Generic data tables: Currency/MakeData Delete GetPageList GetDataList Import
 [Collection("api")]
 public class CurrencyTests(Api api)
 {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J13 Addresses: Customer/AddCustomerAddress ModifyCustomerAddress QueryCustomerAddress DeleteCustomerAddress QueryKOLAddress QueryGroupCity QueryKOLCity AutoCompleteAddress QueryDestination
+// Addresses: Customer/AddCustomerAddress ModifyCustomerAddress QueryCustomerAddress DeleteCustomerAddress QueryKOLAddress QueryGroupCity QueryKOLCity AutoCompleteAddress QueryDestination
 [Collection("api")]
 public class CustomerAddressTests(Api api)
 {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J12 Balances and rates: Customer/QueryMyCurrencyRate QueryCustomerBalance_ALL QueryCustomerBalance (and J10's UpdateHistoryData)
+// Balances and rates: Customer/QueryMyCurrencyRate QueryCustomerBalance_ALL QueryCustomerBalance (and Customer/UpdateHistoryData)
 // Receipts come from payments, which the pay stand-ins never report paid; the test writes an audited and an unaudited
 // receipt through the generic writer Currency/MakeData.
 [Collection("api")]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J14 Relations and logs: Customer/CustomerRelateSaler CustomerRelateSalerLog CustomerRelateCompany CustomerRelateCompanyLog QueryCustomerOperateLog QueryInvitedCustomers QueryReturnCommissionWaybillInfo
+// Relations and logs: Customer/CustomerRelateSaler CustomerRelateSalerLog CustomerRelateCompany CustomerRelateCompanyLog QueryCustomerOperateLog QueryInvitedCustomers QueryReturnCommissionWaybillInfo
 [Collection("api")]
 public class CustomerRelationTests(Api api)
 {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J10 Customer records: Customer/AddCustomer ModifyCustomer ModifyCustomerPrice ModifyCustomerReturn DeleteCustomer LogoutCustomer ForbiddenCustomer QueryCustomer QueryCustomerDetail QueryCustomerNumer QueryCustomer_CheckIn uploadfile UpdateHistoryData
+// Customer records: Customer/AddCustomer ModifyCustomer ModifyCustomerPrice ModifyCustomerReturn DeleteCustomer LogoutCustomer ForbiddenCustomer QueryCustomer QueryCustomerDetail QueryCustomerNumer QueryCustomer_CheckIn uploadfile UpdateHistoryData
 // (UpdateHistoryData is walked in CustomerBalanceTests, where a receipt gives it something to write.)
 [Collection("api")]
 public class CustomerTests(Api api)

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J5 Loading channels: LoadingChannels/AddLoadingChannels ModifyLoadingChannels ForbiddenLoadingChannels QueryLoadingChannels
+// Loading channels: LoadingChannels/AddLoadingChannels ModifyLoadingChannels ForbiddenLoadingChannels QueryLoadingChannels
 [Collection("api")]
 public class LoadingChannelsTests(Api api)
 {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J6 Mark areas: MarkArea/AddMarkArea ModifyMarkArea DeleteMarkArea QueryMarkArea BatchAddMarkArea BatchDeleteMarkArea
+// Mark areas: MarkArea/AddMarkArea ModifyMarkArea DeleteMarkArea QueryMarkArea BatchAddMarkArea BatchDeleteMarkArea
 [Collection("api")]
 public class MarkAreaTests(Api api)
 {

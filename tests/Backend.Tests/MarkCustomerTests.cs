@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J7 Mark customers: MarkCustomer/AddMarkCustomer ModifyMarkCustomer DeleteMarkCustomer QueryMarkCustomer BatchAddMarkCustomer BatchDeleteMarkCustomer
+// Mark customers: MarkCustomer/AddMarkCustomer ModifyMarkCustomer DeleteMarkCustomer QueryMarkCustomer BatchAddMarkCustomer BatchDeleteMarkCustomer
 [Collection("api")]
 public class MarkCustomerTests(Api api)
 {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J3 Member cards: MemberCardInfo/AddMemberCard ModifyMemberCard QueryMemberCard ForbiddenMemberCard GiveMemberCard QueryMemberCardbyCustomer
+// Member cards: MemberCardInfo/AddMemberCard ModifyMemberCard QueryMemberCard ForbiddenMemberCard GiveMemberCard QueryMemberCardbyCustomer
 [Collection("api")]
 public class MemberCardTests(Api api)
 {

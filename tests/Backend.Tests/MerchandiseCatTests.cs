@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J8 Merchandise categories: MerchandiseCat/QueryList MerchandiseCatGetCustomerList Push Delete Add
+// Merchandise categories: MerchandiseCat/QueryList MerchandiseCatGetCustomerList Push Delete Add
 [Collection("api")]
 public class MerchandiseCatTests(Api api)
 {

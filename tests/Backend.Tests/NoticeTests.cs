@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J2 Notices: Notice/AddNotice ModifyNotice QueryNotice QueryAllNotice ForbiddenNotice
+// Notices: Notice/AddNotice ModifyNotice QueryNotice QueryAllNotice ForbiddenNotice
 [Collection("api")]
 public class NoticeTests(Api api)
 {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J4 Offline push messages: OfflinePushMessage/AddOfflinePushMessage ModifyOfflinePushMessage QueryOfflinePushMessage
+// Offline push messages: OfflinePushMessage/AddOfflinePushMessage ModifyOfflinePushMessage QueryOfflinePushMessage
 [Collection("api")]
 public class OfflinePushMessageTests(Api api)
 {

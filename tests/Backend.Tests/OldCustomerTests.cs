@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J11 Old customers: Customer/UpdateOldCustomer QueryOldCustomer
+// Old customers: Customer/UpdateOldCustomer QueryOldCustomer
 // The old system's customers are not made by this API: the seed holds OLD0001 (id 90001, status NULL), which this test takes over.
 [Collection("api")]
 public class OldCustomerTests(Api api)

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J42 Payments: WxPay/WxPayment GetPrePayUrl GetPayUrl getPayResult WxPayAppPayPublic WxPayScan AliPayScan WxPayCallback requestEncryptByAES
+// Payments: WxPay/WxPayment GetPrePayUrl GetPayUrl getPayResult WxPayAppPayPublic WxPayScan AliPayScan WxPayCallback requestEncryptByAES
 [Collection("api")]
 public class PaymentTests(Api api)
 {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J26 Shipping marks: WayBill/AddShippingMarks ImportShippingMarks ModifyShippingMarks QueryShippingMarks QueryShippingMarksByAIO ForbiddenShippingMarks AddMarks QueryMarks
+// Shipping marks: WayBill/AddShippingMarks ImportShippingMarks ModifyShippingMarks QueryShippingMarks QueryShippingMarksByAIO ForbiddenShippingMarks AddMarks QueryMarks
 [Collection("api")]
 public class ShippingMarksTests(Api api)
 {

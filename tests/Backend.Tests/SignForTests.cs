@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J18 Sign-for: SignFor/UpLoadSignForImage DeleteSignForImage SelectSignForMsg InsertSignForMsg DeliveryScan
+// Sign-for: SignFor/UpLoadSignForImage DeleteSignForImage SelectSignForMsg InsertSignForMsg DeliveryScan
 [Collection("api")]
 public class SignForTests(Api api)
 {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J0 Start and errors: Global.Application_Start (routes, CORS, JSON dates), Application_Error, CommonController.WriteErroLog
+// Start and errors: Global.Application_Start (routes, CORS, JSON dates), Application_Error, CommonController.WriteErroLog
 [Collection("api")]
 public class StartTests(Api api)
 {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J1 Warehouses: Warehouse/AddWarehouse ModifyWarehouse ForbiddenWarehouse QueryWarehouse
+// Warehouses: Warehouse/AddWarehouse ModifyWarehouse ForbiddenWarehouse QueryWarehouse
 [Collection("api")]
 public class WarehouseTests(Api api)
 {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J27 Waybill entry: WayBill/AddWayBill AddJiYunWayBill ImportWayBill ImportWayBill_ML ModifyWayBill BatchAddWayBill AddWayBillByOperator AddWayBillByExternal BatchAdditionalAddress BatchModifyWayBillAddress SplitWaybill
+// Waybill entry: WayBill/AddWayBill AddJiYunWayBill ImportWayBill ImportWayBill_ML ModifyWayBill BatchAddWayBill AddWayBillByOperator AddWayBillByExternal BatchAdditionalAddress BatchModifyWayBillAddress SplitWaybill
 [Collection("api")]
 public class WayBillEntryTests(Api api)
 {
@@ -103,7 +103,7 @@ public class WayBillEntryTests(Api api)
     [Fact]
     public void ActionsWithAFixedAnswer()
     {
-        // The first commit computes nothing here: BatchAddWayBill always fails without a message, BatchAdditionalAddress
+        // The code computes nothing here: BatchAddWayBill always fails without a message, BatchAdditionalAddress
         // is switched off, AddWayBillByExternal answers "0" to a customer and adds nothing.
         var kit = new Kit(api);
         var batch = Call("BatchAddWayBill", new { kit.Token });

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J31 Expenses, costs, profit: WayBill/SetWayBillExpenses SetWayBillCost ResetWayBillExpenses BatchSetWayBillCost AddWayBillExpense ModifyWayBillExpense DeleteWayBillExpense QueryWayBillCost AuditWaybillCost ModifyWaybillFee QueryAgencyWayBillFee QueryWayBillProfit QueryWayBillProfitByContainer_MF CheckAndWriteOffWayBillExpenses
+// Expenses, costs, profit: WayBill/SetWayBillExpenses SetWayBillCost ResetWayBillExpenses BatchSetWayBillCost AddWayBillExpense ModifyWayBillExpense DeleteWayBillExpense QueryWayBillCost AuditWaybillCost ModifyWaybillFee QueryAgencyWayBillFee QueryWayBillProfit QueryWayBillProfitByContainer_MF CheckAndWriteOffWayBillExpenses
 [Collection("api")]
 public class WayBillExpenseTests(Api api)
 {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J30 Freight: WayBill/CalFreight CalCost TryFreight AppletsTryFreight QueryWayBillFreight QueryWayBillFreightH5 QueryCustoemrFreightCount QueryWayBillUpdateFreight BatchBackSetFreight
+// Freight: WayBill/CalFreight CalCost TryFreight AppletsTryFreight QueryWayBillFreight QueryWayBillFreightH5 QueryCustoemrFreightCount QueryWayBillUpdateFreight BatchBackSetFreight
 [Collection("api")]
 public class WayBillFreightTests(Api api)
 {
@@ -59,7 +59,7 @@ public class WayBillFreightTests(Api api)
     [Fact]
     public void ActionsWithAFixedAnswer()
     {
-        // The first commit computes no freight or cost here: CalFreight answers a cost of 0, CalCost an empty fee,
+        // The code computes no freight or cost here: CalFreight answers a cost of 0, CalCost an empty fee,
         // TryFreight false; AppletsTryFreight filters a result that nothing made and fails for a customer.
         var kit = new Kit(api);
         var waybill = new { kit.Token, Marks = "M1-" + kit.Tag, QTY = 1, Volume = 0.8, Weight = 50, PortId = 4, ShippingChannelId = 10 };

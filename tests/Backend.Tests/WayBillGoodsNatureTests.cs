@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J34 Goods nature and channels: WayBill/BatchModifyCargoStowageMode BatchModifyShippingChannel BatchModifyIDNGoodsNature BatchModifyCNGoodsNature BatchConfirmIDNGoodsNature BatchBackConfirmIDNGoodsNature
+// Goods nature and channels: WayBill/BatchModifyCargoStowageMode BatchModifyShippingChannel BatchModifyIDNGoodsNature BatchModifyCNGoodsNature BatchConfirmIDNGoodsNature BatchBackConfirmIDNGoodsNature
 [Collection("api")]
 public class WayBillGoodsNatureTests(Api api)
 {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J36 Invoices: WayBill/ImportWayBillInvoice BatchAddWaybillInvoice AddWayBillInvoice ModifyWayBillInvoice DeleteWayBillInvoice QueryWayBillInvoice QueryCustomerInvoiceInfo
+// Invoices: WayBill/ImportWayBillInvoice BatchAddWaybillInvoice AddWayBillInvoice ModifyWayBillInvoice DeleteWayBillInvoice QueryWayBillInvoice QueryCustomerInvoiceInfo
 [Collection("api")]
 public class WayBillInvoiceTests(Api api)
 {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J32 Payment status: WayBill/QueryWayBillPayment WayBillPaid ReturnWayBillPaymentStatus
+// Payment status: WayBill/QueryWayBillPayment WayBillPaid ReturnWayBillPaymentStatus
 [Collection("api")]
 public class WayBillPaymentTests(Api api)
 {

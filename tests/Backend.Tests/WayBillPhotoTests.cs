@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J35 Photos and files: WayBill/uploadfile uploadVideofile WaybillInspection QueryWaybillPhoto WaybillPhotograph UpdateWaybillGoodsImage QueryWaybillReturnedPhoto WaybillSignForPhotograph BatchWaybillSignForPhotograph
+// Photos and files: WayBill/uploadfile uploadVideofile WaybillInspection QueryWaybillPhoto WaybillPhotograph UpdateWaybillGoodsImage QueryWaybillReturnedPhoto WaybillSignForPhotograph BatchWaybillSignForPhotograph
 [Collection("api")]
 public class WayBillPhotoTests(Api api)
 {

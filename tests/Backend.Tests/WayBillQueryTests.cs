@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J28 Waybill queries: WayBill/QueryWayBill QueryWayBillSpeed QueryWayBillDetailsList QueryWayBillDetailById QueryWayBillDetail QueryWayBillbyH5 QueryGroupWayBillbyH5 QueryWrongWayBill QueryOrderOperateLog QueryWayBillReportForm test
+// Waybill queries: WayBill/QueryWayBill QueryWayBillSpeed QueryWayBillDetailsList QueryWayBillDetailById QueryWayBillDetail QueryWayBillbyH5 QueryGroupWayBillbyH5 QueryWrongWayBill QueryOrderOperateLog QueryWayBillReportForm test
 [Collection("api")]
 public class WayBillQueryTests(Api api)
 {
@@ -46,7 +46,7 @@ public class WayBillQueryTests(Api api)
     [Fact]
     public void QueriesWithAFixedOrEmptyAnswer()
     {
-        // QueryWrongWayBill answers no list (the first commit queries nothing); QueryGroupWayBillbyH5 lists only group
+        // QueryWrongWayBill answers no list (the code queries nothing); QueryGroupWayBillbyH5 lists only group
         // waybills (FGROUPID > 0), such as the seed's HQ000004G; test answers an empty success to a GET.
         var kit = new Kit(api);
         long id = kit.AddWayBill(1);

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J37 Receivables: WayBill/GenerateReceivableInfo BatchAuditReceivable QueryWayBillReceivableById SaveReceivableInfo BatchModifyReceivableInfo DeleteReceivableInfo BatchSaveReceivableInfo QueryUnverifiedWayBillReceivable
+// Receivables: WayBill/GenerateReceivableInfo BatchAuditReceivable QueryWayBillReceivableById SaveReceivableInfo BatchModifyReceivableInfo DeleteReceivableInfo BatchSaveReceivableInfo QueryUnverifiedWayBillReceivable
 [Collection("api")]
 public class WayBillReceivableTests(Api api)
 {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J38 Statements: WayBill/GenerateStatementInfo VerifyStatement QueryWayBillStatementById WithdrawStatement ModifyStatementAccount
+// Statements: WayBill/GenerateStatementInfo VerifyStatement QueryWayBillStatementById WithdrawStatement ModifyStatementAccount
 [Collection("api")]
 public class WayBillStatementTests(Api api)
 {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J33 Status changes: WayBill/CancelShipmentWayBill DeleteWayBill ChangeTrackNO RelateCustomer RelateSaler WayBillReceiving UpdateCompleteWayBill ReturnedWayBill WayBillVoided WayBillAbnormal QueryWaybillAbnormal WayBillPutShelf UpdateWaybillPrintCount
+// Status changes: WayBill/CancelShipmentWayBill DeleteWayBill ChangeTrackNO RelateCustomer RelateSaler WayBillReceiving UpdateCompleteWayBill ReturnedWayBill WayBillVoided WayBillAbnormal QueryWaybillAbnormal WayBillPutShelf UpdateWaybillPrintCount
 [Collection("api")]
 public class WayBillStatusTests(Api api)
 {

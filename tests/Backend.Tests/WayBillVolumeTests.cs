@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J29 Volumes: WayBill/AddWayBillVolumeByMainId ModifyWayBillVolume DeleteWayBillVolume ClearWayBillVolume ModifyWayBillCVolume CopyWayBillVolume BatchResetBoxNo
+// Volumes: WayBill/AddWayBillVolumeByMainId ModifyWayBillVolume DeleteWayBillVolume ClearWayBillVolume ModifyWayBillCVolume CopyWayBillVolume BatchResetBoxNo
 [Collection("api")]
 public class WayBillVolumeTests(Api api)
 {

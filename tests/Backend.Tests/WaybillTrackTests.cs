@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J15 Waybill tracks: Track/BacthAddWayBillTrack AddWayBillTrack DelWayBillTrack QueryWayBillTrack QueryWayBillTrackbyExternal QuerySupportTrackInfo
+// Waybill tracks: Track/BacthAddWayBillTrack AddWayBillTrack DelWayBillTrack QueryWayBillTrack QueryWayBillTrackbyExternal QuerySupportTrackInfo
 [Collection("api")]
 public class WaybillTrackTests(Api api)
 {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J41 WeChat codes: WxPay/CreateWxCode CreateWxCode_GZH
+// WeChat codes: WxPay/CreateWxCode CreateWxCode_GZH
 [Collection("api")]
 public class WeChatCodeTests(Api api)
 {

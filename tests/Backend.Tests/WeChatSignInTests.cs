@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Backend.Tests;
 
-// J40 WeChat sign-in: WxPay/WxXiaoChengXvLogin WxLogin WxGzhLogin BindWxGzhLogin CheckIsFollow WxPcLogin GetWXInfo test
+// WeChat sign-in: WxPay/WxXiaoChengXvLogin WxLogin WxGzhLogin BindWxGzhLogin CheckIsFollow WxPcLogin GetWXInfo test
 [Collection("api")]
 public class WeChatSignInTests(Api api)
 {
