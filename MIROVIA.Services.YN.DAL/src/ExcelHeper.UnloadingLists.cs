@@ -422,13 +422,7 @@ namespace MIROVIA.Services.YN.DAL
                         {
                             sendWaybillModels[i].ShippingMarksNumber = sendWaybillModels[i].ShippingMarksNumber.Substring(0, 28);
                         }
-                        string sheetSuffix = "(" + (i + 1).ToString() + ")";
-                        string sheetMark = sendWaybillModels[i].ShippingMarksNumber == null ? "唛头" : RemoveSpecialCharacter(sendWaybillModels[i].ShippingMarksNumber);
-                        if (sheetMark.Length > 31 - sheetSuffix.Length)
-                        {
-                            sheetMark = sheetMark.Substring(0, 31 - sheetSuffix.Length);
-                        }
-                        worksheet.Name = sheetMark + sheetSuffix;
+                        worksheet.Name = SheetName(sendWaybillModels[i].ShippingMarksNumber == null ? "唛头" : RemoveSpecialCharacter(sendWaybillModels[i].ShippingMarksNumber), "(" + (i + 1).ToString() + ")");
                         //唛头
                         string ShippingMarksNumber = sendWaybillModels[i].ShippingMarksNumber;
                         string LoadingDate = sendWaybillModels[i].LoadingDate;
