@@ -422,6 +422,7 @@ namespace MIROVIA.Services.YN.DAL
             try
             {
                 string strWHere = " 1=1 ";
+                var parameters = new DynamicParameters(receivedCouponModel);
                 if (!string.IsNullOrWhiteSpace(receivedCouponModel.CreateDate))
                 {
                     var CreateDates = receivedCouponModel.CreateDate.Split(new string[] { " - " }, StringSplitOptions.None);
@@ -429,8 +430,8 @@ namespace MIROVIA.Services.YN.DAL
                     strWHere += $@" and DATEDIFF(dd,a.FCreateDate,'{begDate}')<=0 ";
                     if (CreateDates.Length > 1)
                     {
-                        var endDate = CreateDates[1].Replace("'", "''");
-                        strWHere += $@" and DATEDIFF(dd,a.FCreateDate,'{endDate}')>=0 ";
+                        strWHere += " and DATEDIFF(dd,a.FCreateDate,@CreateDateTo)>=0 ";
+                        parameters.Add("CreateDateTo", CreateDates[1]);
                     }
                     receivedCouponModel.CreateDate = null;
                 }
@@ -446,7 +447,7 @@ namespace MIROVIA.Services.YN.DAL
                                                 Convert(nvarchar,a.FCREATEDATE,20) CreateDate,isnull(FWAYBILLID,0) IsUsed,Convert(nvarchar,FENDDATE,23) EndDate,
                                                 isnull(FISDISABLE,0) IsDisable,Convert(nvarchar,FDISABLEDATE,20) DisableDate from T_BD_CUSTOMER_COUPON a 
                                                 left join T_BD_CUSTOMER b on b.FId=a.FCUSTOMERID  where {strWHere} order by CREATEDATE desc";
-                    lists = conn.Query<ReceivedCouponModel>(query, receivedCouponModel).ToList();
+                    lists = conn.Query<ReceivedCouponModel>(query, parameters).ToList();
                     return lists;
                 }
             }
