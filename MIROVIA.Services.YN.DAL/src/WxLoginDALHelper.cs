@@ -148,6 +148,7 @@ namespace MIROVIA.Services.YN.DAL
             wxAccessTokenModel.Appid = companyInfo.GzhAppid;
             wxAccessTokenModel.Secret = companyInfo.GzhAppKey;
 
+            wxAccessTokenModel.openid = null;
             if (!string.IsNullOrWhiteSpace(wxAccessTokenModel.Code) && !string.IsNullOrWhiteSpace(wxAccessTokenModel.Appid) && !string.IsNullOrWhiteSpace(wxAccessTokenModel.Secret))
             {
 

@@ -36,6 +36,10 @@ public class WeChatSignInTests(Api api)
         Assert.Equal(("1", "微信公众号用户", "1"), ((string)official["IsFirst"], (string)official["Remarks"], (string)official["Company"]));
         var officialAgain = Call("WxGzhLogin", new { Code = "oa" + tag, Company = "1" })["data"];
         Assert.Equal(((long)official["Id"], ""), ((long)officialAgain["Id"], (string)officialAgain["IsFirst"]));
+        // A stored openid or mini-program openid sent without a login code signs no one in.
+        JsonNode Stored(JsonNode customer) => api.Post("Currency/GetDataList", new { Token = Api.Token(1, 1), bm表名 = "T_BD_CUSTOMER", fhdtj返回的条件 = $" and FID={customer["Id"]}" })["data"][0];
+        Assert.Equal(1, (int)Call("WxGzhLogin", new { Company = "1", openid = (string)Stored(official)["FOPENID"] })["code"]);
+        Assert.Equal(1, (int)Call("WxGzhLogin", new { Company = "1", type = "小程序", APPOPENID = (string)Stored(applet)["FAPPOPENID"] })["code"]);
 
         var pc = Call("WxPcLogin", new { Code = "pc" + tag, Company = "1" });
         Assert.Equal("微信扫码用户", (string)pc["data"]["Remarks"]);

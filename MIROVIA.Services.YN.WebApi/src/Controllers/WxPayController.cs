@@ -610,6 +610,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             {
                 UserSession LoginSession = new UserSession();
                 LoginSession.LoginCompany = CommonCache.GetCompanyName(ControllerContext.Request.RequestUri.ToString().ToLower());
+                weiXinAccessTokenModel.type = null;
                 customerModel = WxLoginDALHelper.WxGzhLogin(weiXinAccessTokenModel, LoginSession);
                 if (customerModel != null)
                 {
