@@ -12,5 +12,6 @@ namespace MIROVIA.Services.YN.Model
         public string createDate { get; set; }
         public string finishDate { get; set; }
         public string serialNumber { get; set; }
+        public string Token { get; set; }
     }
 }

@@ -78,10 +78,12 @@ public class PaymentTests(Api api)
         string finished = DateTime.Now.ToString("yyyyMMddHHmmss");
         string Callback(string productCode, string orderNo, string status, decimal amount, string serialNumber)
         {
-            var callback = Call("requestEncryptByAES", new { productCode, orderNo, orderStatus = status, orderAmount = amount, finishDate = finished, serialNumber })["data"];
+            var callback = Call("requestEncryptByAES", new { Token = staff, productCode, orderNo, orderStatus = status, orderAmount = amount, finishDate = finished, serialNumber })["data"];
             var answer = http.PostAsync(api.BaseUrl + "api/WxPay/WxPayCallback", new StringContent(callback.ToJsonString(), Encoding.UTF8, "application/json")).Result;
             return answer.Content.ReadAsStringAsync().Result;
         }
+        // Callback content is made for staff only; without a token none is made.
+        Assert.Equal(1, (int)Call("requestEncryptByAES", new { productCode = "WXPAYOA", orderNo = "CZ_" + finished, orderStatus = "SUCCESS", orderAmount = 80, finishDate = finished, serialNumber = "HLB" + finished })["code"]);
         Assert.Equal("Fail", Callback("WXPAYSCAN", "CZ_" + finished, "FAIL", 0, (string)receipts[0]["SerialNumber"]));
         Assert.Equal("SUCCESS", Callback("ALIPAYSCAN", "CZ_" + finished, "SUCCESS", 80, (string)receipts[1]["SerialNumber"]));
         var noted = Receipts();

@@ -888,6 +888,14 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
 
             string key = "";
             string sign = "";
+            UserSession LoginSession = new UserSession();
+            if (!CommonFunctionHelper.ValidSession(hlbContent.Token, out LoginSession))
+            {
+                httpResponse.code = HttpResponseCode.Fail;
+                httpResponse.msg = string.Format("身份识别错误，请重新登录！");
+                return Json(httpResponse);
+            }
+            hlbContent.Token = null;
 
             if (hlbContent.productCode.Equals("ALIPAYSCAN"))
             {
