@@ -41,6 +41,9 @@ public class CustomerTests(Api api)
         var detail = Call("QueryCustomerDetail", new { Token = token, Id = budi, ForbidStatus = "0" })["data"];
         Assert.Equal(("Toko Budi Jaya " + tag, "0819", link, 14L, "VIP2"),
             ((string)detail["Name"], (string)detail["Tel"], (string)detail["ImageUrl"], (long)detail["SchemeId"], (string)detail["SchemeName"]));
+        // A customer's own token changes its own record, whatever Id it sends.
+        Assert.Equal(0, (int)Call("ModifyCustomer", new { Token = new Kit(api).CustomerToken(budiNumber), Id = sari, Name = "Toko Budi Baru " + tag })["code"]);
+        Assert.Equal(("Toko Budi Baru " + tag, "Toko Sari " + tag), ((string)Call("QueryCustomerDetail", new { Token = token, Id = budi, ForbidStatus = "0" })["data"]["Name"], (string)Call("QueryCustomerDetail", new { Token = token, Id = sari, ForbidStatus = "0" })["data"]["Name"]));
         var numbered = Assert.Single(Call("QueryCustomerNumer", new { Token = token, Number = budiNumber })["data"].AsArray());
         Assert.Equal((budi, 3L, 1.5m, 0m), ((long)numbered["Id"], (long)numbered["ReturnId"], (decimal)numbered["WeightRebate"], (decimal)numbered["VolumeRebate"]));
 

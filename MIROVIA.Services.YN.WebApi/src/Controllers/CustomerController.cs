@@ -20,8 +20,13 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
         private log4net.ILog logger = log4net.LogManager.GetLogger("logger");
 
         [HttpPost]
-        public int UpdateHistoryData()
+        public int UpdateHistoryData(CustomerModel customerModel)
         {
+            var session = new UserSession();
+            if (!CommonFunctionHelper.ValidSession(customerModel?.Token, out session))
+            {
+                return 0;
+            }
             // 把所有数据一次性取出来
             string strSql = @"insert  [T_BD_CUSTOMERSTATEMENT](FCUSTOMERID,FSTATEMENTID,FRECEIPTID,FAMOUNT,FTRANSACTIONTYPE,FPAYDATE,FCREATEDATE,FREMARKS) 
 select FCUSTOMERID,11537,FID,FAMOUNT,0,FCREATEDATE,FCREATEDATE,'充值审核添加' from T_AR_RECEIPT t1 where FAUDITSTATUS=1 order by t1.FCREATEDATE ;
@@ -41,7 +46,7 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
                 var query = dt.Rows[i];
                 if (customerAmout != query["FCUSTOMERID"].ToString())
                 {
-                    amount = Transformation.ToDecimal(query["FAMOUNT"]);
+                    amount = Transformation.ToInt(query["FTRANSACTIONTYPE"]) == 0 ? Transformation.ToDecimal(query["FAMOUNT"]) : -Transformation.ToDecimal(query["FAMOUNT"]);
                     customerAmout = query["FCUSTOMERID"].ToString();
                 }
                 else
@@ -115,12 +120,13 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
             var session = new UserSession();
             try
             {
-                if (!CommonFunctionHelper.ValidSession(customerModel.Token, out session)&& !CommonFunctionHelper.ExternalValidSession(customerModel.Token, out session))
+                bool isInternalSession = CommonFunctionHelper.ValidSession(customerModel.Token, out session);
+                if (!isInternalSession && !CommonFunctionHelper.ExternalValidSession(customerModel.Token, out session))
                 {
                     response.msg = $"身份识别错误，请重新登录！";
                     return Json(response);
                 }
-                if (customerModel.FormNO != null && customerModel.FormNO.ToUpper()== "SELF")
+                if (!isInternalSession || (customerModel.FormNO != null && customerModel.FormNO.ToUpper()== "SELF"))
                 {
                     customerModel.Id = session.UserId;
                 }
@@ -476,6 +482,10 @@ select FID,FCREATEDATE,FAMOUNT,FBALANCE,FTRANSACTIONTYPE,FCUSTOMERID,(SELECT top
                         {
                             response.msg = $"小程序必须传入客户才可以查询！";
                             return Json(response);
+                        }
+                        if (CommonFunctionHelper.ExternalValidSession(v_CustomerBalanceModel.Token, out session))
+                        {
+                            v_CustomerBalanceModel.Id = session.UserId.ToString();
                         }
                     }
                 }
