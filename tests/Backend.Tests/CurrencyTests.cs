@@ -15,7 +15,9 @@ public class CurrencyTests(Api api)
     {
         string token = Api.Token(1, 1), tag = Guid.NewGuid().ToString("N")[..6];
         string customer = ((long)api.Post("WxPay/WxGzhLogin", new { Code = "shop" + tag, Company = "1" })["data"]["Id"]).ToString();
-        var goods = Call("MakeData", new { Token = token, bm表名 = "商品信息", tjdsz提交的数组 = new[] { new { 商品Id = "T" + tag, 商品名称 = "男士T恤", 商铺名称 = "Toko " + tag }, new { 商品Id = "S" + tag, 商品名称 = "运动鞋", 商铺名称 = "Toko " + tag } } });
+        // A statement sent along with the rows (qtyj其它语句) is not run.
+        var goods = Call("MakeData", new { Token = token, bm表名 = "商品信息", tjdsz提交的数组 = new[] { new { 商品Id = "T" + tag, 商品名称 = "男士T恤", 商铺名称 = "Toko " + tag }, new { 商品Id = "S" + tag, 商品名称 = "运动鞋", 商铺名称 = "Toko " + tag } },
+            qtyj其它语句 = $"update 商品信息 set 商品名称=N'帽子' where 商品Id=N'T{tag}';" });
         Assert.Equal(("保存成功", 2), ((string)goods["msg"], ((string)goods["data"]).Split(',').Length));
         string order = (string)Call("MakeData", new { Token = token, sbcs识别参数 = "Order", tjdsz提交的数组 = new[] { new { 订单号 = "DG" + tag, 状态 = "待审核", 创建人 = customer, 总费用 = "191" } } })["data"];
         string guid = (string)Call("GetDataList", new { Token = token, sbcs识别参数 = "Order", qttjz前台提交值 = new { Fid = order } })["data"][0]["FGUID"];
@@ -65,7 +67,7 @@ public class CurrencyTests(Api api)
     {
         string token = Api.Token(1, 1), tag = Guid.NewGuid().ToString("N")[..6].ToUpper(), container = "TCNU" + Random.Shared.Next(1000000, 10000000);
         string[] budi = { $"LW{tag}-01", "182.5", "1.26", "12", "Budi", "鞋子", "Jl. Sudirman 1, Jakarta", "081234567890" };
-        string[] siti = { $"LW{tag}-02", "60", "0.4", "5", "Siti", "衣服", "Jl. Thamrin 2, Jakarta", "081298765432" };
+        string[] siti = { $"LW{tag}-02", "60", "0.4", "5", "Siti", "衣服", "Jl. Thamrin 2, Jakarta (Sarinah's)", "081298765432" };
         var imported = Import(token, "导入LWYXHE装箱单", PackingList(container, budi, siti));
         Assert.Equal(("全部导入成功", 2), ((string)imported["msg"], (int)imported["count"]));
 
@@ -77,6 +79,8 @@ public class CurrencyTests(Api api)
         Assert.Equal(new[] { "Budi", "Siti" }, lines.Select(l => (string)l["FCONSIGNEE"]));
         Assert.Equal(new[] { "鞋子", "衣服" }, lines.Select(l => (string)l["FGOODSNAME"]));
         Assert.Equal(new[] { 12, 5 }, lines.Select(l => (int)l["FCTN"]));
+        var found = Call("GetPageList", new { Token = token, sbcs识别参数 = "装箱单列表", page = 1, limit = 10, sidx = "a.FMARKNO", qttjz前台提交值 = new { FMARKNO = "LW" + tag, FADDRESS = "Sarinah's" } })["data"];
+        Assert.Equal(siti[0], (string)Assert.Single(found.AsArray())["FDONO"]);
 
         // The list sent again with a corrected count updates the lines of those marks.
         budi[3] = "13";

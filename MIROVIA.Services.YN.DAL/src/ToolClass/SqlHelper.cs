@@ -200,7 +200,7 @@ namespace MIROVIA.Services.YN.DAL.ToolClass
         /// 校验表名或列名（名称拼进 SQL，只允许字母、数字、下划线、点和方括号）
         /// </summary>
         /// <param name="Name"></param>
-        private static void CheckName(string Name)
+        public static void CheckName(string Name)
         {
             if (string.IsNullOrWhiteSpace(Name) || !Regex.IsMatch(Name, @"^[\w\.\[\]]+$"))
                 throw new Exception(string.Format("名称{0}不合法！", Name));

@@ -20,7 +20,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
         Response r = new Response();
         /// <summary>
         /// 通用保存方法：可新增，可编辑
-        /// 传 qtyj其它语句 可执行其它语句
+        /// 在turnConditions中按识别参数设 qtyj其它语句 可执行其它语句
         /// 在MakeData方法中可修改传入的数据，做其它操作
         /// </summary>
         /// <returns></returns> 
@@ -270,6 +270,8 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
 
                     if (!string.IsNullOrWhiteSpace(conds.ycxbm要查询的表名))
                     {
+                        SqlHelper.CheckName(conds.ycxbm要查询的表名);
+                        SqlHelper.CheckName(conds.ycxbl要查询的表列);
                         for (int i = 0; i < retuDatatable.Rows.Count; i++)
                         {
                             for (var j = 0; j < conds.cczd查重字段.Length; j++)
@@ -378,6 +380,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
             conds.IsClient = CommonFunctionHelper.ValidSession(conds.Token, out us);
             conds.IsServer = CommonFunctionHelper.ExternalValidSession(conds.Token, out us);
             conds.userSession = us;
+            conds.qtyj其它语句 = null;
 
 
             switch (conds.sbcs识别参数)
@@ -403,7 +406,7 @@ left join T_SAL_DELIVERYEXPRESS_I f  on e.FID=f.FEXPRESSID
                         " and FNUMBER like '%{0}%'",
                         " and FPaymentStatus in('{0}')",
                         " and FSTATUS in('{0}')",
-                        " and FCUSTOMERID={0}"
+                        " and FCUSTOMERID='{0}'"
                     }, conds.qttjz前台提交值);
                     conds.fhdtj返回的条件 = conds.fhdtj返回的条件.Replace(",", "','");
                     break;
@@ -759,7 +762,7 @@ WayBillStatus.Arrived,us.UserId);
                         " and main.StorageDate<'{0}'",
                         " and main.StorageDate>'{0}'",
                         " and main.Status in('{0}')",
-                        " and main.ShippingChannelId = {0}"
+                        " and main.ShippingChannelId = '{0}'"
                    }, conds.qttjz前台提交值);
                     conds.fhdtj返回的条件 = conds.fhdtj返回的条件.Replace(",", "','");
                     conds.sidx = " Id desc";
@@ -791,7 +794,7 @@ WayBillStatus.Arrived,us.UserId);
             DataRow dr = dt.Rows[0];
             foreach (DataColumn dc in dt.Columns)
             {
-                string columnValue = dr[dc.ColumnName ?? ""].ToString().Trim();
+                string columnValue = dr[dc.ColumnName ?? ""].ToString().Trim().Replace("'", "''");
                 if (string.IsNullOrWhiteSpace(columnValue))
                 {
                     continue;
