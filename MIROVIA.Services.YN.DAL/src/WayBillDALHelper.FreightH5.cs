@@ -105,7 +105,7 @@ namespace MIROVIA.Services.YN.DAL
                     {
                         if (waybillReceivable.FormNO != "DZD") whereSql += " and DATEDIFF(dd,a.StorageDate,@StorageDateBegin)<=0 and DATEDIFF(dd,a.StorageDate,@StorageDateEnd)>=0 "; else whereSql += " and DATEDIFF(dd,a.CreateDate,@StorageDateBegin)<=0 and DATEDIFF(dd,a.CreateDate,@StorageDateEnd)>=0 ";
                         parameters.Add("StorageDateBegin", storageData[0]);
-                        parameters.Add("StorageDateEnd", storageData[1]);
+                        parameters.Add("StorageDateEnd", storageData[storageData.Length - 1]);
                     }
                 }
                 if (!string.IsNullOrWhiteSpace(LoadingDate))//提单日期
@@ -115,7 +115,7 @@ namespace MIROVIA.Services.YN.DAL
                     {
                         if (waybillReceivable.FormNO != "DZD") whereSql += " and DATEDIFF(dd,sc.FLOADINGDATE,@LoadingDateBegin)<=0 and DATEDIFF(dd,sc.FLOADINGDATE,@LoadingDateEnd)>=0 "; else whereSql += " and DATEDIFF(dd,a.CreateDate,@LoadingDateBegin)<=0 and DATEDIFF(dd,a.CreateDate,@LoadingDateEnd)>=0 ";
                         parameters.Add("LoadingDateBegin", storageData[0]);
-                        parameters.Add("LoadingDateEnd", storageData[1]);
+                        parameters.Add("LoadingDateEnd", storageData[storageData.Length - 1]);
                     }
                 }
                 if (!string.IsNullOrWhiteSpace(waybillReceivable.BegEndDate))//账单日期
@@ -125,7 +125,7 @@ namespace MIROVIA.Services.YN.DAL
                     {
                         if (waybillReceivable.FormNO != "DZD") whereSql += " and DATEDIFF(dd,a.StorageDate,@BegEndDateBegin)<=0 and DATEDIFF(dd,a.StorageDate,@BegEndDateEnd)>=0 "; else whereSql += " and DATEDIFF(dd,a.CreateDate,@BegEndDateBegin)<=0 and DATEDIFF(dd,a.CreateDate,@BegEndDateEnd)>=0 ";
                         parameters.Add("BegEndDateBegin", storageData[0]);
-                        parameters.Add("BegEndDateEnd", storageData[1]);
+                        parameters.Add("BegEndDateEnd", storageData[storageData.Length - 1]);
                     }
                 }
                 if (!string.IsNullOrWhiteSpace(AccountPeriod) && AccountPeriod.Contains(" - "))//账期日期

@@ -148,7 +148,7 @@ namespace MIROVIA.Services.YN.DAL
 
                 if (!string.IsNullOrWhiteSpace(_StorageDate))
                 {
-                    // Date ranges are expected as "from - to", split on " - " with its spaces.
+                    // Date ranges are expected as "from - to", split on " - " with its spaces; a single date is both ends.
                     // Both DATEDIFF tests together keep rows whose day lies within the range, with
                     // both ends included.
                     var range = _StorageDate.Split(new string[] { " - " }, StringSplitOptions.None);
@@ -157,7 +157,7 @@ namespace MIROVIA.Services.YN.DAL
                     if (string.IsNullOrWhiteSpace(waybillReceivable.Keywords))
                     {
                         parameters.Add("StorageDateFrom", range[0]);
-                        parameters.Add("StorageDateTo", range[1]);
+                        parameters.Add("StorageDateTo", range[range.Length - 1]);
                         // For statements (DZD) the range applies to the statement's creation date
                         // instead of the storage or loading date.
                         if (waybillReceivable.FormNO != "DZD")
@@ -173,7 +173,7 @@ namespace MIROVIA.Services.YN.DAL
                     if (string.IsNullOrWhiteSpace(waybillReceivable.Keywords))
                     {
                         parameters.Add("LoadingDateFrom", range[0]);
-                        parameters.Add("LoadingDateTo", range[1]);
+                        parameters.Add("LoadingDateTo", range[range.Length - 1]);
                         if (waybillReceivable.FormNO != "DZD")
                             whereStr += " and DATEDIFF(dd,sc.FLOADINGDATE,@LoadingDateFrom)<=0 and DATEDIFF(dd,sc.FLOADINGDATE,@LoadingDateTo)>=0 ";
                         else
@@ -187,7 +187,7 @@ namespace MIROVIA.Services.YN.DAL
                     if (string.IsNullOrWhiteSpace(waybillReceivable.Keywords))
                     {
                         parameters.Add("BegEndDateFrom", range[0]);
-                        parameters.Add("BegEndDateTo", range[1]);
+                        parameters.Add("BegEndDateTo", range[range.Length - 1]);
                         if (waybillReceivable.FormNO != "DZD")
                             whereStr += " and DATEDIFF(dd,a.StorageDate,@BegEndDateFrom)<=0 and DATEDIFF(dd,a.StorageDate,@BegEndDateTo)>=0 ";
                         else

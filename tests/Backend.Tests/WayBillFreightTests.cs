@@ -36,6 +36,10 @@ public class WayBillFreightTests(Api api)
         // The customer sees its own freight; staff count the customer's waybills.
         var own = Assert.Single(Call("QueryWayBillFreightH5", new { Token = kit.CustomerToken(), FormNO = "DSH" })["data"].AsArray());
         Assert.Equal((number, 960m), ((string)own["Number"], (decimal)own["Amount"]));
+        // A single day in a date filter is that day alone.
+        string today = DateTime.Now.ToString("yyyy-MM-dd");
+        Assert.Single(Call("QueryWayBillFreightH5", new { Token = kit.CustomerToken(), FormNO = "DSH", BegEndDate = today })["data"].AsArray());
+        Assert.Single(Call("QueryWayBillFreight", new { Token = token, FormNO = "DSH", WaybillId = id, BegEndDate = today })["data"].AsArray());
         var count = Assert.Single(Call("QueryCustoemrFreightCount", new { Token = token, Number = kit.CustomerNumber })["data"].AsArray());
         Assert.Equal((kit.CustomerName, 1), ((string)count["CustomerName"], (int)count["WaybillCount"]));
     }
