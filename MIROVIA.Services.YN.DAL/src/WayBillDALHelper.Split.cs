@@ -210,11 +210,11 @@ namespace MIROVIA.Services.YN.DAL
                                     //原单单件金额
                                     unitVolume = Math.Round(Convert.ToDecimal(item.Amount / (item.QTY * item.PCS)), 2);
                                     //拆分单金额
-                                    decimal? splitAmount = item.PCS * item.Price * item.SplitQty;
+                                    decimal? splitAmount = item.PCS * unitVolume * item.SplitQty;
                                     //如果拆分单金额小于原单金额，则原单剩余金额为原单金额减去拆分单金额
                                     if (splitAmount < item.Amount)
                                     {
-                                        ramount = Math.Round(Convert.ToDecimal(item.Amount - item.PCS * item.Price * item.SplitQty), 2);
+                                        ramount = Math.Round(Convert.ToDecimal(item.Amount - item.PCS * unitVolume * item.SplitQty), 2);
                                     }
                                 }
                             }

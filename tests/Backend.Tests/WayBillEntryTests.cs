@@ -85,10 +85,10 @@ public class WayBillEntryTests(Api api)
         string number = kit.Number(1);
         long id = kit.AddWayBill(1, new { QTY = 5 });
         kit.Receive(id, 50, 40, 30, 2, 10);
-        long shoes = kit.Receive(id, 60, 40, 30, 3, 8, new { GoodsName = "鞋子" });
+        long shoes = kit.Receive(id, 60, 40, 30, 3, 8, new { GoodsName = "鞋子", Amount = 30 });
 
-        // One of the three boxes of shoes goes to the new waybill.
-        var line = new { PackagingId = shoes, SplitQty = 1, QTY = 3, Length = 60, Width = 40, Height = 30, Volume = 0.216, UnitVolume = 0.072, Weight = 24, UnitWeight = 8, GoodsName = "鞋子" };
+        // One of the three boxes of shoes goes to the new waybill; without a unit price the line keeps 2/3 of its amount.
+        var line = new { PackagingId = shoes, SplitQty = 1, QTY = 3, Length = 60, Width = 40, Height = 30, Volume = 0.216, UnitVolume = 0.072, Weight = 24, UnitWeight = 8, Amount = 30, GoodsName = "鞋子" };
         Assert.Equal($"订单{number}拆分成功！", (string)Call("SplitWaybill", new { kit.Token, Id = id, Number = number, VolumeCollection = new[] { line } })["msg"]);
 
         var parent = kit.Bill(number + "-A");
@@ -96,6 +96,7 @@ public class WayBillEntryTests(Api api)
         Assert.Equal((4, 0.264m, 36m), ((int)parent["QTY"], (decimal)parent["Volume"], (decimal)parent["Weight"]));
         Assert.Equal((1, 0.072m, 8m, "鞋子"), ((int)split["QTY"], (decimal)split["Volume"], (decimal)split["Weight"], (string)split["GoodsName"]));
         Assert.Equal((long)split["Id"], (long)parent["SplitWaybillId"]);
+        Assert.Equal(20m, (decimal)Assert.Single(kit.Rows("T_SAL_WAYBILL_V", $" and FID={shoes}"))["FAMOUNT"]);
         var again = Call("SplitWaybill", new { kit.Token, Id = id, VolumeCollection = new[] { line } });
         Assert.Equal("已拆分的收货单不可重复拆分。", (string)again["msg"]);
     }
