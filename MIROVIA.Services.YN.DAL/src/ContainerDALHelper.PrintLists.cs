@@ -431,7 +431,7 @@ namespace MIROVIA.Services.YN.DAL
                         f.FAMOUNT as Freight,f.FSYSMBOL as YFSysbol,
                         g.FAMOUNT as Tax,g.FSYSMBOL as XFSYFSysbol,
                         h.FAMOUNT as CustomsClearanceFee,h.FSYSMBOL as QGFSysbol,
-                        i.FAMOUNT as OtherFee,f.FSYSMBOL as QGFSysbol  ,a.PsRemarks  
+                        i.FAMOUNT as OtherFee  ,a.PsRemarks  
 
                         from V_SAL_WayBill a 
                         left join  V_SAL_WayBill_fee b on a.Id=b.Id

@@ -63,10 +63,12 @@ public class ContainerDocumentTests(Api api)
         var unloading = Open("PrintUnloadingList", new { Token = token, InsideNOCollection = new[] { ins } });
         Assert.Equal(new[] { ins, "5" }, unloading["B1", "C6"]);
         Assert.Equal(new[] { $"{mark}|2|含电池", $"{mark}|3|轻放" }, unloading.Rows("B C F", 3, 4));
-        // One sheet per waybill: its declared goods under the container and marks.
+        // One sheet per waybill: its declared goods under the container and marks, and its fees to collect, each in its currency.
+        Call("WayBill/AddWayBillExpense", new { Token = token, WayBillId = ids[0], FeeTypeId = 2, CurrencyId = 1, PaymentMethod = "到付", Amount = 300, ExchangeRate = 1 });
+        Call("WayBill/AddWayBillExpense", new { Token = token, WayBillId = ids[0], FeeTypeId = 12, CurrencyId = 2, PaymentMethod = "到付", Amount = 50, ExchangeRate = 0.65 });
         var commercial = Open("PrintCommercialInvoiceList", new { Token = token, InsideNO = ins });
-        Assert.Equal(new[] { $"{ins}|{mark}|2|蓝牙耳机|40", $"{ins}|{mark}|3|女装连衣裙|60" },
-            commercial.Sheets.Select((_, i) => string.Join("|", commercial.Cells(i, "B2", "B3", "G5", "B8", "C8"))).Order(StringComparer.Ordinal));
+        Assert.Equal(new[] { $"{ins}|{mark}|2|蓝牙耳机|40|Carriage: \n 0.00|Permit: \n 0.00", $"{ins}|{mark}|3|女装连衣裙|60|Carriage:(¥) \n 300.00|Permit:(RM) \n 50.00" },
+            commercial.Sheets.Select((_, i) => string.Join("|", commercial.Cells(i, "B2", "B3", "G5", "B8", "C8", "C6", "D6"))).Order(StringComparer.Ordinal));
         var waybillData = Open("ExportWaybillData", new { Token = token, Id = container, InsideNO = ins });
         Assert.Equal(new[] { $"{mark}|{n1}|女装连衣裙|3", $"{mark}|{n2}|蓝牙耳机|2" }, waybillData.Rows("A C D J", 2, 3));
         foreach (var position in new[] { Open("ExportLoadingPosition", new { Token = token, Id = container, InsideNO = ins }), Open("ExportReceiptForm", new { Token = token, Id = container, InsideNO = ins }) })
