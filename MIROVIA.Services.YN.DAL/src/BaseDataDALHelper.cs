@@ -2155,10 +2155,11 @@ namespace MIROVIA.Services.YN.DAL
                     {
                         queryExpressModel.Id = pureExpressModel.Id;
                     }
-                    else if (queryExpressModel.ExpressNO != null)
+                    else if (pureExpressModel.ExpressNO != null)
                     {
                         queryExpressModel.ExpressNO = pureExpressModel.ExpressNO;
                     }
+                    expressModel = ExpressDALHelper.QueryExpress(queryExpressModel).FirstOrDefault() ?? new ExpressModel();
                 }
                 else
                 {
