@@ -488,10 +488,11 @@ ids);
                                                 FNEXT_LOCATION as NEXT_LOCATION,FTRACKING_CODE as TRACKING_CODE,FTRANSIT_LOCATION as TRANSIT_LOCATION 
                                                 from T_BD_LINECLEARTRACK where  FDOCKNO in @DockNos ");
                         var consignmentTracksInfo = conn.Query<ConsignmentTrack>(sql, new { DockNos = dockNos }, tran).ToList();
-                        // Except compares with ConsignmentTrack's equality. Incoming events equal
-                        // to stored rows are dropped, and only the remaining events decide which
-                        // dock numbers are rewritten.
-                        consignmentTracks = consignmentTracks.Except(consignmentTracksInfo).ToList();
+                        // Except compares with ConsignmentTrack's equality. Only dock numbers with
+                        // an incoming event not yet stored are rewritten, with all their incoming
+                        // events; the other dock numbers are left as stored.
+                        var newDockNos = consignmentTracks.Except(consignmentTracksInfo).Select(i => i.DOCKNO).ToList();
+                        consignmentTracks = consignmentTracks.Where(i => newDockNos.Contains(i.DOCKNO)).ToList();
                     }
 
                     var DOCKNOs = consignmentTracks.Select(i => i.DOCKNO).ToList();
