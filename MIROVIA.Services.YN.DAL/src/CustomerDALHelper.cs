@@ -620,9 +620,8 @@ namespace MIROVIA.Services.YN.DAL
             CustomerModel customer = new CustomerModel();
             try
             {
-                // Any non-empty status is replaced with "0", so a supplied status always asks for
-                // customers that are not disabled.
-                if (!string.IsNullOrWhiteSpace(customerModel.ForbidStatus))
+                // Without a status, the detail asks for a customer that is not disabled ("0").
+                if (string.IsNullOrWhiteSpace(customerModel.ForbidStatus))
                 {
                     customerModel.ForbidStatus = "0";
                 }
@@ -1726,7 +1725,7 @@ namespace MIROVIA.Services.YN.DAL
                 }
                 if (!string.IsNullOrWhiteSpace(customerModel.Number))
                 {
-                    strWhere += $" CONVERT(varchar, Id) = '{ customerModel.Number.Trim().Replace("'", "''")}' or Number = '{customerModel.Number.Trim().Replace("'", "''")}'";
+                    strWhere += (strWhere.Length > 0 ? " or" : "") + $" CONVERT(varchar, Id) = '{ customerModel.Number.Trim().Replace("'", "''")}' or Number = '{customerModel.Number.Trim().Replace("'", "''")}'";
                 }
                 // At least one of Id or Number is required.
                 if (string.IsNullOrWhiteSpace(strWhere))

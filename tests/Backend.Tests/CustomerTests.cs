@@ -38,7 +38,7 @@ public class CustomerTests(Api api)
         Assert.Equal(0, (int)Call("ModifyCustomer", new { Token = token, Id = budi, Name = "Toko Budi Jaya " + tag, Tel = "0819", ImageUrl = link })["code"]);
         Assert.Equal(0, (int)Call("ModifyCustomerPrice", new { Token = token, Number = $"{budi},{sari}", SchemeId = 14 })["code"]);
         Assert.Equal(0, (int)Call("ModifyCustomerReturn", new { Token = token, Number = $"{budi}", ReturnId = 3, WeightRebate = 1.5, VolumeRebate = -2 })["code"]);
-        var detail = Call("QueryCustomerDetail", new { Token = token, Id = budi, ForbidStatus = "0" })["data"];
+        var detail = Call("QueryCustomerDetail", new { Token = token, Id = budi })["data"];
         Assert.Equal(("Toko Budi Jaya " + tag, "0819", link, 14L, "VIP2"),
             ((string)detail["Name"], (string)detail["Tel"], (string)detail["ImageUrl"], (long)detail["SchemeId"], (string)detail["SchemeName"]));
         // A customer's own token changes its own record, whatever Id it sends.
@@ -46,6 +46,7 @@ public class CustomerTests(Api api)
         Assert.Equal(("Toko Budi Baru " + tag, "Toko Sari " + tag), ((string)Call("QueryCustomerDetail", new { Token = token, Id = budi, ForbidStatus = "0" })["data"]["Name"], (string)Call("QueryCustomerDetail", new { Token = token, Id = sari, ForbidStatus = "0" })["data"]["Name"]));
         var numbered = Assert.Single(Call("QueryCustomerNumer", new { Token = token, Number = budiNumber })["data"].AsArray());
         Assert.Equal((budi, 3L, 1.5m, 0m), ((long)numbered["Id"], (long)numbered["ReturnId"], (decimal)numbered["WeightRebate"], (decimal)numbered["VolumeRebate"]));
+        Assert.Equal(new[] { sari, budi }, Call("QueryCustomerNumer", new { Token = token, Id = sari, Number = budiNumber })["data"].AsArray().Select(c => (long)c["Id"]));
 
         // A forbidden customer is left out of the check-in search and the enabled list.
         Assert.Equal(0, (int)Call("ForbiddenCustomer", new { Token = token, IdCollection = new[] { sari }, Status = 1 })["code"]);
