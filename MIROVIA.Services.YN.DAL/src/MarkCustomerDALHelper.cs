@@ -341,7 +341,7 @@ namespace MIROVIA.Services.YN.DAL
 
                 // Marks holds one mark per line. Every line must have text, so a blank line,
                 // including one left by a trailing newline, rejects the whole batch.
-                markGroup = markCustomerModel.Marks.Split('\n').ToList();
+                markGroup = markCustomerModel.Marks.Replace("\r\n", "\n").Split('\n').ToList();
                 if (markGroup == null || !(markGroup.Count > 0))
                 {
                     throw new Exception("至少传入一个唛头！");

@@ -18,7 +18,7 @@ public class MarkCustomerTests(Api api)
         long budi = kit.AddCustomer("MK" + tag + "B"), sari = kit.AddCustomer("MK" + tag + "S");
 
         Assert.Equal(0, (int)Call("AddMarkCustomer", new { Token = token, Mark = "BDJ-" + tag, CustomerId = budi })["code"]);
-        Assert.Equal(0, (int)Call("BatchAddMarkCustomer", new { Token = token, Marks = $"SRI1-{tag}\nSRI2-{tag}", CustomerId = sari })["code"]);
+        Assert.Equal(0, (int)Call("BatchAddMarkCustomer", new { Token = token, Marks = $"SRI1-{tag}\r\nSRI2-{tag}", CustomerId = sari })["code"]);
         var saris = Query(new { Token = token, CustomerId = sari });
         Assert.Equal(new[] { "SRI2-" + tag, "SRI1-" + tag }, saris.Select(m => (string)m["Mark"]));
         Assert.All(saris, m => Assert.Equal(("MK" + tag + "S", "Toko MK" + tag + "S"), ((string)m["CustomerNumber"], (string)m["CustomerName"])));
