@@ -229,6 +229,11 @@ namespace MIROVIA.Services.YN.DAL
                                     unitvolume = 0;
                                 }
                             }
+                            else if (item.Volume > 0)
+                            {
+                                //如果没有单件体积，则按原单件数比例计算原单剩余体积
+                                unitvolume = Math.Round(Convert.ToDecimal(item.Volume - item.Volume / item.QTY * item.SplitQty), 6);
+                            }
                             // The parent line is reduced before the child line is inserted. The
                             // child copies its other columns from this same row, so only quantity,
                             // volume, weight and amount are passed in explicitly.

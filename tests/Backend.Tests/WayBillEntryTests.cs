@@ -87,8 +87,8 @@ public class WayBillEntryTests(Api api)
         kit.Receive(id, 50, 40, 30, 2, 10);
         long shoes = kit.Receive(id, 60, 40, 30, 3, 8, new { GoodsName = "鞋子", Amount = 30 });
 
-        // One of the three boxes of shoes goes to the new waybill; without a unit price the line keeps 2/3 of its amount.
-        var line = new { PackagingId = shoes, SplitQty = 1, QTY = 3, Length = 60, Width = 40, Height = 30, Volume = 0.216, UnitVolume = 0.072, Weight = 24, UnitWeight = 8, Amount = 30, GoodsName = "鞋子" };
+        // One of the three boxes of shoes goes to the new waybill; without a unit price or volume the line keeps 2/3 of its amount and volume.
+        var line = new { PackagingId = shoes, SplitQty = 1, QTY = 3, Length = 60, Width = 40, Height = 30, Volume = 0.216, Weight = 24, UnitWeight = 8, Amount = 30, GoodsName = "鞋子" };
         Assert.Equal($"订单{number}拆分成功！", (string)Call("SplitWaybill", new { kit.Token, Id = id, Number = number, VolumeCollection = new[] { line } })["msg"]);
 
         var parent = kit.Bill(number + "-A");
