@@ -64,14 +64,14 @@ public class WayBillFreightTests(Api api)
     public void ActionsWithAFixedAnswer()
     {
         // The code computes no freight or cost here: CalFreight answers a cost of 0, CalCost an empty fee,
-        // TryFreight false; AppletsTryFreight filters a result that nothing made and fails for a customer.
+        // TryFreight false; AppletsTryFreight filters and sorts a result that nothing fills, so a customer gets an empty list.
         var kit = new Kit(api);
         var waybill = new { kit.Token, Marks = "M1-" + kit.Tag, QTY = 1, Volume = 0.8, Weight = 50, PortId = 4, ShippingChannelId = 10 };
         Assert.Equal(0m, (decimal)Call("CalFreight", waybill)["data"]["CostFreight"]);
         Assert.All(Call("CalCost", waybill)["data"].AsObject(), p => Assert.Null(p.Value));
         Assert.False((bool)Call("TryFreight", waybill)["data"]);
         var applets = Call("AppletsTryFreight", new { Token = kit.CustomerToken(), QTY = 1, Volume = 0.8, PortId = 4 });
-        Assert.Equal(1, (int)applets["code"]);
+        Assert.Equal((0, 0), ((int)applets["code"], applets["data"].AsArray().Count));
     }
 
     [Theory]

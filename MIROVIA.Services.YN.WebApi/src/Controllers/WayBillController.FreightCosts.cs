@@ -546,7 +546,7 @@ namespace MIROVIA.Services.YN.WebApi.Controllers
                 // caller's own account, whatever the body says.
                 wayBillModel.CustomerId = userSession.UserId;
 
-                feeResult = null;
+                feeResult = new List<TryFreightResultModel>();
                 #region 过滤
                 // Only results flagged online ("1") are returned to client apps.
                 feeResult = feeResult.Where(a => a.IsOnLine == "1").ToList();
