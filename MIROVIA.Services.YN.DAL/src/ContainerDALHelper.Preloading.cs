@@ -276,16 +276,17 @@ namespace MIROVIA.Services.YN.DAL
                             #region 获取明细
 
                             // Detail lines are fetched per group by mark and address within the
-                            // chosen containers. Quantity, weight and volume come from the loaded
-                            // container entries summed per waybill and container.
+                            // chosen containers, and among the chosen waybills when some are given.
+                            // Quantity, weight and volume come from the loaded container entries
+                            // summed per waybill and container.
                             strSql = $@"select isnull(b.JobNo,'') as JobNo,a.GoodsName, a.PsRemarks,a.Id,a.Number,a.Marks,Address,Tel,Postcode,Consignees,a.Remarks,d.Weight,d.QTY,a.CustomerId,d.Volume 
                                                                 from V_SAL_WayBill a left join V_SAL_ContrainerEntry c on a.Id =c.BillId  
                                                              left join V_SAL_Container b on c.ContainerId=b.Id 
                                                             left join (select FWAYBILLID,FContainerId,sum(FQTY) as QTY,sum(FWeight)as Weight,sum(FVOLUME) AS Volume
                                                             from T_SAL_CONTAINER_W  group by FWAYBILLID,FContainerId) as d  on d.FWAYBILLID=a.Id AND FContainerId =c.ContainerId
-                                                             where b.InsideNO in @InsideNOs and a.Marks=@Marks and a.Address=@Address ";
+                                                             where b.InsideNO in @InsideNOs and a.Marks=@Marks and a.Address=@Address{(idList.Count > 0 ? " and a.Id in @Ids" : "")} ";
 
-                            dataList[i].WayBillCollection = conn.Query<WayBillModel>(strSql, new { Marks = dataList[i].Marks, InsideNOs = insideNoList, Address = dataList[i].ShipAddress }).ToList();
+                            dataList[i].WayBillCollection = conn.Query<WayBillModel>(strSql, new { Marks = dataList[i].Marks, InsideNOs = insideNoList, Address = dataList[i].ShipAddress, Ids = idList }).ToList();
                             if (dataList[i].WayBillCollection.Count > 0)
                             {
                                 string PsRemarks = "";

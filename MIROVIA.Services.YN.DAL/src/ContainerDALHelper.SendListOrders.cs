@@ -419,7 +419,7 @@ namespace MIROVIA.Services.YN.DAL
                             // Details are fetched again per group by marks, address and container.
                             // Equality with @Address matches no rows when ShipAddress is null, and
                             // that group's detail list is then empty.
-                            strGroup = @"select isnull(b.JobNo,'') as GoodsName, a.PsRemarks,a.Id,a.Number,a.Marks,Address,Tel,Postcode,Consignees,a.Remarks,d.Weight,d.QTY,a.CustomerId,d.Volume, 
+                            strGroup = $@"select isnull(b.JobNo,'') as GoodsName, a.PsRemarks,a.Id,a.Number,a.Marks,Address,Tel,Postcode,Consignees,a.Remarks,d.Weight,d.QTY,a.CustomerId,d.Volume, 
                                                             e.Freight,f.Tax,g.ExtrasAmount,a.ConfirmVolume,c.SerialNumber
                                                                 from V_SAL_WayBill a left join V_SAL_ContrainerEntry c on a.Id =c.BillId  
                                                                 
@@ -429,8 +429,8 @@ namespace MIROVIA.Services.YN.DAL
                                     left join (select sum(FAMOUNT) as Freight,FWAYBILLID from T_BD_EXPENSE a left join T_BD_SUPPORTINFO b on a.FFEETYPEID=b.FID where FPAYMENTMETHOD='到付' and b.FNAME='运费' group by FWAYBILLID) e on e.FWAYBILLID=a.Id
                                     left join (select sum(FAMOUNT) as Tax,FWAYBILLID from T_BD_EXPENSE a left join T_BD_SUPPORTINFO b on a.FFEETYPEID=b.FID where FPAYMENTMETHOD='到付' and b.FNAME='清关费' group by FWAYBILLID) f on f.FWAYBILLID=a.Id
                                     left join (select sum(FAMOUNT) as ExtrasAmount,FWAYBILLID from T_BD_EXPENSE a left join T_BD_SUPPORTINFO b on a.FFEETYPEID=b.FID where FPAYMENTMETHOD='到付' and b.FNAME  in ('消费税','其他代收费')group by FWAYBILLID) g on g.FWAYBILLID=a.Id
-                                                             where b.InsideNO in @InsideNOs and a.Marks=@Marks and a.Address=@Address order by c.SerialNumber,a.Number";
-                            dtWaybill[i].WayBillCollection = conn.Query<WayBillModel>(strGroup, new { Marks = dtWaybill[i].Marks, InsideNOs = insideNos, Address = dtWaybill[i].ShipAddress }).ToList();
+                                                             where b.InsideNO in @InsideNOs and a.Marks=@Marks and a.Address=@Address{(waybillIds.Count > 0 ? " and a.Id in @Ids" : "")} order by c.SerialNumber,a.Number";
+                            dtWaybill[i].WayBillCollection = conn.Query<WayBillModel>(strGroup, new { Marks = dtWaybill[i].Marks, InsideNOs = insideNos, Address = dtWaybill[i].ShipAddress, Ids = waybillIds }).ToList();
 
                             if (dtWaybill[i].WayBillCollection.Count > 0)
                             {

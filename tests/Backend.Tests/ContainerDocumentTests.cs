@@ -38,6 +38,8 @@ public class ContainerDocumentTests(Api api)
         Assert.Equal(new[] { ins + "-1", mark, "5 CTN", "12 Jalan Ampang, Kuala Lumpur" }, sendList["H3", "H6", "H12", "B3"]);
         // The waybills' cell lists them in no fixed order (the writer's query aggregates them without an order by).
         Assert.Equal(new[] { $"{n1}*3", $"{n2}*2" }, sendList["G8"][0].Split(',').Order(StringComparer.Ordinal));
+        // With waybills chosen, the list holds only those, though the others share their mark and address.
+        Assert.Equal($"{n1}*3", Open("ExportSendList", new { Token = token, Id = container, InsideNO = ins, WayBillCollection = new[] { new { Id = ids[0] } } })["G8"][0]);
         var summary = Open("ExportSendListSummary", new { Token = token, InsideNOCollection = new[] { ins } });
         Assert.Equal("船名：" + ins, summary["A1"][0]);
         Assert.Equal(new[] { $"{n1}|{mark}|3|轻放", $"{n2}|{mark}|2|含电池" }, summary.Rows("A B D H", 5, 6));
