@@ -664,8 +664,7 @@ ids);
                         {
                             throw new Exception(string.Format("第{0}行[单号]在系统中找不到，请检查单号! ", (i + 1).ToString()));
                         }
-                        // A date that does not parse is not rejected here. currentDate then stays
-                        // DateTime.MinValue and is written as such.
+                        // A date that does not parse is rejected like one that is too old.
                         DateTime currentDate = new DateTime();
                         if (DateTime.TryParse(TrackDate, out currentDate))
                         {
@@ -674,6 +673,10 @@ ids);
                             {
                                 throw new Exception(string.Format("第{0}行[轨迹日期]格式不对，请检查! ", (i + 1).ToString()));
                             }
+                        }
+                        else
+                        {
+                            throw new Exception(string.Format("第{0}行[轨迹日期]格式不对，请检查! ", (i + 1).ToString()));
                         }
                         // Each row deletes any existing event with the same waybill and track
                         // before inserting, so importing a row again replaces it instead of
@@ -1037,7 +1040,7 @@ ids);
             IDbTransaction tran = null;
             try
             {
-                if (waiHaiTracks == null || waiHaiTracks.Tracks.Count < 0 || waiHaiTracks.ContainerId < 0)
+                if (waiHaiTracks == null || waiHaiTracks.Tracks.Count <= 0 || waiHaiTracks.ContainerId < 0)
                 {
                     throw new Exception("插入的数据不全！");
                 }
