@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.Hosting;
 using System.Web.Http;
@@ -801,7 +802,9 @@ WayBillStatus.Arrived,us.UserId);
                 }
                 for (int i = 0; i < fields.Count(); i++)
                 {
-                    if (fields[i].LastIndexOf(dc.ColumnName) > -1)
+                    // The name must stand whole and be the column compared with the value: "FID" takes
+                    // " and FID = '{0}'", but not a template that only mentions a.FID or ShippingChannelId.
+                    if (Regex.IsMatch(fields[i], @"(?<!\w)" + Regex.Escape(dc.ColumnName) + @"\s*(=|<|>|like|in|is)?\s*\(?\s*'?%?\{0\}"))
                     {
                         where += string.Format(fields[i], columnValue);
                     }
