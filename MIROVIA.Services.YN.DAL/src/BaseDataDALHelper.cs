@@ -1785,8 +1785,8 @@ namespace MIROVIA.Services.YN.DAL
                     using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                     {
                         string sql = string.Format(@"select FiD as Id,FNAME as Name,  FENAME as EName from T_BD_SupportInfo 
-                                                                where  FId in ({0}) and FForbidStatus=0 order by FSeq ;", string.Join("','", userSession.AllCountry));
-                        lstResult = conn.Query<SupportInfoDropDownModel>(sql).ToList();
+                                                                where  FId in @Ids and FForbidStatus=0 order by FSeq ;");
+                        lstResult = conn.Query<SupportInfoDropDownModel>(sql, new { Ids = userSession.AllCountry.Split(',') }).ToList();
                     }
                 }
             }

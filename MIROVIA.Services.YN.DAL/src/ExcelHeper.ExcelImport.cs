@@ -429,6 +429,12 @@ namespace MIROVIA.Services.YN.DAL
                     // RowInex and the header row gives the table row. For example, with RowInex 3
                     // a picture ending on row 5 maps to table row 1.
                     js.row = aa.LowerRightRow - RowInex - 1;
+                    // A picture that ends in or above the header row, such as a logo, belongs to
+                    // no data row and is skipped.
+                    if (js.row < 0)
+                    {
+                        continue;
+                    }
                     // A picture below the last data row is attached to the last row.
                     if (!(Convert.ToInt32(js.row) < Table.Rows.Count))
                     {

@@ -441,9 +441,9 @@ namespace MIROVIA.Services.YN.DAL
             {
                 if (SqlConnection.State == ConnectionState.Closed) SqlConnection.Open();
                 //获取运单基金和运费信息
-                string sql = "select FCustomsClearanceFee CustomsClearanceFee,FDeliveryCharge DeliveryCharge,FExtrasAmount ExtrasAmount,FFumigationCost FumigationCost,FInsuranceCost InsuranceCost,FPackingCharge PackingCharge,FPayCharge PayCharge,FSpecialOperationFee SpecialOperationFee,FTax Tax,A.FID Id,B.FTotalAmount TotalAmount,FChargeVolume ChargeVolume,A.FShippingChannelId ShippingChannelId,FWeight Weight from T_SAL_WAYBILL A LEFT JOIN T_SAL_WAYBILL_FEE B ON A.FID=B.FWAYBILLID where  ";
+                string sql = "select FCustomsClearanceFee CustomsClearanceFee,FDeliveryCharge DeliveryCharge,FExtrasAmount ExtrasAmount,FFumigationCost FumigationCost,FInsuranceCost InsuranceCost,FPackingCharge PackingCharge,FPayCharge PayCharge,FSpecialOperationFee SpecialOperationFee,FTax Tax,A.FID Id,B.FTotalAmount TotalAmount,FChargeVolume ChargeVolume,A.FShippingChannelId ShippingChannelId,FWeight Weight from T_SAL_WAYBILL A LEFT JOIN T_SAL_WAYBILL_FEE B ON A.FID=B.FWAYBILLID where A.FEXPRESSNO=@ExpressNo and A.FCUSTOMERID=@CustomerId and A.FCOMPANYID=@Company ";
 
-                WayBillModel wayBill = SqlConnection.QueryFirstOrDefault<WayBillModel>(sql);
+                WayBillModel wayBill = SqlConnection.QueryFirstOrDefault<WayBillModel>(sql, new { ExpressNo, CustomerId, Company });
                 List<Feecollection> feecollection = new List<Feecollection>();
                 Feecollection fee = new Feecollection();
                 fee.CustomsClearanceFee = wayBill.CustomsClearanceFee.ToString();

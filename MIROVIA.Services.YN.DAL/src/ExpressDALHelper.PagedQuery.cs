@@ -425,7 +425,7 @@ namespace MIROVIA.Services.YN.DAL
 
                     if (!string.IsNullOrWhiteSpace(expressModel.ExpressNoFindWillWay))
                     {
-                        id = string.Format(" where  ExpressNO like '%{0}%'", EscapeSqlValue(expressModel.ExpressNoFindWillWay));
+                        id = string.Format(" where  t1.FEXPRESSNO like '%{0}%'", EscapeSqlValue(expressModel.ExpressNoFindWillWay));
                         sql = sql.Substring(0, sql.IndexOf("where 1=1 ")) + id;
                         resModel = conn.Query<ExpressModel>(sql, expressModel).ToList();
                     }

@@ -1018,6 +1018,11 @@ namespace MIROVIA.Services.YN.DAL
                             {
                                 throw new Exception($"费用没有值，请检查" );
                             }
+                            if (!string.IsNullOrWhiteSpace(UnitWeight))
+                            {
+                                entry.UnitWeight = Convert.ToDecimal(UnitWeight);
+                            }
+                            entry.IsFirstWeight = IsFirstWeightName == "是" ? 1 : 0;
 
                             //插入空运价目表明细
                             SearchFormateModel searchFormateModel = CommonFunctionHelper.GetSearchFormate(entry);

@@ -16,6 +16,7 @@ namespace MIROVIA.Services.YN.Model
         public decimal? Price { get; set; }
         public decimal? TaxRate { get; set; }
         public string FeemodelId { get; set; }
+        public decimal? UnitWeight { get; set; }
         public int? IsFirstWeight { get; set; }
         public int? CreaterId { get; set; }
         public int? ModifierId { get; set; }
